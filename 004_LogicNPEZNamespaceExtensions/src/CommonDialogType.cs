@@ -1,0 +1,16 @@
+namespace LogicNP.EZNamespaceExtensions
+{
+	//-----------------------------------------------------------------------------
+	[System.Runtime.InteropServices.ComVisible(false)]
+	public enum CommonDialogType
+	{
+		/// <summary>
+		/// Values are implicitly 0 to 4; reordering or inserting members changes them.
+		/// </summary>
+		OpenDialog,
+		SaveDialog,
+		Unknown,
+		NotACommonDialog,
+		UnknownCommonDialog
+	}
+}

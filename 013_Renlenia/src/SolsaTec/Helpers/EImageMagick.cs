@@ -1,0 +1,13 @@
+namespace SolsaTec.Helpers
+{
+    /// <summary>
+    /// PNG is zero, so an unset value reads as PNG, not UNKOWN.
+    /// </summary>
+    public enum EImageMagick
+    {
+        PNG,
+        JPEG,
+        GIF,
+        UNKOWN
+    }
+}

@@ -1,0 +1,16 @@
+namespace Renlenia.StorageProvider
+{
+    /// <summary>
+    /// The members have implicit values from 0 upwards, so reordering them changes any stored or
+    /// compared numeric value.
+    /// </summary>
+    public enum FileOfflineAvailabilityStatus
+    {
+        NotAvailableOffline,
+        PartiallyAvailableOffline,
+        Complete,
+        CompletePinned,
+        Excluded,
+        Empty,
+    }
+}

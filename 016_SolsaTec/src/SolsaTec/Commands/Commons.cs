@@ -1,0 +1,178 @@
+using System.Collections.Generic;
+
+namespace SolsaTec.Commands {
+    /// <summary>
+    /// A command that is tied to one RenleniaPath.
+    /// </summary>
+    public interface ICommand {
+        Common.RenleniaPath RenleniaPath { get; }
+    }
+}
+
+namespace SolsaTec.Disk {
+    public interface IDiskWatcher {
+
+        bool RootReadyToWatch(string root);
+
+        bool RemoveWatchedRoot(string root);
+
+        void Stop();
+    }
+}
+
+namespace SolsaTec.Connection {
+    /// <summary>
+    /// Field bundle for one object metadata write.
+    /// </summary>
+    public struct WriteMetaDataParams {
+        public string objectType;
+        public string operation;
+        public Common.RenleniaPath renleniaPath;
+        public long size;
+        public string sha256HashBase64;
+        public string fullObjectNameBase64;
+        public string deltaObjectNameBase64;
+        public string blockListNameBase64;
+        public long version;
+        public Common.RenleniaPath origRenleniaPath;
+        public bool compressible;
+        public Shared.ExAttribute exAttr;
+    }
+}
+
+namespace SolsaTec.Common {
+    /// <summary>
+    /// String forms of the ObjectType values.
+    /// </summary>
+    public static class ObjectTypeString {
+        public const string FILE = "file";
+        public const string DIRECTORY = "directory";
+    }
+
+    public enum ObjectType {
+        FILE,
+        DIRECTORY
+    }
+
+    /// <summary>
+    /// Kinds of change an object can undergo. Unknow is the default value 0.
+    /// </summary>
+    public enum OperationType {
+        Unknow,
+        Add,
+        Edit,
+        Rename,
+        Move,
+        Copy,
+        Delete,
+        Restore,
+        Purge,
+        Lock,
+        Unlock
+    }
+
+    /// <summary>
+    /// Reasons a sync of an item can fail.
+    /// </summary>
+    public enum SyncErrorsReason
+    {
+        UNKNOWN,
+        LIMIT_UPLOAD_SIZE,
+        VIRUS_DETECTED,
+        ILLEGAL_CHARACTER,
+        RESERVED_NAME,
+    }
+}
+
+namespace SolsaTec.Helpers {
+    public enum ServicePlan {
+        Unknown,
+        Standard,
+        Advanced,
+        Ultimate
+    }
+
+    public enum EImageMagick {
+        PNG,
+        JPEG,
+        GIF,
+        UNKOWN
+    }
+
+    /// <summary>
+    /// Values needed to write a new version over an existing object.
+    /// </summary>
+    public struct ModifyFileParam {
+        public Common.RenleniaObject oldObject;
+        public long size;
+        public string hashBase64;
+        public string fullObjectNameBase64;
+        public string deltaObjectNameBase64;
+        public string blockListNameBase64;
+        public long newVersion;
+        public bool compressible;
+        public Shared.ExAttribute exAttr;
+    }
+
+    /// <summary>
+    /// Values needed to create a new file object.
+    /// </summary>
+    public struct CreateFileParam {
+        public Common.RenleniaPath path;
+        public long size;
+        public string hashBase64;
+        public string fullObjectNameBase64;
+        public string blockListNameBase64;
+        public bool compressible;
+        public Shared.ExAttribute exAttr;
+    }
+
+    /// <summary>
+    /// Version and path returned after a metadata update.
+    /// </summary>
+    public struct UpdateMetaDataResult {
+        public long version;
+        public Common.RenleniaPath path;
+    }
+
+    public enum DotNetUpgradeTarget {
+        NET40,
+        KB2468871,
+        NET462
+    }
+} // namespace SolsaTec.Helpers
+
+namespace SolsaTec.Context {
+    /// <summary>
+    /// Kinds of upstream command.
+    /// </summary>
+    public enum UpstreamCommandType {
+        Scan,
+        FileChange,
+        FolderChange,
+        Unbind,
+        RevertMove
+    }
+
+    /// <summary>
+    /// Queue and end at which an upstream command is placed.
+    /// </summary>
+    public enum UpstreamCommandDestination {
+        ExecutionQueueTail,
+        ExecutionQueueHead,
+        DeleteQueue,
+        PendingQueueTail,
+        PendingQueueHead
+    }
+} // namespace SolsaTec.Context
+
+namespace SolsaTec.Event.Handler {
+    /// <summary>
+    /// Handles server commands and exports the resulting downstream events.
+    /// </summary>
+    public interface IEventHandler {
+        bool HandleEvent(Commands.ServerAppCommand curCmd);
+
+        List<DownstreamEvent> Export();
+    }
+} // namespace SolsaTec.Event.Handler

@@ -1,0 +1,20 @@
+using Renlenia.Common.DAO;
+using SolsaTec.Context;
+
+namespace SolsaTec.Extensions {
+  public static class LockInfoExtension {
+    /// <summary>
+    /// A lock counts as ours only when both user name and machine name match, case-sensitively.
+    /// </summary>
+    public static bool IsLockedByThisMachine(this LockInfo lockInfo) {
+      var username = AppContext.LoginContext.NSLogin().UserName;
+      var machineName = AppContext.LoginContext.NSLogin().MachineName;
+
+      if (lockInfo.UserName.Equals(username)) {
+        return lockInfo.MachineName.Equals(machineName);
+      }
+
+      return false;
+    }
+  }
+}

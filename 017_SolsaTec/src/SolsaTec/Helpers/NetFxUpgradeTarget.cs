@@ -1,0 +1,10 @@
+namespace SolsaTec.Helpers
+{
+    /// <summary>
+    /// .NET Framework versions the client can ask the user to upgrade to.
+    /// </summary>
+    public enum NetFxUpgradeTarget
+    {
+        NET462
+    }
+}

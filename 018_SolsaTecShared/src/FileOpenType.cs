@@ -1,0 +1,12 @@
+namespace SolsaTec.Shared
+{
+    /// <summary>
+    /// None is zero and is the default when no open action was chosen.
+    /// </summary>
+    public enum FileOpenType
+    {
+        None,
+        Open,
+        OpenWith
+    }
+}

@@ -1,0 +1,12 @@
+namespace SolsaTec.Shared
+{
+    /// <summary>
+    /// NotSynced is zero, so an unassigned state reads as NotSynced.
+    /// </summary>
+    public enum SandboxSyncState
+    {
+        NotSynced,
+        SyncedToDisk,
+        SyncPlaceholder
+    }
+}

@@ -1,0 +1,12 @@
+namespace SolsaTec.Shared.UI
+{
+    /// <summary>
+    /// Stopped is zero, so a fresh dialog state starts as Stopped.
+    /// </summary>
+    public enum ProgressDialogState
+    {
+        Stopped,
+        Running,
+        Paused
+    }
+}
