@@ -3,6 +3,7 @@ using SolsaTec.DAO;
 
 namespace SolsaTec.Common
 {
+#if DUPLICATE_LEFT_OUT // same enum as in 016 Commands/Commons.cs, which is the copy built
     public enum SyncErrorsReason
     {
         UNKNOWN,
@@ -11,6 +12,7 @@ namespace SolsaTec.Common
         ILLEGAL_CHARACTER,
         RESERVED_NAME,
     }
+#endif
     
     /// <summary>
     /// Process-wide singleton. The constructor creates the table, then loads saved errors, so
