@@ -1,6 +1,5 @@
 namespace DriverClientLibrary
 {
-    using AssemblyLoading;
     using log4net;
     using Microsoft.Win32.SafeHandles;
     using System;
