@@ -27,6 +27,9 @@ namespace SolsaTec
         public static readonly bool IS_DEBUG = false;
         public static readonly bool IS_ENTERPRISE = false;
 
+        public static readonly bool IsDebugMode = false;
+        public static readonly bool IsProduction = true;
+
         /// <summary>
         /// 应用程序的主入口点。
         /// </summary>

@@ -1,9 +1,9 @@
 using System;
-using SolsaTec.Context;
+using SolsaTec.Commands;
 using SolsaTec.Common;
 using SolsaTec.Properties;
 
-namespace SolsaTec.Helpers.Event
+namespace SolsaTec.Event
 {
     public class DownstreamEvent
     {
