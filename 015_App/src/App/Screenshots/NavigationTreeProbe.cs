@@ -6,6 +6,7 @@ using System.Windows;
 using System.Windows.Automation;
 using log4net;
 using Vanara.PInvoke;
+using Condition = System.Windows.Automation.Condition;
 
 namespace App.Screenshots
 {
