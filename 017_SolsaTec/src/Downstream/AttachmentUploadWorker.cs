@@ -123,7 +123,7 @@ namespace Downstream
                 return;
             }
             var sandboxId = AttachmentUploadContext.Instance.OutlookSandboxId;
-            var sandboxContext = SandboxRegistry.SandboxRegistry.GetSandboxContext(sandboxId.ID);
+            var sandboxContext = SandboxRegistry.SandboxRegistry.Instance.GetSandboxContext(sandboxId.ID);
             var renleniaPath = RenleniaPath.FromObjectNotSynced(sandboxId, localPath, remotePath, false);
             if (sandboxContext != null)
             {

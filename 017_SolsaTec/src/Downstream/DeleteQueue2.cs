@@ -231,7 +231,7 @@ namespace Downstream
                             // server. Otherwise the new object is built without signature data.
                             if (!appknow.IsServerObjectDiffernt)
                             {
-                                SignatureEntry info = CopyFileToSignatureCache(appknow.SigFileAbsolutePath,
+                                SignatureEntry info = CopySignature(appknow.SigFileAbsolutePath,
                                         appknow.SigFileCRC32, dst_relative_path);
                                 builder.SigFileCRC32(info.Size)
                                         .SigFilePath(info.Path);
@@ -253,7 +253,7 @@ namespace Downstream
         
         private bool HasLockedSubFiles(RenleniaPath src, RenleniaPath dst)
         {
-            NSSandboxContext ctx = SandboxRegistry.Instance.GetContext(src.Sandbox);
+            NSSandboxContext ctx = SandboxRegistry.SandboxRegistry.Instance.GetContext(src.Sandbox);
             return ctx.HasSubLockedFiles(src) || ctx.HasSubLockedFiles(dst);
         }
 
@@ -317,7 +317,7 @@ namespace Downstream
                     }
                     return false;
                 }
-                NSSandboxContext sandbox = SandboxRegistry.Instance.GetContext(src.Sandbox);
+                NSSandboxContext sandbox = SandboxRegistry.SandboxRegistry.Instance.GetContext(src.Sandbox);
                 // Without atomic moves, unpopulated content cannot be moved item by item, so the
                 // move is reverted on disk and the error recorded.
                 if (!UserSession.GetSettings().AtomicDirMove)

@@ -136,7 +136,7 @@ namespace Downstream
             ApiEndpoints.RecordSubdirectoriesFromSubEntries(cmd.RenleniaPath, fileRenleniaObjects);
             
             List<RenleniaPath> toDeleteEntryPaths = new();
-            var sandbox = SandboxRegistry.SandboxRegistry.CreateSandboxContext(cmd.RenleniaPath.Sandbox);
+            var sandbox = SandboxRegistry.SandboxRegistry.Instance.CreateSandboxContext(cmd.RenleniaPath.Sandbox);
             // Iterates every sub-entry, duplicates included, so each colliding command is
             // processed below.
             foreach (var subEntry in cmd.SubEntries)

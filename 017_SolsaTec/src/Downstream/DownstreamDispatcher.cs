@@ -23,7 +23,7 @@ namespace Downstream
 
         private readonly DownstreamObjectHandler objectDeleteProcessor;
 
-        private readonly DownstreamSandboxBinder processorForNone;
+        private readonly App.Resources.DownstreamWriter processorForNone;
 
         private readonly ObjectDownstreamProcessor processorForDifferentCases;
 
@@ -40,7 +40,7 @@ namespace Downstream
         public DownstreamDispatcher(JournalWatchCoordinator coordinator)
         {
             objectDeleteProcessor = new DownstreamObjectHandler();
-            processorForNone = new DownstreamSandboxBinder();
+            processorForNone = new App.Resources.DownstreamWriter();
             // The case-mismatch processor falls back to the sandbox binder, so the binder must be
             // built first.
             processorForDifferentCases = new ObjectDownstreamProcessor(processorForNone);
@@ -186,7 +186,7 @@ namespace Downstream
                                                         break;
                                                     }
 
-                                                    NSSandboxContext sandboxContext = SandboxRegistry.SandboxRegistry.GetSandboxContext(renleniaPath.Sandbox);
+                                                    NSSandboxContext sandboxContext = SandboxRegistry.SandboxRegistry.Instance.GetSandboxContext(renleniaPath.Sandbox);
                                                     GenerateDeleteCommandOfMixinDirAndNotInPair(serverAppCommand, subObjects, sandboxContext);
                                                     sandboxContext.DownstreamQ.Enqueue(serverAppCommand);
                                                     break;
@@ -201,7 +201,7 @@ namespace Downstream
                         }
                         else
                         {
-                            processorForNone.Process(nsObjectCommand, currentObject, true);
+                            processorForNone.ProcessObject(nsObjectCommand, currentObject, true);
                         }
                     }
                     catch (Exception)
@@ -295,7 +295,7 @@ namespace Downstream
                 }
             }
 
-            NSSandboxContext ctx = SandboxRegistry.SandboxRegistry.GetSandboxContext(renleniaPath.Sandbox);
+            NSSandboxContext ctx = SandboxRegistry.SandboxRegistry.Instance.GetSandboxContext(renleniaPath.Sandbox);
 
             // The op order stamp lets the context drop lock operations that arrive out of order.
             if (ctx.ShouldSkipDownstreamLockOp(renleniaPath, auxInfo.opOrderStamp))
@@ -330,7 +330,7 @@ namespace Downstream
                 }
             }
 
-            NSSandboxContext ctx = SandboxRegistry.SandboxRegistry.GetSandboxContext(renleniaPath.Sandbox);
+            NSSandboxContext ctx = SandboxRegistry.SandboxRegistry.Instance.GetSandboxContext(renleniaPath.Sandbox);
 
             if (auxInfo != null && ctx.ShouldSkipDownstreamUnlockOp(renleniaPath, auxInfo.opOrderStamp))
             {

@@ -43,7 +43,7 @@ namespace Downstream
             else
             {
                 NSSandbox sandbox = command.RenleniaPath.Sandbox;
-                NSSandboxContext context = SandboxRegistry.SandboxRegistry.GetContext(sandbox);
+                NSSandboxContext context = SandboxRegistry.SandboxRegistry.Instance.GetContext(sandbox);
                 foreach (DownstreamObjectCommand objectCommand in ListAllObjects(context, command))
                 {
                     new DownstreamPreambleTask(context, objectCommand).Run();
@@ -58,7 +58,7 @@ namespace Downstream
         private void InitializeSync(DownstreamScanCommand command)
         {
             NSSandbox sandbox = command.RenleniaPath.Sandbox;
-            NSSandboxContext context = SandboxRegistry.SandboxRegistry.GetContext(sandbox);
+            NSSandboxContext context = SandboxRegistry.SandboxRegistry.Instance.GetContext(sandbox);
             string tableName = NSSandboxDAO.GetConfigTableName(sandbox);
             // A stored id of zero or a missing key means no usable event position, so the first
             // pass does a full listing.

@@ -29,7 +29,7 @@ namespace Downstream
         public void HandleUnbind(DownstreamUnbindSandboxCommand command)
         {
             NSSandbox sandbox = command.RenleniaPath.Sandbox;
-            NSSandboxContext context = SandboxRegistry.SandboxRegistry.GetContext(sandbox);
+            NSSandboxContext context = SandboxRegistry.SandboxRegistry.Instance.GetContext(sandbox);
             Log.Info((object)string.Format("unbinding sandbox {0}.", (object)sandbox));
             if (MirrorHelper.IsMirrorSandbox(sandbox) || command.DoNotTranslateToMirror)
             {

@@ -193,7 +193,7 @@ namespace Downstream
 
 				}
 
-				NSSandboxContext nSSandboxContext = SandboxRegistry.SandboxRegistry.GetContext(downstreamEvent.SrcPath.Sandbox);
+				NSSandboxContext nSSandboxContext = SandboxRegistry.SandboxRegistry.Instance.GetContext(downstreamEvent.SrcPath.Sandbox);
 
 				if (nSSandboxContext == null || !nSSandboxContext.InitFinished)
 

@@ -43,7 +43,7 @@ internal class ItemLocker {
                     StringComparison.Ordinal), StringPool.GetString(123377));
         }
 
-        CreateMissingDirectories(SandboxRegistry.SandboxRegistry.GetContext(path.Sandbox),
+        CreateMissingDirectories(SandboxRegistry.SandboxRegistry.Instance.GetContext(path.Sandbox),
             path.GetParent(), commit);
     }
 

@@ -188,7 +188,7 @@ namespace Downstream {
                         linksByTarget.Add(Renlenia.Common.Helpers.ShellLinkHelper.GetShellLinkTarget(linkFile), linkFile);
                     }
 
-                    foreach (NSSandboxContext context in SandboxRegistry.Instance.SandboxContexts) {
+                    foreach (NSSandboxContext context in SandboxRegistry.SandboxRegistry.Instance.SandboxContexts) {
                         if (context.IsPlaceholder) {
                             continue;
                         }

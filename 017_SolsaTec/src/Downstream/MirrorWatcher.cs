@@ -137,7 +137,7 @@ namespace Downstream
                         if (!isCloudFileItem)
                         {
                             var target = ShellLinkHelper.GetShellLinkTarget(path);
-                            sandbox = SandboxRegistry.Instance.FindSandboxByPath(target);
+                            sandbox = SandboxRegistry.SandboxRegistry.Instance.FindSandboxByPath(target);
                             if (sandbox != null)
                             {
                                 CloudFileService.TryConvertToPlaceholder(path, sandbox.Name.ID, CF_CONVERT_FLAGS.CF_CONVERT_FLAG_MARK_IN_SYNC);
@@ -148,7 +148,7 @@ namespace Downstream
                             // For an existing placeholder, the file id is used rather than the
                             // link target.
                             var fileId = CloudFileService.GetPlaceholderFileId(path);
-                            sandbox = SandboxRegistry.Instance.FindSandboxByFileId(fileId);
+                            sandbox = SandboxRegistry.SandboxRegistry.Instance.FindSandboxByFileId(fileId);
                         }
                         // Only a sandbox that is not itself a placeholder has its pin state
                         // mirrored, and the method returns either way.
@@ -219,7 +219,7 @@ namespace Downstream
 
         private void ExcludeIfOutsideSandbox(string path, bool isDirectory)
         {
-            var sandbox = SandboxRegistry.Instance.FindSandboxByPath(path);
+            var sandbox = SandboxRegistry.SandboxRegistry.Instance.FindSandboxByPath(path);
             if (sandbox == null)
             {
                 // A directory is kept if it has the marker stream or is a reparse point with a

@@ -55,7 +55,7 @@ namespace Downstream
             if (cmd is DownstreamCommand c)
             {
                 NSSandboxContext? sandbox =
-                    SandboxRegistry.SandboxRegistry.FindNSSandboxContext(cmd.RenleniaPath.Sandbox);
+                    SandboxRegistry.SandboxRegistry.Instance.FindNSSandboxContext(cmd.RenleniaPath.Sandbox);
                 if (sandbox != null)
                 {
                     // A downstream command under a directory that is still lazy-loading is
@@ -136,7 +136,7 @@ namespace Downstream
                     DirectoryUtils.PopulateDirTreeWithChildProcess(parent.ToAbsolutePath(), false);
 
                     // If the sandbox is gone, the command is only discarded and not requeued.
-                    var sandbox = SandboxRegistry.SandboxRegistry.FindNSSandboxContext(cmd.RenleniaPath.Sandbox);
+                    var sandbox = SandboxRegistry.SandboxRegistry.Instance.FindNSSandboxContext(cmd.RenleniaPath.Sandbox);
                     if (sandbox != null)
                     {
                         if (cc.Destination != UpstreamCommandDestination.ExecutionQueueHead)

@@ -130,7 +130,7 @@ namespace Downstream
             context.UpstreamQ.Clear();
             context.DownstreamQ.Clear();
             context.IsUnbinding = false;
-            SandboxRegistry.SandboxRegistry.Remove(sandbox);
+            SandboxRegistry.SandboxRegistry.Instance.Remove(sandbox);
             EventDAO.ClearEventsOfSandbox(sandbox.ID);
             LockedFileDAO.RemoveSandbox(sandbox.ID);
             RefreshSandboxViews();
@@ -184,7 +184,7 @@ namespace Downstream
             // Saved IDs count as handled, so a folder recorded as unreadable is not offered again
             // until the list is refreshed.
             HashSet<long> excludedIds = new HashSet<long>(
-                SandboxRegistry.SandboxRegistry.Contexts.Select(context => context.Name.ID).Concat(remainingIds));
+                SandboxRegistry.SandboxRegistry.Instance.Contexts.Select(context => context.Name.ID).Concat(remainingIds));
 
             List<SandboxInfo> newSandboxes = new List<SandboxInfo>(sandboxInfos.Count);
             List<SandboxInfo> doNotSyncSandboxes = new List<SandboxInfo>();
@@ -298,7 +298,7 @@ namespace Downstream
                 infoById.Add(info.SandboxId, info);
             }
 
-            foreach (NSSandboxContext context in SandboxRegistry.SandboxRegistry.Contexts) {
+            foreach (NSSandboxContext context in SandboxRegistry.SandboxRegistry.Instance.Contexts) {
                 SandboxInfo info;
                 if (!infoById.TryGetValue(context.Name.ID, out info)) {
                     logger.Warn(StringPool.GetString(77381) + context.Name + StringPool.GetString(77398));
@@ -529,7 +529,7 @@ namespace Downstream
                     false);
                 // The old entry is removed from the registry here, not through UnbindSandbox. The
                 // renamed tables now belong to the target sandbox.
-                SandboxRegistry.SandboxRegistry.Remove(sandbox);
+                SandboxRegistry.SandboxRegistry.Instance.Remove(sandbox);
                 if (context.WipeDataWhenLostAccess) {
                     RemoteWipeHelper.WipeSandboxByEncryptionAsync(sandbox, context.RemoteWipeKey, sandbox.IsPlaceholder);
                 }
@@ -554,7 +554,7 @@ namespace Downstream
             NSSandboxContext newContext = new NSSandboxContext(targetSandbox);
             newContext.SetInfo(info);
             newContext.SyncRootConnectionKey = UserSession.GetCurrent().MirrorSyncRootConnectionKey;
-            SandboxRegistry.SandboxRegistry.Add(newContext);
+            SandboxRegistry.SandboxRegistry.Instance.Add(newContext);
             NTFSUtils.WriteAdsString(newLocation, StringPool.GetString(77170), StringPool.GetString(73465), false);
             UserSession.GetCurrent().DownstreamRootQueue.Enqueue(new DownstreamScanCommand(targetSandbox));
             UserSession.GetCurrent().AddSandboxContext(newContext);
@@ -833,7 +833,7 @@ namespace Downstream
         public static void EnsureAdsMarkers()
         {
             try {
-                List<NSSandbox> sandboxes = SandboxRegistry.SandboxRegistry.Sandboxes;
+                List<NSSandbox> sandboxes = SandboxRegistry.SandboxRegistry.Instance.Sandboxes;
                 if (sandboxes == null) {
                     return;
                 }

@@ -196,7 +196,7 @@ namespace Downstream
                     else if (originalFileSize <= THUMBNAIL_SOURCE_SIZE_LIMIT)
                     {
                         // read from the original file
-                        var context = SandboxRegistry.Instance.GetSandboxContextOf(osPath);
+                        var context = SandboxRegistry.SandboxRegistry.Instance.GetSandboxContextOf(osPath);
                         // Fetching needs an initialised sandbox to turn the OS path into a sandbox
                         // path.
                         if (null == context || !context.InitFinished)
@@ -314,7 +314,7 @@ namespace Downstream
                 }
             }
 
-            var context = SandboxRegistry.Instance.GetSandboxContextOf(absolutePath);
+            var context = SandboxRegistry.SandboxRegistry.Instance.GetSandboxContextOf(absolutePath);
             if (null != context)
             {
                 if (context.InitFinished)
@@ -450,7 +450,7 @@ namespace Downstream
         /// </summary>
         private static NamedPipeFrame QueryRenleniaPaths(byte magicNum, byte code)
         {
-            var sandboxes = SandboxRegistry.Instance.Sandboxes;
+            var sandboxes = SandboxRegistry.SandboxRegistry.Instance.Sandboxes;
             var lines = new List<byte[]>(sandboxes.Count);
             int sz = 0;
             foreach (var renleniaSandbox in sandboxes)

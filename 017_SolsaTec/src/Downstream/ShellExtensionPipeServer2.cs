@@ -236,7 +236,7 @@ namespace Downstream
                     return;
 
                 string fullPath = Pri.LongPath.Path.GetFullPath(model.FullPath);
-                NSSandboxContext sandbox = SandboxRegistry.SandboxRegistry.GetSandboxByPath(fullPath);
+                NSSandboxContext sandbox = SandboxRegistry.SandboxRegistry.Instance.GetSandboxByPath(fullPath);
                 if (sandbox == null)
                     return;
 
@@ -595,7 +595,7 @@ namespace Downstream
 
             if (!EvroTorPlaceholder.IsPlaceholder(fullPath)) return null;
 
-            NSSandboxContext sandbox = SandboxRegistry.SandboxRegistry.GetSandboxByPath(fullPath);
+            NSSandboxContext sandbox = SandboxRegistry.SandboxRegistry.Instance.GetSandboxByPath(fullPath);
             if (sandbox == null) return null;
 
             EvroTorPlaceholder placeholder;
@@ -656,7 +656,7 @@ namespace Downstream
             RenleniaPath renleniaPath;
             if (TryGetRenleniaPath(requestBody, out renleniaPath))
             {
-                int caps = (int)SandboxRegistry.SandboxRegistry.GetSandboxById(renleniaPath.Sandbox.ID).GetPathCaps(renleniaPath);
+                int caps = (int)SandboxRegistry.SandboxRegistry.Instance.GetSandboxById(renleniaPath.Sandbox.ID).GetPathCaps(renleniaPath);
                 return NamedPipeFrame.NewFrameWithBody(magicNumber, 0xE1, StringUtils.StringToUTF8Bytes(caps.ToString()));
             }
             return NamedPipeFrame.NewEmptyFrame(magicNumber, (byte)0xE2);
@@ -718,8 +718,8 @@ namespace Downstream
         private static bool TryGetRenleniaPath(String requestBody, out RenleniaPath renleniaPath)
         {
             DataTransferModel model = JsonUtils.DeserializeObject<DataTransferModel>(requestBody);
-            NSSandboxContext sandbox = model.SandboxId > 0 ? SandboxRegistry.SandboxRegistry.GetSandboxById(model.SandboxId) :
-                                               SandboxRegistry.SandboxRegistry.GetSandboxByPath(model.FullPath);
+            NSSandboxContext sandbox = model.SandboxId > 0 ? SandboxRegistry.SandboxRegistry.Instance.GetSandboxById(model.SandboxId) :
+                                               SandboxRegistry.SandboxRegistry.Instance.GetSandboxByPath(model.FullPath);
             if (sandbox == null || !sandbox.InitFinished)
             {
                 Log.Info(StringPool.GetString(52634) + model.FullPath + StringPool.GetString(52655));

@@ -88,7 +88,7 @@ namespace Downstream
                 }
                 return;
             }
-            var sandbox = SandboxRegistry.SandboxRegistry.GetSandbox(shortcutInfo.SandboxId.ID);
+            var sandbox = SandboxRegistry.SandboxRegistry.Instance.GetSandbox(shortcutInfo.SandboxId.ID);
             if (sandbox == null)
             {
                 if (logger.IsDebugEnabled)

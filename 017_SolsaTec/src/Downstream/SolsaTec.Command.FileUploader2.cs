@@ -162,7 +162,7 @@ namespace Downstream
 			{
 				return false;
 			}
-			NSSandboxContext nSSandboxContext = SandboxRegistry.SandboxRegistry.GetContext(path.Sandbox);
+			NSSandboxContext nSSandboxContext = SandboxRegistry.SandboxRegistry.Instance.GetContext(path.Sandbox);
 			LockInfo lockInfo = nSSandboxContext.GetLockInfo(path);
 			if (lockInfo == null)
 			{
@@ -243,7 +243,7 @@ namespace Downstream
 		/// </summary>
 		private bool TryCopyExisting(RenleniaPath path, FileStream fileStream, FileFingerprint fingerprint, ContentDigest digest)
 		{
-			NSSandboxContext nSSandboxContext = SandboxRegistry.SandboxRegistry.GetContext(path.Sandbox);
+			NSSandboxContext nSSandboxContext = SandboxRegistry.SandboxRegistry.Instance.GetContext(path.Sandbox);
 			List<RenleniaObject> sameRenleniaObjects = RenleniaObjectDAO.GetSameRenleniaObjects(path.Sandbox, digest.HashBase64, digest.Length);
 			// When no identical object is known, the file may still be a local rename. This is
 			// detected through the NTFS file reference number.

@@ -223,7 +223,7 @@ namespace Downstream
                     // Stamped before the work, so a refresh that throws still delays the next
                     // attempt by a full minute. Until then, a previously cached value is returned.
                     this.lastRefreshTime = DateTime.UtcNow;
-                    List<NSSandbox> sandboxes = SandboxRegistry.SandboxRegistry.Sandboxes;
+                    List<NSSandbox> sandboxes = SandboxRegistry.SandboxRegistry.Instance.Sandboxes;
                     EventCollector eventCollector = new EventCollector(EventDAO.GetLastId(), sandboxes);
                     List<DownstreamEvent> source = eventCollector.GetEvents(100).ToList<DownstreamEvent>();
                     long cutoffTimestamp = DateTimeUtils.UtcTimeToUnixEpochSeconds(DateTime.UtcNow.AddDays(-1.0));

@@ -36,7 +36,7 @@ namespace Downstream
         {
             // An upstream command whose sandbox is not registered is discarded with no context, so
             // nothing is recorded as a sync error.
-            var sandbox = SandboxRegistry.SandboxRegistry.GetSandbox(command.RenleniaPath.Sandbox);
+            var sandbox = SandboxRegistry.SandboxRegistry.Instance.GetSandbox(command.RenleniaPath.Sandbox);
             if (sandbox == null)
             {
                 return (null, null);
@@ -81,7 +81,7 @@ namespace Downstream
         private (ICommand command, DiscardContext ctx) ProcessDownstreamCommand(DownstreamCommand command)
         {
             // Bind commands must pass even with no registered sandbox.
-            if (SandboxRegistry.SandboxRegistry.GetSandbox(command.RenleniaPath.Sandbox) == null)
+            if (SandboxRegistry.SandboxRegistry.Instance.GetSandbox(command.RenleniaPath.Sandbox) == null)
             {
                 if (command is DownstreamBindSandboxCommand)
                 {

@@ -100,7 +100,7 @@ namespace Downstream
             // A command whose sandbox is not registered is dropped without a discard context, so
             // it is never recorded as a sync error.
             NSSandboxContext? sandbox =
-                SandboxRegistry.SandboxRegistry.FindNSSandboxContext(command.RenleniaPath.Sandbox);
+                SandboxRegistry.SandboxRegistry.Instance.FindNSSandboxContext(command.RenleniaPath.Sandbox);
             if (sandbox == null)
             {
                 // A bind command is let through because it can run before its sandbox is
@@ -284,7 +284,7 @@ namespace Downstream
                     // Uses the sandbox of the stored directory, so the write check on the
                     // destination and the delete check on the source are both made in that
                     // context.
-                    NSSandboxContext sandbox = SandboxRegistry.SandboxRegistry.GetNSSandboxContext(f.Sandbox);
+                    NSSandboxContext sandbox = SandboxRegistry.SandboxRegistry.Instance.GetNSSandboxContext(f.Sandbox);
                     // if path is permitted to be modified, we do not need to revert.
                     if (!sandbox.CanReadWriteAllSubObjects(path))
                     {

@@ -73,7 +73,7 @@ internal class UpstreamCommandProcessor
 		{
 			inDeleteQueue = false;
 			UpstreamCommand value = command.CloneWithNewDest(UpstreamCommandDestination.DeleteQueue);
-			srcSbCtx = SandboxRegistry.SandboxRegistry.GetContext(command.RenleniaPath.Sandbox);
+			srcSbCtx = SandboxRegistry.SandboxRegistry.Instance.GetContext(command.RenleniaPath.Sandbox);
 			srcSbCtx.UpstreamQ.Enqueue(value);
 		}
 		return inDeleteQueue;
@@ -187,7 +187,7 @@ internal class UpstreamCommandProcessor
 	private void EnsureWritable(UpstreamCommand command)
 	{
 		RenleniaPath path = command.RenleniaPath;
-		if (!SandboxACL.HasReadWriteCap(SandboxRegistry.SandboxRegistry.GetExistingContext(path.Sandbox).GetPathCaps(path)))
+		if (!SandboxACL.HasReadWriteCap(SandboxRegistry.SandboxRegistry.Instance.GetExistingContext(path.Sandbox).GetPathCaps(path)))
 		{
 			throw new InvalidOperationException(string.Format(StringPool.GetString(124026), command));
 		}
@@ -199,7 +199,7 @@ internal class UpstreamCommandProcessor
 	/// </summary>
 	private void EnqueueChildrenForDelete(UpstreamCommand command)
 	{
-		NSSandboxContext nSSandboxContext = SandboxRegistry.SandboxRegistry.GetContext(command.RenleniaPath.Sandbox);
+		NSSandboxContext nSSandboxContext = SandboxRegistry.SandboxRegistry.Instance.GetContext(command.RenleniaPath.Sandbox);
 		List<RenleniaObject> subRenleniaObjects = RenleniaObjectDAO.GetSubRenleniaObjects(command.RenleniaPath);
 		if (subRenleniaObjects.Count <= 0)
 		{
@@ -413,7 +413,7 @@ internal class UpstreamCommandProcessor
 		{
 			return false;
 		}
-		NSSandboxContext nSSandboxContext = SandboxRegistry.SandboxRegistry.GetContext(path.Sandbox);
+		NSSandboxContext nSSandboxContext = SandboxRegistry.SandboxRegistry.Instance.GetContext(path.Sandbox);
 		if (nSSandboxContext.GetLockInfo(path) != null)
 		{
 			return false;
@@ -423,7 +423,7 @@ internal class UpstreamCommandProcessor
 
 	private bool IsLockedByThisMachine(RenleniaPath path)
 	{
-		LockInfo lockInfo = SandboxRegistry.SandboxRegistry.GetContext(path.Sandbox).GetLockInfo(path);
+		LockInfo lockInfo = SandboxRegistry.SandboxRegistry.Instance.GetContext(path.Sandbox).GetLockInfo(path);
 		if (lockInfo != null)
 		{
 			return lockInfo.IsLockedByThisMachine();
@@ -433,7 +433,7 @@ internal class UpstreamCommandProcessor
 
 	private void EnsureNotLockedByOthers(RenleniaPath path)
 	{
-		LockInfo lockInfo = SandboxRegistry.SandboxRegistry.GetContext(path.Sandbox).GetLockInfo(path);
+		LockInfo lockInfo = SandboxRegistry.SandboxRegistry.Instance.GetContext(path.Sandbox).GetLockInfo(path);
 		if (lockInfo != null && !lockInfo.IsLockedByThisMachine())
 		{
 			string message = StringPool.GetString(124909) + lockInfo;
@@ -447,7 +447,7 @@ internal class UpstreamCommandProcessor
 	/// </summary>
 	private void UnlockIfLockedHere(RenleniaPath path)
 	{
-		NSSandboxContext nSSandboxContext = SandboxRegistry.SandboxRegistry.GetContext(path.Sandbox);
+		NSSandboxContext nSSandboxContext = SandboxRegistry.SandboxRegistry.Instance.GetContext(path.Sandbox);
 		LockInfo lockInfo = nSSandboxContext.GetLockInfo(path);
 		if (lockInfo == null || !lockInfo.IsLockedByThisMachine())
 		{
@@ -472,7 +472,7 @@ internal class UpstreamCommandProcessor
 			return LockOutcome.Skipped;
 		}
 		RenleniaPath nsPath = renleniaObject.NsPath;
-		NSSandboxContext nSSandboxContext = SandboxRegistry.SandboxRegistry.GetContext(nsPath.Sandbox);
+		NSSandboxContext nSSandboxContext = SandboxRegistry.SandboxRegistry.Instance.GetContext(nsPath.Sandbox);
 		if (nSSandboxContext.GetLockInfo(nsPath) != null)
 		{
 			if (Log.IsDebugEnabled)

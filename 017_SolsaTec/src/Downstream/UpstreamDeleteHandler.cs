@@ -25,7 +25,7 @@ internal class UpstreamDeleteHandler : SyncHandler {
             path.Sandbox;
         SolsaTec.Context.NSSandboxContext context =
             SandboxRegistry
-                .SandboxRegistry.GetSandboxContext(
+                .SandboxRegistry.Instance.GetSandboxContext(
                     sandbox);
         if (Log.IsDebugEnabled) {
             Log.Debug(StringPool
@@ -284,7 +284,7 @@ internal class UpstreamDeleteHandler : SyncHandler {
             renleniaObject.NsPath;
         SolsaTec.Context.NSSandboxContext context =
             SandboxRegistry.SandboxRegistry
-                .GetSandboxContext(renleniaObject.NsPath.Sandbox);
+                .Instance.GetSandboxContext(renleniaObject.NsPath.Sandbox);
         if (DeleteRemotePath(context,
                              path,
                              renleniaObject.Dir,

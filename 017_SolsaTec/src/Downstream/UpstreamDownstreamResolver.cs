@@ -288,7 +288,7 @@ namespace Downstream
     public void Synchronize()
     {
       List<DownstreamObjectCommand> downstreamObjectCommandList = new List<DownstreamObjectCommand>();
-      NSSandboxContext ctx = SandboxRegistry.SandboxRegistry.GetSandboxContext(this._response.Sandbox);
+      NSSandboxContext ctx = SandboxRegistry.SandboxRegistry.Instance.GetSandboxContext(this._response.Sandbox);
       foreach (DownstreamObjectCommand downstreamObjectCommand in this._response.Commands)
       {
         // A full listing is expected to contain only live objects; a deleted entry aborts the
@@ -384,7 +384,7 @@ namespace Downstream
     public void Synchronize()
     {
       NSSandbox sandbox = this._response.Sandbox;
-      NSSandboxContext ctx = SandboxRegistry.SandboxRegistry.GetSandboxContext(sandbox);
+      NSSandboxContext ctx = SandboxRegistry.SandboxRegistry.Instance.GetSandboxContext(sandbox);
       new DownstreamPreambleTask(ctx, this._response).Run();
       bool flag = this._watchCoordinator.ShouldWatchPath(sandbox.LocalAbsPath);
       if (flag)

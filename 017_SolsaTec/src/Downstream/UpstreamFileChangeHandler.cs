@@ -141,7 +141,7 @@ namespace Downstream
             DownstreamObjectCommand command = RewriteToPlaceholderTask.GenerateDownstreamObjCmdFromNsObj(nsObject);
             RenleniaObject @object = RenleniaObjectDAO.GetObject(nsPath);
             IOUtils.DeleteFileQuietly(nsPath.ToAbsolutePath());
-            new DownstreamSandboxBinder().Execute(command, @object, false);
+            new App.Resources.DownstreamWriter().ProcessObject(command, @object, false);
         }
 
         /// <summary>
@@ -168,7 +168,7 @@ namespace Downstream
             else
             {
                 RenleniaPath path = localObject.NsPath;
-                bool isPathWritable = Renlenia.Common.SandboxACL.HasWriteCap(SandboxRegistry.SandboxRegistry.GetContext(path.Sandbox).GetPathCaps(path));
+                bool isPathWritable = Renlenia.Common.SandboxACL.HasWriteCap(SandboxRegistry.SandboxRegistry.Instance.GetContext(path.Sandbox).GetPathCaps(path));
                 if (isSameSanbox && isPathWritable)
                 {
                     nextDstMetaData = ApiEndpoints.RenameObject(nsPath, localObject);
@@ -231,7 +231,7 @@ namespace Downstream
             }
 
             var text2 = evroTorPlaceholder.SandboxId.ID;
-            NSSandboxContext nSSandboxContext = SandboxRegistry.SandboxRegistry.GetContextById(text2);
+            NSSandboxContext nSSandboxContext = SandboxRegistry.SandboxRegistry.Instance.GetContextById(text2);
             // A placeholder from a sandbox no longer registered has no server target, so it is
             // removed locally.
             if (nSSandboxContext == null)

@@ -49,7 +49,7 @@ namespace Downstream
 				Log.Debug(string.Format(StringPool.GetString(136970), command.RenleniaPath));
 			}
 			NSSandbox sandbox = command.RenleniaPath.Sandbox;
-			NSSandboxContext sandboxContext = SandboxRegistry.SandboxRegistry.GetContext(sandbox);
+			NSSandboxContext sandboxContext = SandboxRegistry.SandboxRegistry.Instance.GetContext(sandbox);
 			// The casts below rely on this check.
 			Preconditions.CheckArgument(command is UpstreamScanCommand);
 			ScanDirectory((UpstreamScanCommand)command, command.RenleniaPath, sandboxContext);

@@ -30,7 +30,7 @@ namespace Downstream
         private void HandleSandboxUnbind(UpstreamUnbindCommand command)
         {
             var sandbox = command.RenleniaPath.Sandbox;
-            var context = SandboxRegistry.SandboxRegistry.GetContext(sandbox);
+            var context = SandboxRegistry.SandboxRegistry.Instance.GetContext(sandbox);
             var policy = command.ForceUnbind ? MissingLocalFolderPolicy.TranslateToPlaceholder : context.MissingLocalFolderPolicy;
             context.MissingLocalFolderPolicy = MissingLocalFolderPolicy.WaitForUserIntervention;
             if (!command.ForceUnbind &&
@@ -72,7 +72,7 @@ namespace Downstream
         {
             var allDeleted = true;
             var sandbox = path.Sandbox;
-            var context = SandboxRegistry.SandboxRegistry.FindContext(sandbox);
+            var context = SandboxRegistry.SandboxRegistry.Instance.FindContext(sandbox);
 
             if (!Directory.Exists(path.ToAbsolutePath()))
             {
@@ -274,7 +274,7 @@ namespace Downstream
         private void DeleteUnreadableFile(RenleniaPath path)
         {
             var sandbox = path.Sandbox;
-            var context = SandboxRegistry.SandboxRegistry.FindContext(sandbox);
+            var context = SandboxRegistry.SandboxRegistry.Instance.FindContext(sandbox);
             var absolutePath = path.ToAbsolutePath();
             if (!RenleniaPathHelper.IsGarbageFSObject(path))
             {
@@ -316,7 +316,7 @@ namespace Downstream
 
         private void UnbindPath(RenleniaPath path)
         {
-            var context = SandboxRegistry.SandboxRegistry.FindContext(path.Sandbox);
+            var context = SandboxRegistry.SandboxRegistry.Instance.FindContext(path.Sandbox);
             if (context == null)
             {
                 return;

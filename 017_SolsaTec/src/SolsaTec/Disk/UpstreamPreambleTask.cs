@@ -97,7 +97,7 @@ namespace SolsaTec.Disk
                 throw;
             }
 
-            var sandboxContext = SandboxRegistry.SandboxRegistry.GetSandboxContextByAbsolutePath(longPathName);
+            var sandboxContext = SandboxRegistry.Instance.GetSandboxContextByAbsolutePath(longPathName);
             if (sandboxContext == null)
             {
                 if (LOG.IsDebugEnabled)

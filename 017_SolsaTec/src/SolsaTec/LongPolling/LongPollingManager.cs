@@ -275,8 +275,8 @@ namespace SolsaTec.LongPolling
             if (!rc.IsNotModified)
             {
                 channelResponsesMap =
-                    new Dictionary<string, PollingResponse.ChannelResponse>(rc.RspOnChannels.Count);
-                foreach (PollingResponse.ChannelResponse item in rc.RspOnChannels)
+                    new Dictionary<string, PollingResponse.ChannelResponse>(rc.Channels.Count);
+                foreach (PollingResponse.ChannelResponse item in rc.Channels)
                 {
                     // Add throws if the server returns the same channel twice.
                     channelResponsesMap.Add(item.ChannelId, item);

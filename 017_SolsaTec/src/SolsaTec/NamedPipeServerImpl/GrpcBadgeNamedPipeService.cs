@@ -41,7 +41,7 @@ namespace SolsaTec.NamedPipeServerImpl
 
             try
             {
-                var nsContext = Downstream.SandboxRegistry.SandboxRegistry.GetContext(request.AbsolutePath);
+                var nsContext = Downstream.SandboxRegistry.SandboxRegistry.Instance.GetContext(request.AbsolutePath);
                 if (nsContext == null)
                 {
                     return emptyTask;
@@ -209,7 +209,7 @@ namespace SolsaTec.NamedPipeServerImpl
                 var ntPath = RenleniaPathHelper.GetRenleniaPathFromAbsolutePath(request.AbsolutePath);
                 if (ntPath != null)
                 {
-                    var nsContext = Downstream.SandboxRegistry.SandboxRegistry.GetContext(ntPath.Sandbox);
+                    var nsContext = Downstream.SandboxRegistry.SandboxRegistry.Instance.GetContext(ntPath.Sandbox);
                     if (nsContext != null)
                     {
                         var lockInfo = nsContext.GetLockInfo(ntPath);
@@ -255,7 +255,7 @@ namespace SolsaTec.NamedPipeServerImpl
                 var absolutePath = request.AbsolutePath;
                 // An empty path skips the registry lookup and is treated the same as a file
                 // outside every sandbox, which shows the not-found notification.
-                var sandbox = String.IsNullOrEmpty(absolutePath) ? null : Downstream.SandboxRegistry.SandboxRegistry.GetContext(absolutePath);
+                var sandbox = String.IsNullOrEmpty(absolutePath) ? null : Downstream.SandboxRegistry.SandboxRegistry.Instance.GetContext(absolutePath);
                 if (sandbox == null)
                 {
                     SendFileNotFoundNotification();
@@ -311,7 +311,7 @@ namespace SolsaTec.NamedPipeServerImpl
             try
             {
                 var absolutePath = request.AbsolutePath;
-                var sandbox = String.IsNullOrEmpty(absolutePath) ? null : Downstream.SandboxRegistry.SandboxRegistry.GetContext(absolutePath);
+                var sandbox = String.IsNullOrEmpty(absolutePath) ? null : Downstream.SandboxRegistry.SandboxRegistry.Instance.GetContext(absolutePath);
                 if (sandbox == null)
                 {
                     SendFileNotFoundNotification();
@@ -335,7 +335,7 @@ namespace SolsaTec.NamedPipeServerImpl
             try
             {
                 var absolutePath = request.AbsolutePath;
-                var sandbox = String.IsNullOrEmpty(absolutePath) ? null : Downstream.SandboxRegistry.SandboxRegistry.GetContext(absolutePath);
+                var sandbox = String.IsNullOrEmpty(absolutePath) ? null : Downstream.SandboxRegistry.SandboxRegistry.Instance.GetContext(absolutePath);
                 if (sandbox == null)
                 {
                     SendFileNotFoundNotification();
@@ -382,7 +382,7 @@ namespace SolsaTec.NamedPipeServerImpl
             try
             {
                 var absolutePath = fileEvent.AbsolutePath;
-                var sandbox = Downstream.SandboxRegistry.SandboxRegistry.GetContext(absolutePath);
+                var sandbox = Downstream.SandboxRegistry.SandboxRegistry.Instance.GetContext(absolutePath);
                 // Open events are recorded only for a sandbox that is ready to watch. Events for
                 // any other path are dropped without a log entry.
                 if (sandbox != null && sandbox.IsReadyToWatch)

@@ -432,7 +432,7 @@ namespace SolsaTec.Placeholder
                     // AddOrUpdate replaces any source already stored for this path. A cancel that
                     // arrives after this point reaches only this request's token.
                     hydratingTokenDict.AddOrUpdate(localPath, tokenSource, (key, existing) => tokenSource);
-                    var sandboxContext = SandboxRegistry.SandboxRegistry.GetContextByMntPoint(localPath);
+                    var sandboxContext = SandboxRegistry.Instance.GetContextByMntPoint(localPath);
                     // Without a sync-root context, only paths with the sandbox-link suffix are
                     // served. Any other path is acked as failed.
                     if (sandboxContext == null)
@@ -574,7 +574,7 @@ namespace SolsaTec.Placeholder
             }
             try
             {
-                var sandboxContext = SandboxRegistry.SandboxRegistry.GetContextByMntPoint(localPath);
+                var sandboxContext = SandboxRegistry.Instance.GetContextByMntPoint(localPath);
                 // Nothing is queued for paths outside a sync root, or for a root that is not yet
                 // ready to watch.
                 if (sandboxContext == null || !sandboxContext.IsReadyToWatch)
@@ -626,7 +626,7 @@ namespace SolsaTec.Placeholder
                 // Temporary edit files are not recorded as deletions.
                 if (!RenleniaPathHelper.IsDocumentEditTempFile(localPath))
                 {
-                    var sandboxContext = SandboxRegistry.SandboxRegistry.GetContextByMntPoint(localPath);
+                    var sandboxContext = SandboxRegistry.Instance.GetContextByMntPoint(localPath);
                     if (sandboxContext == null || !sandboxContext.IsReadyToWatch)
                     {
                         return;

@@ -28,7 +28,7 @@ namespace SolsaTec.Exe.Downstream
             }
 
             var sandbox = command.RenleniaPath.Sandbox;
-            var context = SandboxRegistry.SandboxRegistry.GetContext(sandbox);
+            var context = SandboxRegistry.Instance.GetContext(sandbox);
             // Both config properties are removed before the diff is applied, even when the
             // permission lists turn out equal.
             PropertyDAO.Delete(RenleniaDb.Instance, NSSandboxDAO.GetConfigTableName(sandbox), StringPool.GetString(150535));

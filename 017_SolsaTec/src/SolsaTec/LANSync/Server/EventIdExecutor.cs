@@ -21,7 +21,7 @@ namespace SolsaTec.LANSync.Server
             var metaData = GetEventIdHeaderPart.DeserializeRequest(RequestHeader.MsgBytes);
             // An unknown sandbox id gets no reply at all; the peer sees nothing written on the
             // stream.
-            var sandbox = global::Downstream.SandboxRegistry.SandboxRegistry.GetSandboxById(metaData.SandboxId);
+            var sandbox = global::Downstream.SandboxRegistry.SandboxRegistry.Instance.GetSandboxById(metaData.SandboxId);
             if (sandbox == null)
             {
                 return;

@@ -29,7 +29,7 @@ namespace SolsaTec.Placeholder.DataProviders {
         // The identity must hold at least eight bytes for the sandbox id; an empty identity fails
         // the state check and is answered through the catch below.
         var sandboxId = BitConverter.ToInt64(fileIdentity, 0);
-        if (SandboxRegistry.SandboxRegistry.GetContextByID(sandboxId) == null) {
+        if (SandboxRegistry.Instance.GetContextByID(sandboxId) == null) {
           // 说明这个快捷方式是启用 CF_CREATE_FLAG_VERIFY_IN_SYNC_ROOT 标志之前创建的
           // 忍痛放弃
           log.Warn("Cannot get SandboxContext by fileIdentity of " + filePath);

@@ -47,7 +47,7 @@ namespace SolsaTec.Placeholder.OpValidators {
         return Win32.NTSTATUS.STATUS_SUCCESS;
       }
 
-      var sndCtx = SandboxRegistry.SandboxRegistry.GetSandboxContext(targetPath);
+      var sndCtx = SandboxRegistry.Instance.GetSandboxContext(targetPath);
       if (sndCtx != null) {
         if (sndCtx.InitFinished) {
           var nsPath = RenleniaPath.FromAbsolutePath(sndCtx.Name, targetPath);
@@ -93,7 +93,7 @@ namespace SolsaTec.Placeholder.OpValidators {
           // The first eight bytes of the file identity are read as a sandbox id; fewer than eight
           // bytes would make BitConverter throw.
           var sandboxId = BitConverter.ToInt64(fileIdentity, 0);
-          sndCtx = SandboxRegistry.SandboxRegistry.GetContextByID(sandboxId);
+          sndCtx = SandboxRegistry.Instance.GetContextByID(sandboxId);
           // A shortcut whose identity names a registered sandbox is treated as a sandbox root
           // shortcut and cannot be deleted.
           if (sndCtx != null) {

@@ -57,8 +57,8 @@ namespace SolsaTec.Placeholder.OpValidators {
       // wording of the messages.
       var isRenaming = Path.GetDirectoryName(srcPath).Equals(Path.GetDirectoryName(destPath), StringComparison.OrdinalIgnoreCase);
 
-      var srcSandboxCtx = SandboxRegistry.SandboxRegistry.GetSandboxContext(srcPath);
-      var destSandboxCtx = SandboxRegistry.SandboxRegistry.GetSandboxContext(destPath);
+      var srcSandboxCtx = SandboxRegistry.Instance.GetSandboxContext(srcPath);
+      var destSandboxCtx = SandboxRegistry.Instance.GetSandboxContext(destPath);
 
       if (srcSandboxCtx != null) {
         if (srcSandboxCtx.InitFinished) {
@@ -154,7 +154,7 @@ namespace SolsaTec.Placeholder.OpValidators {
         if (Path.GetExtension(srcPath).Equals(KnownSuffix.lnk, StringComparison.OrdinalIgnoreCase) &&
             File.Exists(srcPath)) {
           var sandboxId = BitConverter.ToInt64(fileIdentity, 0);
-          var sndCtx = SandboxRegistry.SandboxRegistry.GetContextByID(sandboxId);
+          var sndCtx = SandboxRegistry.Instance.GetContextByID(sandboxId);
           if (sndCtx != null) {
             RenleniaInteractor.Ui.AsyncShowNotification(System.Windows.Forms.ToolTipIcon.Error,
                                                         StringResources.RENAME_OPERATION_FAILED,
