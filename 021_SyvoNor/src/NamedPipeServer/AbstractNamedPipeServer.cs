@@ -2,13 +2,14 @@ using System;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.IO;
+using System.IO.Pipes;
 using System.Diagnostics;
 using System.Text;
 using System.Runtime.CompilerServices;
 using Microsoft.Win32.SafeHandles;
 using log4net;
 
-namespace SyvoNor.NamedPipeServer
+namespace SyvoNor.NamedPipe
 {    
     /// <summary>
     /// Handle the creation and connection of the named pipe. Delegate other responsibilities to the provider
@@ -33,7 +34,9 @@ namespace SyvoNor.NamedPipeServer
         
         private readonly string pipeName;        
 
-        private readonly Thread listeningThread;
+        private readonly Thread[] listeningThreads;
+
+        private const string PIPE_PREFIX = @"\\.\pipe\";
 
         [DllImport("kernel32.dll", SetLastError = true)]
         protected static extern SafeFileHandle CreateNamedPipe(
@@ -63,22 +66,37 @@ namespace SyvoNor.NamedPipeServer
         /// A per instance constructor. The object is used to wait the client connect asy
         /// </summary>
         /// <param name="pipeName"> The name of the pipe should not contain a prefix or the computer name</param>
-        public AbstractNamedPipeServer(string pipeName)
+        public AbstractNamedPipeServer(string pipeName) : this(pipeName, 1)
+        {
+        }
+
+        /// <summary>
+        /// A server answering on listenerCount threads, so that a slow request does not hold up
+        /// the others.
+        /// </summary>
+        public AbstractNamedPipeServer(string pipeName, int listenerCount)
         {
             this.pipeName = pipeName;
-            
-            listeningThread = new Thread(ListenForClients);
-            // A background thread does not keep the process alive on shutdown.
-            listeningThread.IsBackground = true;
+
+            listeningThreads = new Thread[Math.Max(1, listenerCount)];
+            for (int i = 0; i < listeningThreads.Length; i++)
+            {
+                listeningThreads[i] = new Thread(ListenForClients);
+                // A background thread does not keep the process alive on shutdown.
+                listeningThreads[i].IsBackground = true;
+            }
         }
 
         /// <summary>
         /// Start to create a thread listening for the client
         /// </summary>
-        public void Start()
+        public virtual void Start()
         {                             
             //Run the task in a separate thread
-            listeningThread.Start();            
+            foreach (Thread listeningThread in listeningThreads)
+            {
+                listeningThread.Start();
+            }
         }
 
         /// <summary>
@@ -98,7 +116,7 @@ namespace SyvoNor.NamedPipeServer
                 pipeName,
                 DUPLEX ,
                 0,
-                (uint)MAX_PIPE_INSTANCE,
+                (uint)Math.Max(MAX_PIPE_INSTANCE, 2 * listeningThreads.Length),
                 (uint)BUFFER_SIZE,
                 (uint)BUFFER_SIZE,
                 0,
@@ -116,6 +134,14 @@ namespace SyvoNor.NamedPipeServer
         /// </summary>
         private void ListenForClients()
         {
+            // kernel32 named pipes exist on Windows only; elsewhere System.IO.Pipes carries the
+            // same frames.
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+            {
+                ListenForClientsOnPipeStreams();
+                return;
+            }
+
             SafeFileHandle activeHandle = null; SafeFileHandle listeningHandle = null;
 
             if (log.IsInfoEnabled)
@@ -167,17 +193,60 @@ namespace SyvoNor.NamedPipeServer
         }
 
         /// <summary>
+        /// The listening loop over System.IO.Pipes: one server stream per connection, answered
+        /// like a kernel32 pipe handle (one request and one response, then closed).
+        /// </summary>
+        private void ListenForClientsOnPipeStreams()
+        {
+            string name = pipeName.StartsWith(PIPE_PREFIX, StringComparison.OrdinalIgnoreCase)
+                ? pipeName.Substring(PIPE_PREFIX.Length)
+                : pipeName;
+            if (log.IsInfoEnabled)
+            {
+                log.Info("The shell extension server '" + this.GetType() + "' is started on pipe stream " + name);
+            }
+            while (true)
+            {
+                using (var server = new NamedPipeServerStream(name, PipeDirection.InOut,
+                    NamedPipeServerStream.MaxAllowedServerInstances, PipeTransmissionMode.Byte))
+                {
+                    server.WaitForConnection();
+                    AnswerClient(server);
+                }
+            }
+        }
+
+        /// <summary>
         /// Function to answer the request arrived on the pipe
         /// </summary>
         /// <param name="clientHandle"></param>
-        private void AnswerClient(SafeFileHandle clientHandle)
-        {            
+        protected virtual void AnswerClient(SafeFileHandle clientHandle)
+        {
             FileStream fs = null;
+            try
+            {
+                fs = new FileStream(clientHandle, FileAccess.ReadWrite, BUFFER_SIZE);
+                AnswerClient(fs);
+            }
+            finally
+            {
+                if (fs != null)
+                {
+                    fs.Close();
+                }
+                if (clientHandle != null && !clientHandle.IsInvalid)
+                {
+                    clientHandle.Close();
+                }
+            }
+        }
+
+        private void AnswerClient(Stream fs)
+        {            
             try
              {
                 // Read client requests from the pipe. The request body may be
                 // up to MAX_PARAMS_LENGTH bytes in length.                 
-                fs = new FileStream(clientHandle, FileAccess.ReadWrite, BUFFER_SIZE);
                 // Each connection carries exactly one request and one response; the handle is
                 // closed afterwards.
                 NamedPipeFrame request = ReadRequest(fs);  
@@ -193,7 +262,8 @@ namespace SyvoNor.NamedPipeServer
                 {
                     log.Debug("send response: " + response);
                 }
-                SendResponse(response, fs);              
+                SendResponse(response, fs);
+                fs.Flush();
              }
              catch (IOException e)
              {
@@ -207,17 +277,6 @@ namespace SyvoNor.NamedPipeServer
                  // The catch-all keeps a throwing handler from ending the listening thread.
                  log.Info("Unexpected exception occurs ",e);
              }
-            finally
-             {
-                if (fs != null)
-                {
-                    fs.Close();
-                }
-                if (clientHandle != null && !clientHandle.IsInvalid)
-                {
-                    clientHandle.Close();
-                }
-            }            
         }
 
         /// <summary>
@@ -232,7 +291,7 @@ namespace SyvoNor.NamedPipeServer
             throw new NotImplementedException("This method should be overrided by the sub class");
         }
 
-        private NamedPipeFrame ReadRequest(FileStream fs)
+        protected virtual NamedPipeFrame ReadRequest(Stream fs)
         {
                                     
             BinaryReader reader = new BinaryReader(fs);
@@ -261,7 +320,7 @@ namespace SyvoNor.NamedPipeServer
             
         }
         
-        private void SendResponse(NamedPipeFrame response, FileStream fs)
+        protected virtual void SendResponse(NamedPipeFrame response, Stream fs)
         {
             fs.WriteByte(response.MagicNumber);            
             fs.WriteByte(response.Code);

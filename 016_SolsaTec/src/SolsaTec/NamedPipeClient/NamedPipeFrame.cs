@@ -2,20 +2,39 @@ using System;
 using System.Text;
 using log4net;
 
-namespace SolsaTec.NamedPipeClient
+namespace SyvoNor.NamedPipe
 {
     /// <summary>
     /// One message on the named pipe: a magic byte, a code byte, a 16-bit length and an optional
-    /// body.
+    /// body. Compiled into SyvoNor (the one frame class of both client generations).
     /// </summary>
     public class NamedPipeFrame
     {
+        /// <summary>
+        /// Magic byte of the newer clients' requests; servers answer with the request's magic.
+        /// </summary>
+        public const byte REQUEST = 0xEE;
+
+        public const byte RESPONSE_SUCCESS = PipeReturnCode.Ok;
+
+        public const byte RESPONSE_ERROR = PipeReturnCode.GenericError;
+
         public NamedPipeFrame(byte magicNumber, byte code, ushort contentLength, byte[] body) 
         {
             this.magicNumber = magicNumber;
             this.code = code;
             this.contentLength = contentLength;
             this.body = body;
+        }
+
+        public static NamedPipeFrame NewEmptyFrame(byte magicNumber, byte code)
+        {
+            return new NamedPipeFrame(magicNumber, code, 0, null);
+        }
+
+        public static NamedPipeFrame NewFrameWithBody(byte magicNumber, byte code, byte[] body)
+        {
+            return new NamedPipeFrame(magicNumber, code, (ushort)body.Length, body);
         }
 
         public static NamedPipeFrame NewEmptyResponse(byte code)
@@ -34,7 +53,7 @@ namespace SolsaTec.NamedPipeClient
         {
             bool isMagicValid = false;
             bool isContentValid = false;
-            if (magicNumber == RENLENIA_MAGIC_NUMBER)
+            if (magicNumber == RENLENIA_MAGIC_NUMBER || magicNumber == REQUEST)
                 isMagicValid = true;
             // A frame is valid when the length matches a non-null body, or when the length is 0
             // and the body is null. A zero length with an empty but non-null array counts as
