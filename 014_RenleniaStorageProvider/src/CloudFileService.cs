@@ -9,6 +9,7 @@ using System.Runtime.InteropServices;
 using File = Pri.LongPath.File;
 using Path = Pri.LongPath.Path;
 using SystemProperties = SyvoNor.Interop.PropertySystem.System;
+using Windows.Storage.Provider;
 
 namespace Renlenia.StorageProvider
 {

@@ -1,3 +1,4 @@
+using Concurrency;
 using SyvoNor.Utils;
 
 namespace Renlenia.StorageProvider

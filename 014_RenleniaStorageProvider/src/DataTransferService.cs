@@ -13,7 +13,7 @@ namespace Renlenia.StorageProvider
 {
     using static CfApi;
 
-    public class DataTransferService : CloudFileServiceBase
+    public partial class DataTransferService : CloudFileServiceBase
     {
         private const int S_OK = 0;
 
