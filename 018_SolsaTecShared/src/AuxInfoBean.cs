@@ -1,6 +1,6 @@
 using Newtonsoft.Json;
 
-namespace SolsaTec.Shared {
+namespace Renlenia.Common {
     /// <summary>
     /// Immutable lock and author details; only members marked JsonProperty are read or written, and
     /// JSON fills the readonly fields through the private constructor.

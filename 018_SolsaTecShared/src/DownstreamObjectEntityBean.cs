@@ -1,6 +1,6 @@
 using Newtonsoft.Json;
 
-namespace SolsaTec.Shared {
+namespace Renlenia.Common {
     /// <summary>
     /// One synced object as received; only members marked JsonProperty are serialized, under their
     /// own field names.

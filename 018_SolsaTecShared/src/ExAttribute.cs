@@ -1,7 +1,7 @@
 using Newtonsoft.Json;
 using SyvoNor.Utils;
 
-namespace SolsaTec.Shared {
+namespace Renlenia.Common {
     [JsonObject(MemberSerialization.OptIn)]
     public class ExAttribute {
         /// <summary>

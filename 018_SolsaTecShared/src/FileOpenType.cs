@@ -1,4 +1,4 @@
-namespace SolsaTec.Shared
+namespace Renlenia.Common
 {
     /// <summary>
     /// None is zero and is the default when no open action was chosen.

@@ -1,6 +1,6 @@
 using Newtonsoft.Json;
 
-namespace SolsaTec.Shared {
+namespace Renlenia.Common {
     [JsonObject(MemberSerialization.OptIn)]
     public class GroupEntity {
         [JsonProperty]

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Newtonsoft.Json;
 using SyvoNor.Utils;
 
-namespace SolsaTec.Shared {
+namespace Renlenia.Common {
     /// <summary>
     /// Share permissions: signed applies to all signed-in users, with per-user entries and group
     /// entries on top.

@@ -1,4 +1,4 @@
-namespace SolsaTec.Shared
+namespace Renlenia.Common
 {
     /// <summary>
     /// NotSynced is zero, so an unassigned state reads as NotSynced.

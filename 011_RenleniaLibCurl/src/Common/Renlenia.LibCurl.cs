@@ -1066,6 +1066,15 @@ namespace Renlenia.LibCurl.Common
                 DebugDataFlag = 10109,
                 SeekFunctionFlag = 20094,
                 SeekDataFlag = 10095,
+
+                // Options the Http request classes set, under libcurl's own numbers.
+                NoSignal = 99,
+                HttpGet = 80,
+                PostFieldSize = 60,
+                CopyPostFields = 10165,
+                HttpHeaderList = 10023,
+                UserAgent = 10018,
+                CustomRequest = 10036,
             }
 
             public struct VersionInfo
@@ -1136,7 +1145,8 @@ namespace Renlenia.LibCurl.Common
             {
                 EffectiveUrl = 1048577,
                 Private = 1048597,
-                HttpAuthAvail = 2097175
+                HttpAuthAvail = 2097175,
+                ResponseCode = 2097154
             }
 
             #region Multi Interfaces
