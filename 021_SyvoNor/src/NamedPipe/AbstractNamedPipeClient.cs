@@ -22,6 +22,8 @@ namespace SyvoNor.NamedPipe
 
         protected const int MAX_PARAMS_LENGTH = 4096;
 
+        protected const int BUFFER_SIZE = PipeNative.BUFFER_SIZE;
+
         // How long a connect waits for a busy or not yet listening server.
         private const int CONNECT_TIMEOUT_MS = 3000;
 
@@ -37,6 +39,11 @@ namespace SyvoNor.NamedPipe
         }
 
         private static bool IsWindows => Environment.OSVersion.Platform == PlatformID.Win32NT;
+
+        protected SafeFileHandle Connect()
+        {
+            return Connect(true);
+        }
 
         /// <summary>
         /// Opens the pipe through kernel32. With throwOnFailure a failure raises
@@ -67,7 +74,7 @@ namespace SyvoNor.NamedPipe
         {
             if (IsWindows)
             {
-                return new FileStream(Connect(true), FileAccess.ReadWrite, PipeNative.BUFFER_SIZE, false);
+                return new FileStream(Connect(true), FileAccess.ReadWrite, BUFFER_SIZE, false);
             }
             string name = pipeName.StartsWith(PIPE_PREFIX, StringComparison.OrdinalIgnoreCase) ? pipeName.Substring(PIPE_PREFIX.Length) : pipeName;
             var client = new NamedPipeClientStream(".", name, PipeDirection.InOut);

@@ -178,18 +178,20 @@ namespace SyvoNor.Utils
         }
 
         /// <summary>
-        /// The volume root of a path, e.g. "C:\".
+        /// The drive letter of an absolute path, upper case ('C' for "c:\x").
         /// </summary>
-        public static string GetVolume(string path)
+        public static char GetVolume(string path)
         {
-            return Path.GetPathRoot(path);
+            Preconditions.CheckArgument(path != null && path.Length >= 2 && path[1] == ':' && char.IsLetter(path[0]),
+                "Not a path on a drive: {0}", path);
+            return char.ToUpperInvariant(path[0]);
         }
 
         public static bool IsNTFSPartition(string path)
         {
             try
             {
-                DriveInfo drive = new DriveInfo(GetVolume(path));
+                DriveInfo drive = new DriveInfo(Path.GetPathRoot(Path.GetFullPath(path)));
                 return string.Equals(drive.DriveFormat, "NTFS", StringComparison.OrdinalIgnoreCase);
             }
             catch (Exception e)
@@ -230,7 +232,7 @@ namespace SyvoNor.Utils
             {
                 try
                 {
-                    if (new DriveInfo(GetVolume(probe)).DriveType != DriveType.Fixed)
+                    if (new DriveInfo(Path.GetPathRoot(Path.GetFullPath(probe))).DriveType != DriveType.Fixed)
                     {
                         return false;
                     }
@@ -275,8 +277,16 @@ namespace SyvoNor.Utils
         /// </summary>
         public static string GetUniqueNewFolderPath(string path)
         {
+            return GetUniqueNewFolderPath(path, null);
+        }
+
+        /// <summary>
+        /// As above; isTaken, when given, also marks candidate paths as taken.
+        /// </summary>
+        public static string GetUniqueNewFolderPath(string path, Func<string, bool> isTaken)
+        {
             string candidate = path;
-            for (int i = 1; Directory.Exists(candidate) || File.Exists(candidate); i++)
+            for (int i = 1; Directory.Exists(candidate) || File.Exists(candidate) || (isTaken != null && isTaken(candidate)); i++)
             {
                 candidate = GetFolderNameWithNumber(path, i);
             }

@@ -128,14 +128,38 @@ namespace SyvoNor.Utils
         }
 
         /// <summary>
-        /// Reads until the buffer is full or the stream ends; returns the bytes read.
+        /// Copies exactly size bytes; a source that ends sooner raises EndOfStreamException.
         /// </summary>
+        public static void StreamCopy(Stream input, Stream output, long size)
+        {
+            byte[] buffer = new byte[BUFFER_SIZE];
+            long left = size;
+            while (left > 0)
+            {
+                int read = input.Read(buffer, 0, (int)Math.Min(buffer.Length, left));
+                if (read <= 0)
+                {
+                    throw new EndOfStreamException("The stream ended " + left + " bytes before the expected size " + size);
+                }
+                output.Write(buffer, 0, read);
+                left -= read;
+            }
+        }
+
         public static int TryReadFully(Stream stream, byte[] buffer)
         {
+            return TryReadFully(stream, buffer, 0, buffer.Length);
+        }
+
+        /// <summary>
+        /// Reads until count bytes are in the buffer or the stream ends; returns the bytes read.
+        /// </summary>
+        public static int TryReadFully(Stream stream, byte[] buffer, int offset, int count)
+        {
             int total = 0;
-            while (total < buffer.Length)
+            while (total < count)
             {
-                int read = stream.Read(buffer, total, buffer.Length - total);
+                int read = stream.Read(buffer, offset + total, count - total);
                 if (read <= 0)
                 {
                     break;

@@ -41,6 +41,11 @@ namespace SyvoNor.Utils
             return UTF8.GetString(bytes);
         }
 
+        public static string UTF8BytesToString(byte[] bytes, int offset, int count)
+        {
+            return UTF8.GetString(bytes, offset, count);
+        }
+
         public static string BytesToBase64String(byte[] bytes)
         {
             return Convert.ToBase64String(bytes);
