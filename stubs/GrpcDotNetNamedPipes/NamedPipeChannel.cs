@@ -40,7 +40,7 @@ namespace GrpcDotNetNamedPipes
             try
             {
                 pipe.Connect(_options.ConnectionTimeout);
-                PipeProtocol.WriteRequest(pipe, method.FullName, method.RequestMarshaller.Serializer(request));
+                PipeProtocol.WriteRequest(pipe, method.FullName, Serialization.Serialize(method.RequestMarshaller, request));
                 return pipe;
             }
             catch (Exception e) when (e is TimeoutException || e is IOException)
@@ -56,7 +56,7 @@ namespace GrpcDotNetNamedPipes
             if (payload == null) throw new RpcException(status.Value);
             PipeProtocol.ReadFrame(pipe, out status);
             if (status?.StatusCode != StatusCode.OK) throw new RpcException(status ?? new Status(StatusCode.Internal, "More than one reply."));
-            return marshaller.Deserializer(payload);
+            return Serialization.Deserialize(marshaller, payload);
         }
 
         public override TResponse BlockingUnaryCall<TRequest, TResponse>(Method<TRequest, TResponse> method, string host, CallOptions options, TRequest request)
@@ -143,7 +143,7 @@ namespace GrpcDotNetNamedPipes
                     {
                         var payload = await Task.Run(() => PipeProtocol.ReadFrame(_pipe, out var status) ?? Finish(status.Value));
                         if (_finished) return false;
-                        Current = _marshaller.Deserializer(payload);
+                        Current = Serialization.Deserialize(_marshaller, payload);
                         return true;
                     }
                     catch (Exception e) when (!(e is RpcException))

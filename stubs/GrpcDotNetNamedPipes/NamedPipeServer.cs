@@ -132,15 +132,15 @@ namespace GrpcDotNetNamedPipes
             {
                 Handlers[method.FullName] = async (payload, context) =>
                 {
-                    var response = await handler(method.RequestMarshaller.Deserializer(payload), context);
-                    context.WriteMessage(method.ResponseMarshaller.Serializer(response));
+                    var response = await handler(Serialization.Deserialize(method.RequestMarshaller, payload), context);
+                    context.WriteMessage(Serialization.Serialize(method.ResponseMarshaller, response));
                 };
             }
 
             public override void AddMethod<TRequest, TResponse>(Method<TRequest, TResponse> method, ServerStreamingServerMethod<TRequest, TResponse> handler)
             {
                 Handlers[method.FullName] = (payload, context) =>
-                    handler(method.RequestMarshaller.Deserializer(payload), new ResponseWriter<TResponse>(context, method.ResponseMarshaller), context);
+                    handler(Serialization.Deserialize(method.RequestMarshaller, payload), new ResponseWriter<TResponse>(context, method.ResponseMarshaller), context);
             }
         }
 
@@ -159,7 +159,7 @@ namespace GrpcDotNetNamedPipes
 
             public Task WriteAsync(T message)
             {
-                return Task.Run(() => _context.WriteMessage(_marshaller.Serializer(message)));
+                return Task.Run(() => _context.WriteMessage(Serialization.Serialize(_marshaller, message)));
             }
         }
 

@@ -1,16 +1,11 @@
 using SolsaTec;
-using SolsaTec.Authentication;
 using SolsaTec.Badge.Common.DocumentInterop;
 using SolsaTec.Badge.Models;
-using SolsaTec.DependencyProperty;
-using SolsaTec.Properties;
-using SolsaTec.Service;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using Utils = SolsaTec.Utils;
 namespace SolsaTec.Badge.Common
 {
     public class CommonBadgeStatePool : IBadgeStatePool

@@ -14,13 +14,7 @@ using Grpc.Core;
 using GrpcDotNetNamedPipes;
 
 using log4net;
-using SolsaTec.Badge.API;
 using SolsaTec.Badge.Common;
-using SolsaTec.Badge.Config;
-using SolsaTec.Badge.Menu;
-using SolsaTec.Events;
-using SolsaTec.My;
-using SolsaTec.Resource;
 
 namespace SolsaTec.Badge.NamedPipe
 {

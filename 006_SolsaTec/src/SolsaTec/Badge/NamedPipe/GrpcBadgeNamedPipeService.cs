@@ -6,7 +6,6 @@ using log4net;
 using SolsaTec.Badge.Models;
 using SolsaTec.Badge.Network;
 using SolsaTec.Badge.Plugins;
-using SolsaTec.Wpf.Infrastructure.Shell;
 using Application = System.Windows.Application;
 
 namespace SolsaTec.Badge.NamedPipe

@@ -18,7 +18,6 @@ using SolsaTec.Badge.Common.UIAutomationPartners;
 using SolsaTec.Badge.Common.Win32Interops;
 using SolsaTec.Badge.Models;
 using SolsaTec.Badge.NamedPipe;
-using SolsaTec.Badge.Common.Utilities;
 using Renlenia.Common.Helpers;
 using static SolsaTec.Badge.Common.EventDispatcher;
 

@@ -7,8 +7,6 @@ using System.Windows;
 using System.Xml.Linq;
 using log4net;
 using SolsaTec.Badge.Common;
-using SolsaTec.Wpf.Infrastructure.Common.Helpers;
-using SolsaTec.Wpf.Infrastructure.Extensions;
 
 namespace SolsaTec.Badge.UICore.UIMessage {
   public class BadgeMessage {

@@ -1,0 +1,2 @@
+// [CanBeNull] is used in the Office helpers without a using of its namespace.
+global using JetBrains.Annotations;
