@@ -12,6 +12,7 @@ using SolsaTec;
 using SolsaTec.Common;
 using SolsaTec.Helpers;
 using SyvoNor.Utils;
+using SolsaTec.Connection.Shims;
 
 namespace SolsaTec.Connection
 {
@@ -84,11 +85,23 @@ namespace SolsaTec.Connection
         /// </summary>
         public static HttpWebResponse SendHttpRequest(RenleniaRequest requestInfo)
         {
+            return SendHttpRequest(requestInfo, null);
+        }
+
+        /// <summary>
+        /// As SendHttpRequest(requestInfo), through the given proxy when one is given.
+        /// </summary>
+        public static HttpWebResponse SendHttpRequest(RenleniaRequest requestInfo, IWebProxy proxy)
+        {
             if (LOG.IsDebugEnabled)
             {
                 LOG.Debug("Sending " + requestInfo);
             }
             var request = NewHttpWebRequest(requestInfo);
+            if (proxy != null)
+            {
+                request.Proxy = proxy;
+            }
             HttpWebResponse response = null;
             try
             {
@@ -330,7 +343,7 @@ namespace SolsaTec.Connection
             return request;
         }
 
-        public static string RetrieveAsString(HttpWebResponse response)
+        public static string RetrieveAsString(HttpWebResponseShim response)
         {
             return RetrieveAsString(response.GetResponseStream());
         }
@@ -354,7 +367,7 @@ namespace SolsaTec.Connection
         /// Note: JSON.net will cache types' reflected info in thread safe manner.
         ///
         /// </summary>
-        public static T RetrieveJsonObjectFromResponse<T>(HttpWebResponse response)
+        public static T RetrieveJsonObjectFromResponse<T>(HttpWebResponseShim response)
         {
             CheckContentTypeIsJson(response);
             var content = RetrieveAsString(response.GetResponseStream());
@@ -378,17 +391,17 @@ namespace SolsaTec.Connection
         /// <summary>
         /// Checks whether response from server is of json type
         /// </summary>
-        public static void CheckContentTypeIsJson(HttpWebResponse response)
+        public static void CheckContentTypeIsJson(HttpWebResponseShim response)
         {
             CheckContent(response, CONTENT_TYPE_JSON);
         }
 
-        public static void CheckContentTypeIsText(HttpWebResponse response)
+        public static void CheckContentTypeIsText(HttpWebResponseShim response)
         {
             CheckContent(response, CONTENT_TYPE_TEXT);
         }
 
-        private static void CheckContent(HttpWebResponse response, string expectedType)
+        private static void CheckContent(HttpWebResponseShim response, string expectedType)
         {
             // A prefix match lets parameters such as "; charset=utf-8" through. A response with no
             // Content-Type header would make the StartsWith call fail.

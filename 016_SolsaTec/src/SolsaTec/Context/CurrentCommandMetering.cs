@@ -3,6 +3,7 @@ using SolsaTec.Helpers;
 using log4net;
 using System.IO;
 
+using SolsaTec.Commands;
 namespace SolsaTec.Context {
     /// <summary>
     /// Tracks the command in progress and its byte totals, so the remaining time can be estimated

@@ -17,6 +17,7 @@ using SyvoNor.RestApiFormat;
 using SyvoNor.Utils;
 using System.Collections.ObjectModel;
 
+using SolsaTec.Commands;
 namespace SolsaTec.Context {
     /// <summary>
     /// Process-wide session state. Flags are guarded by lock(this), and the byte counters use

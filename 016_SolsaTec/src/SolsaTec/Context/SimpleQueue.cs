@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using SyvoNor.Utils;
 using SolsaTec.Helpers;
 
+using SolsaTec.Commands;
 namespace SolsaTec.Context
 {
     /// <summary>

@@ -1,7 +1,7 @@
 using App.Resources;
 using log4net;
 using SolsaTec.Common;
-using SolsaTec.Shared.DAO.SQLOperator;
+using static Renlenia.Common.DAO.SQLOperator;
 using Shared.Log;
 using System.Collections.Generic;
 using System.Data.SQLite;

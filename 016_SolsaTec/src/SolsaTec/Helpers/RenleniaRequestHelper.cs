@@ -15,6 +15,8 @@ using SolsaTec.GUI;
 using System.IO.Compression;
 using System.Runtime.InteropServices;
 
+using SolsaTec.Commands;
+using PublishedObjectInfo = SolsaTec.Common.PublishedObjectInfo;
 namespace SolsaTec.Helpers
 {
     class RenleniaRequestHelper

@@ -8,7 +8,7 @@ using Renlenia.Common.Exceptions;
 using System.Data.SQLite;
 using SyvoNor.Utils;
 using log4net.Util;
-using Renlenia.Common.DAO.SQLOperator;
+using static Renlenia.Common.DAO.SQLOperator;
 using Renlenia.Common.DAO;
 using System.Data.Common;
 

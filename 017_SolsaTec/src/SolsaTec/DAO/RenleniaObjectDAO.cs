@@ -6,7 +6,7 @@ using System.Linq;
 using System.Text;
 using Downstream;
 using Renlenia.Common;
-using Renlenia.Common.DAO.SQLOperator;
+using static Renlenia.Common.DAO.SQLOperator;
 using Renlenia.Common.Exceptions;
 using SolsaTec.Common;
 using SolsaTec.Helpers;

@@ -19,6 +19,15 @@ namespace SolsaTec.Connection.Shims
 			this._libcurlHttpWebResponse = null;
 		}
 
+		/// <summary>
+		/// RenleniaNetManager.SendHttpRequest hands back the .NET response; callers that take the
+		/// shim get it wrapped.
+		/// </summary>
+		public static implicit operator HttpWebResponseShim(HttpWebResponse webResponse)
+		{
+			return webResponse == null ? null : new HttpWebResponseShim(webResponse);
+		}
+
 		public HttpWebResponseShim(Renlenia.LibCurl.Http.HttpWebResponse webResponse)
 		{
 			this._libcurlHttpWebResponse = webResponse;
