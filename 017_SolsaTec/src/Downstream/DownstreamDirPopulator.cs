@@ -17,35 +17,18 @@ using Polly.CircuitBreaker;
 using Polly.Wrap;
 
 using Renlenia.Common;
-using Renlenia.CrashReport;
 
-using SolsaTec.Collections;
 using SolsaTec.Commands;
 using SolsaTec.Common;
-using SolsaTec.Constants;
 using SolsaTec.Context;
 using SolsaTec.DAO;
-using SolsaTec.Download;
-using SolsaTec.DTO;
 using SolsaTec.Exceptions;
 using SolsaTec.Exe.Downstream;
-using SolsaTec.Experiments.Features;
-using SolsaTec.Filters;
-using SolsaTec.Ipc;
 using SolsaTec.Placeholder;
 using SolsaTec.Placeholder.PlaceholderProviders;
-using SolsaTec.Preview;
-using SolsaTec.Resources;
-using SolsaTec.ThumbnailManagement;
-using SolsaTec.UserPoints;
-using SolsaTec.UserPoints.Delta;
-using SolsaTec.Utility;
 
 using SyvoNor.Utils;
-using SyvoNor.Utils.Cloud;
-using SyvoNor.Utils.Collections;
 using static SyvoNor.Utils.ShellUtils;
-using SyvoNor.Utils.Local;
 
 namespace Downstream
 {

@@ -5,14 +5,12 @@ using SolsaTec.Connection;
 using SolsaTec.Context;
 using SolsaTec.DAO;
 using SolsaTec.Helpers;
-using SolsaTec.NamedPipeServer;
 using SyvoNor.Utils;
 using System;
 using System.IO;
 using SolsaTec.Extensions;
 using SolsaTec.NamedPipeClient;
 using SolsaTec.Common;
-using SolsaTec.Configuration;
 using SolsaTec.Notification;
 using SolsaTec.GUI;
 

@@ -2,24 +2,15 @@ using Pri.LongPath;
 using System;
 using System.Text;
 using SolsaTec.Common;
-using SolsaTec.Constants;
-using SolsaTec.Constants.Enums;
 using SolsaTec.DAO;
-using SolsaTec.Exts;
-using SolsaTec.Ref;
-using SolsaTec.RuntimeConstants;
-using SolsaTec.WebDav;
 using SolsaTec.Helpers;
-using SolsaTec.WebDav.Responses.PropResponses;
 using System.Threading;
 using Humanizer;
 using Humanizer.Bytes;
 using log4net;
 using SolsaTec.Context;
-using SolsaTec.Ignore;
 using SyvoNor.Utils;
 using SolsaTec.Exceptions;
-using SolsaTec.Watch;
 
 namespace Downstream {
 internal class ItemLocker {

@@ -1,12 +1,11 @@
+using static Renlenia.StorageProvider.CfApi;
 using Humanizer;
 using log4net;
 using Renlenia.StorageProvider;
-using Renlenia.StorageProvider.CfApi;
 using SolsaTec.Common;
 using SolsaTec.Context;
 using SolsaTec.Exceptions;
 using SolsaTec.Helpers;
-using SyvoNor.Context;
 using SyvoNor.DataStructure;
 using SyvoNor.Utils;
 using Pri.LongPath;

@@ -1,3 +1,4 @@
+using static Renlenia.StorageProvider.CfApi;
 using SyvoNor.Utils;
 using Pri.LongPath;
 using System;
@@ -8,7 +9,6 @@ using SolsaTec.Context;
 using SolsaTec.Helpers;
 using Renlenia.Common.Helpers;
 using Renlenia.StorageProvider;
-using Renlenia.StorageProvider.CfApi;
 
 namespace Downstream
 {

@@ -8,7 +8,6 @@ using System.IO;
 using System.ServiceProcess;
 using System.Runtime.ExceptionServices;
 using SolsaTec.GUI;
-using SyvoNor.RenleniaDB;
 using SyvoNor.Utils;
 using System.Threading;
 

@@ -45,7 +45,7 @@ namespace Downstream
         // parent is actually online and do not require more downloads. We automatically
         // include the parent in the queue front unless it is still remote.
         // </summary>
-        (ICommand? cmd, DiscardContext? dc) CommandInterceptor<ICommand>.Process(ICommand cmd)
+        (ICommand? command, DiscardContext? ctx) CommandInterceptor<ICommand>.Process(ICommand cmd)
         {
             if (!CloudFileUtils.IsOnDemandPopulationEnabled)
             {

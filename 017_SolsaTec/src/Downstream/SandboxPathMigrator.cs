@@ -2,7 +2,6 @@ using System;
 using SyvoNor.Utils;
 using SolsaTec.DAO;
 using SolsaTec.Common;
-using SolsaTec.Constant;
 using Pri.LongPath;
 using System.IO;
 using System.Linq;

@@ -1,3 +1,4 @@
+using static SolsaTec.GUI.RenleniaInteractor;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -12,7 +13,6 @@ using Renlenia.Common.Helpers;
 using SolsaTec.Common;
 using SolsaTec.Connection;
 using SolsaTec.Context;
-using SolsaTec.GUI.RenleniaInteractor;
 using SolsaTec.Helpers;
 using SyvoNor.NamedPipe;
 using SyvoNor.Utils;

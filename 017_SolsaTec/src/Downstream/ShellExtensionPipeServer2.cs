@@ -1,3 +1,4 @@
+using static SolsaTec.GUI.RenleniaInteractor;
 using System;
 using System.Collections.Generic;
 using Pri.LongPath;
@@ -8,10 +9,8 @@ using SolsaTec.Common;
 using SolsaTec.Connection;
 using SolsaTec.Context;
 using SolsaTec.DAO;
-using SolsaTec.GUI.RenleniaInteractor;
 using SolsaTec.Helpers;
 using SolsaTec.Placeholder;
-using SyvoNor.Exceptions;
 using SyvoNor.NamedPipe;
 using SyvoNor.Utils;
 using System.IO;

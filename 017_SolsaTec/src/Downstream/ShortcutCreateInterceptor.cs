@@ -11,7 +11,7 @@ namespace Downstream
     /// </summary>
     internal class ShortcutCreateInterceptor : CommandInterceptor<ICommand>
     {
-        public (ICommand command, DiscardContext discardContext) Process(ICommand command)
+        public (ICommand command, DiscardContext ctx) Process(ICommand command)
         {
             if (command is DownstreamObjectCommand dcommand)
             {

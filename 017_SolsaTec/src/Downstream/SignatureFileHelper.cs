@@ -2,7 +2,6 @@ using log4net;
 using SolsaTec.Common;
 using SolsaTec.Helpers;
 using SyvoNor.Utils;
-using Rdiff;
 using System;
 using System.IO;
 using Directory = Pri.LongPath.Directory;

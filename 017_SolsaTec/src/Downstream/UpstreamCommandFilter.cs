@@ -29,7 +29,7 @@ namespace Downstream
 			return name;
 		}
 
-		public (ICommand, DiscardContext) Process(ICommand command)
+		public (ICommand command, DiscardContext ctx) Process(ICommand command)
 		{
 			if (!(command is UpstreamCommand))
 			{

@@ -73,7 +73,7 @@ namespace Downstream
             return cmd;
         }
 
-        public (ICommand? cmd, DiscardContext? dc) Process(ICommand command)
+        public (ICommand? command, DiscardContext? ctx) Process(ICommand command)
         {
             /**
              * This interceptor, which is in the lowest layer, is

@@ -1,6 +1,5 @@
 using log4net;
 using SolsaTec.Commands;
-using SolsaTec.Core;
 using SolsaTec.Common;
 using SolsaTec.Context;
 using SolsaTec.Interceptor;
@@ -17,7 +16,7 @@ namespace Downstream
     {
         private static readonly ILog log = LogManager.GetLogger(typeof(UpstreamDirectoryChangeFilter));
 
-        public (ICommand command, DiscardContext discardContext) Process(ICommand command)
+        public (ICommand command, DiscardContext ctx) Process(ICommand command)
         {
             if (command is UpstreamCommand updCommand)
             {

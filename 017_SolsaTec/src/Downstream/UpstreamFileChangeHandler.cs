@@ -1,8 +1,8 @@
+using static Renlenia.StorageProvider.CfApi;
 using log4net;
 using Renlenia.Common;
 using Renlenia.Common.Exceptions;
 using Renlenia.StorageProvider;
-using Renlenia.StorageProvider.CfApi;
 using SolsaTec.Commands;
 using SolsaTec.Common;
 using SolsaTec.Connection;

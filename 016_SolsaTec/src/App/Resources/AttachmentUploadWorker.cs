@@ -4,7 +4,6 @@ using SolsaTec.Context;
 using SolsaTec.Helpers;
 using SolsaTec.OutlookAddIn;
 using SolsaTec.Shared;
-using SolsaTec.Shared.Models.Outlook;
 using Pri.LongPath;
 using System;
 using System.Collections.Concurrent;

@@ -18,7 +18,6 @@ namespace App.Resources
     using log4net;
     using SolsaTec.Connection;
     using SolsaTec.Shared;
-    using SolsaTec.Shared.Exceptions;
     using SolsaTec.Placeholder;
     using SolsaTec.Helpers;
     using System.Security.AccessControl;
@@ -27,7 +26,6 @@ namespace App.Resources
     using SolsaTec.LANSync;
     using SolsaTec.LANSync.Client;
     using SolsaTec.Context;
-    using Rdiff;
 
     internal class DownstreamWriter : DownstreamProcessor
     {

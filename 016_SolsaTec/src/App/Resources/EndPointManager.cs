@@ -10,7 +10,6 @@ using log4net;
 using SolsaTec.Common;
 using SolsaTec.Connection;
 using SyvoNor.Utils;
-using SolsaTec.Utils;
 using SolsaTec.Helpers;
 
 namespace App.Resources

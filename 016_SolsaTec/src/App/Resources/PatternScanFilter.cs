@@ -1,7 +1,6 @@
 using ICSharpCode.SharpZipLib.Core;
 using System;
 using ICSharpCode.SharpZipLib.Zip;
-using Shared.Log;
 using System.Windows.Forms;
 
 namespace App.Resources

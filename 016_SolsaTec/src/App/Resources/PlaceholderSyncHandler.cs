@@ -6,7 +6,6 @@ using SolsaTec.DAO;
 using SolsaTec.Helpers;
 using SolsaTec.Placeholder;
 using SolsaTec.Shared;
-using SolsaTec.Shared.Exceptions;
 using SyvoNor.Utils;
 using log4net;
 using Pri.LongPath;

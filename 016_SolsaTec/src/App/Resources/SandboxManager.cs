@@ -11,7 +11,6 @@ using SolsaTec.DAO;
 using SolsaTec.Context;
 using SolsaTec.Shared;
 using SolsaTec.GUI;
-using SolsaTec.Shared.Exceptions;
 using SolsaTec.Placeholder;
 using SolsaTec.Driver;
 using Pri.LongPath;

@@ -5,7 +5,6 @@ using SolsaTec.Connection;
 using SolsaTec.Context;
 using SolsaTec.DAO;
 using SolsaTec.Exe.Downstream;
-using SolsaTec.SyncShortcut;
 using System;
 using System.Collections.Generic;
 namespace App.Resources

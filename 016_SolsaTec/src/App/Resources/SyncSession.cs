@@ -15,8 +15,6 @@ using SolsaTec.DAO;
 using SolsaTec.GUI;
 using SolsaTec.Helpers;
 using SolsaTec.LongPolling;
-using SolsaTec.Properties;
-using Theraot.Collections.ThreadSafe;
 using SolsaTec.Shared;
 using Environment = System.Environment;
 

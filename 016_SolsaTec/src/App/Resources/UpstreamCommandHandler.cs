@@ -12,8 +12,6 @@ using SolsaTec.Placeholder;
 
 using log4net;
 using SyvoNor.Utils;
-using SyvoNor.Commands;
-using SyvoNor.Responses;
 using SolsaTec.Commands;
 using Pri.LongPath;
 

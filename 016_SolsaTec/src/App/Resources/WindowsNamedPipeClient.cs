@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Threading;
 using log4net;
-using SolsaTec.Shared.Exceptions;
 using Microsoft.Win32.SafeHandles;
 using System.IO;
 using SolsaTec.Disk;

@@ -1,5 +1,4 @@
 using System;
-using SyvoNor.RenleniaObject;
 using SolsaTec.Helpers;
 using SyvoNor.Utils;
 using System.Windows.Forms;

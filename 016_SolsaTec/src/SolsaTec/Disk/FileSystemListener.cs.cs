@@ -5,7 +5,6 @@ using log4net;
 using SolsaTec.Context;
 using SolsaTec.Common;
 using SolsaTec.Interceptor;
-using SyvoNor.Utils.Executor;
 using SyvoNor.Utils;
 
 namespace SolsaTec.Disk

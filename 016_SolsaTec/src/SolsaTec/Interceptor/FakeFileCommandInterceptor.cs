@@ -2,8 +2,6 @@ using System;
 using System.IO;
 using log4net;
 using SolsaTec.Context;
-using SolsaTec.Context.Nodes;
-using SolsaTec.Database;
 
 namespace SolsaTec.Interceptor
 {

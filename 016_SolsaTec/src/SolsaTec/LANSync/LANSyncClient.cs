@@ -5,11 +5,9 @@ using System.Net.Sockets;
 using System.Security.Cryptography.X509Certificates;
 using SolsaTec.Context;
 using SolsaTec.Exceptions;
-using SolsaTec.RenleniaObjectService;
 using SyvoNor.Utils;
 using log4net;
 using SolsaTec.Helpers;
-using SyvoNor.JSONDocument;
 
 namespace SolsaTec.LANSync
 {

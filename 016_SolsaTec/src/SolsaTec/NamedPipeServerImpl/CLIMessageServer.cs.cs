@@ -3,7 +3,6 @@ using System.Runtime.CompilerServices;
 using System.Text;
 using System.Windows.Forms;
 using log4net;
-using SyvoNor.NamedPipeServer;
 
 namespace SolsaTec.NamedPipeServerImpl
 {

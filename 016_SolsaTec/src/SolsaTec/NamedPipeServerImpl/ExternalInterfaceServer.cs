@@ -1,6 +1,5 @@
 using System;
 using System.Text;
-using SyvoNor.NamedPipeServer;
 using SyvoNor.Utils;
 using System.Windows.Forms;
 

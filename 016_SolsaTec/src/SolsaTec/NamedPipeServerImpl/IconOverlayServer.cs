@@ -1,14 +1,10 @@
 using System;
-using SyvoNor.NamedPipeServer;
 using log4net;
 using System.Text;
-using SolsaTec.Properties;
 using SolsaTec.Common;
 using log4net.Config;
 using System.Collections.Generic;
-using SolsaTec.Ipc;
 using SolsaTec.Context;
-using SolsaTec.Updating;
 using SolsaTec.Helpers;
 using SolsaTec.DAO;
 using SyvoNor.Utils;
@@ -16,7 +12,6 @@ using System.IO;
 using System.Threading;
 using SolsaTec.GUI;
 using System.Windows.Forms;
-using SolsaTec.EntityResolver;
 
 namespace SolsaTec.NamedPipeServerImpl
 {

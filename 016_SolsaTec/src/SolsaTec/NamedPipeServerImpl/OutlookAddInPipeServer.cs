@@ -7,7 +7,6 @@ using SolsaTec.Helpers;
 using SolsaTec.OutlookAddIn;
 using SyvoNor.NamedPipe;
 using SyvoNor.Utils;
-using SolsaTec.Shared.Models.Outlook;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,7 +1,6 @@
 using App.Resources;
 using Newtonsoft.Json;
 using SolsaTec.Helpers;
-using SolsaTec.Shared.Models.Outlook;
 using SyvoNor.Utils;
 using Pri.LongPath;
 using System.Collections.Generic;

@@ -1,7 +1,6 @@
 using log4net;
 using SolsaTec.GUI;
 using SolsaTec.Shared;
-using SolsaTec.Shared.Models.ShellNamespace;
 using System;
 using System.Collections.Concurrent;
 using System.Windows.Forms;

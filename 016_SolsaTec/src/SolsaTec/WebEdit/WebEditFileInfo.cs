@@ -3,7 +3,6 @@ using System.Text;
 using Pri.LongPath;
 using log4net;
 using Newtonsoft.Json;
-using SolsaTec.Native;
 
 namespace SolsaTec.WebEdit
 {

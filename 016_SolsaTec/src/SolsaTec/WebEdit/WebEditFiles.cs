@@ -6,7 +6,6 @@ using Pri.LongPath;
 using System.Threading;
 using log4net;
 using Newtonsoft.Json;
-using SolsaTec.Native;
 using App.Resources;
 using FileSystemWatcher = System.IO.FileSystemWatcher;
 using NotifyFilters = System.IO.NotifyFilters;

@@ -6,6 +6,6 @@ namespace SolsaTec.Interceptor
     /// </summary>
     public interface CommandInterceptor<T> where T : class
     {
-        (T, DiscardContext) Process(T command);
+        (T command, DiscardContext ctx) Process(T command);
     }
 }

@@ -49,7 +49,7 @@ namespace SolsaTec.Interceptor
 
         private static readonly ILog log = LogManager.GetLogger(typeof(SourceCodeFileCounterInterceptor));
 
-        public (ICommand cmd, DiscardContext? dc) Process(ICommand command)
+        public (ICommand command, DiscardContext? ctx) Process(ICommand command)
         {
             if (command is UpstreamFileChangeCommand)
             {

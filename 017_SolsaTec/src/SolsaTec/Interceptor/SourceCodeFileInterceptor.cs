@@ -4,7 +4,6 @@ using SolsaTec.Commands;
 using SolsaTec.Context;
 using SolsaTec.GUI;
 using SolsaTec.Helpers;
-using SolsaTec.Resources;
 using Renlenia.Common.Helpers;
 using SyvoNor.DataStructure;
 using SyvoNor.Utils;

@@ -1,9 +1,9 @@
+using static SolsaTec.GUI.RenleniaInteractor;
 using Downstream;
 using log4net;
 using SolsaTec.Connection;
 using SolsaTec.Context;
 using SolsaTec.Exe.Downstream;
-using SolsaTec.GUI.RenleniaInteractor;
 using SolsaTec.Helpers;
 using SolsaTec.LANSync;
 using SyvoNor.Utils;

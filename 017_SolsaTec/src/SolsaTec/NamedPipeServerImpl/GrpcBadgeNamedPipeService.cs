@@ -1,3 +1,4 @@
+using static SolsaTec.GUI.RenleniaInteractor;
 using System;
 using System.Runtime.Caching;
 using System.Threading.Tasks;
@@ -10,7 +11,6 @@ using SolsaTec.Common;
 using SolsaTec.Context;
 using SolsaTec.DAO;
 using SolsaTec.GUI;
-using SolsaTec.GUI.RenleniaInteractor;
 using SolsaTec.Helpers;
 using SolsaTec.Notification;
 

@@ -8,7 +8,6 @@ using SolsaTec.Connection;
 using SolsaTec.Context;
 using SolsaTec.Helpers;
 using SolsaTec.Placeholder;
-using SolsaTec.Resources;
 using Renlenia.Common.Exceptions;
 using Renlenia.Common.Helpers;
 using Renlenia.Common.Models.LightApp;

@@ -1,10 +1,8 @@
 using Downstream;
 using log4net;
 using Renlenia.Common;
-using Renlenia.SoapPackage;
 using SolsaTec.Common;
 using SolsaTec.Helpers;
-using SolsaTec.Services;
 using SyvoNor.Utils;
 using Pri.LongPath;
 using System;

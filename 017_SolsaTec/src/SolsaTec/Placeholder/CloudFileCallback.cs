@@ -1,9 +1,9 @@
+using static Renlenia.StorageProvider.CfApi;
 using Downstream;
 using log4net;
 using Renlenia.Common.Exceptions;
 using Renlenia.Common.Models.ClickHouse;
 using Renlenia.StorageProvider;
-using Renlenia.StorageProvider.CfApi;
 using SolsaTec.Placeholder.DataProviders;
 using SolsaTec.Placeholder.OpValidators;
 using SolsaTec.Connection;

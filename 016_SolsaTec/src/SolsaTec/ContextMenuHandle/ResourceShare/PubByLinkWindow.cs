@@ -11,7 +11,6 @@ using SolsaTec.Connection;
 using SolsaTec.DAO;
 using SolsaTec.GUI;
 using SolsaTec.Helpers;
-using SolsaTec.Shared.Exceptions;
 using SyvoNor.Utils;
 using Pri.LongPath;
 

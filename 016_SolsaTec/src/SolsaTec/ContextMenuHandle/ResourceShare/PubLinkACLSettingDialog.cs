@@ -6,7 +6,6 @@ using SolsaTec.DAO;
 using SolsaTec.GUI;
 using SolsaTec.GUI.UI;
 using SolsaTec.Shared;
-using SolsaTec.Shared.Exceptions;
 using SyvoNor.Utils;
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using SolsaTec.Common.WebACL;
 using System.Collections.Generic;
 
 namespace SolsaTec.ContextMenuHandle.ResourceShare

@@ -1,7 +1,5 @@
 using SolsaTec.Context;
 using SolsaTec.DAO;
-using SyvoNor.FileSystem.WebDav.Share;
-using SyvoNor.FileSystem.WebDav.Share.Exceptions;
 using SolsaTec.Helpers;
 using SolsaTec.Common;
 

@@ -9,7 +9,6 @@ using SolsaTec.DAO;
 using SolsaTec.Connection;
 using SolsaTec.Disk;
 using Json = Newtonsoft.Json;
-using SyvoNor.Rdiff;
 using SyvoNor.Utils;
 
 namespace SolsaTec.Exe.Upstream

@@ -2,17 +2,13 @@ using Microsoft.Win32.SafeHandles;
 using System.IO;
 using System.Runtime.CompilerServices;
 using System.Xml.Serialization;
-using SolsaTec.Exception;
 using SolsaTec.DAO;
 using SolsaTec.Common;
 using SolsaTec.Helpers;
-using SolsaTec.Exe.Transfer;
 using SolsaTec.Context;
 using SolsaTec.Interceptor;
-using SolsaTec.Diagnostic;
 using SyvoNor.Utils;
 using log4net;
-using SolsaTec.Properties;
 
 namespace SolsaTec.Exe.Upstream
 {

@@ -1,7 +1,6 @@
 using System.Collections.Concurrent;
 using System.IO;
 using SolsaTec.Common;
-using SolsaTec.Config;
 using SolsaTec.Context;
 using SolsaTec.Disk;
 using SolsaTec.NamedPipeClient.NTFSWatcher;
@@ -10,7 +9,6 @@ using SyvoNor.Utils;
 using log4net;
 using SolsaTec.DAO;
 using SolsaTec.Helpers;
-using SolsaTec.Exception;
 using System;
 
 namespace SolsaTec.Exe.Upstream

@@ -8,7 +8,6 @@ using SolsaTec.Helpers;
 using SyvoNor.Utils;
 using System;
 using System.IO;
-using zlib;
 
 namespace SolsaTec.Exe.Upstream {
     /// <summary>

@@ -1,5 +1,3 @@
-using SolsaTec.EventClient;
-using SolsaTec.Utils;
 using System.IO;
 
 namespace SolsaTec.NamedPipeClient.NTFSWatcher

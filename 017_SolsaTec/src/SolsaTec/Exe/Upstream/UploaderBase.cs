@@ -1,7 +1,6 @@
 using System.Text;
 using log4net;
 using SolsaTec.Common;
-using SolsaTec.Constants;
 using SolsaTec.Helpers;
 using Pri.LongPath;
 

@@ -3,8 +3,6 @@ using Renlenia.Common;
 using SyvoNor.Utils;
 using SolsaTec.Context;
 using System;
-using SyvoNor.SysLogInsight;
-using SolsaTec.IO;
 using Pri.LongPath;
 using Directory = Pri.LongPath.Directory;
 

@@ -10,7 +10,6 @@ using SolsaTec.Connection;
 using SolsaTec.Context;
 using SolsaTec.Exceptions;
 using SolsaTec.Helpers;
-using SolsaTec.Utils;
 using SyvoNor.Utils;
 using Downstream;
 

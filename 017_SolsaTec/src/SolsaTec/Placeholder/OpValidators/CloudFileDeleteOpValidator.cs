@@ -1,3 +1,4 @@
+using static Renlenia.StorageProvider.CfApi;
 using log4net;
 using SolsaTec.Common;
 using SolsaTec.Exceptions;
@@ -7,7 +8,6 @@ using SyvoNor.Utils;
 using Pri.LongPath;
 using System;
 using Renlenia.StorageProvider;
-using Renlenia.StorageProvider.CfApi;
 using SolsaTec.Context;
 using SolsaTec.DAO;
 using Downstream;

@@ -1,7 +1,7 @@
+using static Renlenia.StorageProvider.CfApi;
 using log4net;
 using System;
 using Renlenia.StorageProvider;
-using Renlenia.StorageProvider.CfApi;
 using SolsaTec.Common;
 using SolsaTec.DAO;
 using SolsaTec.Exceptions;

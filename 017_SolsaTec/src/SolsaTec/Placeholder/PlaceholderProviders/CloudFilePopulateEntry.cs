@@ -7,11 +7,7 @@ using Renlenia.Common.Exceptions;
 using SolsaTec.Commands;
 using SolsaTec.Common;
 using SolsaTec.DAO;
-using SolsaTec.Databases;
 using SolsaTec.Helpers;
-using SolsaTec.Utils;
-using SyvoNor.Common.RenleniaObject;
-using SyvoNor.Exceptions;
 using SyvoNor.Utils;
 using log4net;
 
