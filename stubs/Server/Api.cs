@@ -554,15 +554,18 @@ namespace ServerStandIn
                         changed.Add(new {
                             channelId = id, hasNotification = notify, notifyETag = etag, hasNewPeers = newPeers,
                             peerTs = newPeers ? newestPeer : peerTs,
-                            peerList = others.Select(p => new { machineName = p.Machine, peerIp = p.LocalIp, pubIp = p.PublicIp })
+                            peerList = others.Select(p => new { machineName = p.Machine, publicIP = IpBytes(p.PublicIp), localIP = IpBytes(p.LocalIp) })
                         });
                 }
-                if (changed.Count > 0) { r.Send(new { pubIP = publicIp, isNotModified = false, channels = changed }); return; }
+                if (changed.Count > 0) { r.Send(new { notModified = false, publicIP = IpBytes(publicIp), channels = changed }); return; }
                 var left = deadline - DateTime.UtcNow;
                 if (left <= TimeSpan.Zero) { r.Status = 304; return; }
                 Monitor.Wait(st.Lock, left);
             }
         }
+
+        /// <summary>Addresses travel as the Base64 of their raw bytes (the client's IpAddressConverter).</summary>
+        static byte[] IpBytes(string ip) => System.Net.IPAddress.TryParse(ip ?? "", out var a) ? a.GetAddressBytes() : null;
 
         // ---- share links ----
 

@@ -1,5 +1,5 @@
 using System;
-using SyvoNor.NamedPipeServer;
+using SyvoNor.NamedPipe;
 using SyvoNor.Utils;
 
 namespace FendaDex {

@@ -56,6 +56,20 @@ namespace SolsaTec.NamedPipeClient {
     /// Exit and restart-client requests do not wait for a reply, presumably because the receiver
     /// may be shutting down.
     /// </summary>
+    /// <summary>
+    /// Request codes under the names StartParamsHelper sends them by.
+    /// </summary>
+    public enum ClientRequest {
+      RESTART = CMD_RESTART,
+      MIGRATE_HOME = CMD_MIGRAT_HOME_ENCODED,
+      REINIT_IGNORE_PATH = CMD_NOTIFY_SYNC_IGNORE_CHANGED,
+      SWITCH_ACCOUNT = CMD_NOTIFY_SWITCH_ACCOUNT
+    }
+
+    public void SendRequestAndCheckResult(int code, byte[] msg) {
+      SendRequestCheckResponse((byte)code, msg);
+    }
+
     public void ExitWatchDog() {
       SendRequestNoResponse(CMD_NOTIFY_EXIT, null);
     }
