@@ -62,6 +62,14 @@ namespace ServerStandIn
                 ["/cmd/getEtpConfV1"] = r => r.Send(new { }),
                 ["/cmd/reportMassDeletionV1"] = r => r.NoContent(), ["/cmd/logOpenFileEvents"] = r => r.NoContent(),
                 ["/cmd/logAppActivityEvents"] = r => r.NoContent(),
+                ["/cmd/search/run"] = Search,
+                ["/mcmd/getThumbnail"] = r => throw new ApiError(404, "ObjectNotFound", "the stand-in renders no thumbnails"),
+                ["/cmd/getEmbImgSig"] = r => throw new ApiError(404, "ObjectNotFound", "the stand-in reads no embedded images"),
+                ["/cmd/batchGetEmbImgSig"] = r => throw new ApiError(404, "ObjectNotFound", "the stand-in reads no embedded images"),
+                // Trials and team upgrades are billing: the stand-in refuses them.
+                ["/mcmd/applyTrial"] = r => throw new ApiError(403, "DisabledForFreeUser"),
+                ["/mcmd/startTeamFreeTrial"] = r => throw new ApiError(403, "DisabledForFreeUser"),
+                ["/cmd/getBadgeServerTokenV1"] = r => r.Send(new { token = st.NewKey(16), expireMillsSinceEpoch = Store.NowMillis() + 3600_000 }),
                 ["/static/exe/latestVersion"] = r => r.Send(new object[0]),
                 ["/static/exe/lightapp/exe/latestVersion"] = r => r.Send(new object[0]),
                 ["/static/others/AppLockedFilesBlackList.txt"] = r => { r.ContentType = "text/plain; charset=UTF-8"; r.Reply = new byte[0]; },
@@ -566,6 +574,19 @@ namespace ServerStandIn
 
         /// <summary>Addresses travel as the Base64 of their raw bytes (the client's IpAddressConverter).</summary>
         static byte[] IpBytes(string ip) => System.Net.IPAddress.TryParse(ip ?? "", out var a) ? a.GetAddressBytes() : null;
+
+        /// <summary>/cmd/search/run?q=: names containing the text, grouped by sync folder.</summary>
+        void Search(Req r)
+        {
+            var q = r.Str("q") ?? "";
+            r.Send(new {
+                results = st.Sandboxes.Select(s => new {
+                    resultType = "sandbox", sndId = s.Id, itemsFiltered = false,
+                    items = s.Objects.Values.Where(o => !o.Deleted && o.Path != "/" && o.Path.Substring(o.Path.LastIndexOf('/') + 1).IndexOf(q, StringComparison.OrdinalIgnoreCase) >= 0)
+                        .Select(o => new { path = o.Path, isDir = o.IsDir, mtime = o.Mtime * 1000 }).ToList()
+                }).Where(x => x.items.Count > 0).ToList()
+            });
+        }
 
         // ---- share links ----
 
