@@ -13,7 +13,6 @@ using SolsaTec.Common;
 using SolsaTec.DAO;
 using SolsaTec.GUI.UI;
 using SolsaTec.Helpers;
-using SolsaTec.LOCALE;
 using SolsaTec.Shared;
 using SolsaTec.Shared.DAO;
 using SyvoNor.Utils;

@@ -1,8 +1,6 @@
 using App.Resources;
-using SolsaTec.CSharp.Impl;
 using SolsaTec.Common;
 using SolsaTec.Connection;
-using SolsaTec.Configuration;
 using SolsaTec.Helpers;
 using SolsaTec.GUI.UI;
 using SyvoNor.Utils;

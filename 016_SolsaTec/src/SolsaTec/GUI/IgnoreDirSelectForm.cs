@@ -7,7 +7,7 @@ using log4net;
 using SolsaTec.Common;
 using SolsaTec.Connection;
 using SolsaTec.Helpers;
-using SolsaTec.Properties;
+using Resources = App.Resources.LocalizedResources;
 using SolsaTec.Context;
 
 namespace SolsaTec.GUI {

@@ -10,7 +10,6 @@ using SolsaTec.Common;
 using App.Resources;
 using SolsaTec.Commands;
 using SolsaTec.Context;
-using SolsaTec.Commands.Batch;
 using SolsaTec.Helpers;
 
 using StringUtils = SyvoNor.Utils.StringUtils;

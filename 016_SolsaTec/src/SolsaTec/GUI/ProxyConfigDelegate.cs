@@ -5,7 +5,7 @@ using SyvoNor.Utils;
 using SolsaTec.DAO;
 using System.Collections.Generic;
 using System.Net;
-using SolsaTec.Properties;
+using Resources = App.Resources.LocalizedResources;
 
 namespace SolsaTec.GUI
 {

@@ -4,10 +4,7 @@ using log4net;
 using App.Resources;
 using SolsaTec.Common;
 using SolsaTec.Context;
-using SolsaTec.Controller;
 using SolsaTec.Extensions;
-using SolsaTec.Signals;
-using SolsaTec.Signals.Event;
 using SolsaTec.Upgrade;
 using System.Windows.Forms;
 using SyvoNor.Utils;
@@ -16,16 +13,10 @@ using System.Diagnostics;
 using SolsaTec.Commands;
 using Pri.LongPath;
 using System.ComponentModel;
-using SolsaTec.Components;
 using SolsaTec.ContextMenuHandle.FileHistory;
 using System.Security.Cryptography;
-using SolsaTec.Shared.Errors;
-using SolsaTec.GUI.Dialog;
-using SolsaTec.Rep.Utils;
 using SolsaTec.DAO;
 using SolsaTec.Shared;
-using SolsaTec.GUI.Wizard;
-using SolsaTec.Security;
 using System.Threading;
 
 namespace SolsaTec.GUI
@@ -311,7 +302,7 @@ namespace SolsaTec.GUI
             }
             backgroundWorker = new BackgroundWorker();
             backgroundWorker.DoWork += new DoWorkEventHandler(new SandboxPathMigrator().DoMigrateSandboxPath);
-            backgroundWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(OnSandboxPathMigrationCompleted);
+            backgroundWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(OnSyncInitCompleted);
             NotifyMigrationStarted();
             backgroundWorker.RunWorkerAsync(param);
         }

@@ -1,35 +1,19 @@
 namespace SolsaTec.GUI
 {
 	using System;
+	using System.Collections.Generic;
 	using System.Windows.Forms;
 	using log4net;
 	using App.Resources;
 	using SolsaTec.Common;
 	using SolsaTec.Context;
-	using SolsaTec.Core;
-	using SolsaTec.Core.Sync;
 	using SolsaTec.Extensions;
 	using SolsaTec.Helpers;
 	using SolsaTec.GUI.ConflictProcess;
 	using SolsaTec.GUI.UI;
-	using SolsaTec.Security;
 	using SolsaTec.Shared;
-	using SolsaTec.Utils;
-	using SolsaTec.Werks;
-	using SolsaTec.WsClient;
-	using SolsaTec.WsClient.Core;
 	using SyvoNor.Utils;
-	using SyvoNor.WsClient;
-	using SyvoNor.WsClient.Aws;
-	using SyvoNor.WsClient.V3;
-	using SyvoNor.WsClient.V3.Agent;
-	using SyvoNor.WsClient.V3.Agent.Services;
-	using SyvoNor.WsClient.V3.Agent.Services.Preauthed;
-	using SyvoNor.WsClient.V3.Services.ProjectMng;
-	using SyvoNor.WsClient.V3.Services.ShareMng;
-	using SyvoNor.WsClient.V3.Services.UserMng;
 	using Rdiff;
-	using SolsaTec.Sqlite;
 
 	public partial class RenleniaGUI : Form
 	{
@@ -41,7 +25,7 @@ namespace SolsaTec.GUI
 			{
 				this.configurationForm = new ConfigurationForm();
 				this.configurationForm.FormClosed += new FormClosedEventHandler(
-					this.ConfigurationForm_FormClosed);
+					this.ReleaseHelpFormOnClose);
 				this.configurationForm.Show();
 			}
 			else
@@ -113,7 +97,14 @@ namespace SolsaTec.GUI
 		{
 			if (this.conflictsProcessForm == null)
 			{
-				this.conflictsProcessForm = new ConflictsProcessForm();
+				var conflictFiles = new Dictionary<string, ConflictFileEntry>();
+				var conflictDirs = new Dictionary<string, ConflictDirEntry>();
+				foreach (var sandbox in SandboxRegistry.Instance.Sandboxes)
+				{
+					ConflictsProcessor.GroupConflictFiles(sandbox.LocalAbsPath, conflictFiles);
+					ConflictsProcessor.GroupConflictFolders(sandbox.LocalAbsPath, conflictDirs);
+				}
+				this.conflictsProcessForm = new BatchProcessConflictsDialog(conflictFiles, conflictDirs);
 				this.conflictsProcessForm.FormClosed += new FormClosedEventHandler(
 					ConflictsProcessForm_FormClosed);
 				this.conflictsProcessForm.Show();
@@ -349,7 +340,7 @@ namespace SolsaTec.GUI
 			// The local state is loaded before the dialog, which receives the registered folders
 			// alongside it.
 			sb.LoadLocalSandbox();
-			using (var dlg = new SyncFolderHomeSettingDialog(sb, SandboxRegistry.Instance.Sandboxes))
+			using (var dlg = new SyncFolderHomeSettingDialog(sb.Name, SandboxRegistry.Instance.Sandboxes))
 			{
 				ForceTopAndStealFocus(dlg);
 				if (dlg.ShowDialog() == DialogResult.OK)
@@ -516,9 +507,9 @@ namespace SolsaTec.GUI
 
 		private void ShowSyncFolderWizard(string abusolutePath, SyncFolderWizardForm.SyncFolderWizardMode mode)
 		{
-			// The create-empty and select-invite modes take no source path, so path validation
+			// The select-private and select-invite modes take no source path, so path validation
 			// applies only to the other modes.
-			bool isCreateEmpty = mode == SyncFolderWizardForm.SyncFolderWizardMode.CREATE_EMPTY ||
+			bool isCreateEmpty = mode == SyncFolderWizardForm.SyncFolderWizardMode.SELECT_PRIVATE ||
 				mode == SyncFolderWizardForm.SyncFolderWizardMode.SELECT_INVITE;
 			if (!isCreateEmpty)
 			{

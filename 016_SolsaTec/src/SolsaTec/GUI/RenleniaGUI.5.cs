@@ -1,8 +1,6 @@
 using log4net;
 using App.Resources;
 using SolsaTec.GUI;
-using SolsaTec.Serialization;
-using SolsaTec.Utils;
 using SolsaTec.Helpers;
 using SolsaTec.Placeholder;
 using SyvoNor;
@@ -444,7 +442,7 @@ namespace SolsaTec.GUI {
         {
             BeginInvoke(new EventHandler(((s, e) =>
             {
-                new PathProblemHandlingDialog(sandbox.AbsolutePath, autoRetry).ShowDialog();
+                new FolderMoved.FolderMovedDetailForm(sandbox, autoRetry).ShowDialog();
             })));
         }
         #endregion
@@ -463,7 +461,7 @@ namespace SolsaTec.GUI {
         }
         #endregion
         #region CompressFiles
-        public void AsyncCompressFiles(Shared.Models.ShellNamespace.CompressDataModel compressInfo)
+        public void AsyncCompressFiles(Renlenia.Common.Models.ShellNamespace.CompressDataModel compressInfo)
         {
             BeginInvoke(new EventHandler(((s, e) =>
             {
@@ -489,7 +487,7 @@ namespace SolsaTec.GUI {
             })));
         }
 
-        private bool TryActivateExistingCompressDialog(Shared.Models.ShellNamespace.CompressDataModel compressInfo)
+        private bool TryActivateExistingCompressDialog(Renlenia.Common.Models.ShellNamespace.CompressDataModel compressInfo)
         {
             // Keys are the dialog type plus compressInfo.GetHashCode(), so two requests count as
             // the same only when their hash codes match.
@@ -505,7 +503,7 @@ namespace SolsaTec.GUI {
             return false;
         }
 
-        private static void ShowCompressNameDialog(Shared.Models.ShellNamespace.CompressDataModel compressInfo, Action<bool, string> showCompressProgessCallback)
+        private static void ShowCompressNameDialog(Renlenia.Common.Models.ShellNamespace.CompressDataModel compressInfo, Action<bool, string> showCompressProgessCallback)
         {
             string key = string.Format("{0}_{1}", typeof(CompressNameDialog), compressInfo.GetHashCode()); ;
             CompressNameDialog currentForm = null;
@@ -541,7 +539,7 @@ namespace SolsaTec.GUI {
             }
         }
 
-        private void ShowCompressProgressDialog(Shared.Models.ShellNamespace.CompressDataModel compressInfo, string fileName)
+        private void ShowCompressProgressDialog(Renlenia.Common.Models.ShellNamespace.CompressDataModel compressInfo, string fileName)
         {
             var key = string.Format("{0}_{1}", typeof(CompressProgressDialog), compressInfo.GetHashCode()); ;
             Form currentFormTemp;

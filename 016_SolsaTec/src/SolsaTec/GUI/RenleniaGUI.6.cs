@@ -1,23 +1,13 @@
 using App.Resources;
 using log4net;
-using SolsaTec.Apis;
-using SolsaTec.Boot;
-using SolsaTec.Boot.Serialized;
 using SolsaTec.Common;
 using SolsaTec.Context;
+using SolsaTec.ContextMenuHandle.FileHistory;
+using SolsaTec.ContextMenuHandle.ResourceShare;
 using SolsaTec.Exe;
-using SolsaTec.Exe.Op;
-using SolsaTec.Forms;
-using SolsaTec.Log;
-using SolsaTec.Manager;
-using SolsaTec.NonGUI;
-using SolsaTec.Repackage;
-using SolsaTec.Service;
 using SolsaTec.Shared;
 using SolsaTec.Upgrade;
 using SolsaTec.Visualization;
-using SolsaTec.Widgets;
-using SolsaTec.Widgets.ContextMenu;
 using SyvoNor.Utils;
 using Pri.LongPath;
 using System;
@@ -32,7 +22,7 @@ namespace SolsaTec.GUI
             // any thread once the window handle exists.
             BeginInvoke(new EventHandler((sender, args) =>
             {
-                new SharedPubLinkForm(nsPath).Show();
+                new PubByLinkWindow(nsPath).Show();
             }));
         }
 
@@ -40,7 +30,7 @@ namespace SolsaTec.GUI
         {
             BeginInvoke(new EventHandler((sender, args) =>
             {
-                new SolsaTec.Forms.FileHistory(nsPath).Show();
+                new FileHistoryForm(nsPath).Show();
             }));
         }
 
@@ -48,7 +38,7 @@ namespace SolsaTec.GUI
         {
             BeginInvoke(new EventHandler((sender, args) =>
             {
-                PlaceholderNewer.CreateNew();
+                new CreatePlaceholderSandboxForm().Show();
             }));
         }
 
@@ -111,7 +101,7 @@ namespace SolsaTec.GUI
         {
             BeginInvoke(new EventHandler((sender, args) =>
             {
-                new FolderConfigDialog(sndId).Show(RenleniaGUI.Instance);
+                new SyncFolderConfigDialog(SandboxCache.Instance.FindSandboxById(sndId)).Show(RenleniaGUI.Instance);
             }));
         }
 
@@ -125,13 +115,19 @@ namespace SolsaTec.GUI
                 if (isPause)
                 {
                     RenleniaContext.Instance.PauseSync(showBallon);
-                    this.mainForm.pauseToolStripMenuItem.Text = LocalizedResources.RESUME_SYNC;
+                    if (this.mainForm != null)
+                    {
+                        this.mainForm.pauseToolStripMenuItem.Text = LocalizedResources.RESUME_SYNC;
+                    }
                     TrayIconWidget.Instance.EvokePauseThread();
                 }
                 else
                 {
                     RenleniaContext.Instance.ResumeSync();
-                    this.mainForm.pauseToolStripMenuItem.Text = LocalizedResources.PAUSE_SYNC;
+                    if (this.mainForm != null)
+                    {
+                        this.mainForm.pauseToolStripMenuItem.Text = LocalizedResources.PAUSE_SYNC;
+                    }
                     TrayIconWidget.Instance.EvokeResumeThread();
                 }
             }));
@@ -255,7 +251,7 @@ namespace SolsaTec.GUI
         {
             BeginInvoke(new EventHandler(delegate
             {
-                new UploadToRenleniaDialog(identifier, filePath).Show();
+                new UploadFilesForm(filePath, identifier).Show();
             }));
         }
 

@@ -19,8 +19,7 @@ using SolsaTec.GUI.UI;
 using SolsaTec.Helpers;
 using SolsaTec.NamedPipeServerImpl;
 using SolsaTec.OutlookAddIn;
-using SolsaTec.Shared.Exceptions;
-using SolsaTec.Shared.Message;
+using Renlenia.Common.Exceptions;
 using SolsaTec.Upgrade;
 using SolsaTec.Visualization;
 using SolsaTec.WebEdit;
@@ -49,7 +48,7 @@ namespace SolsaTec.GUI
         private CrashGuideDialog crashGuideDialog;
         private WelcomeWizard welcomeWizard;
         private WebEditForm webEditForm;
-        private ConflictsProcessForm conflictsProcessForm;
+        private BatchProcessConflictsDialog conflictsProcessForm;
         private ViewLockedFilesForm viewLockedFilesForm;
         private ViewSyncErrorsForm viewSyncErrorsForm;
         private FolderRecentUpdatesForm folderRecentUpdatesForm;

@@ -1,7 +1,7 @@
 using log4net;
 using SolsaTec.Common;
 using SolsaTec.Helpers;
-using SolsaTec.Properties;
+using Resources = App.Resources.LocalizedResources;
 using SyvoNor.Utils;
 using System;
 using System.Collections.Generic;

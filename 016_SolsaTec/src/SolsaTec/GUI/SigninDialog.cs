@@ -7,13 +7,12 @@ using System.Text;
 using System.ServiceProcess;
 using System.Windows.Forms;
 using SyvoNor.Utils;
-using SyvoNor.Encryption;
 using SolsaTec.Connection;
 using SolsaTec.Common;
 using SolsaTec.DAO;
 using SolsaTec.Helpers;
 using SolsaTec.Exceptions;
-using SolsaTec.Shared.Exceptions;
+using Renlenia.Common.Exceptions;
 using App.Resources;
 using log4net;
 

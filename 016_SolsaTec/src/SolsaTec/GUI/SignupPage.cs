@@ -10,7 +10,6 @@ using SolsaTec.GUI.UI;
 using SolsaTec.Helpers;
 using SyvoNor.Utils;
 using System.ComponentModel;
-using SyvoNor.Utils.Win;
 
 namespace SolsaTec.GUI
 {

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using SolsaTec.Shared;
 using SyvoNor.Utils;
 using log4net;
-using SolsaTec.Shared.Exceptions;
+using Renlenia.Common.Exceptions;
 using SolsaTec.Common;
 using System.ComponentModel;
 using App.Resources;

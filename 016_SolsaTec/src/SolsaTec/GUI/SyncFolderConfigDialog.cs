@@ -5,12 +5,9 @@ using SolsaTec.Common;
 using SolsaTec.Shared;
 using SolsaTec.Helpers;
 using SyvoNor.Utils;
-using SyvoNor.DebugTracer;
 using SolsaTec.Connection;
 using SolsaTec.Extensions;
 using log4net;
-using SolsaTec.Components;
-using SolsaTec.NativeHelper;
 using System.Drawing;
 using Pri.LongPath;
 using App.Resources;
@@ -68,6 +65,10 @@ namespace SolsaTec.GUI
             toolTip1.IsBalloon = true;
             toolTip1.ShowAlways = true;
             toolTip1.SetToolTip(whatIsThis, LocalizedResources.NOT_SYNC_TO_LOCAL_HOVER_TEXT);
+        }
+
+        public SyncFolderConfigDialog(SandboxInfo info) : this(info, null)
+        {
         }
 
         public SyncFolderConfigDialog(SandboxInfo info, RenleniaPath nsPath)

@@ -8,7 +8,7 @@ using SolsaTec.Common;
 using Pri.LongPath;
 using log4net;
 using SyvoNor.Utils;
-using SolsaTec.Shared.Exceptions;
+using Renlenia.Common.Exceptions;
 
 
 namespace SolsaTec.GUI {

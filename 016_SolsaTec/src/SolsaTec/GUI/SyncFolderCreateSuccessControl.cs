@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Forms;
 using log4net;
-using SolsaTec.Shared.Exceptions;
+using Renlenia.Common.Exceptions;
 using Debug = System.Diagnostics.Debug;
 
 namespace SolsaTec.GUI

@@ -3,15 +3,10 @@ using System.Windows.Forms;
 using SolsaTec.Helpers;
 using SyvoNor.Utils;
 using SolsaTec.Common;
-using SolsaTec.ActiveSync;
 using SolsaTec.Context;
 using log4net;
-using SolsaTec.Properties;
-using SolsaTec.Context.Nodes;
-using SolsaTec.IPCChannel;
-using SolsaTec.GUI.Flow;
+using Resources = App.Resources.LocalizedResources;
 using SolsaTec.Commands;
-using SolsaTec.GUI.Icon;
 using SolsaTec.Disk;
 
 namespace SolsaTec.GUI

@@ -8,7 +8,7 @@ using System.Drawing;
 using System.Collections.Generic;
 using log4net;
 using SolsaTec.Shared;
-using SolsaTec.Shared.Exceptions;
+using Renlenia.Common.Exceptions;
 using SolsaTec.Extensions;
 using SolsaTec.Connection;
 using SolsaTec.GUI.UI;

@@ -113,7 +113,7 @@ namespace SolsaTec.GUI
 
                 default:
                     // Any kind added to MsgKind must get a case here, or showing it throws.
-                    throw new Shared.Exceptions.FatalException("非法的消息类型: " + msg.Kind);
+                    throw new Renlenia.Common.Exceptions.FatalException("非法的消息类型: " + msg.Kind);
             }
 
             notifier.ShowNotifier(rcWorkArea);

@@ -6,7 +6,6 @@ using SolsaTec.GUI;
 using SolsaTec.Connection;
 using SolsaTec.Exceptions;
 using System.Web;
-using SolsaTec.Shared.GUI.Utils;
 using SolsaTec.Helpers;
 using SyvoNor.Utils;
 using SolsaTec.Common;

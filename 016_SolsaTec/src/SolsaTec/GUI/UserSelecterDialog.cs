@@ -8,7 +8,7 @@ namespace SolsaTec.GUI
 
     using App.Resources;
 
-    using SolsaTec.Common.SignedInUsers;
+    using static SolsaTec.Common.SignedInUsers;
     using SolsaTec.GUI.UI;
     using SolsaTec.Helpers;
 
@@ -16,7 +16,7 @@ namespace SolsaTec.GUI
 
     using log4net;
 
-    using SolsaTec.Shared.Exceptions;
+    using Renlenia.Common.Exceptions;
 
     public class UserSelecterDialog : Form
     {

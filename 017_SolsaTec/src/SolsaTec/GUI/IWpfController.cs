@@ -7,7 +7,7 @@ using Renlenia.Common.Models.CopyHook;
 using Renlenia.Common.Models.ShellNamespace;
 using Renlenia.StorageProvider;
 using SolsaTec.Common;
-using SolsaTec.Common.SignedInUsers;
+using static SolsaTec.Common.SignedInUsers;
 using SolsaTec.Helpers;
 using SolsaTec.WebEdit;
 

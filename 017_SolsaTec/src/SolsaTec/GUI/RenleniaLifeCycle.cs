@@ -13,7 +13,6 @@ using SolsaTec.Exe;
 using SolsaTec.Helpers;
 using SolsaTec.NamedPipeClient;
 using SolsaTec.OutlookAddIn;
-using SolsaTec.SyncBLL;
 using SolsaTec.Upgrade;
 using SolsaTec.WebEdit;
 using SyvoNor.Utils;

@@ -5,7 +5,6 @@ using SyvoNor.Utils;
 using System;
 using System.Collections.Generic;
 using System.Data.SQLite;
-using SolsaTec.Widget;
 using Renlenia.Common;
 using Renlenia.Common.DAO;
 

@@ -7,7 +7,6 @@ using log4net;
 using App.Resources;
 using SolsaTec.Common;
 using SyvoNor;
-using SyvoNor.Connection;
 using SolsaTec.GUI.DragDropWizard;
 using SolsaTec.ContextMenuHandle.FileHistory;
 using Pri.LongPath;

@@ -10,7 +10,7 @@ using SolsaTec.Common;
 using SolsaTec.Connection;
 using SolsaTec.Helpers;
 using SolsaTec.Shared;
-using SolsaTec.Shared.Exceptions;
+using Renlenia.Common.Exceptions;
 using SyvoNor.Utils;
 using SolsaTec.GUI.DragDropWizard;
 using Pri.LongPath;

@@ -5,7 +5,6 @@ using SolsaTec.DAO;
 using SolsaTec.Event;
 using SolsaTec.GUI.UI;
 using SolsaTec.Helpers;
-using SyvoNor.RenleniaDAV;
 using SyvoNor.Utils;
 using System;
 using System.Collections.Generic;

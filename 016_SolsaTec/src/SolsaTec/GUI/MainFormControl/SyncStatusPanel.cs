@@ -11,7 +11,6 @@ using SolsaTec.Context;
 using SolsaTec.Exceptions;
 using SolsaTec.Helpers;
 using SyvoNor.Utils;
-using SolsaTec.Resources;
 using SolsaTec.GUI.UI;
 using App.Resources;
 

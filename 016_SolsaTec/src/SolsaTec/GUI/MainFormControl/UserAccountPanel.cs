@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using SyvoNor.Utils;
 using SolsaTec.GUI.UI;
-using SolsaTec.GUI.Localization;
-using SyvoNor.Utils.WinAPIUtils;
 using System.Drawing;
 using App.Resources;
 

@@ -1,0 +1,39 @@
+using System.Windows.Forms;
+using App.Resources;
+
+namespace SolsaTec.GUI
+{
+    /// <summary>
+    /// Pauses and resumes syncing for the whole client. The paused flag is the session's
+    /// TelemetryEnabled, which the sync thread and the tray refresh read.
+    /// </summary>
+    public sealed class RenleniaContext
+    {
+        private static readonly log4net.ILog log = log4net.LogManager.GetLogger(typeof(RenleniaContext));
+
+        public static RenleniaContext Instance { get; } = new RenleniaContext();
+
+        private RenleniaContext()
+        {
+        }
+
+        public void PauseSync(bool showBalloon)
+        {
+            SyncSession.GetInstance().TelemetryEnabled = true;
+            log.Info("Sync paused");
+            if (showBalloon)
+            {
+                RenleniaGUI.Instance.AsyncShowBalloonMsg(ToolTipIcon.Info,
+                    LocalizedResources.NOTIFYICON_BALLONTIP_TITLE_PAUSED,
+                    LocalizedResources.NOTIFYICON_BALLONTIP_TEXT_PAUSED, null);
+            }
+        }
+
+        public void ResumeSync()
+        {
+            SyncSession.GetInstance().TelemetryEnabled = false;
+            log.Info("Sync resumed");
+            RenleniaGUI.Instance.WakeupSyncThread();
+        }
+    }
+}
