@@ -331,7 +331,7 @@ namespace ServerStandIn
                     {
                         content = F("fullObject") ?? F("blockList") ?? F("deltaObject");
                         var data = st.Content(content);
-                        if (data == null) throw new ApiError(404, content != null && st.BlockLists.ContainsKey(content) ? "BlockNotFound" : "InvalidObject", "content " + content);
+                        if (data == null) throw new ApiError(404, "BlockListNotFound", "content " + content);
                         size = data.Length;
                         if (st.UsedStorage - (cur != null && !cur.Deleted ? cur.Size : 0) + size > st.Account.TotalStorage)
                             throw new ApiError(403, "StorageSpaceExhausted");
@@ -393,8 +393,7 @@ namespace ServerStandIn
         {
             var s = Sb(r);
             var path = Store.Normalize(r.Str("destPath"));
-            var name = "special-" + st.NewKey();
-            st.Blobs[name] = new byte[0];
+            var name = st.NewBlob(new byte[0]);
             r.Send(new { version = st.Apply(s, path, false, "ADD", 0, null, name, null, false, null, false).Version });
         }
 
@@ -403,8 +402,7 @@ namespace ServerStandIn
             var s = Sb(r);
             var dest = Store.Normalize(r.Str("destPath"));
             var target = Encoding.UTF8.GetBytes("[InternetShortcut]\r\nURL=http://" + r.Host + "/browse/" + s.Id.ToString("x") + dest + "\r\n");
-            var name = "shortcut-" + st.NewKey();
-            st.Blobs[name] = target;
+            var name = st.NewBlob(target);
             var file = dest + ".url";
             st.Apply(s, file, false, "ADD", target.Length, null, name, null, false, null, false);
             r.Send(new { shortcutName = file.Substring(file.LastIndexOf('/') + 1) });
@@ -415,7 +413,7 @@ namespace ServerStandIn
         void Check(Req r, bool list)
         {
             var name = r.Str("name");
-            if (list ? !st.BlockLists.ContainsKey(name) : !st.Blobs.ContainsKey(name))
+            if (list ? !st.HasBlockList(name) : !st.HasBlob(name))
                 throw new ApiError(404, list ? "BlockListNotFound" : "BlockNotFound", name);
             r.NoContent();
         }
@@ -429,16 +427,29 @@ namespace ServerStandIn
         void StoreBlock(Req r)
         {
             CountUp(r.Body.Length);
-            st.Blobs[r.Str("name")] = r.Body;
+            // A block is named by its record: the SHA-256 and the length of its bytes.
+            var rec = Store.Record(r.Str("name"));
+            if (rec != null && (Store.RecordLength(rec) != r.Body.Length || !Store.Sha256(r.Body).SequenceEqual(rec.Take(32))))
+                throw new ApiError(400, "BlockNotValid", "block content does not match its name");
+            st.PutBlob(r.Str("name"), r.Body);
             r.NoContent();
         }
 
         void StoreBlockList(Req r)
         {
-            var blocks = r.BodyText.Split(new[] { '\n', '\r', ',', ';', ' ' }, StringSplitOptions.RemoveEmptyEntries).ToList();
-            var missing = blocks.FirstOrDefault(b => !st.Blobs.ContainsKey(b));
-            if (missing != null) throw new ApiError(404, "BlockNotFound", missing);
-            st.BlockLists[r.Str("name")] = blocks;
+            var blocks = st.ParseBlockList(r.BodyText);
+            // The list is named by the SHA-256 of its block records and the total length; an empty
+            // list (empty file) has an all-zero hash.
+            var rec = Store.Record(r.Str("name"));
+            if (rec != null)
+            {
+                var records = blocks.SelectMany(Store.Record).ToArray();
+                var hash = blocks.Count == 0 ? new byte[32] : Store.Sha256(records);
+                if (!hash.SequenceEqual(rec.Take(32)) || blocks.Sum(b => (long)st.Content(b).Length) != Store.RecordLength(rec))
+                    throw new ApiError(400, "BlockListNotValid", "the list names other blocks than the stored ones");
+            }
+            else if (blocks.Count == 0 && r.Body.Length > 0) throw new ApiError(400, "BlockListNotValid", "no stored block named in the list");
+            st.PutBlockList(r.Str("name"), blocks);
             r.NoContent();
         }
 
@@ -448,17 +459,15 @@ namespace ServerStandIn
             CountUp(r.Body.Length);
             var size = r.Long(-1, "size");
             if (size >= 0 && size != r.Body.Length) throw new ApiError(400, "InvalidObject", "size " + r.Body.Length + " != " + size);
-            var name = "full-" + st.NewKey();
-            st.Blobs[name] = r.Body;
-            r.Send(new { name });
+            r.Send(new { name = st.NewBlob(r.Body) });
         }
 
         void StoreMedia(Req r)
         {
             Sb(r);
             CountUp(r.Body.Length);
-            var name = r.Str("blockList") ?? "media-" + st.NewKey();
-            st.Blobs[name] = r.Body;
+            var name = r.Str("blockList");
+            if (name == null) name = st.NewBlob(r.Body); else st.PutBlob(name, r.Body);
             r.Send(new { name });
         }
 
@@ -783,8 +792,7 @@ namespace ServerStandIn
                         r.Reply = VersionContent(s, path, 0);
                         return;
                     case "upload":
-                        var name = "full-" + st.NewKey();
-                        st.Blobs[name] = r.Body;
+                        var name = st.NewBlob(r.Body);
                         r.Send(new { version = st.Apply(s, path, false, "EDIT", r.Body.Length, null, name, o.ExAttr, false, "web", false).Version });
                         return;
                     case "lock":

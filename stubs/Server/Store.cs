@@ -205,10 +205,73 @@ namespace ServerStandIn
             }
         }
 
+        /// <summary>
+        /// Block and object names are Base64 of the same record, sent URL-safe (query, block lists) or
+        /// plain (JSON): both are kept under the plain form.
+        /// </summary>
+        public static string Norm(string name)
+        {
+            if (name == null) return null;
+            name = name.Trim().Replace('-', '+').Replace('_', '/');
+            return name.Length % 4 == 0 ? name : name.PadRight(name.Length + 4 - name.Length % 4, '=');
+        }
+
+        public void PutBlob(string name, byte[] data) => Blobs[Norm(name)] = data;
+        public bool HasBlob(string name) => name != null && Blobs.ContainsKey(Norm(name));
+        public bool HasBlockList(string name) => name != null && BlockLists.ContainsKey(Norm(name));
+        public void PutBlockList(string name, List<string> blocks) => BlockLists[Norm(name)] = blocks;
+
+        /// <summary>Stores content under a new name of its own (hex, the same in either Base64 form).</summary>
+        public string NewBlob(byte[] data)
+        {
+            var b = new byte[12];
+            lock (rng) rng.GetBytes(b);
+            var name = "full" + Hex(b);
+            Blobs[name] = data;
+            return name;
+        }
+
+        /// <summary>
+        /// The block names of a block list body, in order. The separator the client puts between them
+        /// is a hidden string, so the names are found as the stored blocks they name.
+        /// </summary>
+        public List<string> ParseBlockList(string body)
+        {
+            var lengths = new HashSet<int> { 54, 56 };
+            var names = new List<string>();
+            for (int i = 0; i < body.Length;)
+            {
+                var hit = lengths.Where(l => i + l <= body.Length).Select(l => body.Substring(i, l)).FirstOrDefault(HasBlob);
+                if (hit == null) { i++; continue; }
+                names.Add(Norm(hit));
+                i += hit.Length;
+            }
+            return names;
+        }
+
+        /// <summary>The 40-byte record a block or block-list name stands for (SHA-256 + big-endian length), or null.</summary>
+        public static byte[] Record(string name)
+        {
+            try
+            {
+                var b = Convert.FromBase64String(Norm(name));
+                return b.Length == 40 ? b : null;
+            }
+            catch (FormatException) { return null; }
+        }
+
+        public static long RecordLength(byte[] rec)
+        {
+            long n = 0;
+            for (int i = 32; i < 40; i++) n = (n << 8) | rec[i];
+            return n;
+        }
+
         /// <summary>Content of an object: a stored full object, or the blocks of its block list joined.</summary>
         public byte[] Content(string name)
         {
             if (name == null) return new byte[0];
+            name = Norm(name);
             if (Blobs.TryGetValue(name, out var b)) return b;
             if (BlockLists.TryGetValue(name, out var list))
                 return list.SelectMany(x => Blobs.TryGetValue(x, out var blk) ? blk : new byte[0]).ToArray();
