@@ -12,5 +12,9 @@ namespace Renlenia.StorageProvider
         CompletePinned,
         Excluded,
         Empty,
+
+        /// <summary>The names the shell add-ons use: all content online only, or part of it.</summary>
+        VIRTUAL = NotAvailableOffline,
+        MIXED = PartiallyAvailableOffline,
     }
 }

@@ -217,3 +217,20 @@ namespace Windows.Storage.Provider
         IStorageProviderStatusUISource GetStatusUISource(string syncRootId);
     }
 }
+
+namespace Windows.Storage.Provider
+{
+    public sealed class StorageProviderItemProperty
+    {
+        public int Id { get; set; }
+
+        public string Value { get; set; }
+
+        public string IconResource { get; set; }
+    }
+
+    public interface IStorageProviderItemPropertySource
+    {
+        System.Collections.Generic.IEnumerable<StorageProviderItemProperty> GetItemProperties(string itemPath);
+    }
+}
