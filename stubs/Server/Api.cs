@@ -768,7 +768,7 @@ namespace ServerStandIn
             return "http://" + r.Host + "/webedit/" + kind + "/" + s.Id.ToString("x") + "/" + s.Magic.ToString("x") + path;
         }
 
-        /// <summary>/webedit/{info|download|upload|lock|unlock}/{sndId}/{sndMagic}/path: the URLs in the
+        /// <summary>/webedit/{info|edit|file|lock|unlock}/{sndId}/{sndMagic}/path: the URLs in the
         /// web-edit info (url, lockUrl, unlockUrl) and the file behind them.</summary>
         void WebEdit(Req r)
         {
@@ -784,14 +784,15 @@ namespace ServerStandIn
                 {
                     case "info":
                     case "edit":
-                        r.Send(new { url = string.Format(baseUrl, "download"), uploadUrl = string.Format(baseUrl, "upload"), lockUrl = string.Format(baseUrl, "lock"),
-                            unlockUrl = string.Format(baseUrl, "unlock"), maxSize = 100L << 20, path, version = o.Version, sandboxId = s.Id, sandboxMagic = s.Magic, size = o.Size });
+                        r.Send(new { url = string.Format(baseUrl, "file"), lockUrl = string.Format(baseUrl, "lock"), unlockUrl = string.Format(baseUrl, "unlock"),
+                            maxSize = 100L << 20, path, version = o.Version, sandboxId = s.Id, sandboxMagic = s.Magic, size = o.Size, isDir = o.IsDir });
                         return;
-                    case "download":
+                    // The file URL: GET downloads the file, POST uploads its new content.
+                    case "file" when r.Ctx.Request.HttpMethod == "GET":
                         r.ContentType = "application/octet-stream";
                         r.Reply = VersionContent(s, path, 0);
                         return;
-                    case "upload":
+                    case "file":
                         var name = st.NewBlob(r.Body);
                         r.Send(new { version = st.Apply(s, path, false, "EDIT", r.Body.Length, null, name, o.ExAttr, false, "web", false).Version });
                         return;
