@@ -229,28 +229,28 @@ namespace SyvoNor.Utils
         }
 
         /// <summary>
-        /// Copies a folder tree; an existing target file is overwritten only when shouldOverwrite
-        /// (given the target and the source file) says so, or always when it is null.
+        /// Copies a folder tree, overwriting existing files; a file for which skipFile (given the
+        /// source and the target file) returns true is not copied.
         /// </summary>
-        public static void RecursiveDirectoryCopy(string source, string target, Func<string, string, bool> shouldOverwrite)
+        public static void RecursiveDirectoryCopy(string source, string target, Func<string, string, bool> skipFile)
         {
             Directory.CreateDirectory(target);
             foreach (string file in Directory.GetFiles(source))
             {
                 string dst = Path.Combine(target, Path.GetFileName(file));
+                if (skipFile != null && skipFile(file, dst))
+                {
+                    continue;
+                }
                 if (File.Exists(dst))
                 {
-                    if (shouldOverwrite != null && !shouldOverwrite(dst, file))
-                    {
-                        continue;
-                    }
                     File.SetAttributes(dst, FileAttributes.Normal);
                 }
                 File.Copy(file, dst, true);
             }
             foreach (string dir in Directory.GetDirectories(source))
             {
-                RecursiveDirectoryCopy(dir, Path.Combine(target, Path.GetFileName(dir)), shouldOverwrite);
+                RecursiveDirectoryCopy(dir, Path.Combine(target, Path.GetFileName(dir)), skipFile);
             }
         }
 
