@@ -167,6 +167,12 @@ namespace LogicNP.EZNamespaceExtensions
         FlatList = 0x4000,
         EnableAsync = 0x8000,
         IncludeSuperHidden = 0x10000,
+
+        /// <summary>
+        /// Children are asked for as the target of a drop (013 checks it); a bit the shell's own
+        /// values leave unused.
+        /// </summary>
+        ctFOLDERDROP = 0x20000000,
     }
 
     [StructLayout(LayoutKind.Sequential)]

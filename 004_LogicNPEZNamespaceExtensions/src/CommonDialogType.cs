@@ -11,6 +11,9 @@ namespace LogicNP.EZNamespaceExtensions
 		SaveDialog,
 		Unknown,
 		NotACommonDialog,
-		UnknownCommonDialog
+		UnknownCommonDialog,
+
+		/// <summary>The name the extension (013) uses for OpenDialog.</summary>
+		Open = OpenDialog
 	}
 }
