@@ -221,6 +221,7 @@ namespace ServerStandIn
             s.Desc = r.Str("desc", "description") ?? s.Desc;
             s.Acl = (int)r.Long(s.Acl, "acl", "aclId");
             if (r.Field("doNotSync") != null) s.DoNotSync = r.Bool("doNotSync");
+            s.Serial++;
             st.UserChannelSerial++;
             Monitor.PulseAll(st.Lock);
             r.Send(SandboxInfo(s));
@@ -263,6 +264,7 @@ namespace ServerStandIn
             var s = Sb(r);
             RequireCaps(s, "/", 8);
             s.PathAcls[Store.Normalize(r.Str("path"))] = (int)r.Long(0, "acl", "aclId");
+            s.Serial++;
             st.UserChannelSerial++;
             Monitor.PulseAll(st.Lock);
             r.Send("{}");
@@ -540,7 +542,7 @@ namespace ServerStandIn
         {
             if (channel == st.Account.UserChannel) return "u" + st.UserChannelSerial;
             var s = st.Sandboxes.FirstOrDefault(x => x.ChannelId == channel);
-            return s == null ? null : "e" + s.LatestEventId + "-" + st.UserChannelSerial;
+            return s == null ? null : "e" + s.LatestEventId + "-" + s.Serial;
         }
 
         /// <summary>/subscribeV2 (comet): waits until a channel's etag differs from the one the client

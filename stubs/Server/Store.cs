@@ -75,6 +75,8 @@ namespace ServerStandIn
         public readonly List<Ev> Events = new List<Ev>();
         public readonly Dictionary<string, LockInfo> Locks = new Dictionary<string, LockInfo>(StringComparer.OrdinalIgnoreCase);
         public long LastVersion;
+        /// <summary>Bumped when the folder's settings or ACLs change (part of its channel's etag).</summary>
+        public long Serial;
         public long LatestEventId => Events.Count == 0 ? 0 : Events[Events.Count - 1].Id;
         public long UsedSpace => Objects.Values.Where(o => !o.IsDir && !o.Deleted).Sum(o => o.Size);
     }
