@@ -1,3 +1,4 @@
+using Rdiff;
 using log4net;
 using SolsaTec.Common;
 using SolsaTec.Helpers;

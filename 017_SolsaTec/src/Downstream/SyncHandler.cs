@@ -86,7 +86,7 @@ namespace Downstream
         }
 
         /// <summary>
-        /// Reuses the object's existing signature when it is still on disk with the recorded size,
+        /// Reuses the object's existing signature when it is still on disk,
         /// otherwise builds a new one from the stream.
         /// </summary>
         protected SignatureEntry CreateSignature(string sigFilePath, long sigFileSize, FileStream stream, RenleniaPath nsPath)
@@ -97,12 +97,11 @@ namespace Downstream
 
         /// <summary>
         /// Copies an existing signature file to the signature cache path of <paramref name="nsPath"/>;
-        /// an empty entry when there is none or its size differs from the recorded one.
+        /// an empty entry when there is none.
         /// </summary>
         protected SignatureEntry CopySignature(string sigFilePath, long sigFileSize, RenleniaPath nsPath)
         {
-            if (string.IsNullOrEmpty(sigFilePath) || !File.Exists(sigFilePath)
-                || new Pri.LongPath.FileInfo(sigFilePath).Length != sigFileSize)
+            if (string.IsNullOrEmpty(sigFilePath) || sigFileSize == -1 || !File.Exists(sigFilePath))
             {
                 return SignatureEntry.CreateEmpty();
             }

@@ -26,6 +26,7 @@ namespace App.Resources
     using SolsaTec.LANSync;
     using SolsaTec.LANSync.Client;
     using SolsaTec.Context;
+    using Rdiff;
 
     internal class DownstreamWriter : DownstreamProcessor
     {

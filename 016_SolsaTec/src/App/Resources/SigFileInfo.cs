@@ -1,0 +1,93 @@
+using System.Collections.Concurrent;
+using System.IO;
+using Downstream;
+using SolsaTec.Common;
+
+namespace App.Resources
+{
+    /// <summary>
+    /// A local object's signature file (delta anchor) and the checksum recorded with it; a missing
+    /// signature has no path and checksum -1.
+    /// </summary>
+    internal class SigFileInfo
+    {
+        public SigFileInfo(string absolutePath, long crc32)
+        {
+            AbsolutePath = absolutePath;
+            Crc32 = crc32;
+        }
+
+        public string AbsolutePath { get; }
+
+        public long Crc32 { get; }
+
+        public string Path => AbsolutePath;
+
+        public long Size => Crc32;
+
+        public long Crc => Crc32;
+
+        public bool IsFound()
+        {
+            return AbsolutePath != null && Crc32 != -1;
+        }
+
+        public static SigFileInfo CreateNotFound()
+        {
+            return new SigFileInfo(null, -1);
+        }
+
+        public static SigFileInfo CreateDefault()
+        {
+            return CreateNotFound();
+        }
+
+        public static SigFileInfo Create()
+        {
+            return CreateNotFound();
+        }
+
+        internal static SigFileInfo From(SignatureEntry entry)
+        {
+            return entry.IsValid() ? new SigFileInfo(entry.Path, entry.Size) : CreateNotFound();
+        }
+    }
+
+    /// <summary>
+    /// The signature-file calls of the 016 generation, kept by <see cref="SignatureFileHelper"/>
+    /// (the signature cache of the 017 engine). Files marked in use are being moved into place
+    /// and are not built over.
+    /// </summary>
+    internal static class Crc32Calculator
+    {
+        private static readonly ConcurrentDictionary<string, bool> InUse = new ConcurrentDictionary<string, bool>();
+
+        /// <summary>Builds the signature of a downloaded or local file's stream.</summary>
+        public static SigFileInfo GetFileAnchorInfoFromStream(Stream stream, RenleniaPath path)
+        {
+            return SigFileInfo.From(SignatureFileHelper.BuildSignature((FileStream)stream, path, false));
+        }
+
+        public static SigFileInfo BuildSigFile(FileStream stream, RenleniaPath path)
+        {
+            return GetFileAnchorInfoFromStream(stream, path);
+        }
+
+        /// <summary>Copies an object's existing signature to the signature cache path of <paramref name="path"/>.</summary>
+        public static string GetFileAnchorOffsets(string sigFilePath, RenleniaPath path)
+        {
+            return SignatureFileHelper.CopyFileToSignatureCache(sigFilePath, path);
+        }
+
+        public static void MarkFileAsInUse(string sigFilePath)
+        {
+            if (sigFilePath != null) InUse[sigFilePath] = true;
+        }
+
+        /// <summary>Drops the signatures of a sandbox that is no longer bound.</summary>
+        public static void UnregisterRootPath(RenleniaPath root)
+        {
+            SignatureFileHelper.DeleteSignatureDirectory(root);
+        }
+    }
+}
