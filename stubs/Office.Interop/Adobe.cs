@@ -8,7 +8,7 @@ namespace Photoshop
     {
         Documents Documents { get; }
         Document ActiveDocument { get; set; }
-        object Open(string Document, object As = null, object AsSmartObject = null);
+        Document Open(string Document, object As = null, object AsSmartObject = null);
     }
 
     public interface Application : _Application { }

@@ -24,6 +24,7 @@ namespace Microsoft.Office.Interop.Excel
     public interface Workbooks : IEnumerable
     {
         int Count { get; }
+        Workbook Open(string Filename);
     }
 
     public interface Workbook
@@ -47,6 +48,9 @@ namespace Microsoft.Office.Interop.Excel
     {
         int Hwnd { get; }
         string Caption { get; }
+        Application Application { get; }
+        /// <summary>The workbook that owns the window.</summary>
+        object Parent { get; }
     }
 }
 
@@ -62,6 +66,7 @@ namespace Microsoft.Office.Interop.Word
     public interface Documents : IEnumerable
     {
         int Count { get; }
+        Document Open(object FileName);
     }
 
     public interface Document
@@ -81,6 +86,7 @@ namespace Microsoft.Office.Interop.Word
         int Hwnd { get; }
         string Caption { get; }
         Document Document { get; }
+        Application Application { get; }
     }
 }
 
@@ -97,6 +103,7 @@ namespace Microsoft.Office.Interop.PowerPoint
     public interface Presentations : IEnumerable
     {
         int Count { get; }
+        Presentation Open(string FileName, Microsoft.Office.Core.MsoTriState ReadOnly, Microsoft.Office.Core.MsoTriState Untitled, Microsoft.Office.Core.MsoTriState WithWindow);
     }
 
     public interface Presentation
@@ -115,5 +122,6 @@ namespace Microsoft.Office.Interop.PowerPoint
         int HWND { get; }
         string Caption { get; }
         Presentation Presentation { get; }
+        Application Application { get; }
     }
 }

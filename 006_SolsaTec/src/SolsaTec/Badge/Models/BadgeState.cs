@@ -134,10 +134,10 @@ namespace SolsaTec.Badge.Models
         public BadgeMember LatestCEInviter => CEInviters.LastOrDefault();
 
         public BadgeMember LatestViewer => viewer?.LastOrDefault(x =>
-            x.MachineName != BadgeManager.Instance.BadgeNetworkClient?.MachineName);
+            x.MachineId != BadgeManager.Instance.BadgeNetworkClient?.MachineId);
 
         public BadgeMember LocalViewer => viewer?.FirstOrDefault(x =>
-            x.MachineName == BadgeManager.Instance.BadgeNetworkClient?.MachineName);
+            x.MachineId == BadgeManager.Instance.BadgeNetworkClient?.MachineId);
 
         public void AddInviter(string machineId)
         {

@@ -18,7 +18,7 @@ namespace SolsaTec.Badge.NamedPipe
     {
         public GrpcBadgeNamedPipeService() { }
 
-        public static string GrpcNamedPipeName = "GrpcBadgeNamedPipe";
+        public static string GrpcNamedPipeName = BadgeNamedPipeIdentity.RenleniaToBadgeV3;
 
         private static readonly ILog log = LogManager.GetLogger(typeof(GrpcBadgeNamedPipeService));
 

@@ -18,7 +18,6 @@ using SolsaTec.Badge.Common.UIAutomationPartners;
 using SolsaTec.Badge.Common.Win32Interops;
 using SolsaTec.Badge.Models;
 using SolsaTec.Badge.NamedPipe;
-using Renlenia.Common.Helpers;
 using static SolsaTec.Badge.Common.EventDispatcher;
 
 namespace SolsaTec.Badge.Plugins.Eo2suite {

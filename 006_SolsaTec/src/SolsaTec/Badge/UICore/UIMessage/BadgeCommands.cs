@@ -106,7 +106,7 @@ namespace SolsaTec.Badge.UICore.UIMessage {
             async (message, parameter) => {
                 // Only Office documents that allow online edit and are under the size limit join;
                 // everything else falls through to the download offer.
-                if (message.Features.DocumentCategory == FendaDex.Office &&
+                if (message.Features.DocumentCategory == DocumentCategory.Office &&
                         message.Features.CanOnlineEdit &&
                         CheckIsFileSizeWithinLimit(message)) {
                     await _join(message, false);

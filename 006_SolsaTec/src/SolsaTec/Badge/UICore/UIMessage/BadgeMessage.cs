@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows;
 using System.Xml.Linq;
+using SolsaTec.Wpf.Infrastructure.Extensions;
 using log4net;
 using SolsaTec.Badge.Common;
 

@@ -52,7 +52,7 @@ namespace SolsaTec.Badge.Plugins.WpsOffice.Products
       {
         var ws = new WpsDocumentState(AppType.PowerPoint);
         var documentList =
-          WpsHelper.GetValidDocuments(_app.Presentations, document => document.FullName);
+          WpsHelper.GetValidDocuments<Presentation>(_app.Presentations, document => document.FullName);
         var documents = documentList.Select(document => document.FullName).ToList();
         // Membership is checked against the list from the previous refresh, so only presentations
         // opened since then are reported as added.

@@ -1,0 +1,10 @@
+namespace SolsaTec.Badge.Localization.Resources.Strings
+{
+    /// <summary>
+    /// Names shown by the badge that are not translated.
+    /// </summary>
+    public static class StringLiterals
+    {
+        public const string MicrosoftOfficeDisplayName = "Microsoft Office";
+    }
+}

@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace SolsaTec.Badge.Views
+{
+    public partial class BadgeWelcomeView : UserControl
+    {
+        public BadgeWelcomeView()
+        {
+            InitializeComponent();
+        }
+    }
+}
