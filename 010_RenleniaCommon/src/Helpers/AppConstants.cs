@@ -1,3 +1,5 @@
+using System.Configuration;
+
 namespace Renlenia.Common.Helpers
 {
     /// <summary>
@@ -21,5 +23,10 @@ namespace Renlenia.Common.Helpers
         /// App setting: how many source-code files may sync before the client warns.
         /// </summary>
         public const string KEY_MAX_CODE_FILE_SYNC_NUMBER = "MaxCodeFileSyncNumber";
+
+        /// <summary>
+        /// Web page (absolute URL) the source-code warning opens: app setting "ConfigHomePage".
+        /// </summary>
+        public static readonly string CONFIG_HOME_PAGE = ConfigurationManager.AppSettings["ConfigHomePage"];
     }
 }
