@@ -47,7 +47,7 @@ namespace ServerStandIn
                 ["/cmd/checkBlockListV1"] = r => Check(r, true), ["/cmd/checkBlockV1"] = r => Check(r, false),
                 ["/cmd/storeBlockV1"] = StoreBlock, ["/cmd/storeBlockListV1"] = StoreBlockList,
                 ["/cmd/storeFullObjectV1"] = StoreFull, ["/cmd/storeMMediaV1"] = StoreMedia,
-                ["/cmd/storeDeltaObjectV1"] = r => throw new ApiError(406, "DeltaObjectNotAccepted", "the stand-in keeps full objects only"),
+                ["/cmd/storeDeltaObjectV1"] = r => { Sb(r); CountUp(r.Body.Length); r.Send(new { name = st.NewBlob(r.Body, true) }); },
                 ["/cmd/getObjectV1"] = GetObject, ["/cmd/listDirV1"] = ListDir,
                 ["/cmd/getMetaDataV1"] = GetMeta, ["/cmd/batchGetMetaDataV2"] = GetMeta,
                 ["/cmd/getEventsV4"] = GetEvents, ["/cmd/getLatestEventIdV1"] = r => r.Send(new { eventId = Sb(r).LatestEventId }),
@@ -331,7 +331,10 @@ namespace ServerStandIn
                     var hash = F("hash");
                     if (!isDir)
                     {
-                        content = F("fullObject") ?? F("blockList") ?? F("deltaObject");
+                        content = F("fullObject") ?? F("blockList");
+                        // Deltas are stored but not applied (their format is the client's rdiff): the
+                        // client's own answer to this code is to send the whole content next time.
+                        if (content == null && F("deltaObject") != null) throw new ApiError(400, "DeltaObjectNotAccepted", "the stand-in applies no deltas");
                         var data = st.Content(content);
                         if (data == null) throw new ApiError(404, "BlockListNotFound", "content " + content);
                         size = data.Length;

@@ -224,11 +224,11 @@ namespace ServerStandIn
         public void PutBlockList(string name, List<string> blocks) => BlockLists[Norm(name)] = blocks;
 
         /// <summary>Stores content under a new name of its own (hex, the same in either Base64 form).</summary>
-        public string NewBlob(byte[] data)
+        public string NewBlob(byte[] data, bool delta = false)
         {
             var b = new byte[12];
             lock (rng) rng.GetBytes(b);
-            var name = "full" + Hex(b);
+            var name = (delta ? "dlta" : "full") + Hex(b);
             Blobs[name] = data;
             return name;
         }
