@@ -36,7 +36,7 @@ namespace SolsaTec.Connection {
         public long version;
         public Common.RenleniaPath origRenleniaPath;
         public bool compressible;
-        public Shared.ExAttribute exAttr;
+        public Renlenia.Common.ExAttribute exAttr;
     }
 }
 
@@ -111,7 +111,7 @@ namespace SolsaTec.Helpers {
         public string blockListNameBase64;
         public long newVersion;
         public bool compressible;
-        public Shared.ExAttribute exAttr;
+        public Renlenia.Common.ExAttribute exAttr;
     }
 
     /// <summary>
@@ -124,7 +124,7 @@ namespace SolsaTec.Helpers {
         public string fullObjectNameBase64;
         public string blockListNameBase64;
         public bool compressible;
-        public Shared.ExAttribute exAttr;
+        public Renlenia.Common.ExAttribute exAttr;
     }
 
     /// <summary>

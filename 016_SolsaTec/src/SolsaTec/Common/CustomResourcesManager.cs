@@ -1,5 +1,4 @@
 using SolsaTec.Helpers;
-using SolsaTec.Properties;
 using SyvoNor.Utils;
 using log4net;
 using System;
@@ -11,6 +10,7 @@ using System.Threading;
 using ICSharpCode.SharpZipLib.Zip;
 using Newtonsoft.Json;
 
+using SolsaTec.Properties;
 namespace SolsaTec.Common {
   [JsonObject(MemberSerialization.OptIn)]
   internal class CustomResourcesManager : IDisposable {

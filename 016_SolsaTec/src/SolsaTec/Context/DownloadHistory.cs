@@ -7,15 +7,15 @@ using SolsaTec.Common;
 using SolsaTec.GUI;
 using SolsaTec.Helpers;
 using SyvoNor.Utils;
-using SolsaTec.Properties;
 
+using SolsaTec.Properties;
 namespace SolsaTec.Context
 {
     /// <summary>
     /// Collects download counts so that the tray balloon summarizes several downloads at once
     /// instead of showing one balloon per file.
     /// </summary>
-    class DownloadHistory
+    public class DownloadHistory
     {
         private static readonly ILog log = LogManager.GetLogger(typeof (DownloadHistory));
 

@@ -7,38 +7,39 @@ using System.Threading;
 using log4net;
 using SolsaTec.Common;
 using SolsaTec.DAO;
-using SolsaTec.FileMonitor;
 using SolsaTec.Helpers;
 using SolsaTec.LongPolling;
-using SolsaTec.Network;
-using SolsaTec.Network.Rest;
-using SolsaTec.Properties;
-using SyvoNor.RestApiFormat;
 using SyvoNor.Utils;
 using System.Collections.ObjectModel;
 
 using SolsaTec.Commands;
+using SolsaTec.Properties;
 namespace SolsaTec.Context {
     /// <summary>
     /// Process-wide session state. Flags are guarded by lock(this), and the byte counters use
     /// Interlocked.
     /// </summary>
-    class RuntimeContext {
+    public class RuntimeContext {
         // Period to flush the speed and average speed meter, in millisecond
         private const int TRAFFIC_RATE_METER_INTERVAL = 2000;
 
         private static readonly ILog log = LogManager.GetLogger(typeof(RuntimeContext));
 
-        // Singleton instance
-        private static readonly RuntimeContext instance = new RuntimeContext();
+        // Singleton instance: the session, which the newer code calls UserSession. It is made on
+        // first use, once the signed-in user's properties are stored; a failed attempt is retried
+        // on the next use.
+        private static readonly Lazy<RuntimeContext> instance =
+            new Lazy<RuntimeContext>(() => new Downstream.UserSession(), LazyThreadSafetyMode.PublicationOnly);
 
         /// <summary>
         /// Returns a RuntimeContext singleton instance.
         /// </summary>
         /// <returns></returns>
         public static RuntimeContext GetContext() {
-            return instance;
+            return instance.Value;
         }
+
+        protected static bool IsContextCreated => instance.IsValueCreated;
 
         // Gets Windows system info
         private static OperatingSystem osInfo = Environment.OSVersion;
@@ -80,7 +81,7 @@ namespace SolsaTec.Context {
         private readonly DownloadHistory dlHistory = new DownloadHistory();
 
         #endregion
-        private RuntimeContext() {
+        protected RuntimeContext() {
             if (log.IsDebugEnabled) {
                 log.Debug("Construct new runtime context");
             }

@@ -2,7 +2,6 @@ using App.Resources;
 using log4net;
 using SolsaTec.Common;
 using static Renlenia.Common.DAO.SQLOperator;
-using Shared.Log;
 using System.Collections.Generic;
 using System.Data.SQLite;
 using System.Linq;

@@ -2,9 +2,8 @@ using System;
 using Pri.LongPath;
 using log4net;
 using SyvoNor.Utils;
-using SolsaTec.Common.SignedInUsers;
+using static SolsaTec.Common.SignedInUsers;
 using SolsaTec.Common;
-using SyvoNor.Utils.SimpleJSON;
 
 namespace SolsaTec.Helpers {
     /// <summary>

@@ -14,9 +14,9 @@ using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using System.Timers;
-using SolsaTec.Properties;
 using System.Security.AccessControl;
 
+using SolsaTec.Properties;
 namespace SolsaTec.Helpers {
     class NSSandboxHelper {
         private static ILog log = LogManager.GetLogger(typeof(NSSandboxHelper));

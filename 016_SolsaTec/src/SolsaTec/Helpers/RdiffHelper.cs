@@ -5,13 +5,8 @@ using SolsaTec.Common;
 using SolsaTec.Context;
 using System.IO;
 using SyvoNor.Utils;
-using SolsaTec.Properties;
-using SolsaTec.Exe.Download;
-using SolsaTec.Exe.Transfer;
-using SolsaTec.Diagnostic;
 using System.Security.Cryptography;
 using SolsaTec.NamedPipeClient;
-using SolsaTec.Exception;
 using Rdiff;
 
 namespace SolsaTec.Helpers

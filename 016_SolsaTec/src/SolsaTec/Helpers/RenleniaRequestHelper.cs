@@ -452,7 +452,7 @@ namespace SolsaTec.Helpers
 
             UserLoginResponse response = null;
             RenleniaRequest getLogin = RenleniaRequest.MakeLoginRequest(userName,
-            	password, passcode); 
+            	password, passcode, new CaptchaInfo()); 
             using (HttpWebResponse res = RenleniaNetManager.SendHttpRequest(getLogin))
             {
                 RenleniaNetManager.ConfirmStatusCode(HttpStatusCode.OK,
@@ -1535,7 +1535,7 @@ namespace SolsaTec.Helpers
                 log.Debug("Send public object request on " + renleniaPath);
             }
             RenleniaRequest request = RenleniaRequest.MakePublishObjectRequest(renleniaPath,
-                    acl, GetAuthorizationHeader());
+                    new PublishedObjectInfo(acl), GetAuthorizationHeader());
 
 			PublishedObjectInfo publishedInfo = null;
             using (HttpWebResponse response = RenleniaNetManager.SendHttpRequest(request))
@@ -2010,7 +2010,7 @@ namespace SolsaTec.Helpers
         /// session token. The two names are base64 encoded, so any "-" or ":" inside a name cannot
         /// be confused with the separators.
         /// </summary>
-        private static String GetAuthorizationHeader()
+        internal static String GetAuthorizationHeader()
         {
             StringBuilder auth = new StringBuilder();
             auth

@@ -10,7 +10,6 @@ using SolsaTec.Common;
 using SolsaTec.Exe.Upstream;
 using SolsaTec.Connection;
 using SolsaTec.Disk;
-using SolsaTec.Utils;
 
 namespace SolsaTec.Helpers
 {

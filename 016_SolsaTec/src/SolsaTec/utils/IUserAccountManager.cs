@@ -5,12 +5,10 @@ using SolsaTec.GUI;
 using SolsaTec.Helpers;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using SolsaTec.Wpf.DataObjects;
 using SolsaTec.Wpf.Models;
 using CaptchaInfo = SolsaTec.Helpers.CaptchaInfo;
 using UserInfoBean = SolsaTec.Helpers.UserInfoBean;
-using SolsaTec.Common.SignedInUsers;
-using SyvoNor.Common;
+using static SolsaTec.Common.SignedInUsers;
 using VerifyEmailResponse = SolsaTec.Helpers.VerifyEmailResponse;
 
 #endregion

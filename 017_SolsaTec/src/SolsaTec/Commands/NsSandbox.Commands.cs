@@ -15,7 +15,7 @@ namespace SolsaTec.Commands {
         ///  Nickname of editor 
         /// </summary>
         private readonly String editorNickName;
-        private readonly Renlenia.Common.OperationType opType;
+        private readonly OperationType opType;
         private readonly RenleniaPath moveSrc;
         private readonly bool isInPair;
 
@@ -36,8 +36,8 @@ namespace SolsaTec.Commands {
             // rename or move. Any other combination fails these checks.
             if (bean.moveSrcRenleniaPath != null) {
                 SyvoNor.Utils.Preconditions.CheckArgument(!Deleted, "Deleted File not support aux path");
-                SyvoNor.Utils.Preconditions.CheckArgument(Renlenia.Common.OperationTypeExtension.IsRenameOrMove(opType), "Required RENAME or MOVE op, actual {0}", opType);
-                SyvoNor.Utils.Preconditions.CheckArgument(ObjectType == Renlenia.Common.ObjectType.FILE, "Only file support aux path");
+                SyvoNor.Utils.Preconditions.CheckArgument(OperationTypeExtension.IsRenameOrMove(opType), "Required RENAME or MOVE op, actual {0}", opType);
+                SyvoNor.Utils.Preconditions.CheckArgument(ObjectType == ObjectType.FILE, "Only file support aux path");
                 moveSrc = RenleniaPath.FromRenleniaPath(RenleniaPath.Sandbox, bean.moveSrcRenleniaPath);
             } else {
                 // Null means the change has no move source. ToEntityBean keeps it null.
@@ -69,7 +69,7 @@ namespace SolsaTec.Commands {
             }
         }
 
-        public Renlenia.Common.OperationType OpType {
+        public OperationType OpType {
             get {
                 return opType;
             }
@@ -102,9 +102,9 @@ namespace SolsaTec.Commands {
             bean.path = RenleniaPath.ToRenleniaPathUTF8Bytes();
             // Only DIRECTORY and FILE can be stored. Any other object type throws rather than
             // writing a value the constructor cannot read back.
-            if (objectType == Renlenia.Common.ObjectType.DIRECTORY) {
+            if (objectType == ObjectType.DIRECTORY) {
                 bean.objectType = "DIRECTORY";
-            } else if (objectType == Renlenia.Common.ObjectType.FILE) {
+            } else if (objectType == ObjectType.FILE) {
                 bean.objectType = "FILE";
             } else {
                 throw new ArgumentException("Invalid type found: " + objectType);

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Renlenia.Common.SandboxACL;
+using static Renlenia.Common.SandboxACL;
 using SyvoNor.Utils;
 using Newtonsoft.Json;
 using Renlenia.Common.Models;

@@ -1,13 +1,9 @@
 using SyvoNor.Utils;
 using SolsaTec.Connection;
 using SolsaTec.Context;
-using SolsaTec.Utils;
-using SyvoNor.Local;
 using System.Collections.Generic;
-using SolsaTec.WindowsShell;
 using Pri.LongPath;
 using Renlenia.Common.Models;
-using SolsaTec.Builders;
 
 namespace SolsaTec.Common
 {

@@ -5,7 +5,7 @@ using System;
 using System.IO;
 using Pri.LongPath;
 using FileInfo = Pri.LongPath.FileInfo;
-using RenleniaPath = SolsaTec.DAO.RenleniaPath;
+using RenleniaPath = SolsaTec.Common.RenleniaPath;
 
 namespace SolsaTec.Common
 {

@@ -6,7 +6,6 @@ using Renlenia.StorageProvider.Models;
 using log4net;
 using Newtonsoft.Json;
 using SolsaTec.DAO;
-using SyvoNor.Model;
 using SyvoNor.Utils;
 using Path = Pri.LongPath.Path;
 using System;

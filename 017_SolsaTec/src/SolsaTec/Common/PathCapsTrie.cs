@@ -3,11 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using Renlenia.Common;
-using SyvoNor.ExtensionMethods;
-using SyvoNor.Extensions;
-using SyvoNor.FsApi2.RenleniaObject;
 using SyvoNor.Utils;
-using SyvoNor.Utils.Concurrent;
 using static Renlenia.Common.SandboxACL;
 
 namespace SolsaTec.Common

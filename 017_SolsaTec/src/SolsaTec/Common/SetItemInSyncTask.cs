@@ -2,7 +2,7 @@ using System;
 using Downstream;
 using log4net;
 using Renlenia.StorageProvider;
-using Renlenia.StorageProvider.CfApi;
+using static Renlenia.StorageProvider.CfApi;
 using SolsaTec.Helpers;
 using SyvoNor.Utils;
 

@@ -1,5 +1,4 @@
 using System;
-using SyvoNor.SysLogInsight;
 
 namespace SolsaTec.Common {
   /// <summary>

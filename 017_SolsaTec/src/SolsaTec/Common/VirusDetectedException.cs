@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using SyvoNor.SysLogInsight;
 
 namespace SolsaTec.Common {
   public class VirusDetectedException : IOException

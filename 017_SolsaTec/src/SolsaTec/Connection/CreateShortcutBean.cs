@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using Renlenia.Common.NsProfile;
 
 namespace SolsaTec.Connection
 {

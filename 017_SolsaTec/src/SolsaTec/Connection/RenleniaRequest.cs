@@ -14,9 +14,6 @@ using System.Net;
 using System.Text;
 using System.IO;
 using System.Web;
-using SolsaTec.OfficeWebApp;
-using SolsaTec.Sandbox;
-using SolsaTec.Operation;
 using Downstream;
 
 namespace SolsaTec.Connection

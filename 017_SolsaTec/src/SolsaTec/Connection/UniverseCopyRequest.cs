@@ -1,7 +1,5 @@
 using Renlenia.Common.Models;
-using Renlenia.Common.NsProfile;
-using Renlenia.Common.SandboxACL;
-using Renlenia.Common.Sandboxes;
+using static Renlenia.Common.SandboxACL;
 using Newtonsoft.Json;
 
 namespace SolsaTec.Connection

@@ -1,7 +1,6 @@
 using log4net;
 using SolsaTec.Commands;
 using SolsaTec.Common;
-using SolsaTec.Properties;
 using System;
 
 namespace SolsaTec.Context {

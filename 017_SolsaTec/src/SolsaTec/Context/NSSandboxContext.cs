@@ -1,10 +1,9 @@
 using Downstream;
 using log4net;
 using Renlenia.Common;
-using Renlenia.Common.Caching;
 using Renlenia.Common.DAO;
 using Renlenia.Common.Exceptions;
-using Renlenia.Common.SandboxACL;
+using static Renlenia.Common.SandboxACL;
 using SolsaTec.Common;
 using SolsaTec.DAO;
 using SolsaTec.LANSync;
@@ -35,7 +34,7 @@ namespace SolsaTec.Context {
 
         private readonly NSPeerContainer nsPeerContainer = new NSPeerContainer();
 
-        private readonly LockedFiles lockedFiles;
+        private readonly App.Resources.FileLockTable lockedFiles;
 
         /// <summary>
         ///     Long polling context
@@ -116,7 +115,7 @@ namespace SolsaTec.Context {
             this.sandboxName = Preconditions.CheckNotNull(sandboxName);
             this.configTableName = NSSandboxDAO.GetConfigTableName(sandboxName);
 
-            this.lockedFiles = new LockedFiles(sandboxName);
+            this.lockedFiles = new App.Resources.FileLockTable(sandboxName);
 
             String remoteWipeKeyStr = PropertyDAO.GetString(RenleniaDb.Instance, configTableName,
                 NSSandboxTableSchema.CONFIG_KEY_WIPE_DATA_KEY, "");
@@ -201,31 +200,31 @@ namespace SolsaTec.Context {
         #region LockedFiles
 
         public void Lock(RenleniaPath nsPath, LockInfo lockInfo) {
-            lockedFiles.Add(nsPath, lockInfo);
+            lockedFiles.PutLockInfo(nsPath, lockInfo);
         }
 
         public Dictionary<String, LockInfo> GetAllLockedFiles() {
-            return lockedFiles.CopyAllLockedFiles();
+            return lockedFiles.GetLockInfosSnapshot();
         }
 
         /// <summary>
         ///     Whether a downstream lock op is older than the most recent op recorded locally for the path.
         /// </summary>
         public bool ShouldSkipDownstreamLockOp(RenleniaPath nsPath, long opOrderStamp) {
-            return lockedFiles.IsStaleOp(nsPath, opOrderStamp, true);
+            return lockedFiles.IsOpOrderStampAtLeast(nsPath, opOrderStamp, true);
         }
 
         public bool ShouldSkipDownstreamUnlockOp(RenleniaPath nsPath, long opOrderStamp) {
-            return lockedFiles.IsStaleOp(nsPath, opOrderStamp, false);
+            return lockedFiles.IsOpOrderStampAtLeast(nsPath, opOrderStamp, false);
         }
 
         public long GetMostRecentOpOrderStamp(RenleniaPath nsPath) {
-            return lockedFiles.GetMostRecentOpOrderStamp(nsPath);
+            return lockedFiles.GetOpOrderStamp(nsPath);
         }
 
         public int GetLockedFilesCount() {
             int cnt = 0;
-            var allEntries = lockedFiles.CopyAllLockedFiles();
+            var allEntries = lockedFiles.GetLockInfosSnapshot();
             // Only locks whose MachineName matches this machine are counted. The match is
             // case-sensitive, and GetMachineIdThrow throws when the machine id is unavailable.
             String macName = UserSession.GetMachineIdThrow().MachineName;
@@ -238,7 +237,7 @@ namespace SolsaTec.Context {
         }
 
         public LockInfo GetLockInfo(RenleniaPath nsPath) {
-            return lockedFiles.Get(nsPath);
+            return lockedFiles.GetLockInfo(nsPath);
         }
 
         /// <summary>
@@ -246,14 +245,14 @@ namespace SolsaTec.Context {
         ///     Discard lock info.
         /// </summary>
         public void DownstreamUnlock(RenleniaPath nsPath, long opOrderStamp) {
-            lockedFiles.Remove(nsPath, opOrderStamp, false);
+            lockedFiles.ReleaseLock(nsPath, opOrderStamp, false);
         }
 
         /// <summary>
         ///     Store unlock result.
         /// </summary>
         public void UpstreamUnlock(RenleniaPath nsPath, long opOrderStamp) {
-            lockedFiles.Remove(nsPath, opOrderStamp, true);
+            lockedFiles.ReleaseLock(nsPath, opOrderStamp, true);
         }
 
         /// <summary>
@@ -261,14 +260,21 @@ namespace SolsaTec.Context {
         ///     This method blocking calling process if a remote query is required.
         /// </summary>
         public bool HasSubLockedFiles(RenleniaPath nsPath) {
-            return lockedFiles.HasSubFilesLocked(nsPath);
+            return lockedFiles.ContainsIndexedPath(nsPath);
         }
 
         /// <summary>
         ///     Return #HasSubLockedFiles, but excluded locked files by self.
         /// </summary>
         public bool HasSubFilesLockedByOther(RenleniaPath nsPath) {
-            return lockedFiles.HasSubFilesLockedByOther(nsPath);
+            String macName = UserSession.GetMachineIdThrow().MachineName;
+            foreach (var locked in lockedFiles.GetLockInfosSnapshot()) {
+                var lockedPath = RenleniaPath.FromRenleniaPath(nsPath.Sandbox, locked.Key);
+                if ((nsPath.Equals(lockedPath) || nsPath.IsAncestorOf(lockedPath)) && !locked.Value.MachineName.Equals(macName)) {
+                    return true;
+                }
+            }
+            return false;
         }
         #endregion Locked Files
 

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text;
 
 using JetBrains.Annotations;
+using NotNull = JetBrains.Annotations.NotNullAttribute;
 
 using Renlenia.Common;
 

@@ -14,6 +14,7 @@ using SyvoNor.Utils;
 using Pri.LongPath;
 using SearchResult = SolsaTec.DAO.RenleniaObjectDAO.SearchResult;
 
+using JetBrains.Annotations;
 namespace SolsaTec.DAO {
   public class RenleniaObjectDAO {
     /// <summary>

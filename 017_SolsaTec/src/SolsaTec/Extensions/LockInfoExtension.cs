@@ -1,6 +1,7 @@
 using Renlenia.Common.DAO;
 using SolsaTec.Context;
 
+using SolsaTec.DAO;
 namespace SolsaTec.Extensions {
   public static class LockInfoExtension {
     /// <summary>

@@ -3,6 +3,7 @@ using SolsaTec.Context;
 using SolsaTec.Helpers;
 using System.Diagnostics.CodeAnalysis;
 
+using SolsaTec.Common;
 namespace SolsaTec.Extensions
 {
     [SuppressMessage("ReSharper", "InconsistentNaming")]

@@ -3,10 +3,10 @@ using System.Threading.Tasks;
 using log4net;
 using Microsoft.Win32;
 using Renlenia.LibCurl;
-using SolsaTec.Resources;
 using SyvoNor.Utils;
 using Pri.LongPath;
 
+using SolsaTec.Resources;
 namespace SolsaTec.Helpers
 {
     /// <summary>

@@ -8,11 +8,11 @@ using Downstream;
 using log4net;
 using Renlenia.LibCurl;
 using SolsaTec.GUI;
-using SolsaTec.GUI.TaskbarNotifierMgr;
-using SolsaTec.Resources;
+using static SolsaTec.GUI.TaskbarNotifierMgr;
 using SolsaTec.Upgrade;
 using SyvoNor.Utils;
 
+using SolsaTec.Resources;
 namespace SolsaTec.Helpers
 {
     /// <summary>

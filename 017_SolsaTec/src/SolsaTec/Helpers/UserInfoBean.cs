@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Newtonsoft.Json;
 using SyvoNor.Utils;
-using SolsaTec.Support;
 using SolsaTec.Connection;
 using SolsaTec.Common;
 

@@ -4,8 +4,8 @@ using Microsoft.Toolkit.Uwp.Notifications;
 using SolsaTec.Commands;
 using SolsaTec.Context;
 using SolsaTec.Helpers;
-using SolsaTec.Resources;
 
+using SolsaTec.Resources;
 namespace SolsaTec.Notification
 {
     /// <summary>

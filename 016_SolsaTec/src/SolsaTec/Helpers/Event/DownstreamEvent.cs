@@ -1,8 +1,8 @@
 using System;
 using SolsaTec.Commands;
 using SolsaTec.Common;
-using SolsaTec.Properties;
 
+using SolsaTec.Properties;
 namespace SolsaTec.Event
 {
     public class DownstreamEvent
