@@ -85,6 +85,11 @@ namespace SolsaTec.GUI
             SyncRefreshNotifyIcon(NotifyIconRefreshThread.GetNotifyStat(), null);
         }
 
+        public void ActivateNotifyIcon()
+        {
+            notifyIcon.Visible = true;
+        }
+
         public void AsnyncNotifyMainFormUpdateSandbox()
         {
             AsyncNotifyMainFormUpdateSandbox();

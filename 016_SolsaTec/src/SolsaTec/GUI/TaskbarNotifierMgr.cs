@@ -19,6 +19,7 @@ namespace SolsaTec.GUI
                 UPGRADE_SUCCESS,
                 PROMPT_BIND_WECHAT,
                 PROMPT_AUTO_START,
+                UPGRADE_NETFX,
             }
 
             private readonly MsgKind kind;
@@ -109,6 +110,12 @@ namespace SolsaTec.GUI
                     // FormClosed. It never blocks the queue, and closing it does not dequeue the
                     // next message.
                     new AutoStartPromptNotifier().ShowNotifier();
+                    return;
+
+                case NotifyMsg.MsgKind.UPGRADE_NETFX:
+                    // MsgEntity is the path of the downloaded .NET Framework installer. Shown like
+                    // the auto-start prompt: it does not hold the queue.
+                    new UpgradeDotNetDialog(SolsaTec.Helpers.DotNetUpgradeTarget.NET462, (string)msg.MsgEntity).Show();
                     return;
 
                 default:

@@ -24,6 +24,8 @@ using Directory = Pri.LongPath.Directory;
 using File = Pri.LongPath.File;
 using Path = Pri.LongPath.Path;
 
+using SyncFolderWizardMode = SolsaTec.GUI.SyncFolderWizardForm.SyncFolderWizardMode;
+
 namespace SolsaTec.GUI
 {
     public class NamedPipeServerLauncher

@@ -16,6 +16,8 @@ using static Downstream.StringResources;
 using MessageBoxButton = System.Windows.MessageBoxButton;
 using MessageBoxResult = System.Windows.MessageBoxResult;
 
+using SyncFolderWizardMode = SolsaTec.GUI.SyncFolderWizardForm.SyncFolderWizardMode;
+
 namespace SolsaTec.GUI
 {
     public class RenleniaOperation
