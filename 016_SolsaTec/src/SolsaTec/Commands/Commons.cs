@@ -68,7 +68,10 @@ namespace SolsaTec.Common {
         Restore,
         Purge,
         Lock,
-        Unlock
+        Unlock,
+        // The newer code's names of Add and Unlock.
+        Create = Add,
+        UnLock = Unlock
     }
 
     /// <summary>
@@ -151,7 +154,8 @@ namespace SolsaTec.Context {
         FileChange,
         FolderChange,
         Unbind,
-        RevertMove
+        RevertMove,
+        RevertDelete
     }
 
     /// <summary>

@@ -22,6 +22,8 @@ namespace SolsaTec.Connection
 
         private const string CONTENT_TYPE_JSON = "application/json";
 
+        public const string HTTP_CONTENT_JSON = CONTENT_TYPE_JSON;
+
         private const string CONTENT_TYPE_TEXT = "text/plain";
 
         private static readonly string _useragent;

@@ -111,7 +111,7 @@ namespace SolsaTec.DAO
                         // The cast does no range check, so a stored integer with no matching name
                         // still becomes a SyncErrorsReason value.
                         SyncErrorsReason reason = (SyncErrorsReason)reader.GetInt32(1);
-                        SyncErrorInfo syncError = new SyncErrorInfo(filePath, reason);
+                        SyncErrorInfo syncError = new SyncErrorInfo(filePath, (SyncErrorReason)reason, SyncErrorType.Upstream);
                         // Dictionary.Add throws on a repeated key, so two rows with the same path
                         // make the whole load fail. Keys compare case-sensitively.
                         ret.Add(filePath,syncError);

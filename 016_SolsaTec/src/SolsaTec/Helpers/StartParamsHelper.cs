@@ -9,6 +9,7 @@ using Newtonsoft.Json;
 using SolsaTec.Context;
 using log4net;
 
+using Mono.Options;
 namespace SolsaTec.Helpers
 {
     class StartParamsHelper

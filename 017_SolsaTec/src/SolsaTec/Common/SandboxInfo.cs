@@ -32,13 +32,13 @@ namespace SolsaTec.Common
 			{
 				if (!this.IsSyncLocationSet)
 				{
-					return SandboxSyncState.SYNC_OFF;
+					return SandboxSyncState.NotSynced;
 				}
 				if (!this.sandbox.IsPlaceholder)
 				{
-					return SandboxSyncState.SYNC_TO_DISK;
+					return SandboxSyncState.SyncedToDisk;
 				}
-				return SandboxSyncState.ONDEMAND_SYNC;
+				return SandboxSyncState.SyncPlaceholder;
 			}
 		}
 
@@ -168,7 +168,7 @@ namespace SolsaTec.Common
 		{
 			get
 			{
-				return this.SyncState == SandboxSyncState.SYNC_TO_DISK;
+				return this.SyncState == SandboxSyncState.SyncedToDisk;
 			}
 		}
 

@@ -41,7 +41,7 @@ namespace SolsaTec.Common
                 // again.
                 if (!_errors.ContainsKey(filePath))
                 {
-                    var info = new SyncErrorInfo(filePath, reason);
+                    var info = new SyncErrorInfo(filePath, (SyncErrorReason)reason, SyncErrorType.Upstream);
                     _errors.Add(filePath, info);
                     SyncErrorsDAO.Add(info);
                 }

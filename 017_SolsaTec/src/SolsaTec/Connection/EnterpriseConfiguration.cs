@@ -5,6 +5,11 @@ namespace SolsaTec.Connection
 {
 	public partial class EnterpriseConfiguration
 	{
+		/// <summary>
+		/// Data file of the enterprise configuration.
+		/// </summary>
+		private const string FileName = "enterprise_configuration.dat";
+
 		private EnterpriseConfigurationBean content;
 
 		/// <summary>

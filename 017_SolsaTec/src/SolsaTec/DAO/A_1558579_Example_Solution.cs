@@ -144,6 +144,14 @@ namespace SolsaTec.DAO {
         /// agree with the table this class creates.
         /// </summary>
         internal static readonly string PrimaryKeyColumn = Downstream.StringPool.GetString(186306);
+
+        /// <summary>
+        /// The property table of RenleniaDb (RenleniaDb.CreateTable creates it under this name), which
+        /// holds the DAO schema versions.
+        /// </summary>
+        public static readonly string PROPERTY_KEY_INTERNAL = Downstream.StringPool.GetString(38779);
+
+        public const string PROPERTY_NAME_SCHEMA_VERSION = Property.PROPERTY_KEY_RENLENIADAO_SCHEMA_VERSION;
         private static log4net.ILog Logger = log4net.LogManager.GetLogger(typeof(PropertyDAO));
         /// <summary>
         /// This builds the operation without running it. The table name is checked when the

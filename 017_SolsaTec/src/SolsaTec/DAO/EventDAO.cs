@@ -28,7 +28,7 @@ namespace SolsaTec.DAO
         /// Property table of EventDb (created by EventDb.CreateTable) that holds the schema version.
         /// </summary>
         private const string PROPERTY_TABLE_NAME = "instance";
-        private const string SCHEMA_VERSION_KEY = "eventDAO_schema_version";
+        private const string SCHEMA_VERSION_KEY = Property.PROPERTY_KEY_EVENTDAO_SCHAME_VERSION;
         private const int CURRENT_SCHEMA_VERSION = 1;
 
         private const string SELECT_COLUMNS = COLUMN_ID + "," + COLUMN_EVENT_ID + "," + COLUMN_SANDBOX_ID + "," + COLUMN_DATA;

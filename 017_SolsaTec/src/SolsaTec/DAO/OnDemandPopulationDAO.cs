@@ -27,7 +27,7 @@ namespace SolsaTec.DAO
         private const string COLUMN_PATH = "path";
         private const string COLUMN_DATA = "data";
 
-        private const string SCHEMA_VERSION_KEY = "onDemandPopulationDAO_schema_version";
+        private const string SCHEMA_VERSION_KEY = Property.PROPERTY_KEY_ON_DEMAND_POPULATION_DAO_SCHAME_VERSION;
         private const int CURRENT_SCHEMA_VERSION = 1;
 
         public static void CreateTable()

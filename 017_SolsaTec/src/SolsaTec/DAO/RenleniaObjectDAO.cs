@@ -1192,6 +1192,12 @@ namespace SolsaTec.DAO {
     /// Writes LATEST_SCHEMA_VERSION whatever version is currently stored, without running any
     /// upgrade step.
     /// </summary>
+    internal static void CreateTable() {
+      // Object tables are made per sync folder (NSSandboxDAO.InitSandbox); a new database starts at
+      // the latest schema.
+      SaveSchemaVersion();
+    }
+
     internal static void SaveSchemaVersion() {
       PropertyDAO.Save(RenleniaDb.Instance, PropertyDAO.PROPERTY_KEY_INTERNAL, new Property(PropertyDAO.PROPERTY_NAME_SCHEMA_VERSION, LATEST_SCHEMA_VERSION.ToString()));
     }

@@ -8,8 +8,8 @@ namespace SolsaTec.Extensions {
     /// A lock counts as ours only when both user name and machine name match, case-sensitively.
     /// </summary>
     public static bool IsLockedByThisMachine(this LockInfo lockInfo) {
-      var username = AppContext.LoginContext.NSLogin().UserName;
-      var machineName = AppContext.LoginContext.NSLogin().MachineName;
+      var username = Downstream.UserSession.GetCurrent().UserName;
+      var machineName = Downstream.UserSession.GetCurrent().MachineName;
 
       if (lockInfo.UserName.Equals(username)) {
         return lockInfo.MachineName.Equals(machineName);

@@ -11,7 +11,7 @@ namespace SolsaTec.Extensions
     {
         public static void LoadLocalSandbox(this SandboxInfo sandboxInfo)
         {
-            var sb = SyncContext.SyncCore.ReadSandbox(sandboxInfo.SandboxId);
+            var sb = Downstream.SandboxRegistry.SandboxRegistry.Instance.FindContextById(sandboxInfo.SandboxId);
 
             // The sync location stays unchanged when the sandbox can't be read or has no name.
             if (sb?.Name != null)

@@ -14,6 +14,7 @@ using SolsaTec.Connection.Shims;
 using SyvoNor.Utils;
 
 using Downstream;
+using SolsaTec.Common;
 
 
 namespace SolsaTec.Helpers

@@ -29,6 +29,12 @@ namespace SolsaTec.Helpers
 		private const int FILE_ATTRIBUTE_PINNED = 0x00080000;
 
 		/// <summary>
+		/// Alternate data stream that records the older pin state, and its value for pinned.
+		/// </summary>
+		private const string PIN_ADS = "renlenia.pin";
+		private const int PIN_VALUE_1_PINNED = 1;
+
+		/// <summary>
 		/// Windows cloud-file attribute bit for an item held online only; checked separately, so an
 		/// item with neither bit counts as neither pinned nor unpinned.
 		/// </summary>

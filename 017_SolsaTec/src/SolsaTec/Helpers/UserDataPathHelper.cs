@@ -26,6 +26,20 @@ namespace SolsaTec.Helpers
         private const string RENLENIA_DB_FILE_NAME = "renlenia.db";
         private const string RENLENIA_SANDBOX_CONFIG_DIR_NAME = "sndconfig";
 
+        /// <summary>
+        /// Names of the files and folders kept in a user's data folder.
+        /// </summary>
+        private static class Constants
+        {
+            public const string RENLENIA_DB_FILE_NAME = UserDataPathHelper.RENLENIA_DB_FILE_NAME;
+            public const string RENLENIA_SYNC_EVENT_DB_FILE_NAME = "renlenia_event.db";
+            public const string RENLENIA_DB_BACKUP_DIR_NAME = "backup";
+            public const string ETP_SERVER_DATA_FILE_NAME = "etp_server.dat";
+            public const string IGNORED_EXT_CUSTOM_RULES_FILE_NAME = "ignored_ext_custom_rules.json";
+            public const string IGNORED_EXT_FILTER_FILE_NAME = "ignored_ext_filter.json";
+            public const string USER_DATA_DIR_VERIFY_FILE_PREFIX = "verify_";
+        }
+
         private static readonly log4net.ILog LOG = log4net.LogManager.GetLogger(typeof(UserDataPathHelper));
 
         private static readonly object @__lock = new object();
