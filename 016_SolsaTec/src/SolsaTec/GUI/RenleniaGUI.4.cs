@@ -13,7 +13,6 @@ namespace SolsaTec.GUI
 	using SolsaTec.GUI.UI;
 	using SolsaTec.Shared;
 	using SyvoNor.Utils;
-	using Rdiff;
 
 	public partial class RenleniaGUI : Form
 	{

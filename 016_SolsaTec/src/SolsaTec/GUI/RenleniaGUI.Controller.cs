@@ -83,10 +83,9 @@ namespace SolsaTec.GUI
         void IWpfController.ShowUploadingProgressDialog(IEnumerable<string> sourcePaths,
             SandboxIdentifier targetIdentifier, string targetRenleniaPath, string targetSandboxName)
         {
-            var identifier = new SolsaTec.Shared.SandboxIdentifier(targetIdentifier.ID, targetIdentifier.Magic);
             foreach (var sourcePath in sourcePaths)
             {
-                new UploadFilesForm(new UploadFileInfo(identifier, targetRenleniaPath, sourcePath, targetSandboxName)).Show();
+                new UploadFilesForm(new UploadFileInfo(targetIdentifier, targetRenleniaPath, sourcePath, targetSandboxName)).Show();
             }
         }
 

@@ -1,4 +1,3 @@
-using Theraot.Core;
 
 namespace SolsaTec.GUI
 {

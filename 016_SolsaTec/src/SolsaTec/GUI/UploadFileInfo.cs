@@ -7,7 +7,7 @@ namespace SolsaTec.GUI {
     /// public fields are what gets serialized.
     /// </summary>
     public class UploadFileInfo : EventArgs {
-        public SolsaTec.Shared.SandboxIdentifier identifier;
+        public SandboxIdentifier identifier;
         public string nsPath;
         public string srcPath;
         public string sandboxName;

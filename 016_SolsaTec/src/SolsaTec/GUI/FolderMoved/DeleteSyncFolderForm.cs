@@ -2,7 +2,6 @@ using System.Windows.Forms;
 using SolsaTec.Common;
 using log4net;
 using System;
-using Theraot.Core;
 using App.Resources;
 
 namespace SolsaTec.GUI.FolderMoved {
