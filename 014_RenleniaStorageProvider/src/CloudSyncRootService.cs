@@ -24,7 +24,7 @@ using StorageProviderSyncRootManager = Windows.Storage.Provider.StorageProviderS
 
 namespace Renlenia.StorageProvider;
 
-public class CloudSyncRootService : CloudFileServiceBase
+public partial class CloudSyncRootService : CloudFileServiceBase
 {
     private const string RENLENIA = "Renlenia";
     private const string SYNC_ROOT_MANAGER = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Explorer\SyncRootManager";
