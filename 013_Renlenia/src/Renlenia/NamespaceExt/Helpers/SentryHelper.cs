@@ -1,6 +1,5 @@
 using System;
 using SharpRaven;
-using SharpRaven.Data;
 
 namespace Renlenia.NamespaceExt.Helpers
 {
