@@ -37,6 +37,14 @@ namespace Renlenia.Common {
             READ_WRITE = 3,
             MANAGE = 4,
             PREVIEW_ONLY = 5,
+            /// <summary>
+            /// The older client's name of value 4: read and write, exclusive to the owner.
+            /// </summary>
+            READ_WRITE_EXCLUSIVE = MANAGE,
+            /// <summary>
+            /// Signed-in users get nothing, so only the creator can reach the folder (as GetDefaultPerm).
+            /// </summary>
+            AccessibleByMe = NO_RIGHT,
         }
         [Flags]
         public enum Caps {
@@ -72,6 +80,24 @@ namespace Renlenia.Common {
 
         public static SandboxACL GetDefaultPerm() {
             return new SandboxACL(SandboxPermission.NO_RIGHT);
+        }
+
+        /// <summary>
+        /// The older client's permission checks: readable and writable are READ_ONLY/READ_WRITE and
+        /// READ_WRITE with value 4; WRITE_ONLY alone counts as neither.
+        /// </summary>
+        public static bool IsPermissionRW(SandboxPermission permission) {
+            return IsPermissionWritable(permission) && IsPermissionReadable(permission);
+        }
+
+        public static bool IsPermissionWritable(SandboxPermission permission) {
+            return permission == SandboxPermission.READ_WRITE || permission == SandboxPermission.READ_WRITE_EXCLUSIVE;
+        }
+
+        public static bool IsPermissionReadable(SandboxPermission permission) {
+            return permission == SandboxPermission.READ_WRITE
+                || permission == SandboxPermission.READ_ONLY
+                || permission == SandboxPermission.READ_WRITE_EXCLUSIVE;
         }
 
         public static bool HasReadWriteCap(Caps caps) {
