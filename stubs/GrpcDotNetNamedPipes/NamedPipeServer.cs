@@ -89,7 +89,17 @@ namespace GrpcDotNetNamedPipes
         {
             using (pipe)
             {
-                PipeProtocol.ReadRequest(pipe, out var method, out var payload);
+                string method;
+                byte[] payload;
+                try
+                {
+                    PipeProtocol.ReadRequest(pipe, out method, out payload);
+                }
+                catch (Exception)
+                {
+                    // The client went away before its request was complete.
+                    return;
+                }
                 var context = new PipeCallContext(method, pipe, _stop.Token);
                 Status status;
                 try
@@ -116,7 +126,7 @@ namespace GrpcDotNetNamedPipes
                 {
                     PipeProtocol.WriteStatus(pipe, status);
                 }
-                catch (IOException)
+                catch (Exception)
                 {
                     // The client has gone; nothing is left to tell it.
                 }
@@ -177,7 +187,12 @@ namespace GrpcDotNetNamedPipes
                 _pipe = pipe;
                 _cancel = CancellationTokenSource.CreateLinkedTokenSource(serverStop);
                 // The client sends nothing after its request, so the end of its stream means it has gone.
-                _pipe.ReadAsync(new byte[1], 0, 1).ContinueWith(_ => _cancel.Cancel());
+                _pipe.ReadAsync(new byte[1], 0, 1).ContinueWith(read =>
+                {
+                    // Reading the fault marks it observed; either way the call is over.
+                    var _ = read.Exception;
+                    _cancel.Cancel();
+                });
             }
 
             public void WriteMessage(byte[] payload)
