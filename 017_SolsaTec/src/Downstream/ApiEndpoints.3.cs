@@ -1,3 +1,5 @@
+using GetEmbImgSigResult = Renlenia.Common.Models.ExternalApp.GetEmbImgSigResult;
+using BatchGetEmbImgSigResult = Renlenia.Common.Models.ExternalApp.BatchGetEmbImgSigResult;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -611,7 +611,7 @@ namespace Downstream
                     if (unbindCommand != null) {
                         unbindCommand.UnbindingPath = targetPath;
                     }
-                    LegacyPlaceholderCreateTask.Create(command);
+                    SolsaTec.Placeholder.PlaceholderCreateTask.Create(command);
                 }
                 return true;
             }

@@ -86,7 +86,7 @@ namespace Downstream
                 // while it is still the recorded location.
                 NSSandboxDAO.MigrateSandboxPath(sandbox, newRootDir);
 
-                SandboxRegistry.Refresh();
+                SandboxRegistry.SandboxRegistry.ReloadIfCreated();
                 
                 // This is false only when some destination path turned out to be an existing file;
                 // the old folder is then kept.

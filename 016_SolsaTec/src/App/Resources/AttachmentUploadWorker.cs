@@ -1,3 +1,4 @@
+using Renlenia.Common.Models.Outlook;
 using log4net;
 using SolsaTec.Common;
 using SolsaTec.Context;

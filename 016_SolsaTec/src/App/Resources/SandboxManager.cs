@@ -1,3 +1,4 @@
+using Renlenia.Common.Exceptions;
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;

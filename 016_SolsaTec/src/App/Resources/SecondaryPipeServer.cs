@@ -1,3 +1,6 @@
+using Renlenia.Common.Exceptions;
+using Renlenia.Common.Models.ShellNamespace;
+using Renlenia.Common.Models;
 using System;
 using System.Collections.Generic;
 using System.IO;

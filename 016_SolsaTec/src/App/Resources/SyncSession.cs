@@ -1,3 +1,4 @@
+using SolsaTec.Properties;
 using System;
 using System.Configuration;
 using System.Diagnostics;

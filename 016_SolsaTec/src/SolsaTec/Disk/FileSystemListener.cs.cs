@@ -147,7 +147,7 @@ namespace SolsaTec.Disk
 	/// Prefers the NTFS change-journal watcher and falls back to the user-action watcher for roots
 	/// it cannot handle; all events go through one FIFO executor.
 	/// </summary>
-	class FileSystemListener
+	partial class FileSystemListener
 	{
 		private static ILog log = LogManager.GetLogger(typeof(FileSystemListener));
 

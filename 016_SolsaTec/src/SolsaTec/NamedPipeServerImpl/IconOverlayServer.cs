@@ -1,3 +1,4 @@
+using SolsaTec.Properties;
 using System;
 using log4net;
 using System.Text;

@@ -1,3 +1,4 @@
+using Renlenia.Common.Models.Outlook;
 using App.Resources;
 using Newtonsoft.Json;
 using SolsaTec.Helpers;

@@ -1,3 +1,4 @@
+using Renlenia.Common.Models.ShellNamespace;
 using log4net;
 using SolsaTec.GUI;
 using SolsaTec.Shared;

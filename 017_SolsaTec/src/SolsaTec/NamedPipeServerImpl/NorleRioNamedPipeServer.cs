@@ -1,3 +1,5 @@
+using GetEmbImgSigResult = Renlenia.Common.Models.ExternalApp.GetEmbImgSigResult;
+using BatchGetEmbImgSigResult = Renlenia.Common.Models.ExternalApp.BatchGetEmbImgSigResult;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -131,7 +133,7 @@ namespace SolsaTec.NamedPipeServerImpl
 
 		private static GetEmbImgSigResult GetEmbeddedImageSignature(string hostFilePath, string imageName)
 		{
-			var sandBoxContext = SandboxRegistry.GetWorkspace(hostFilePath);
+			var sandBoxContext = SandboxRegistry.Instance.GetWorkspace(hostFilePath);
 			if (sandBoxContext != null) {
 				GetEmbImgSigResult getEmbImgSigResult;
 				try {
@@ -168,7 +170,7 @@ namespace SolsaTec.NamedPipeServerImpl
 		private static BatchGetEmbImgSigResult BatchGetEmbeddedImageSignature(string hostFilePath,
 			IReadOnlyList<string> imageRelativePaths)
 		{
-			var sandBoxContext = SandboxRegistry.GetWorkspace(hostFilePath);
+			var sandBoxContext = SandboxRegistry.Instance.GetWorkspace(hostFilePath);
 			if (sandBoxContext != null) {
 				BatchGetEmbImgSigResult batchGetEmbImgSigResult;
 				try {
@@ -207,7 +209,7 @@ namespace SolsaTec.NamedPipeServerImpl
 
 		private static DownstreamObjectCommand _getDownstreamObjectCommand(string localPath)
 		{
-			NSSandboxContext sandbox = SandboxRegistry.GetWorkspace(localPath);
+			NSSandboxContext sandbox = SandboxRegistry.Instance.GetWorkspace(localPath);
 			if (sandbox == null || !sandbox.InitFinished) return null;
 
 			EvroTorPlaceholder placeHolder;

@@ -1,3 +1,4 @@
+using Renlenia.Common.Exceptions;
 using App.Resources;
 using log4net;
 using SolsaTec.Common;

@@ -1,3 +1,4 @@
+using SolsaTec.Properties;
 using Microsoft.Win32.SafeHandles;
 using System.IO;
 using System.Runtime.CompilerServices;

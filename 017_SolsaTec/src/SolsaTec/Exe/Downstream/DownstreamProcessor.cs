@@ -86,7 +86,7 @@ public abstract class DownstreamProcessor
     {
         // A path without write capability is reported as NoWriteAccess; otherwise local content
         // differs from what the server deleted, reported as FileChanged.
-        return !SandboxACL.HasWriteCap(SandboxRegistry.GetSandboxWebProxiesPrefs(sandbox).GetPathCaps(renleniaPath))
+        return !SandboxACL.HasWriteCap(SandboxRegistry.Instance.GetSandboxWebProxiesPrefs(sandbox).GetPathCaps(renleniaPath))
             ? SyncExceptionType.NoWriteAccess
             : SyncExceptionType.FileChanged;
     }
@@ -104,7 +104,7 @@ public abstract class DownstreamProcessor
             // get deleted, so links are never followed into content outside this tree.
             if (!NTFSUtils.IsReparsePointWithTarget(new DirectoryInfo(file)))
             {
-                var sandbox = SandboxRegistry.GetSandboxByPath(file).Name;
+                var sandbox = SandboxRegistry.Instance.GetSandboxByPath(file).Name;
                 var path = RenleniaPath.FromAbsolutePath(sandbox, file);
                 // Only garbage file system objects are removed; any other file marks the directory
                 // as modified, and enumeration continues so every garbage file still gets cleared.
@@ -126,7 +126,7 @@ public abstract class DownstreamProcessor
         {
             if (!NTFSUtils.IsReparsePointWithTarget(new DirectoryInfo(directory)))
             {
-                var sandbox = SandboxRegistry.GetSandboxByPath(directory).Name;
+                var sandbox = SandboxRegistry.Instance.GetSandboxByPath(directory).Name;
                 var path = RenleniaPath.FromAbsolutePath(sandbox, directory);
                 // The recursive call writes into errorType, but on failure the value is
                 // immediately replaced by the sandbox write-capability check for that
@@ -389,7 +389,7 @@ public abstract class DownstreamProcessor
 
     protected void NotifyPluginAfterExecution(DownstreamObjectCommand command)
     {
-        var sandboxContext = SandboxRegistry.GetSandboxContext(command.RenleniaPath.Sandbox);
+        var sandboxContext = SandboxRegistry.Instance.GetSandboxContext(command.RenleniaPath.Sandbox);
         // A sandbox with no context has no plugin to notify, so the call is silently skipped.
         if (sandboxContext == null)
         {

@@ -1,0 +1,43 @@
+namespace Downstream
+{
+    /// <summary>
+    /// Finds content-defined chunk boundaries one byte at a time (<see cref="ContentChunkHasher"/>).
+    /// </summary>
+    internal interface IBoundaryDetector
+    {
+        bool IsBoundary(byte value);
+
+        void Reset();
+    }
+
+    /// <summary>
+    /// A boundary detector whose mask (how often boundaries fall) can be changed on reset, as
+    /// <see cref="BoundaryDetectorFactory"/> hands out per thread.
+    /// </summary>
+    internal interface BoundaryDetectorBase : IBoundaryDetector
+    {
+        void Reset(ulong mask);
+    }
+
+    /// <summary>A hash over the last bytes fed in (<see cref="RollingHasher"/>).</summary>
+    internal interface IRollingHasher
+    {
+        void Update(byte value);
+
+        ulong GetHash();
+
+        void Reset();
+    }
+
+    /// <summary>Kinds of members a <see cref="MemberKindAttribute"/> says are reached by reflection.</summary>
+    [System.Flags]
+    internal enum MemberKind
+    {
+        None = 0
+    }
+
+    /// <summary>The server's answer to a captcha request (<see cref="ApiEndpoints.GetCaptcha"/>).</summary>
+    public class CaptchaResponse
+    {
+    }
+}
