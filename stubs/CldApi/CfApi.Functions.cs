@@ -142,11 +142,9 @@ namespace Renlenia.StorageProvider
         /// The real call reads the attributes and reparse tag of the find data; here the state comes
         /// from the record of the item the find data names.
         /// </summary>
-        public static CF_PLACEHOLDER_STATE CfGetPlaceholderStateFromFindData<TFindData>(ref TFindData findData)
+        public static CF_PLACEHOLDER_STATE CfGetPlaceholderStateFromFindData(ref SyvoNor.Interop.WIN32_FIND_DATA findData)
         {
-            var nameField = typeof(TFindData).GetField("cFileName") ?? typeof(TFindData).GetField("FileName");
-            var name = nameField?.GetValue(findData) as string;
-            return Host.GetStateByFileName(name);
+            return Host.GetStateByFileName(findData.cFileName);
         }
 
         public static int CfExecute(ref CF_OPERATION_INFO opInfo, ref CF_OPERATION_PARAMETERS opParams)
