@@ -949,7 +949,7 @@ namespace Renlenia.StorageProvider
             PropertyKey propkey = SystemProperties.LastSyncError;
             // The error is stored as the E_FAIL code, typed UINT32. An empty PropVariant clears
             // the error instead.
-            PropVariant propVariant = setError ? new PropVariant((Int32)E_FAIL) { VarType = PropertyType.UINT32 } : new PropVariant();
+            PropVariant propVariant = setError ? new PropVariant((Int32)E_FAIL) { VarType = PropertyType.VT_UI4 } : new PropVariant();
             return SetCloudFilePlaceholderPropVariant(fullPath, propkey, propVariant);
         }
 
@@ -961,7 +961,7 @@ namespace Renlenia.StorageProvider
             // https://learn.microsoft.com/en-us/windows/win32/fileio/cloud-files-sync-root-metadata?redirectedfrom=MSDN#writing-sync-status-details-to-file-and-directory-metadata
             PropertyKey propkey = SystemProperties.LastSyncWarning;
             // The same encoding as SetSyncError, but on the warning property.
-            PropVariant propVariant = setWarning ? new PropVariant((Int32)E_FAIL) { VarType = PropertyType.UINT32 } : new PropVariant();
+            PropVariant propVariant = setWarning ? new PropVariant((Int32)E_FAIL) { VarType = PropertyType.VT_UI4 } : new PropVariant();
             return SetCloudFilePlaceholderPropVariant(fullPath, propkey, propVariant);
         }
 

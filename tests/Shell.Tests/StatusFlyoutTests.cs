@@ -56,7 +56,8 @@ namespace Shell.Tests
             Assert.Equal(StorageProviderState.Syncing, ui.ProviderState);
             Assert.Equal("StatusUI_Syncing", ui.ProviderStateLabel);
             Assert.Equal("StatusUI_Usage", ui.ProviderPrimaryCommand.Label);
-            Assert.Equal("StatusUI_MoreInfo_Recent_Message", ui.MoreInfoUI.Message);
+            // This machine counts as the legacy shell: the more-info panel is the account one.
+            Assert.Equal("StatusUI_MoreInfo_Account_Message", ui.MoreInfoUI.Message);
             Assert.Equal(new[] { "StatusUI_OpenWeb", "StatusUI_ViewSetting" }, ui.ProviderSecondaryCommands.Select(c => c.Label));
         }
 

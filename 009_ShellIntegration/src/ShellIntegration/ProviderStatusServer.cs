@@ -1,6 +1,7 @@
 using log4net;
 using System;
 using System.Threading.Tasks;
+using Renlenia.COMLocalServer.ShellServices.ShellService;
 using SyvoNor.NamedPipe;
 
 namespace ShellIntegration

@@ -6,11 +6,9 @@ using System.Drawing.Imaging;
 using Pri.LongPath;
 using SyvoNor.Interop;
 using SyvoNor.Utils;
-using Renlenia.Android.Metadatas;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Diagnostics.CodeAnalysis;
-using SyvoNor.Export;
 using FileInfo = Pri.LongPath.FileInfo;
 using Path = Pri.LongPath.Path;
 using File = Pri.LongPath.File;
@@ -322,7 +320,7 @@ namespace SolsaTec.Helpers
             ShellNativeMethods.IShellItemImageFactory factory = null;
             try
             {
-                Guid IShellItemImageFactoryGuid = new Guid(ShellNativeMethods.IShellItemImageFactory.IID);
+                Guid IShellItemImageFactoryGuid = typeof(ShellNativeMethods.IShellItemImageFactory).GUID;
                 int hr = ShellNativeMethods.SHCreateItemFromParsingName(filePath, IntPtr.Zero,
                   ref IShellItemImageFactoryGuid, out factory);
 
