@@ -359,8 +359,8 @@ namespace SolsaTec.GUI {
             // The preference is written only when autostart is not already in the registry, and it
             // stores the result SetAutoStart returns.
             if (!AutoStarter.IsAutoStartEnabledInReg) {
-                PropertyDAO.Save(RenleniaDb.Instance, GuiResources.PreferencesDB.TableName,
-                    GuiResources.PreferencesDB.Fields.IS_AUTOSTART, AutoStarter.SetAutoStart());
+                PropertyDAO.Save(RenleniaDb.Instance, NSPropertyKey.RenleniaApp,
+                    NSPropertyKey.RenleniaApp_IsAutoStart, AutoStarter.SetAutoStart());
             }
         }
 

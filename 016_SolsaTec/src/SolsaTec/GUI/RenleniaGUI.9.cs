@@ -156,13 +156,11 @@ namespace SolsaTec.GUI
         }
 
         /// <summary>
-        /// Shows on the tray whether the client is online, offline or paused.
+        /// Shows on the tray whether the client is syncing, online, offline or paused.
         /// </summary>
         private void UpdateLinkStatus()
         {
-            var session = SyncSession.GetInstance();
-            SyncRefreshNotifyIcon(session.TelemetryEnabled ? NotifyIconStat.Paused
-                : (AccountApi.IsLoggedIn() ? NotifyIconStat.Online : NotifyIconStat.Offline), null);
+            SyncRefreshNotifyIcon(NotifyIconRefreshThread.GetNotifyStat(), null);
         }
 
         private void HandleLabelArgument()

@@ -298,7 +298,7 @@ namespace SolsaTec.GUI
                 : icon == MessageLevel.Question ? MessageBoxIcon.Question
                 : icon == MessageLevel.None ? MessageBoxIcon.None
                 : MessageBoxIcon.Information;
-            var options = topMost ? MessageBoxOptions.DefaultDesktopOnly : 0;
+            var options = topMost ? System.Windows.Forms.MessageBoxOptions.DefaultDesktopOnly : 0;
             switch (MessageBox.Show(text, title, buttons, boxIcon, MessageBoxDefaultButton.Button1, options))
             {
                 case DialogResult.OK:

@@ -434,9 +434,9 @@ namespace SolsaTec.GUI {
                             syncFolderDoneControl.Init(
                                 this.syncFolderACLControl.IsEmailShare ?
                                 SyncFolderCreateSuccessControl.Mode
-                                .Email :
+                                .EmailShare :
                                 SyncFolderCreateSuccessControl.Mode
-                                .Public);
+                                .LinkShare);
                             break;
                     }
                     nextSetupBtn.Text = LocalizedResources.FINISH;

@@ -13,6 +13,19 @@ namespace SolsaTec.GUI.UI {
 
         public HoverState State { get; private set; }
 
+        /// <summary>
+        /// A flat button with or without its one-pixel frame.
+        /// </summary>
+        public bool HasBorder
+        {
+            get { return FlatAppearance.BorderSize > 0; }
+            set
+            {
+                FlatStyle = FlatStyle.Flat;
+                FlatAppearance.BorderSize = value ? 1 : 0;
+            }
+        }
+
         private void SetState(HoverState state) {
             if (State == state) {
                 return;
