@@ -19,24 +19,15 @@ namespace Pri.LongPath
         public System.IO.DirectoryInfo SysDirectoryInfo { get; }
 
         public DirectoryInfo Parent => SysDirectoryInfo.Parent == null ? null : new DirectoryInfo(SysDirectoryInfo.Parent);
-        public DirectoryInfo Root => new DirectoryInfo(SysDirectoryInfo.Root);
 
         public void Create() => SysDirectoryInfo.Create();
         public void Delete(bool recursive) => SysDirectoryInfo.Delete(recursive);
         public void MoveTo(string destDirName) => SysDirectoryInfo.MoveTo(destDirName);
-        public DirectoryInfo CreateSubdirectory(string path) => new DirectoryInfo(SysDirectoryInfo.CreateSubdirectory(path));
 
-        public FileInfo[] GetFiles() => SysDirectoryInfo.GetFiles().Select(f => new FileInfo(f)).ToArray();
-        public FileInfo[] GetFiles(string searchPattern) => SysDirectoryInfo.GetFiles(searchPattern).Select(f => new FileInfo(f)).ToArray();
         public FileInfo[] GetFiles(string searchPattern, SearchOption searchOption) => SysDirectoryInfo.GetFiles(searchPattern, searchOption).Select(f => new FileInfo(f)).ToArray();
-        public DirectoryInfo[] GetDirectories() => SysDirectoryInfo.GetDirectories().Select(d => new DirectoryInfo(d)).ToArray();
-        public DirectoryInfo[] GetDirectories(string searchPattern) => SysDirectoryInfo.GetDirectories(searchPattern).Select(d => new DirectoryInfo(d)).ToArray();
         public DirectoryInfo[] GetDirectories(string searchPattern, SearchOption searchOption) => SysDirectoryInfo.GetDirectories(searchPattern, searchOption).Select(d => new DirectoryInfo(d)).ToArray();
         public FileSystemInfo[] GetFileSystemInfos() => SysDirectoryInfo.GetFileSystemInfos().Select(Wrap).ToArray();
-        public IEnumerable<FileInfo> EnumerateFiles() => SysDirectoryInfo.EnumerateFiles().Select(f => new FileInfo(f));
         public IEnumerable<FileInfo> EnumerateFiles(string searchPattern, SearchOption searchOption) => SysDirectoryInfo.EnumerateFiles(searchPattern, searchOption).Select(f => new FileInfo(f));
-        public IEnumerable<DirectoryInfo> EnumerateDirectories() => SysDirectoryInfo.EnumerateDirectories().Select(d => new DirectoryInfo(d));
-        public IEnumerable<FileSystemInfo> EnumerateFileSystemInfos() => SysDirectoryInfo.EnumerateFileSystemInfos().Select(Wrap);
 
         private static FileSystemInfo Wrap(System.IO.FileSystemInfo info)
         {

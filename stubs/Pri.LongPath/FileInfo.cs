@@ -26,14 +26,7 @@ namespace Pri.LongPath
             set => SysFileInfo.IsReadOnly = value;
         }
 
-        public FileStream Open(FileMode mode) => SysFileInfo.Open(mode);
-        public FileStream Open(FileMode mode, FileAccess access) => SysFileInfo.Open(mode, access);
-        public FileStream Open(FileMode mode, FileAccess access, FileShare share) => SysFileInfo.Open(mode, access, share);
-        public FileStream OpenRead() => SysFileInfo.OpenRead();
-        public FileStream OpenWrite() => SysFileInfo.OpenWrite();
         public FileStream Create() => SysFileInfo.Create();
         public void MoveTo(string destFileName) => SysFileInfo.MoveTo(destFileName);
-        public FileInfo CopyTo(string destFileName) => new FileInfo(SysFileInfo.CopyTo(destFileName));
-        public FileInfo CopyTo(string destFileName, bool overwrite) => new FileInfo(SysFileInfo.CopyTo(destFileName, overwrite));
     }
 }

@@ -29,7 +29,6 @@ namespace Pri.LongPath
         public DateTime LastWriteTime { get => SysFileSystemInfo.LastWriteTime; set => SysFileSystemInfo.LastWriteTime = value; }
         public DateTime LastWriteTimeUtc { get => SysFileSystemInfo.LastWriteTimeUtc; set => SysFileSystemInfo.LastWriteTimeUtc = value; }
         public DateTime LastAccessTime { get => SysFileSystemInfo.LastAccessTime; set => SysFileSystemInfo.LastAccessTime = value; }
-        public DateTime LastAccessTimeUtc { get => SysFileSystemInfo.LastAccessTimeUtc; set => SysFileSystemInfo.LastAccessTimeUtc = value; }
 
         public virtual void Delete() => SysFileSystemInfo.Delete();
         public void Refresh() => SysFileSystemInfo.Refresh();

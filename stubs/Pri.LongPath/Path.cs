@@ -8,7 +8,6 @@ namespace Pri.LongPath
         public static readonly char VolumeSeparatorChar = System.IO.Path.VolumeSeparatorChar;
 
         public static string Combine(string path1, string path2) => System.IO.Path.Combine(path1, path2);
-        public static string Combine(string path1, string path2, string path3) => System.IO.Path.Combine(path1, path2, path3);
         public static string Combine(params string[] paths) => System.IO.Path.Combine(paths);
         public static string GetFileName(string path) => System.IO.Path.GetFileName(path);
         public static string GetFileNameWithoutExtension(string path) => System.IO.Path.GetFileNameWithoutExtension(path);
