@@ -102,12 +102,27 @@ namespace Shell.Tests
             byte[] received = null;
             var port = FilterPortStandIn.Open(FilterDriverClient.PortName, request =>
             {
+                if (request[0] == 9)
+                {
+                    // More than the reply structure holds: the send fails.
+                    return new byte[64];
+                }
+
                 received = request;
                 return null;
             });
             new HostedService().StartAsServiceControlManager();
             Assert.Equal(new byte[] { 1, 0, 0, 0, 0, 0, 0, 0 }, received);
             Assert.True(DriverHost.Current.Client.IsConnected);
+
+            // A driver error faults the connection; the service's runner connects again and
+            // re-enables the driver.
+            received = null;
+            Assert.Throws<InvalidOperationException>(() => DriverHost.Current.Client.ExecuteCommand<Verdict>(new Command { Type = 9 }));
+            Assert.False(DriverHost.Current.Client.IsConnected);
+            new SyncRunner().Check();
+            Assert.True(DriverHost.Current.Client.IsConnected);
+            Assert.Equal(new byte[] { 1, 0, 0, 0, 0, 0, 0, 0 }, received);
             DriverHost.Current.Client.Dispose();
             port.Close();
         }
