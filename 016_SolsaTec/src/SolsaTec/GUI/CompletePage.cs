@@ -126,7 +126,7 @@ namespace SolsaTec.GUI {
                 if (DialogResult.OK == m_folderCommonDialog.PickFolder(out var path)) {
                     // If the chosen path fails validation, nothing changes and the previous
                     // selection stays.
-                    if (SandboxManager.ValidateNewSyncPath(path) == ShellDir.None) {
+                    if (SandboxManager.ValidateNewSyncPath(path) == SandboxManager.PathCheckResult.Valid) {
                         var myPath = Path.Combine(path, info.Name);
                         this.textBoxSyncFolder.Text = myPath;
                         info.SetSyncLocation(myPath);
@@ -144,7 +144,7 @@ namespace SolsaTec.GUI {
                 if (DialogResult.OK == m_folderCommonDialog.PickFolder(out var path)) {
                     // Picking the current parent again skips recomputing every folder path.
                     if (!m_strDefaultFolderDefaultLocation.Equals(path)) {
-                        if (SandboxManager.ValidateNewSyncPath(path) == ShellDir.None) {
+                        if (SandboxManager.ValidateNewSyncPath(path) == SandboxManager.PathCheckResult.Valid) {
                             this.textBoxSyncFolder.Text = path;
                             ConfigSyncFolderInfoList(path);
                         }
