@@ -18,17 +18,6 @@ namespace SyvoNor.DataStructure
             this.capacity = capacity;
         }
 
-        public int Count
-        {
-            get
-            {
-                lock (items)
-                {
-                    return items.Count;
-                }
-            }
-        }
-
         public void Enqueue(object item)
         {
             lock (items)

@@ -60,7 +60,7 @@ namespace SyvoNor.Utils
 
         public static readonly string PATH_DLCACHE_DIR = Path.Combine(APPDATA_RENLENIA_DIR, "dlcache");
 
-        public static readonly string PATH_APP_TEMP = Path.Combine(APPDATA_RENLENIA_DIR, "tmp");
+        private static readonly string PATH_APP_TEMP = Path.Combine(APPDATA_RENLENIA_DIR, "tmp");
 
         public static readonly string OUTLOOK_LOG_DIR = Path.Combine(APPDATA_RENLENIA_DIR, "_outlookaddin", "logs");
 
@@ -201,48 +201,98 @@ namespace SyvoNor.Utils
             }
         }
 
-        public static bool IsOnNTFSPartition(string path, bool walkUpToExisting)
+        public static bool IsNTFSPartition(char volume)
         {
-            return IsOnNTFSPartition(path, walkUpToExisting, false);
+            return IsNTFSPartition(volume + @":\");
+        }
+
+        public static bool IsOnNTFSPartition(char volume)
+        {
+            return IsNTFSPartition(volume);
+        }
+
+        public static bool IsOnNTFSPartition(string path, bool followSymlink)
+        {
+            return IsOnNTFSPartition(path, followSymlink, false);
         }
 
         /// <summary>
-        /// Whether path is on an NTFS volume. With walkUpToExisting the first existing ancestor is
-        /// probed; with fixedDriveOnly a removable or network drive counts as not NTFS.
+        /// Whether the folder (or, for a folder not yet created, its nearest existing ancestor) is
+        /// on an NTFS volume. With followSymlink a junction or symbolic link is judged by the
+        /// volume of its target; without followDomain a network drive counts as not NTFS.
         /// </summary>
-        public static bool IsOnNTFSPartition(string path, bool walkUpToExisting, bool fixedDriveOnly)
+        public static bool IsOnNTFSPartition(string path, bool followSymlink, bool followDomain)
         {
             if (string.IsNullOrEmpty(path))
             {
                 return false;
             }
             string probe = path;
-            if (walkUpToExisting)
+            while (!string.IsNullOrEmpty(probe) && !Directory.Exists(probe))
             {
-                while (!string.IsNullOrEmpty(probe) && !Directory.Exists(probe))
-                {
-                    probe = Path.GetDirectoryName(probe);
-                }
-                if (string.IsNullOrEmpty(probe))
+                probe = Path.GetDirectoryName(probe);
+            }
+            if (string.IsNullOrEmpty(probe))
+            {
+                return false;
+            }
+            if (followSymlink)
+            {
+                probe = GetFinalPath(probe);
+            }
+            try
+            {
+                DriveInfo drive = new DriveInfo(Path.GetPathRoot(Path.GetFullPath(probe)));
+                if (!followDomain && drive.DriveType == DriveType.Network)
                 {
                     return false;
                 }
+                return string.Equals(drive.DriveFormat, "NTFS", StringComparison.OrdinalIgnoreCase);
             }
-            if (fixedDriveOnly)
+            catch (Exception e)
             {
-                try
-                {
-                    if (new DriveInfo(Path.GetPathRoot(Path.GetFullPath(probe))).DriveType != DriveType.Fixed)
-                    {
-                        return false;
-                    }
-                }
-                catch (Exception)
-                {
-                    return false;
-                }
+                Log.Info("Failed to read the file system of " + probe, e);
+                return false;
             }
-            return IsNTFSPartition(probe);
+        }
+
+        private const uint FILE_SHARE_ALL = 0x7;
+        private const uint OPEN_EXISTING = 3;
+        private const uint FILE_FLAG_BACKUP_SEMANTICS = 0x02000000;
+
+        [DllImport("kernel32.dll", CharSet = CharSet.Unicode, SetLastError = true, EntryPoint = "CreateFileW")]
+        private static extern Microsoft.Win32.SafeHandles.SafeFileHandle CreateFile(string lpFileName, uint dwDesiredAccess,
+            uint dwShareMode, IntPtr lpSecurityAttributes, uint dwCreationDisposition, uint dwFlagsAndAttributes, IntPtr hTemplateFile);
+
+        [DllImport("kernel32.dll", CharSet = CharSet.Unicode, SetLastError = true, EntryPoint = "GetFinalPathNameByHandleW")]
+        private static extern uint GetFinalPathNameByHandle(Microsoft.Win32.SafeHandles.SafeFileHandle hFile,
+            System.Text.StringBuilder lpszFilePath, uint cchFilePath, uint dwFlags);
+
+        /// <summary>
+        /// The path with links resolved (Windows); the path itself where that is not available.
+        /// </summary>
+        private static string GetFinalPath(string path)
+        {
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+            {
+                return path;
+            }
+            using (var handle = CreateFile(path, 0, FILE_SHARE_ALL, IntPtr.Zero, OPEN_EXISTING, FILE_FLAG_BACKUP_SEMANTICS, IntPtr.Zero))
+            {
+                if (handle.IsInvalid)
+                {
+                    return path;
+                }
+                var buffer = new System.Text.StringBuilder(1024);
+                uint length = GetFinalPathNameByHandle(handle, buffer, (uint)buffer.Capacity, 0);
+                if (length == 0 || length > buffer.Capacity)
+                {
+                    return path;
+                }
+                string final = buffer.ToString();
+                return final.StartsWith(@"\\?\UNC\", StringComparison.Ordinal) ? @"\\" + final.Substring(8)
+                    : final.StartsWith(@"\\?\", StringComparison.Ordinal) ? final.Substring(4) : final;
+            }
         }
 
         public static long GetAvailableSpace(string path)

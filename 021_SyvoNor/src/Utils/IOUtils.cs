@@ -25,6 +25,8 @@ namespace SyvoNor.Utils
 
         private const int BUFFER_SIZE = 81920;
 
+        private const int DELETE_ATTEMPTS = 3;
+
         [DllImport("kernel32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
         private static extern uint GetLongPathNameW(string lpszShortPath, StringBuilder lpszLongPath, uint cchBuffer);
 
@@ -100,14 +102,7 @@ namespace SyvoNor.Utils
                 {
                     return false;
                 }
-                foreach (FileSystemInfo info in dir.EnumerateFileSystemInfos("*", SearchOption.AllDirectories))
-                {
-                    if ((info.Attributes & FileAttributes.ReadOnly) != 0)
-                    {
-                        info.Attributes &= ~FileAttributes.ReadOnly;
-                    }
-                }
-                dir.Delete(true);
+                DeleteDirectory(dir);
                 return true;
             }
             catch (Exception e)
@@ -115,6 +110,69 @@ namespace SyvoNor.Utils
                 Log.Info("Failed to delete directory " + dir?.FullName, e);
                 return false;
             }
+        }
+
+        /// <summary>
+        /// Deletes a folder tree; a failure is logged as errorMessage, a success as successMessage.
+        /// </summary>
+        public static bool DeleteDirectoryQuietly(Pri.LongPath.DirectoryInfo dir, string errorMessage, string successMessage)
+        {
+            try
+            {
+                DeleteDirectory(dir.SysDirectoryInfo);
+                Log.Info(successMessage + " " + dir.FullName);
+                return true;
+            }
+            catch (Exception e)
+            {
+                Log.Warn(errorMessage + " " + dir.FullName, e);
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Deletes a folder tree in up to DELETE_ATTEMPTS attempts, retryDelayMs apart (a file may
+        /// be held briefly by another process). Each failed attempt is logged with
+        /// attemptFailedFormat ({0} the attempt, {1} the attempts), the final failure with
+        /// failureMessage.
+        /// </summary>
+        public static bool DeleteDirectoryQuietly(Pri.LongPath.DirectoryInfo dir, string attemptFailedFormat, string failureMessage, int retryDelayMs)
+        {
+            for (int attempt = 1; attempt <= DELETE_ATTEMPTS; attempt++)
+            {
+                try
+                {
+                    DeleteDirectory(dir.SysDirectoryInfo);
+                    return true;
+                }
+                catch (Exception e)
+                {
+                    Log.Info(string.Format(attemptFailedFormat, attempt, DELETE_ATTEMPTS) + " " + dir.FullName, e);
+                    if (attempt < DELETE_ATTEMPTS)
+                    {
+                        System.Threading.Thread.Sleep(retryDelayMs);
+                    }
+                }
+            }
+            Log.Warn(failureMessage + " " + dir.FullName);
+            return false;
+        }
+
+        private static void DeleteDirectory(DirectoryInfo dir)
+        {
+            dir.Refresh();
+            if (!dir.Exists)
+            {
+                return;
+            }
+            foreach (FileSystemInfo info in dir.EnumerateFileSystemInfos("*", SearchOption.AllDirectories))
+            {
+                if ((info.Attributes & FileAttributes.ReadOnly) != 0)
+                {
+                    info.Attributes &= ~FileAttributes.ReadOnly;
+                }
+            }
+            dir.Delete(true);
         }
 
         public static void StreamCopy(Stream input, Stream output)
