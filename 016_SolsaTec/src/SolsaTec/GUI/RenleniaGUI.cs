@@ -325,6 +325,7 @@ namespace SolsaTec.GUI
             // The tray form itself never shows. Only the notify icon and child dialogs are
             // visible.
             Hide();
+            EnsureFreeDiskSpace();
 
             // When the restart count is over the limit, startup stops here and only the crash
             // guide and upgrade check run.
