@@ -527,7 +527,7 @@ namespace SyvoNor.Utils
         /// Counts the items and bytes below path (adding to the counters); returns false when the
         /// scan failed on some folder.
         /// </summary>
-        public static bool ScanSizeRecursively(string path, ref long items, ref long size, bool countDirectories)
+        public static bool ScanSizeRecursively(string path, ref int items, ref long size, bool countDirectories)
         {
             bool ok = true;
             try
