@@ -6,7 +6,7 @@ using System;
 namespace LogicNP.EZNamespaceExtensions
 {
     [Flags]
-    public enum NSEItemAttributes : uint
+    public enum NSEItemAttributes
     {
         None = 0,
         CANCOPY = 0x00000001,
@@ -24,7 +24,7 @@ namespace LogicNP.EZNamespaceExtensions
         BROWSABLE = 0x08000000,
         FOLDER = 0x20000000,
         FILESYSTEM = 0x40000000,
-        HASSUBFOLDER = 0x80000000,
+        HASSUBFOLDER = unchecked((int)0x80000000),
 
         /// <summary>The item refuses to be a sync target (no shell bit; a bit the shell leaves unused).</summary>
         NSEIATTR_BANSYNCTO = 0x00000200,

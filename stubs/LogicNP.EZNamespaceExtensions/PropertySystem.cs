@@ -24,7 +24,10 @@ namespace LogicNP.EZNamespaceExtensions.PropertySystem
         VT_UI4 = 19,
         VT_I8 = 20,
         VT_UI8 = 21,
-        VT_LPWSTR = 31
+        VT_LPWSTR = 31,
+
+        /// <summary>No value set (the column shows nothing).</summary>
+        PT_DEFAULT = VT_EMPTY
     }
 
     [StructLayout(LayoutKind.Sequential)]
