@@ -100,6 +100,30 @@ namespace SolsaTec.GUI
             AsyncShowFolderMovedDetailDialog(sandbox, false);
         }
 
+        /// <summary>
+        /// The newer core's name (RenleniaInteractor.LifeCycle) of AsyncOpenSigninDialogAndQuitApp;
+        /// the sign-in dialog is the same whether or not the server still knows the user.
+        /// </summary>
+        public void AsyncShowAuthFailedSignInDialogAndQuitApp(bool noSuchUser)
+        {
+            AsyncOpenSigninDialogAndQuitApp();
+        }
+
+        /// <summary>
+        /// The newer core's name (RenleniaInteractor.Operation) of AsyncPauseSyncAndShowSyncExceptionForm.
+        /// </summary>
+        public void AsyncPauseSyncAndShowSyncExceptionDialog(string folderPath, SyncExceptionType exceptionType)
+        {
+            AsyncPauseSyncAndShowSyncExceptionForm(folderPath, ToDeleteErrorReason(exceptionType));
+        }
+
+        private static DeleteErrorReason ToDeleteErrorReason(SyncExceptionType exceptionType)
+        {
+            return exceptionType == SyncExceptionType.PathTooLong ? DeleteErrorReason.PathTooLong
+                : exceptionType == SyncExceptionType.NoWriteAccess ? DeleteErrorReason.NoWriteAccess
+                : DeleteErrorReason.CantDelete;
+        }
+
         #region Startup after sign-in
 
         /// <summary>

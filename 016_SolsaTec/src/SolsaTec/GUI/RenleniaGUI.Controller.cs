@@ -264,9 +264,7 @@ namespace SolsaTec.GUI
 
         void IWpfController.ShowSyncExceptionDialog(string path, SyncExceptionType exceptionType)
         {
-            ShowSyncExceptionForm(path, exceptionType == SyncExceptionType.PathTooLong ? DeleteErrorReason.PathTooLong
-                : exceptionType == SyncExceptionType.NoWriteAccess ? DeleteErrorReason.NoWriteAccess
-                : DeleteErrorReason.CantDelete);
+            ShowSyncExceptionForm(path, ToDeleteErrorReason(exceptionType));
         }
 
         void IWpfController.ShowViewSyncErrorsDialog(string selectedPath)

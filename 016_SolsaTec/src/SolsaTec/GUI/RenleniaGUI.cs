@@ -107,6 +107,7 @@ namespace SolsaTec.GUI
             InitializeComponent();
             notifyIcon.Icon = CustomizationManager.Instance.GetIcon(StringTable.DecodeString(24332));
             taskbarNotifier = new TaskbarNotifierMgr(Screen.GetWorkingArea(this));
+            RenleniaInteractor.Initialize(this);
             notifyIcon.Text = LocalizedResources.RENLENIA;
             notifyIcon.BalloonTipClicked += balloonTipState.OnBalloonTipClicked;
 

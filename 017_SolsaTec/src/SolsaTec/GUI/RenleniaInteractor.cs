@@ -1,37 +1,37 @@
 using Prism.Events;
-using Prism.Ioc;
 
 namespace SolsaTec.GUI
 {
     /// <summary>
     /// Static hub holding the shared services; every property stays null until Initialize runs, and
-    /// only Initialize assigns them.
+    /// only Initialize assigns them. The program hands in its WinForms tray form, which is the life
+    /// cycle, the operations and the pipe-server launcher of this client.
     /// </summary>
     public class RenleniaInteractor
     {
-        private static RenleniaLifeCycle _lifeCycle;
+        private static RenleniaGUI _lifeCycle;
 
-        private static NamedPipeServerLauncher _serverLauncher;
+        private static RenleniaGUI _serverLauncher;
 
-        private static RenleniaOperation _operation;
+        private static RenleniaGUI _operation;
 
         private static UiCallbackWrapper _ui;
 
         private static IEventAggregator _eventAggregator;
 
-        public static RenleniaLifeCycle LifeCycle
+        public static RenleniaGUI LifeCycle
         {
             get => _lifeCycle;
             private set => _lifeCycle = value;
         }
 
-        public static NamedPipeServerLauncher ServerLauncher
+        public static RenleniaGUI ServerLauncher
         {
             get => _serverLauncher;
             private set => _serverLauncher = value;
         }
 
-        public static RenleniaOperation Operation
+        public static RenleniaGUI Operation
         {
             get => _operation;
             private set => _operation = value;
@@ -49,17 +49,13 @@ namespace SolsaTec.GUI
             private set => _eventAggregator = value;
         }
 
-        public static void Initialize(IContainerProvider container, string[] startArgs)
+        public static void Initialize(RenleniaGUI gui)
         {
-            EventAggregator = container.Resolve<IEventAggregator>();
-            Ui = container.Resolve<UiCallbackWrapper>();
-            // Construction order matters: each object takes the ones built before it, so the
-            // operation must exist before the launcher, and both before the lifecycle.
-            Operation = new RenleniaOperation(Ui);
-            ServerLauncher = new NamedPipeServerLauncher(Ui, Operation);
-            LifeCycle = new RenleniaLifeCycle(Ui, Operation, ServerLauncher);
-            // Arguments are handled last, once all services are assigned.
-            LifeCycle.HandleCommandLine(startArgs);
+            EventAggregator = new EventAggregator();
+            Ui = new UiCallbackWrapper(gui);
+            Operation = gui;
+            ServerLauncher = gui;
+            LifeCycle = gui;
         }
     }
 }
