@@ -41,3 +41,13 @@ namespace Downstream
     {
     }
 }
+
+namespace Downstream
+{
+    /// <summary>Names shared with the client's Windows services.</summary>
+    internal static class SharedStrings
+    {
+        /// <summary>The USN change-journal service that <see cref="UsnJournalPipeClient"/> talks to.</summary>
+        public const string RENLENIA_USN_JOURNAL_SERVICE_NAME = "RenleniaUsnJournal";
+    }
+}

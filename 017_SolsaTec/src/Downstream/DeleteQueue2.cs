@@ -418,7 +418,7 @@ namespace Downstream
             }
 
             // Refreshes the lock state for the path before it is processed.
-            ItemLocker.Refresh(command.RenleniaPath,
+            ItemLocker.EnsureDirectoryExists(command.RenleniaPath,
                     true);
             if (!TryHandleDirectoryMove(command))
             {

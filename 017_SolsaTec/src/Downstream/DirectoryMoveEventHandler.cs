@@ -3,10 +3,10 @@ namespace Downstream
     using SolsaTec.Commands;
     using SolsaTec.Event;
     using SolsaTec.Event.Handler;
-    using OperationType = Renlenia.Common.OperationType;
+    using OperationType = SolsaTec.Common.OperationType;
     using System.Collections.Generic;
     using System.Linq;
-    using ObjectType = Renlenia.Common.ObjectType;
+    using ObjectType = SolsaTec.Common.ObjectType;
 
     /// <summary>
     /// Splits a directory move into deleted commands, grouped by a DirectoryContentsEventHandler,

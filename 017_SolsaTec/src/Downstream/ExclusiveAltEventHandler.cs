@@ -5,7 +5,7 @@ namespace Downstream
     using SolsaTec.Event;
     using SolsaTec.Event.Handler;
     using SyvoNor.Utils;
-    using OperationType = Renlenia.Common.OperationType;
+    using OperationType = SolsaTec.Common.OperationType;
 
     /// <summary>
     /// Holds a single ForceResyncDir command and refuses every later command so it is exported

@@ -4,7 +4,7 @@ namespace Downstream
     using SolsaTec.Event;
     using SolsaTec.Event.Handler;
     using SyvoNor.Utils;
-    using OperationType = Renlenia.Common.OperationType;
+    using OperationType = SolsaTec.Common.OperationType;
     using System.Collections.Generic;
 
     /// <summary>

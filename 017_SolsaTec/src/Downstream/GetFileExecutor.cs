@@ -58,7 +58,7 @@ namespace Downstream
                         Log.Debug(StringPool.GetString(62801) + TcpClient.Client.RemoteEndPoint);
                     }
 
-                    var getFileHeaderPart = new FileResponseHeader(
+                    var getFileHeaderPart = new App.Resources.LegacyFileHeaderPart(
                             inputStream.RenleniaObject.SHA256HashBase64, inputStream.RenleniaObject.Size);
 
                     // The header's flag byte tells the peer how the body is sent: 1 means plain

@@ -5,7 +5,7 @@ namespace Downstream
     using SolsaTec.Event.Handler;
     using log4net;
     using SyvoNor.Utils;
-    using OperationType = Renlenia.Common.OperationType;
+    using OperationType = SolsaTec.Common.OperationType;
     using System.Collections.Generic;
 
     /// <summary>

@@ -76,6 +76,37 @@ namespace Downstream
             }
         }
 
+        #region The names the other callers use for the current endpoint
+
+        public ServerEndpoint Endpoint => CurrentEndPoint;
+
+        public EpServerInfo Primary => AppServer;
+
+        public EpServerInfo Secondary
+        {
+            get => CometServer;
+            set => CometServer = value;
+        }
+
+        /// <summary>The long-poll (comet) server.</summary>
+        public EpServerInfo PollingServer => CometServer;
+
+        /// <summary>The server the local address is chosen for (GetLocalIP picks the interface that reaches it).</summary>
+        public EpServerInfo PreferredIPFlag => AppServer;
+
+        /// <summary>A private or test deployment: the host is not one of the official ones.</summary>
+        public bool IsPrivateDeployment => IsCustomHost;
+
+        public bool IsTestEnvironment => IsCustomHost;
+
+        public ProxyEndpoints Settings => this;
+
+        public EpServerInfo EpServer => AppServer;
+
+        public void InstallEps(List<EndPointBean> endpointList) => UpdateEndPoints(endpointList);
+
+        #endregion
+
         public void UpdateEndPoints(List<EndPointBean> endpointList)
         {
             // Each new entry takes the current endpoint's primary, secondary and base path as

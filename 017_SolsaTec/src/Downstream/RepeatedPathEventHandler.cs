@@ -4,9 +4,9 @@ namespace Downstream
     using SolsaTec.Event;
     using SolsaTec.Event.Handler;
     using SyvoNor.Utils;
-    using OperationType = Renlenia.Common.OperationType;
+    using OperationType = SolsaTec.Common.OperationType;
     using System.Collections.Generic;
-    using ObjectType = Renlenia.Common.ObjectType;
+    using ObjectType = SolsaTec.Common.ObjectType;
 
     /// <summary>
     /// Folds repeated Read commands on one file path into a single event by counting them.

@@ -34,6 +34,15 @@ namespace Downstream
 		{
 		}
 
+		/// <summary>
+		/// An alternative endpoint from the server's list: its app and comet hosts with the schemes
+		/// and base path of the endpoint in use.
+		/// </summary>
+		public ServerEndpoint(EndPointBean bean, EpServerInfo primary, EpServerInfo secondary, string basePath)
+			: this(new EpServerInfo(bean.appServer, primary.ProtoScheme), new EpServerInfo(bean.cometSubServer, secondary.ProtoScheme), basePath)
+		{
+		}
+
 		public ServerEndpoint(EpServerInfo primary, EpServerInfo secondary, string basePath)
 		{
 			string text = Preconditions.CheckNotNull(basePath, StringPool.GetString(202639));

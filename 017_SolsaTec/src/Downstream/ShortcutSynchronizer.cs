@@ -137,7 +137,7 @@ namespace Downstream
                     return;
                 }
                 // The target path is locked before the server-side copy.
-                ItemLocker.LockFile(savePath, true);
+                ItemLocker.EnsureDirectoryExists(savePath, true);
                 var result = ApiEndpoints.CopyObject(savePath,
                     sourcePath,
                     command.Version);

@@ -92,7 +92,7 @@ namespace Downstream
 			{
 				// The lock is taken while the file is held open for reading, so hashing and upload
 				// see the same content.
-				ItemLocker.Lock(path, true);
+				ItemLocker.EnsureDirectoryExists(path, true);
 				DigestBuilder digestBuilder = DigestBuilder.Create(localPath);
 				digestBuilder.Append2();
 				ContentDigest digest = digestBuilder.Digest;

@@ -282,7 +282,7 @@ namespace Downstream
                     deleteHandler.ProcessObjectCommand(command, @object);
                 }
 
-                ItemLocker.Lock(nsPath, true);
+                ItemLocker.EnsureDirectoryExists(nsPath, true);
                 RenleniaObject object2 = RenleniaObjectDAO.GetObject(renleniaPath2);
                 // A directory source is treated as absent, so the server file is restored or
                 // copied from the command instead.

@@ -234,7 +234,7 @@ namespace Downstream {
                   volume,
                   remapPath(r1.VolumeRelativePath),
                   mappedInfoBasic,
-                  r1.IsDir ? EventType.DIRECTORY : EventType.DATA_STREAM,
+                  r1.IsDir ? EventType.DIR_CHANGE : EventType.FILE_CHANGE,
                   r1.NeedRecursiveScan);
             }
           } else {

@@ -91,3 +91,42 @@ namespace App.Resources
         }
     }
 }
+
+namespace App.Resources
+{
+    /// <summary>A read-through stream that counts the bytes read (the download size shown in the transfer history).</summary>
+    internal sealed class BytesCountStream : System.IO.Stream
+    {
+        private readonly System.IO.Stream inner;
+
+        public BytesCountStream(System.IO.Stream inner)
+        {
+            this.inner = inner;
+        }
+
+        public long BytesRead { get; private set; }
+
+        public override int Read(byte[] buffer, int offset, int count)
+        {
+            int n = inner.Read(buffer, offset, count);
+            BytesRead += n;
+            return n;
+        }
+
+        public override bool CanRead => true;
+        public override bool CanSeek => false;
+        public override bool CanWrite => false;
+        public override long Length => inner.Length;
+        public override long Position { get => BytesRead; set => throw new System.NotSupportedException(); }
+        public override void Flush() { }
+        public override long Seek(long offset, System.IO.SeekOrigin origin) => throw new System.NotSupportedException();
+        public override void SetLength(long value) => throw new System.NotSupportedException();
+        public override void Write(byte[] buffer, int offset, int count) => throw new System.NotSupportedException();
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing) inner.Dispose();
+            base.Dispose(disposing);
+        }
+    }
+}

@@ -1,3 +1,4 @@
+using SolsaTec.Commands;
 using System;
 using SolsaTec.Context;
 using SolsaTec.Helpers;

@@ -1,3 +1,4 @@
+using SolsaTec.Commands;
 using System;
 using System.Linq;
 using SolsaTec.Common;

@@ -1,3 +1,4 @@
+using static SolsaTec.Common.WebACL;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 
@@ -7,7 +8,7 @@ namespace SolsaTec.ContextMenuHandle.ResourceShare
     /// Only the fields marked JsonProperty are serialized; the properties are read-only views.
     /// </summary>
     [JsonObject(MemberSerialization.OptIn)]
-    class PublishedObjectInfo
+    public class PublishedObjectInfo
     {
         [JsonProperty]
         private string url;

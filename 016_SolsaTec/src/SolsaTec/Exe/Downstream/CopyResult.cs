@@ -1,3 +1,4 @@
+using SolsaTec.Common;
 using SolsaTec.DAO;
 using SolsaTec.Helpers;
 using SyvoNor.Utils;

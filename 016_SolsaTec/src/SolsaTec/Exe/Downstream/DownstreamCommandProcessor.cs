@@ -1,3 +1,4 @@
+using SolsaTec.Commands;
 using log4net;
 using SolsaTec.Common;
 using SolsaTec.Context;

@@ -1,3 +1,4 @@
+using SolsaTec.Commands;
 using SolsaTec.Context;
 using SolsaTec.DAO;
 using SolsaTec.Helpers;

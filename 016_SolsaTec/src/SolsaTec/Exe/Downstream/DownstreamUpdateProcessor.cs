@@ -1,3 +1,4 @@
+using SolsaTec.Commands;
 using System;
 using System.Collections.Generic;
 using System.Data.SQLite;

@@ -164,7 +164,7 @@ namespace SolsaTec.NamedPipeClient.NTFSWatcher
                 if (watcher != null && listenState == ListenState.Listening)
                 {
                   watcher(volume, ToAbsolutePath(fileEvent.VolumeRelativePath), info,
-                      fileEvent.IsDir ? EventType.DIRECTORY : EventType.FILE);
+                      fileEvent.IsDir ? EventType.DIR_CHANGE : EventType.FILE_CHANGE);
                 }
               }
               else

@@ -1,3 +1,4 @@
+using SolsaTec.Common;
 using System;
 using log4net;
 using SyvoNor.Utils;
@@ -137,7 +138,7 @@ namespace SolsaTec.LANSync.Client
                 // After the header arrives, the body only needs per-read liveness, so the
                 // size-based timeout drops to 3 s.
                 client.ReceiveTimeout = 3000;
-                var sinkHeaderPart = FileResponseHeader.Deserialize(header.MsgBytes);
+                var sinkHeaderPart = App.Resources.LegacyFileHeaderPart.FromBytes(header.MsgBytes);
                 if (log.IsDebugEnabled)
                 {
                     log.Debug("Setting up data stream");
@@ -146,7 +147,7 @@ namespace SolsaTec.LANSync.Client
                 // then throttled by SpeedLimit.
                 var decryptStream = new NSCryptoStream(receiveStream, CipherUtils.CreateAES128Transform(sandboxContext.LANSyncAES128Key, aes128IV, false), NSCryptoStreamMode.Read);
                 var fileBodyStream = new LANSyncSpeedCheckStream(ApiEndpoints.WrapStream(decryptStream, false), SpeedLimit);
-                var result2 = new GetFileResult(fileBodyStream, sinkHeaderPart.SHA256HashBase64, sinkHeaderPart.Size);
+                var result2 = new GetFileResult(fileBodyStream, sinkHeaderPart.Hash, sinkHeaderPart.Size);
                 copyOver = true;
                 return result2;
             }

@@ -22,7 +22,7 @@ namespace SolsaTec.LANSync.Server
                 log.Debug("Server reached max concurrent jobs, sending back busy response.");
             }
 
-            var response = new LANSyncHeader(RequestHeader.SandboxContext, RequestHeader.Aes128IV, LANSyncHeader.MsgCode.SERVER_BUSY, 0);
+            var response = new LANSyncHeader(RequestHeader.SandboxContext, RequestHeader.Aes128IV, LANSyncHeader.MsgCode.BUSY, 0);
             var responsePacket = response.Serialize();
             TcpClient.GetStream().Write(responsePacket, 0, responsePacket.Length);
         }

@@ -21,13 +21,14 @@ namespace SolsaTec.Placeholder.Creators
             return Create(command, mtime, mtime);
         }
 
-        public static bool Create(DownstreamObjectCommand command, DateTime createTime, DateTime modifiedTime)
+        public static bool Create(DownstreamObjectCommand command, DateTime? createTime, DateTime? modifiedTime)
         {
             var path = command.RenleniaPath;
+            var mtime = modifiedTime ?? new DateTime(DateTimeUtils.UnixEpochSecondsToUtcTicks(command.MTimeInSeconds), DateTimeKind.Utc);
             try
             {
                 CloudFileService.Create(path.ToAbsolutePath(), command.ObjectType == Renlenia.Common.ObjectType.Directory,
-                    modifiedTime, createTime, command.Size, path.Sandbox.ID, command.PopulateOnDemand);
+                    mtime, createTime ?? mtime, command.Size, path.Sandbox.ID, command.PopulateOnDemand);
                 return true;
             }
             catch (Exception e)
