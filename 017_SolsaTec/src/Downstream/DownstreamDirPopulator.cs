@@ -28,7 +28,6 @@ using SolsaTec.Placeholder;
 using SolsaTec.Placeholder.PlaceholderProviders;
 
 using SyvoNor.Utils;
-using static SyvoNor.Utils.ShellUtils;
 
 namespace Downstream
 {
