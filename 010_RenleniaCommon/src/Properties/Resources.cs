@@ -4,13 +4,14 @@ using System.Resources;
 namespace Renlenia.Common.Properties
 {
     /// <summary>
-    /// Strings of Renlenia.Common, read from the embedded Resources.resx.
+    /// Strings of Renlenia.Common, read from the embedded Resources.resx (public: HashAlgorithms,
+    /// compiled into the client, reads them too).
     /// </summary>
-    internal static class Resources
+    public static class Resources
     {
         private static ResourceManager resourceMan;
 
-        internal static ResourceManager ResourceManager
+        public static ResourceManager ResourceManager
         {
             get
             {
@@ -22,8 +23,8 @@ namespace Renlenia.Common.Properties
             }
         }
 
-        internal static CultureInfo Culture { get; set; }
+        public static CultureInfo Culture { get; set; }
 
-        internal static string EmptyData => ResourceManager.GetString("EmptyData", Culture);
+        public static string EmptyData => ResourceManager.GetString("EmptyData", Culture);
     }
 }
