@@ -37,6 +37,8 @@ namespace SolsaTec.Connection {
         public Common.RenleniaPath origRenleniaPath;
         public bool compressible;
         public Renlenia.Common.ExAttribute exAttr;
+        // Who made the change, as the newer request builder sends it; null sends none.
+        public string initiator;
     }
 }
 
@@ -170,6 +172,7 @@ namespace SolsaTec.Context {
     }
 } // namespace SolsaTec.Context
 
+#if DUPLICATE_LEFT_OUT // same interface as 017 Event/Handler/IEventHandler.cs, which is the copy built
 namespace SolsaTec.Event.Handler {
     /// <summary>
     /// Handles server commands and exports the resulting downstream events.
@@ -180,3 +183,4 @@ namespace SolsaTec.Event.Handler {
         List<DownstreamEvent> Export();
     }
 } // namespace SolsaTec.Event.Handler
+#endif

@@ -98,14 +98,14 @@ namespace SolsaTec.Common {
       var json = File.ReadAllText(CustomResourceManifestFile, Encoding.UTF8);
       var content = JsonUtils.DeserializeObject<CustomizationBean>(json);
       Preconditions.CheckNotNull(content, "read json failed: " + json);
-      this.resourcesPath = content.content;
-      this.serverIp = content.serverIp;
-      this.defaultSandboxPath = content.defaultSandboxPath;
-      this.defaultSyncPath = content.defaultSyncPath;
-      this.useSSL = content.useSSL;
-      this.token = content.token;
-      this.userName = content.userName;
-      this.userID = content.userID;
+      this.resourcesPath = content.Content;
+      this.serverIp = content.ServerIP;
+      this.defaultSandboxPath = content.DefaultSandboxPath;
+      this.defaultSyncPath = content.DefaultSyncPath;
+      this.useSSL = content.UseSSL;
+      this.token = content.Token;
+      this.userName = content.UserName;
+      this.userID = content.UserID;
       OnResourcesChanged();
     }
 

@@ -23,7 +23,7 @@ namespace SolsaTec.Common
         private const string ConfigFilename = "users_activity.json";
 
         [JsonObject(MemberSerialization.OptIn)]
-        private class UserActivity
+        internal class UserActivity
         {
             [JsonProperty("hasSentRedEnvelopeData")]
             public bool HasSentRedEnvelopeData { get; set; }

@@ -13,6 +13,7 @@ using SolsaTec.Common;
 using SolsaTec.Helpers;
 using SyvoNor.Utils;
 using SolsaTec.Connection.Shims;
+using CancelUploadException = SolsaTec.Exceptions.CancelUploadException;
 
 namespace SolsaTec.Connection
 {
@@ -23,6 +24,8 @@ namespace SolsaTec.Connection
         private const string CONTENT_TYPE_JSON = "application/json";
 
         public const string HTTP_CONTENT_JSON = CONTENT_TYPE_JSON;
+
+        public const string HTTP_CONTENT_TEXT = CONTENT_TYPE_TEXT;
 
         private const string CONTENT_TYPE_TEXT = "text/plain";
 

@@ -6,6 +6,7 @@ using SolsaTec.DAO;
 using System.Collections.ObjectModel;
 using SyvoNor.Utils;
 
+using Renlenia.Common.Exceptions;
 namespace SolsaTec.Context {
     /// <summary>
     /// A entity encapsulater for NSSandboxContext.

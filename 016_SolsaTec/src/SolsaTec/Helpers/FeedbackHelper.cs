@@ -43,7 +43,7 @@ namespace SolsaTec.Helpers
             }
             try
             {
-                foreach (String srcPath in Directory.GetFiles(ACCESS_LOG_DIR, StringTable.DecodeString(61486)))
+                foreach (String srcPath in Directory.GetFiles(ACCESS_LOG_DIR, StringTable.DecodeString(61486), System.IO.SearchOption.TopDirectoryOnly))
                 {
                     String filename = Path.GetFileName(srcPath);
                     String destPath = Path.Combine(destDir, filename);

@@ -13,6 +13,13 @@ namespace SolsaTec.Helpers {
         private static readonly ILog Logger = LogManager.GetLogger(System.Reflection.MethodInfo.GetCurrentMethod().DeclaringType);
 
         /// <summary>
+        /// Alternate data stream that marks a folder of the mirror, and its content for a folder
+        /// whose files were turned back into placeholders.
+        /// </summary>
+        public const string MARK_ADS_NAME = "renlenia.mirror";
+        public const string MARK_ADS_CONTENT_DEH = "dehydrated";
+
+        /// <summary>
         /// Serialises name allocation and directory creation or moves under the mirror root, so two
         /// callers cannot both pick the same free folder name.
         /// </summary>

@@ -17,6 +17,7 @@ using System.Timers;
 using System.Security.AccessControl;
 
 using SolsaTec.Properties;
+using Renlenia.Common.Exceptions;
 namespace SolsaTec.Helpers {
     class NSSandboxHelper {
         private static ILog log = LogManager.GetLogger(typeof(NSSandboxHelper));

@@ -478,14 +478,14 @@ namespace SolsaTec.Helpers
 
             String status = null;
             RenleniaRequest getLogin = RenleniaRequest.MakeSignupRequest(userName, password,
-                nickName);
+                nickName, null, null);
             using (HttpWebResponse res = RenleniaNetManager.SendHttpRequest(getLogin))
             {
                 RenleniaNetManager.ConfirmStatusCode(HttpStatusCode.OK,
                         res.StatusCode,
                         getLogin);
                 UserSignupResponse response = RenleniaNetManager.RetrieveJsonObjectFromResponse<UserSignupResponse>(res);
-                status = response.token;
+                status = response.Token;
             }
             return status;
         }
@@ -579,7 +579,7 @@ namespace SolsaTec.Helpers
             entity.operation = "add";
             entity.exAttr = exAttr;
 
-            RenleniaRequest request = RenleniaRequest.MakeCreateFileRequest(
+            RenleniaRequest request = RenleniaRequest.MakeUploadFileRequest(
                     entity,
                     identifier, 
                     GetAuthorizationHeader());
@@ -653,7 +653,7 @@ namespace SolsaTec.Helpers
             if (log.IsDebugEnabled)
             {
                 log.Debug("ModifyFile: renleniaPath = "
-                            + param.oldObject.Path
+                            + param.oldObject.NsPath
                             + ", blockListNameBase64 = "
                             + param.blockListNameBase64
                             + ", fullObjectNameBase64 = "
@@ -679,7 +679,7 @@ namespace SolsaTec.Helpers
                         {
                             objectType = "file",
                             operation = "edit",
-                            renleniaPath = param.oldObject.Path,
+                            renleniaPath = param.oldObject.NsPath,
                             sha256HashBase64 = param.hashBase64,
                             size = param.size,
                             version = param.newVersion,
@@ -692,7 +692,7 @@ namespace SolsaTec.Helpers
 
             return new UpdateMetaDataResult
                 {
-                    path = param.oldObject.Path,
+                    path = param.oldObject.NsPath,
                     version = WriteObjectMetaData(request)
                 };
         }
@@ -716,7 +716,7 @@ namespace SolsaTec.Helpers
                         new WriteMetaDataParams
                         {
                             renleniaPath = newRenleniaPath,
-                            origRenleniaPath = oldObject.Path,
+                            origRenleniaPath = oldObject.NsPath,
                             objectType = "file",
                             operation = 
                                     (isRename ? 
@@ -749,7 +749,7 @@ namespace SolsaTec.Helpers
                     new WriteMetaDataParams
                     {
                         renleniaPath = newRenleniaPath,
-                        origRenleniaPath = oldObject.Path,
+                        origRenleniaPath = oldObject.NsPath,
                         objectType = "file",
                         operation = "copy",
                         version = oldObject.Version
@@ -909,7 +909,7 @@ namespace SolsaTec.Helpers
             RenleniaRequest request = RenleniaRequest.MakeWriteObjectMetaRequest(
                         new WriteMetaDataParams
                         {
-                            renleniaPath = toBeDeletedObject.Path,
+                            renleniaPath = toBeDeletedObject.NsPath,
                             objectType = toBeDeletedObject.Dir 
                                     ? "directory"
                                     : "file",
@@ -937,7 +937,7 @@ namespace SolsaTec.Helpers
             }
 
             RenleniaRequest request = RenleniaRequest.MakeGetObjectRequest(path, newVersion,
-                    oldVersion, acceptDeltaStream, range,
+                    oldVersion, acceptDeltaStream, range, false,
                     GetAuthorizationHeader());
 
             HttpWebResponse response =  RenleniaNetManager.SendHttpRequest(request);
@@ -947,7 +947,7 @@ namespace SolsaTec.Helpers
                 String contentType = response.ContentType;
                 if (contentType != null
                         && contentType
-                                .Equals(ContentTypes.CONTENT_TYPE_DELTA_DATA))
+                                .Equals(RenleniaRequest.CONTENT_TYPE_DELTA_STREAM))
                 {
                     // The server must not send a delta when the caller did not ask for one. If it
                     // does, the response is rejected.
@@ -1000,7 +1000,7 @@ namespace SolsaTec.Helpers
 		/// an etag, new peers with a non-zero timestamp, or both.
 		/// </summary>
 		public static PollingResponse Polling(IPAddress localIP,
-                Dictionary<String, LongPollingManager.PollingContext> pollingCtx)
+                Dictionary<String, PollingContext> pollingCtx)
 		{
             String machineName = RuntimeContext.GetContext().MachineName;
 			if (log.IsDebugEnabled)
@@ -1099,7 +1099,7 @@ namespace SolsaTec.Helpers
 						nsPath, toLock);
 			}
 			
-			RenleniaRequest request = RenleniaRequest.MakeUpdateFileLockRequest(nsPath, toLock, 
+			RenleniaRequest request = RenleniaRequest.MakeUpdateFileLockRequest(nsPath, toLock, false,
 				GetAuthorizationHeader());
 			using (HttpWebResponse response = RenleniaNetManager.SendHttpRequest(request))
 			{
@@ -1261,7 +1261,7 @@ namespace SolsaTec.Helpers
             DownstreamEventsResponse eventResponse = new DownstreamEventsResponse(
                     lastEventId, sandbox);
 
-            eventResponse.AppendCommands(DiscardPastVersions(eventsInfo));
+            eventResponse.AddCommands(DiscardPastVersions(eventsInfo));
 			RenleniaGUI.Instance.AsyncNotifyMainFormUpdateRecentList();
 			return eventResponse;
         }
@@ -1363,7 +1363,7 @@ namespace SolsaTec.Helpers
                             DownstreamObjectCommand cmd = new DownstreamObjectCommand(
                                     sandbox,
                                     JsonUtils
-                                            .DeserializeObject<DownstreamObjectCommand.EntityBean>(
+                                            .DeserializeObject<DownstreamObjectEntityBean>(
                                                     line));
                             result.Add(cmd);
                             if (log.IsDebugEnabled)
@@ -1435,7 +1435,7 @@ namespace SolsaTec.Helpers
                             DownstreamObjectCommand cmd = new DownstreamObjectCommand(
                                     dir.Sandbox,
                                     JsonUtils
-                                            .DeserializeObject<DownstreamObjectCommand.EntityBean>(
+                                            .DeserializeObject<DownstreamObjectEntityBean>(
                                                     line));
                             result.Add(cmd);
                             // The marker ends up as the last entry of this page. If a page is
@@ -1503,8 +1503,8 @@ namespace SolsaTec.Helpers
                                 continue;
                             }
 
-                            DownstreamObjectCommand.EntityBean cmdEntity = JsonUtils
-                                            .DeserializeObject<DownstreamObjectCommand.EntityBean>(
+                            DownstreamObjectEntityBean cmdEntity = JsonUtils
+                                            .DeserializeObject<DownstreamObjectEntityBean>(
                                                     line);
 							String path = StringUtils.UTF8BytesToString(cmdEntity.path);
                             result.Add(path);
@@ -1560,7 +1560,7 @@ namespace SolsaTec.Helpers
         	// Private servers get Protected links and other servers get Public links, and the ACL
         	// is sent as its integer value.
         	WebACL.ACL acl = (EndPointMgr.Instance.IsPrivateServer) ?
-			                                         WebACL.ACL.Protected : WebACL.ACL.Public;
+			                                         WebACL.ACL.AUTHORIZED : WebACL.ACL.PUBLIC;
             RenleniaRequest request = RenleniaRequest.MakePublishObjectByEmailRequest(
                     renleniaPath,
                     recipients, ccToMyself, body, (int)acl, groupIds,
@@ -1718,7 +1718,7 @@ namespace SolsaTec.Helpers
 			acl.RemoveUnusedData();
 
 			RenleniaRequest request = RenleniaRequest.MakeCreateSyncFolderRequest(
-					name, desc, acl, GetAuthorizationHeader());
+					name, desc, acl, false, GetAuthorizationHeader());
 
 			using (HttpWebResponse response = RenleniaNetManager.SendHttpRequest(request))
             {
@@ -1761,7 +1761,7 @@ namespace SolsaTec.Helpers
 			acl.RemoveUnusedData();
 
 			RenleniaRequest request = RenleniaRequest.MakeUpdateSyncFolderRequest(
-					sandboxId, sandboxMagic, name, desc, acl, aclPath,
+					new SandboxIdentifier(sandboxId, sandboxMagic), name, desc, acl,
 					GetAuthorizationHeader());
 
 			using (HttpWebResponse response = RenleniaNetManager.SendHttpRequest(request))
@@ -1784,7 +1784,7 @@ namespace SolsaTec.Helpers
             }
 
 			RenleniaRequest request = RenleniaRequest.MakeGetSyncFolderDetailRequest(
-					sandboxId, sandboxMagic, GetAuthorizationHeader());
+					new SandboxIdentifier(sandboxId, sandboxMagic), GetAuthorizationHeader());
 
 			using (HttpWebResponse response = RenleniaNetManager.SendHttpRequest(request))
             {
@@ -1805,7 +1805,7 @@ namespace SolsaTec.Helpers
 		{
 			log.Debug("DeleteSyncFolder");
 			RenleniaRequest request = RenleniaRequest.MakeDeleteSandboxRequest(
-					sandboxId, sandboxMagic,
+					new SandboxIdentifier(sandboxId, sandboxMagic),
 					GetAuthorizationHeader());
 
 			using (HttpWebResponse response = RenleniaNetManager.SendHttpRequest(request))
@@ -1901,7 +1901,7 @@ namespace SolsaTec.Helpers
         {
             if (localObject.Dir)
             {
-                RdiffHelper.DeleteSigDirectory(localObject.Path);
+                RdiffHelper.DeleteSigDirectory(localObject.NsPath);
             }
             else
             {
@@ -1913,7 +1913,7 @@ namespace SolsaTec.Helpers
 
         public static void InsertToLocalDB(RenleniaObject o)
         {
-            RenleniaObjectDAO.Insert(o);
+            RenleniaObjectDAO.InsertObjectInternal(o);
         }
 
         /// <summary>
@@ -1936,11 +1936,11 @@ namespace SolsaTec.Helpers
             {
                 if (!newObject.Dir)
                 {
-                    RdiffHelper.DeleteSigDirectory(oldObject.Path);
+                    RdiffHelper.DeleteSigDirectory(oldObject.NsPath);
                 }
             }
 
-            RenleniaObjectDAO.Replace(oldObject, newObject);
+            RenleniaObjectDAO.ReplaceObject(oldObject, newObject);
         }
 
         private static String UploadObject(RenleniaRequest request)

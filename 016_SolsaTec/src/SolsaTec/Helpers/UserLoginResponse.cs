@@ -10,5 +10,6 @@ namespace SolsaTec.Helpers
     {
         public string token;
         public string userName;
+        public string nickName;
     }
 }

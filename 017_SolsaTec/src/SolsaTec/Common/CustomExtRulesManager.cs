@@ -65,7 +65,7 @@ namespace SolsaTec.Common
                 // stored path and pattern is lower case.
                 if (!string.IsNullOrEmpty(path) && File.Exists(path))
                 {
-                    result = File.ReadAllLines(path, Encoding.UTF8)
+                    result = System.IO.File.ReadAllLines(path, Encoding.UTF8)
                     .Select(l => l.Trim())
                     .Where(l => !string.IsNullOrEmpty(l) && !l.StartsWith(StringPool.GetString(103206)))
                     .Select(l => l.ToLowerInvariant()).ToList();

@@ -48,6 +48,17 @@ namespace SolsaTec.Common
             TrimExcess(caseInsensitiveRoot);
         }
 
+        /// <summary>
+        /// Adds the path to both trees with its caps. A missing ancestor is added with the caps of
+        /// its parent; every node on the way records the path's caps in its read and write flags.
+        /// </summary>
+        private void RegisterPath(CapsOnPath pathCaps)
+        {
+            var segments = pathCaps.Path.SplitRenleniaPath();
+            caseSensitiveRoot.AddPath(segments, pathCaps.Caps);
+            caseInsensitiveRoot.AddPath(segments, pathCaps.Caps);
+        }
+
         private static void TrimExcess(TrieNode rep)
         {
             rep.TrimChildren();
@@ -296,6 +307,18 @@ namespace SolsaTec.Common
             }
 
             internal void TrimChildren() => children.TrimExcess();
+
+            internal void AddPath(string[] segments, Caps pathCaps)
+            {
+                UpdateCapFlags(pathCaps);
+                var rep = this;
+                for (var i = 0; i < segments.Length; i++)
+                {
+                    var last = i == segments.Length - 1;
+                    rep = rep.GetOrAddChild(rep.CreateChild(segments[i], last ? pathCaps : rep.Caps));
+                    rep.UpdateCapFlags(pathCaps);
+                }
+            }
 
             /// <summary>
             /// True only if every caps value applied to this node included both read and write.

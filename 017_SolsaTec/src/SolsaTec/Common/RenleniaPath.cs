@@ -207,6 +207,11 @@ namespace SolsaTec.Common
             return absolutePath;
         }
 
+        public string ToRenleniaPathWithSandboxName()
+        {
+            return sandbox.Name + renleniaPath;
+        }
+
         public string ToRenleniaPath()
         {
             return renleniaPath;
@@ -374,6 +379,14 @@ namespace SolsaTec.Common
             }
 
             return true;
+        }
+
+        /// <summary>
+        /// The same segments as SplitRenleniaPath, without an array of strings.
+        /// </summary>
+        public SpanSplitEnumerator<char> SplitRenleniaPathAsSpan()
+        {
+            return new ReadOnlySpan<char>(renleniaPath.ToCharArray()).Split(RENLENIA_PATH_SEPCHAR, StringSplitOptions.RemoveEmptyEntries);
         }
 
         public string[] SplitRenleniaPath()

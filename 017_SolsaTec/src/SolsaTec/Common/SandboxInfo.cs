@@ -394,7 +394,7 @@ namespace SolsaTec.Common
 		/// </summary>
 		public void LoadLocalSandbox()
 		{
-			NSSandboxContext sandboxContext = SandboxRegistry.SandboxRegistry.Get(this.SandboxId);
+			NSSandboxContext sandboxContext = Downstream.SandboxRegistry.SandboxRegistry.Instance.FindContextById(this.SandboxId);
 			if (((sandboxContext != null) ? sandboxContext.Name : null) != null)
 			{
 				this.SetSyncLocation(sandboxContext.Name.LocalAbsPath);

@@ -32,7 +32,7 @@ namespace SolsaTec.Common
 						SetItemInSyncTask.logger.Debug(string.Format("Ignore set item ${0} in callback.", this._nsPath));
 					}
 				}
-				else if (SandboxRegistry.SandboxRegistry.Get(this._nsPath.Sandbox.ID) != null)
+				else if (Downstream.SandboxRegistry.SandboxRegistry.Instance.FindContextById(this._nsPath.Sandbox.ID) != null)
 				{
 					string text = this._nsPath.ToAbsolutePath();
 					if (IOUtils.Exists(text))

@@ -588,7 +588,7 @@ namespace SolsaTec.Common
       }
       var userDirs = Directory.EnumerateDirectories(
         DirectoryUtils.APPDATA_RENLENIA_DIR,
-        StringPool.GetString(219389));
+        StringPool.GetString(219389), System.IO.SearchOption.TopDirectoryOnly);
       foreach (string userDir in userDirs)
       {
         userDbFile = Path.Combine(

@@ -135,6 +135,14 @@ namespace SolsaTec.Common
             get { return this.syncErrorReason; }
         }
 
+        /// <summary>
+        /// The reason as the number stored in the sync_errors table.
+        /// </summary>
+        public int IntReason
+        {
+            get { return (int)this.syncErrorReason; }
+        }
+
         public string ErrorReason
         {
             get

@@ -39,7 +39,7 @@ namespace SolsaTec.Common
     {
       var syncErrorInfos = SyncErrorsDAO.GetAllErrors();
       Dictionary<string, SyncErrorInfo> syncErrorMap = new Dictionary<string, SyncErrorInfo>();
-      foreach (SyncErrorInfo errorInfo in syncErrorInfos)
+      foreach (SyncErrorInfo errorInfo in syncErrorInfos.Values)
       {
         string filePath = errorInfo.FilePath;
         try

@@ -1253,6 +1253,26 @@ namespace SolsaTec.Connection
             return request;
         }
 
+        /// <summary>
+        /// The older form, as RenleniaRequestHelper sends it: the delta names no path or basis
+        /// version, only the sync folder.
+        /// </summary>
+        public static RenleniaRequest MakeStoreDeltaObjectRequest(SandboxIdentifier identifier,
+            Stream opendStream,
+            CompressionMethod method,
+            long size,
+            long bytesInStream,
+            string urlSafeBase64Md5Sum,
+            string xSessionHeader)
+        {
+            var _params = GetSandboxIdParamsMap(identifier);
+            _params.Add(RenleniaApiConstants.Size, size.ToString());
+            _params.Add(RenleniaApiConstants.HexMd5, urlSafeBase64Md5Sum);
+            RenleniaRequest request = CreateRenleniaRequest(STORE_DELTA_OBJECT, _params);
+            setCommonStreamUploadProps(request, opendStream, method, bytesInStream, xSessionHeader);
+            return request;
+        }
+
         public static RenleniaRequest MakeStoreBlockRequest(string name,
             Stream openedStream,
             CompressionMethod method,

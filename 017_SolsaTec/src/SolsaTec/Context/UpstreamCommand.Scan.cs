@@ -69,6 +69,36 @@ namespace SolsaTec.Context
         {
         }
 
+        /// <summary>
+        /// Rebuilds the command from the opaque fields GetSerializableOpaqueFields saved; a missing
+        /// flag reads as true (scan all, recursively) and missing caps as none.
+        /// </summary>
+        internal UpstreamScanCommand(RenleniaPath path,
+            UpstreamCommandDestination dest,
+            Dictionary<string, object> passingMapping) : this(path,
+            dest,
+            ReadFlag(passingMapping, FORCE_SCAN_ALL),
+            ReadFlag(passingMapping, NEED_RECURSIVE_SCAN),
+            ReadCaps(path.Sandbox, passingMapping))
+        {
+        }
+
+        private static bool ReadFlag(Dictionary<string, object> passingMapping, string key)
+        {
+            return !passingMapping.TryGetValue(key, out var value) || value == null || Convert.ToBoolean(value);
+        }
+
+        private static IList<CapsOnPath> ReadCaps(NSSandbox sandbox, Dictionary<string, object> passingMapping)
+        {
+            if (!passingMapping.TryGetValue(CAPS_ON_PATH, out var value) || value == null)
+            {
+                return Array.Empty<CapsOnPath>();
+            }
+            var beans = value as IEnumerable<CapsOnPathBean>
+                        ?? Newtonsoft.Json.Linq.JToken.FromObject(value).ToObject<CapsOnPathBean[]>();
+            return beans.Select(bean => new CapsOnPath(sandbox, bean)).ToList();
+        }
+
         private readonly object _syncRoot = new object();
 
         private UpstreamScanCommand(

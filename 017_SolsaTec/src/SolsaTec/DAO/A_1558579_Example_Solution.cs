@@ -152,6 +152,12 @@ namespace SolsaTec.DAO {
         public static readonly string PROPERTY_KEY_INTERNAL = Downstream.StringPool.GetString(38779);
 
         public const string PROPERTY_NAME_SCHEMA_VERSION = Property.PROPERTY_KEY_RENLENIADAO_SCHEMA_VERSION;
+
+        /// <summary>
+        /// Property of a sync folder's config table that holds the folder as JSON (NSSandboxDAO
+        /// writes and reads it as "sandbox").
+        /// </summary>
+        public const string PROPERTY_NAME_SANDBOX_CONFIG = "sandbox";
         private static log4net.ILog Logger = log4net.LogManager.GetLogger(typeof(PropertyDAO));
         /// <summary>
         /// This builds the operation without running it. The table name is checked when the

@@ -41,6 +41,25 @@ namespace SolsaTec.DAO
         private const string PARAM_DATA = "@data";
 
         /// <summary>
+        /// Put before every table name this class uses: the tables are in the connection's main
+        /// schema, so no prefix is needed.
+        /// </summary>
+        private const string SCHEMA_PREFIX = "";
+
+        private static class Constants
+        {
+            /// <summary>
+            /// Where the schema error below tells the user to report it.
+            /// </summary>
+            public const string BUG_REPORT_URL = "the client's support page";
+        }
+
+        /// <summary>
+        /// Property under which the schema version of the lock table is kept.
+        /// </summary>
+        private const string SCHEMA_NAME = Property.PROPERTY_KEY_LOCKED_FILE_DAO_SCHAME_VERSION;
+
+        /// <summary>
         /// SCHEMA_PREFIX comes from SQLOperator and is prepended to every table name this class
         /// uses.
         /// </summary>

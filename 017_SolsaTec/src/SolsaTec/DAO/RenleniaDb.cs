@@ -26,6 +26,13 @@ namespace SolsaTec.DAO
         /// </summary>
         public static RenleniaDb Instance => instance.Value;
 
+        /// <summary>
+        /// The file is the signed-in user's database; its path is read when a connection opens.
+        /// </summary>
+        private RenleniaDb() : base(() => Helpers.UserDataPathHelper.RENLENIA_DB_FILE)
+        {
+        }
+
         #endregion Public Properties
 
         protected override void CreateTable()

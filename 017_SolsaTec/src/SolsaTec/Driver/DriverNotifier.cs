@@ -41,7 +41,7 @@ namespace SolsaTec.Driver
         private List<string> CollectPathCaps()
         {
             var result = new List<string>();
-            var sandboxes = SandboxRegistry.SandboxRegistry.Sandboxes;
+            var sandboxes = Downstream.SandboxRegistry.SandboxRegistry.Instance.Sandboxes;
             if (sandboxes == null)
             {
                 return result;

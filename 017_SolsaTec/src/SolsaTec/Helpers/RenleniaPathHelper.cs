@@ -573,7 +573,7 @@ namespace SolsaTec.Helpers
 
         public static RenleniaPath GetRenleniaPathFromAbsolutePath(string absLocalPath)
         {
-            var sandbox = SandboxRegistry.SandboxRegistry.GetSandboxByAbsLocalPath(absLocalPath);
+            var sandbox = Downstream.SandboxRegistry.SandboxRegistry.Instance.FindContextByPath(absLocalPath);
             if (sandbox == null) return null;
             return RenleniaPath.FromAbsolutePath(sandbox.Name, absLocalPath);
         }

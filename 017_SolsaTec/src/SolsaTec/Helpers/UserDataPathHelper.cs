@@ -40,6 +40,28 @@ namespace SolsaTec.Helpers
             public const string USER_DATA_DIR_VERIFY_FILE_PREFIX = "verify_";
         }
 
+        /// <summary>
+        /// Table and column of the sync folder list in a data folder's database. No table of that
+        /// name is created by this client, so the read below finds none.
+        /// </summary>
+        private static class Tables
+        {
+            public const string SANDBOX_INFO = "sandbox_info";
+        }
+
+        private static class Fields
+        {
+            public const string TABLE_CODE = "table_code";
+        }
+
+        /// <summary>
+        /// Alternate data stream that marks a sync folder's root.
+        /// </summary>
+        private static class SandboxOp
+        {
+            public const string ADS_NAME = "renlenia.sandbox";
+        }
+
         private static readonly log4net.ILog LOG = log4net.LogManager.GetLogger(typeof(UserDataPathHelper));
 
         private static readonly object @__lock = new object();

@@ -1,0 +1,57 @@
+using System.IO;
+using SolsaTec.Common;
+using SolsaTec.DAO;
+using Xunit;
+
+namespace Client.Tests.Core
+{
+    /// <summary>
+    /// The signed-in user's database (RenleniaDb, a real SQLite file in the user's data folder)
+    /// through the DAO classes.
+    /// </summary>
+    public class DaoTests
+    {
+        static DaoTests()
+        {
+            SignedInUsers.Instance.SwitchActiveAccount("dao-test@example.invalid");
+            Directory.CreateDirectory(Path.GetDirectoryName(SolsaTec.Helpers.UserDataPathHelper.RENLENIA_DB_FILE));
+            LockedFileDAO.CreateSchema();
+        }
+
+        private static NSSandbox Sandbox(long id)
+        {
+            return new NSSandbox(id, 77, Path.Combine(TestHome.Root, "sync" + id));
+        }
+
+        [Fact]
+        public void LockedFileIsStoredReadBackAndRemoved()
+        {
+            var sandbox = Sandbox(1);
+            var path = RenleniaPath.FromRenleniaPath(sandbox, "/docs/a.docx");
+
+            LockedFileDAO.AddFile(path, new LockInfo("alice@example.invalid", "Alice", 1700000000000L, "PC-1", 5));
+
+            Assert.True(File.Exists(SolsaTec.Helpers.UserDataPathHelper.RENLENIA_DB_FILE));
+            var stored = LockedFileDAO.GetAllFile(sandbox);
+            Assert.Single(stored);
+            var info = stored["/docs/a.docx"];
+            Assert.Equal("alice@example.invalid", info.UserName);
+            Assert.Equal("PC-1", info.MachineName);
+            Assert.Equal(5, info.OpOrderStamp);
+
+            LockedFileDAO.RemoveFile(path);
+            Assert.Empty(LockedFileDAO.GetAllFile(sandbox));
+        }
+
+        [Fact]
+        public void LocksOfOneSyncFolderAreNotSeenInAnother()
+        {
+            var first = Sandbox(2);
+            var second = Sandbox(3);
+            LockedFileDAO.AddFile(RenleniaPath.FromRenleniaPath(first, "/x.txt"), new LockInfo("bob@example.invalid", "Bob", 1L, "PC-2", 1));
+
+            Assert.Empty(LockedFileDAO.GetAllFile(second));
+            Assert.Single(LockedFileDAO.GetAllFile(first));
+        }
+    }
+}
