@@ -153,7 +153,7 @@ namespace Downstream
 				// The status code is not confirmed here before the body is parsed, unlike the
 				// login and sign-up calls in this class.
 				LinkUrlResponse linkUrlResponse = RenleniaNetManager.RetrieveJsonObjectFromResponse<LinkUrlResponse>(httpWebResponseShim);
-				EpServerInfo epServerInfo = SharingOptions.Session.Settings.EpServer;
+				EpServerInfo epServerInfo = ProxyEndpoints.Instance.Settings.EpServer;
 				return epServerInfo.ProtoScheme + epServerInfo.HostName + linkUrlResponse.Url;
 			}
 			finally {

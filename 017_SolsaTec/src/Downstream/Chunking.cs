@@ -51,3 +51,44 @@ namespace Downstream
         public const string RENLENIA_USN_JOURNAL_SERVICE_NAME = "RenleniaUsnJournal";
     }
 }
+
+namespace Downstream
+{
+    /// <summary>The server's answer to a link request (office edit, discussion): the link path.</summary>
+    internal class LinkUrlResponse
+    {
+        [Newtonsoft.Json.JsonProperty("url")]
+        public string Url { get; set; }
+    }
+
+    internal partial class ApiEndpoints
+    {
+        /// <summary>A metadata write whose new version the caller does not need.</summary>
+        private static void SendWriteMetaRequest(SolsaTec.Connection.RenleniaRequest request)
+        {
+            SendRequestForVersion(request);
+        }
+    }
+}
+
+namespace SolsaTec.Interceptor
+{
+    /// <summary>Which file extensions are program source code (the source-file interceptors count them).</summary>
+    public static class CodeExtensionUtils
+    {
+        private static readonly System.Collections.Generic.HashSet<string> SourceExtensions =
+            new System.Collections.Generic.HashSet<string>(System.StringComparer.OrdinalIgnoreCase)
+            {
+                ".c", ".h", ".cc", ".cpp", ".hpp", ".cxx", ".cs", ".java", ".kt", ".scala", ".go", ".rs", ".py",
+                ".rb", ".php", ".js", ".jsx", ".ts", ".tsx", ".m", ".mm", ".swift", ".vb", ".fs", ".lua", ".pl",
+                ".sh", ".ps1", ".sql"
+            };
+
+        /// <summary><paramref name="extension"/> with or without its leading dot.</summary>
+        public static bool IsSourceCode(string extension)
+        {
+            if (string.IsNullOrEmpty(extension)) return false;
+            return SourceExtensions.Contains(extension.StartsWith(".") ? extension : "." + extension);
+        }
+    }
+}

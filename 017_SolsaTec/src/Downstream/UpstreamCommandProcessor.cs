@@ -338,7 +338,7 @@ internal class UpstreamCommandProcessor
 				}
 				// If the server refuses the auto-lock because someone else holds it, the command
 				// is dropped as complete.
-				if (CloudFiles.AutoLockPolicy.ShouldAutoLock(command.RenleniaPath) && TryLock(object2) == LockOutcome.Conflicted)
+				if (SolsaTec.Disk.EditableFilesList.IsEditableFile(command.RenleniaPath) && TryLock(object2) == LockOutcome.Conflicted)
 				{
 					return true;
 				}
@@ -409,7 +409,7 @@ internal class UpstreamCommandProcessor
 	/// </summary>
 	private static bool CanAutoLock(RenleniaPath path)
 	{
-		if (!CloudFiles.AutoLockPolicy.ShouldAutoLock(path))
+		if (!SolsaTec.Disk.EditableFilesList.IsEditableFile(path))
 		{
 			return false;
 		}
