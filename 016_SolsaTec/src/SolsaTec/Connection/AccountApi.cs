@@ -145,6 +145,124 @@ namespace App.Resources
 
         #endregion
 
+        #region Sync engine (older handlers)
+
+        public static UpdateMetaDataResult CreateFile(CreateFileParam param) => RenleniaRequestHelper.CreateFile(param);
+
+        public static UpdateMetaDataResult ModifyFile(ModifyFileParam param) => RenleniaRequestHelper.ModifyFile(param);
+
+        public static UpdateMetaDataResult CreateRemoteDirectory(RenleniaPath path) => RenleniaRequestHelper.CreateDirectory(path);
+
+        public static UpdateMetaDataResult RenameObject(RenleniaPath newPath, RenleniaObject original) =>
+            ApiEndpoints.RenameObject(newPath, original);
+
+        public static UpdateMetaDataResult RenameObject(RenleniaPath newPath, RenleniaPath oldPath, long version) =>
+            ApiEndpoints.MoveObject(newPath, oldPath, version);
+
+        /// <summary>
+        /// A file whose content is on the server under another path: the server copies it there.
+        /// </summary>
+        public static UpdateMetaDataResult UpdateMetaData(RenleniaPath destination, RenleniaPath source, long version) =>
+            ApiEndpoints.CopyObject(destination, source, version);
+
+        public static UpdateMetaDataResult UpdateMetaDataForNewFile(RenleniaPath destination, RenleniaPath source, long version) =>
+            ApiEndpoints.CopyObject(destination, source, version);
+
+        public static UpdateMetaDataResult UpdateMetaDataForNewFile(RenleniaPath destination, RenleniaObject original) =>
+            ApiEndpoints.CopyObject(destination, original.NsPath, original.Version);
+
+        public static UpdateMetaDataResult UpdateMetaDataForRenamedFile(RenleniaPath destination, RenleniaPath source, long version) =>
+            ApiEndpoints.MoveObject(destination, source, version);
+
+        public static void DeleteObject(RenleniaObject renleniaObject) => RenleniaRequestHelper.DeleteObject(renleniaObject);
+
+        public static void DeleteRemoteObject(RenleniaObject renleniaObject) => RenleniaRequestHelper.DeleteObject(renleniaObject);
+
+        public static DownstreamObjectEntityBean GetDownstreamObject(NSSandbox sandbox, RenleniaPath path) =>
+            ApiEndpoints.GetMetaData(sandbox, path);
+
+        public static DownstreamObjectEntityBean GetChildInfo(NSSandbox sandbox, RenleniaPath path) =>
+            ApiEndpoints.GetMetaData(sandbox, path);
+
+        public static Stream DownloadObject(RenleniaPath path, long oldVersion, long newVersion, ref bool acceptDeltaStream,
+            GetRange range, bool smallFile) =>
+            RenleniaRequestHelper.DownloadFile(path, oldVersion, newVersion, ref acceptDeltaStream, range);
+
+        public static Stream GetFileStream(RenleniaPath path, long oldVersion, long newVersion, ref bool acceptDeltaStream,
+            GetRange range, bool smallFile) =>
+            RenleniaRequestHelper.DownloadFile(path, oldVersion, newVersion, ref acceptDeltaStream, range);
+
+        public static Stream WrapResponseStream(Stream stream, bool localStream) => RenleniaRequestHelper.WrapByMeterAndLimiter(stream, localStream);
+
+        public static Stream WrapTransferStream(Stream stream) => RenleniaRequestHelper.WrapByMeterAndLimiter(stream, true);
+
+        public static Stream GetFileThumbnailStream(string objectKey, string thumbnailSpec) =>
+            ApiEndpoints.GetThumbnailStream(objectKey, thumbnailSpec);
+
+        #endregion
+
+        #region The local object index
+
+        public static void AddObject(RenleniaObject renleniaObject) => RenleniaRequestHelper.InsertToLocalDB(renleniaObject);
+
+        public static void SaveObject(RenleniaObject renleniaObject) => RenleniaRequestHelper.InsertToLocalDB(renleniaObject);
+
+        public static void CommitObject(RenleniaObject renleniaObject) => RenleniaRequestHelper.InsertToLocalDB(renleniaObject);
+
+        public static void NSObjectsCommit(RenleniaObject renleniaObject) => RenleniaRequestHelper.InsertToLocalDB(renleniaObject);
+
+        public static void ReplaceObject(RenleniaObject oldObject, RenleniaObject newObject) =>
+            RenleniaRequestHelper.ReplaceDBRecord(oldObject, newObject);
+
+        public static void UpdateObject(RenleniaObject oldObject, RenleniaObject newObject) =>
+            RenleniaRequestHelper.ReplaceDBRecord(oldObject, newObject);
+
+        /// <summary>
+        /// Stores the object, over the local one when there is one.
+        /// </summary>
+        public static void SaveOrUpdate(RenleniaObject localObject, RenleniaObject newObject)
+        {
+            if (localObject == null)
+            {
+                RenleniaRequestHelper.InsertToLocalDB(newObject);
+            }
+            else
+            {
+                RenleniaRequestHelper.ReplaceDBRecord(localObject, newObject);
+            }
+        }
+
+        public static void Delete(RenleniaObject localObject) => RenleniaRequestHelper.DeleteFromLocalDB(localObject);
+
+        public static void NSObjectsDelete(RenleniaObject localObject) => RenleniaRequestHelper.DeleteFromLocalDB(localObject);
+
+        #endregion
+
+        #region Account (registration, state)
+
+        public static void SendPin(string phone) => ApiEndpoints.SendVerifyRegPhoneMessage(phone, new CaptchaInfo());
+
+        public static UserInfoBean GetAccountInfo() => RenleniaRequestHelper.GetUserInfo();
+
+        public static UserInfoBean GetServerData() => RenleniaRequestHelper.GetUserInfo();
+
+        /// <summary>
+        /// A user is signed in on this client: the session's identity could be read.
+        /// </summary>
+        public static bool IsLoggedIn()
+        {
+            try
+            {
+                return !string.IsNullOrEmpty(SolsaTec.Context.RuntimeContext.GetContext().UserName);
+            }
+            catch (System.Exception)
+            {
+                return false;
+            }
+        }
+
+        #endregion
+
         #region Sync folders
 
         public static SandboxInfo AddSandbox(string name, string desc, SandboxACL acl) =>
