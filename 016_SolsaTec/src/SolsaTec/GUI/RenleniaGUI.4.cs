@@ -261,20 +261,9 @@ namespace SolsaTec.GUI
 							var dlg = new LoadingForm();
 							dlg.DoWork += (s, e) =>
 							{
-								// The decoded share id is expected to contain a colon; the part
-								// after the first colon is the subpath inside the owner's user
-								// root. Without a colon, the index throws inside DoWork and the
-								// error reaches RunWorkerCompleted.
-								string subpath = Decoder.DecodeUrlSafeBase64(sbInfo.ShareId).Split(':')[1];
-								string path = RenleniaSDK.Path.Of(
-									RenleniaSDK.Http.Roots.USERS,
-									sbInfo.OwnerEmail,
-									subpath);
-								ShareMngService.Inst.RetrySilentCallVoidService(
-									(client) =>
-									{
-										client.RemoveShareMember(path);
-									});
+								// Leaving a folder shared with the user is quitting its sandbox, as the
+								// sync folder manager does.
+								AccountApi.QuitSandbox(new SandboxIdentifier(sbInfo.SandboxId, sbInfo.SandboxMagic));
 							};
 							dlg.RunWorkerCompleted += (s, e) =>
 							{
@@ -514,7 +503,7 @@ namespace SolsaTec.GUI
 			{
 				var sndInfos = SandboxRegistry.Instance.Sandboxes;
 				if (SandboxManager.ValidateSyncPath(
-					abusolutePath, sndInfos, true) != ResultFrom.OK)
+					abusolutePath, sndInfos, true) != SandboxManager.PathCheckResult.Valid)
 				{
 					return;
 				}
