@@ -15,11 +15,16 @@ namespace Pri.LongPath
         public static string[] GetDirectories(string path) => System.IO.Directory.GetDirectories(path);
         public static string[] GetDirectories(string path, string searchPattern, SearchOption searchOption) => System.IO.Directory.GetDirectories(path, searchPattern, searchOption);
         public static string[] GetFiles(string path) => System.IO.Directory.GetFiles(path);
+        public static string[] GetFiles(string path, string searchPattern) => System.IO.Directory.GetFiles(path, searchPattern);
         public static string[] GetFiles(string path, string searchPattern, SearchOption searchOption) => System.IO.Directory.GetFiles(path, searchPattern, searchOption);
         public static string[] GetFileSystemEntries(string path) => System.IO.Directory.GetFileSystemEntries(path);
+        public static IEnumerable<string> EnumerateFiles(string path) => System.IO.Directory.EnumerateFiles(path);
         public static IEnumerable<string> EnumerateFiles(string path, string searchPattern, SearchOption searchOption) => System.IO.Directory.EnumerateFiles(path, searchPattern, searchOption);
+        public static IEnumerable<string> EnumerateDirectories(string path) => System.IO.Directory.EnumerateDirectories(path);
+        public static IEnumerable<string> EnumerateDirectories(string path, string searchPattern) => System.IO.Directory.EnumerateDirectories(path, searchPattern);
         public static IEnumerable<string> EnumerateDirectories(string path, string searchPattern, SearchOption searchOption) => System.IO.Directory.EnumerateDirectories(path, searchPattern, searchOption);
         public static IEnumerable<string> EnumerateFileSystemEntries(string path) => System.IO.Directory.EnumerateFileSystemEntries(path);
+        public static IEnumerable<string> EnumerateFileSystemEntries(string path, string searchPattern) => System.IO.Directory.EnumerateFileSystemEntries(path, searchPattern);
         public static DirectoryInfo GetParent(string path)
         {
             System.IO.DirectoryInfo parent = System.IO.Directory.GetParent(path);

@@ -24,7 +24,9 @@ namespace Pri.LongPath
         public void Delete(bool recursive) => SysDirectoryInfo.Delete(recursive);
         public void MoveTo(string destDirName) => SysDirectoryInfo.MoveTo(destDirName);
 
+        public FileInfo[] GetFiles() => SysDirectoryInfo.GetFiles().Select(f => new FileInfo(f)).ToArray();
         public FileInfo[] GetFiles(string searchPattern, SearchOption searchOption) => SysDirectoryInfo.GetFiles(searchPattern, searchOption).Select(f => new FileInfo(f)).ToArray();
+        public DirectoryInfo[] GetDirectories() => SysDirectoryInfo.GetDirectories().Select(d => new DirectoryInfo(d)).ToArray();
         public DirectoryInfo[] GetDirectories(string searchPattern, SearchOption searchOption) => SysDirectoryInfo.GetDirectories(searchPattern, searchOption).Select(d => new DirectoryInfo(d)).ToArray();
         public FileSystemInfo[] GetFileSystemInfos() => SysDirectoryInfo.GetFileSystemInfos().Select(Wrap).ToArray();
         public IEnumerable<FileInfo> EnumerateFiles(string searchPattern, SearchOption searchOption) => SysDirectoryInfo.EnumerateFiles(searchPattern, searchOption).Select(f => new FileInfo(f));

@@ -10,10 +10,13 @@ namespace Pri.LongPath
         public static FileAttributes GetAttributes(string path) => System.IO.File.GetAttributes(path);
         public static FileStream OpenRead(string path) => System.IO.File.OpenRead(path);
         public static FileStream OpenWrite(string path) => System.IO.File.OpenWrite(path);
+        public static FileStream Open(string path, FileMode mode, FileAccess access) => System.IO.File.Open(path, mode, access);
         public static FileStream Open(string path, FileMode mode, FileAccess access, FileShare share) => System.IO.File.Open(path, mode, access, share);
         public static FileStream Create(string path) => System.IO.File.Create(path);
+        public static FileStream Create(string path, int bufferSize, FileOptions options) => System.IO.File.Create(path, bufferSize, options);
         public static void Move(string sourceFileName, string destFileName) => System.IO.File.Move(sourceFileName, destFileName);
         public static void Delete(string path) => System.IO.File.Delete(path);
+        public static void Copy(string sourceFileName, string destFileName) => System.IO.File.Copy(sourceFileName, destFileName);
         public static void Copy(string sourceFileName, string destFileName, bool overwrite) => System.IO.File.Copy(sourceFileName, destFileName, overwrite);
         public static void WriteAllText(string path, string contents) => System.IO.File.WriteAllText(path, contents);
         public static void WriteAllText(string path, string contents, System.Text.Encoding encoding) => System.IO.File.WriteAllText(path, contents, encoding);
