@@ -46,4 +46,41 @@ namespace SolsaTec.GUI
     {
         internal const string SYNCED_ICON_PATH = "SYNCED_ICON_PATH";
     }
+
+    /// <summary>
+    /// Status names the tray form's SetStatus* methods pass on (nothing calls those methods).
+    /// </summary>
+    internal static class SyncStatus
+    {
+        internal const string NoSync = "NoSync";
+        internal const string Running = "Running";
+        internal const string Paused = "Paused";
+    }
+
+    /// <summary>
+    /// Server error codes the contact picker and the upload target dialog compare with: the
+    /// RequestException codes for the same cases. No code for a locked group is known; its value is
+    /// its name.
+    /// </summary>
+    internal static class RequestErrorCode
+    {
+        internal const string TEAM_NOT_EXIST = Connection.RequestException.ERROR_CODE_NO_SUCH_GROUP;
+        internal const string SHARE_FOLDER_LOCKED = "SHARE_FOLDER_LOCKED";
+        internal const string NO_PERMISSION_MANAGE_GROUP = Connection.RequestException.ERROR_CODE_UNAUTHORIZED;
+    }
+
+    internal static class RenleniaErrorCode
+    {
+        internal const string AUTH_FAILED = Connection.RequestException.ERROR_CODE_AUTH_FAILED;
+        internal const string NO_PERMISSION = Connection.RequestException.ERROR_CODE_SANDBOX_ACCESS_DENIED;
+    }
+
+    /// <summary>
+    /// The web page where the user manages signed-in devices: no address is known; the value is
+    /// its name.
+    /// </summary>
+    internal static class Config
+    {
+        internal const string USER_DEVICES_MANAGE_URL = "USER_DEVICES_MANAGE_URL";
+    }
 }
