@@ -97,6 +97,28 @@ namespace SyvoNor.Tests
         }
 
         [Fact]
+        public void DequeFileKeepsOrderAcrossItsDiskSegment()
+        {
+            // Two items fit in memory; the rest go to the SQLite file between head and tail.
+            var deque = new DequeFile<string>(2, Path.GetTempPath());
+            for (int i = 1; i <= 6; i++)
+            {
+                deque.AddLast("item" + i);
+            }
+            deque.AddFirst("item0");
+
+            var taken = new List<string>();
+            for (int i = 0; i < 4; i++)
+            {
+                taken.Add(deque.RemoveFirst());
+            }
+            taken.Add(deque.RemoveLast());
+            Assert.Equal(new[] { "item0", "item1", "item2", "item3", "item6" }, taken);
+            Assert.Equal("item4", deque.RemoveFirst());
+            Assert.Equal("item5", deque.RemoveFirst());
+        }
+
+        [Fact]
         public void VarIntRoundTrip()
         {
             var buffer = new byte[VarInt.VarIntSize(300) + VarInt.VarIntSize(1)];
