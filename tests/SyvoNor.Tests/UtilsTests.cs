@@ -143,6 +143,18 @@ namespace SyvoNor.Tests
         }
 
         [Fact]
+        public void NormalizedPathsIncludeTheRootOnly()
+        {
+            Assert.True(DirectoryUtils.IsNormalized("/", '/'));
+            Assert.True(DirectoryUtils.IsNormalized("/a/b", '/'));
+            Assert.True(DirectoryUtils.IsNormalized(@"C:\Sync\a", '\\'));
+            Assert.False(DirectoryUtils.IsNormalized("/a/", '/'));
+            Assert.False(DirectoryUtils.IsNormalized("/a//b", '/'));
+            Assert.False(DirectoryUtils.IsNormalized("/a/../b", '/'));
+            Assert.False(DirectoryUtils.IsNormalized(@"\\server\share", '\\'));
+        }
+
+        [Fact]
         public void HResultOfWin32ErrorConvertsBack()
         {
             int hr = HResultUtils.GetHRFromWin32Error(376);

@@ -108,8 +108,8 @@ namespace SyvoNor.Utils
         }
 
         /// <summary>
-        /// A normalized path has no empty, "." or ".." segment and no trailing separator (the root
-        /// separator alone excepted).
+        /// A normalized path has no empty, "." or ".." segment and no trailing separator; the root
+        /// (the separator alone) is normalized, and a leading separator is allowed.
         /// </summary>
         public static bool IsNormalized(string path, char separator)
         {
@@ -117,19 +117,23 @@ namespace SyvoNor.Utils
             {
                 return false;
             }
-            if (path.Length > 1 && path[path.Length - 1] == separator)
+            if (path.Length == 1 && path[0] == separator)
+            {
+                return true;
+            }
+            if (path[path.Length - 1] == separator)
             {
                 return false;
             }
             string[] parts = path.Split(separator);
-            for (int i = 1; i < parts.Length; i++)
+            for (int i = 0; i < parts.Length; i++)
             {
-                if (parts[i].Length == 0 || parts[i] == "." || parts[i] == "..")
+                if ((parts[i].Length == 0 && i > 0) || parts[i] == "." || parts[i] == "..")
                 {
                     return false;
                 }
             }
-            return parts[0] != "." && parts[0] != "..";
+            return true;
         }
 
         /// <summary>
