@@ -138,13 +138,18 @@ namespace SyvoNor.Utils
 
         /// <summary>
         /// An absolute local directory path ("X:\..." or a UNC path) without invalid characters
-        /// and already in normal form.
+        /// and already in normal form (on another host: an absolute path of that host).
         /// </summary>
         public static bool IsDirPathValidAndNormalizedInWindows(string path)
         {
             if (string.IsNullOrEmpty(path) || path.IndexOfAny(Path.GetInvalidPathChars()) >= 0)
             {
                 return false;
+            }
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+            {
+                // Elsewhere (Mono) the host's absolute paths are the ones the folders live under.
+                return path[0] == Path.DirectorySeparatorChar && IsNormalized(path, Path.DirectorySeparatorChar);
             }
             bool drive = path.Length >= 3 && char.IsLetter(path[0]) && path[1] == ':' && path[2] == '\\';
             bool unc = path.StartsWith(@"\\", StringComparison.Ordinal);
