@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Runtime.InteropServices;
 using Microsoft.Win32.SafeHandles;
 
@@ -10,15 +11,70 @@ namespace SyvoNor.Interop
     /// </summary>
     public static class Kernel32
     {
-        /// <summary>
-        /// Returns INVALID_FILE_ATTRIBUTES ((DWORD)-1, read as -1) on failure.
-        /// </summary>
+        private static bool IsWindows => Environment.OSVersion.Platform == PlatformID.Win32NT;
+
         [DllImport("kernel32.dll", CharSet = CharSet.Unicode, SetLastError = true, EntryPoint = "GetFileAttributesW")]
-        public static extern int GetFileAttributes(string lpFileName);
+        private static extern int NativeGetFileAttributes(string lpFileName);
 
         [DllImport("kernel32.dll", CharSet = CharSet.Unicode, SetLastError = true, EntryPoint = "GetFileAttributesExW")]
         [return: MarshalAs(UnmanagedType.Bool)]
-        public static extern bool GetFileAttributesEx(string lpFileName, GET_FILEEX_INFO_LEVELS fInfoLevelId, out WIN32_FILE_ATTRIBUTE_DATA fileData);
+        private static extern bool NativeGetFileAttributesEx(string lpFileName, GET_FILEEX_INFO_LEVELS fInfoLevelId, out WIN32_FILE_ATTRIBUTE_DATA fileData);
+
+        /// <summary>
+        /// Returns INVALID_FILE_ATTRIBUTES ((DWORD)-1, read as -1) on failure. Off Windows the
+        /// attributes come from System.IO.
+        /// </summary>
+        public static int GetFileAttributes(string lpFileName)
+        {
+            if (IsWindows)
+            {
+                return NativeGetFileAttributes(lpFileName);
+            }
+            try
+            {
+                return (int)File.GetAttributes(lpFileName);
+            }
+            catch (Exception)
+            {
+                return -1;
+            }
+        }
+
+        /// <summary>
+        /// Attributes, times and size of a file or folder; false when it cannot be read. Off
+        /// Windows the data come from System.IO.
+        /// </summary>
+        public static bool GetFileAttributesEx(string lpFileName, GET_FILEEX_INFO_LEVELS fInfoLevelId, out WIN32_FILE_ATTRIBUTE_DATA fileData)
+        {
+            if (IsWindows)
+            {
+                return NativeGetFileAttributesEx(lpFileName, fInfoLevelId, out fileData);
+            }
+            fileData = new WIN32_FILE_ATTRIBUTE_DATA();
+            FileSystemInfo info = Directory.Exists(lpFileName) ? (FileSystemInfo)new DirectoryInfo(lpFileName) : new FileInfo(lpFileName);
+            if (!info.Exists)
+            {
+                return false;
+            }
+            long size = info is FileInfo file ? file.Length : 0;
+            fileData.dwFileAttributes = (EFileAttributes)(uint)info.Attributes;
+            fileData.ftCreationTime = ToFileTime(info.CreationTimeUtc);
+            fileData.ftLastAccessTime = ToFileTime(info.LastAccessTimeUtc);
+            fileData.ftLastWriteTime = ToFileTime(info.LastWriteTimeUtc);
+            fileData.nFileSizeHigh = (uint)(size >> 32);
+            fileData.nFileSizeLow = (uint)(size & 0xFFFFFFFF);
+            return true;
+        }
+
+        private static System.Runtime.InteropServices.ComTypes.FILETIME ToFileTime(DateTime utc)
+        {
+            long value = utc.ToFileTimeUtc();
+            return new System.Runtime.InteropServices.ComTypes.FILETIME
+            {
+                dwHighDateTime = (int)(value >> 32),
+                dwLowDateTime = (int)(value & 0xFFFFFFFF)
+            };
+        }
 
         [DllImport("kernel32.dll", CharSet = CharSet.Unicode, SetLastError = true, EntryPoint = "FindFirstFileExW")]
         public static extern SafeFindFilesHandle FindFirstFileEx(string lpFileName, FINDEX_INFO_LEVELS fInfoLevelId,
