@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using System.Drawing;
 using System.Windows.Forms;
 using App.Resources;
@@ -22,7 +21,7 @@ namespace SolsaTec.GUI
             var message = new Label { Text = LocalizedResources.NEED_TF_AUTH_MSG, Location = new Point(12, 12), Size = new Size(376, 60) };
             var open = new Button { Text = LocalizedResources.OK, DialogResult = DialogResult.OK, Location = new Point(232, 84), Size = new Size(75, 25) };
             var cancel = new Button { Text = LocalizedResources.CANCEL, DialogResult = DialogResult.Cancel, Location = new Point(313, 84), Size = new Size(75, 25) };
-            open.Click += (s, e) => Process.Start(setupUrl);
+            open.Click += (s, e) => WebLinks.OpenUrl(setupUrl);
             AcceptButton = open;
             CancelButton = cancel;
             Controls.AddRange(new Control[] { message, open, cancel });

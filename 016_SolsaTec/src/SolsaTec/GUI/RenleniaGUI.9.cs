@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel;
-using System.Diagnostics;
 using System.Windows.Forms;
 using App.Resources;
 using SolsaTec.Common;
@@ -71,7 +70,7 @@ namespace SolsaTec.GUI
                 }
                 else
                 {
-                    Process.Start(path);
+                    ShellHelper.OpenFileWithApp(path);
                 }
             }
         }
@@ -237,7 +236,7 @@ namespace SolsaTec.GUI
         private void SendLinkWithNativeEmailClient(string link, long sandboxId)
         {
             logger.Info("Sending the link of sandbox " + sandboxId + " by the mail program");
-            Process.Start("mailto:?body=" + Uri.EscapeDataString(link));
+            WebLinks.OpenUrl("mailto:?body=" + Uri.EscapeDataString(link));
         }
 
         private string getSendDialogMessage()

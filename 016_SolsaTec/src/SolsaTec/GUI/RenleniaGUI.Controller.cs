@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Drawing;
 using System.Threading.Tasks;
 using System.Windows;
@@ -234,7 +233,7 @@ namespace SolsaTec.GUI
 
         void IWpfController.OpenNorleRioFile(string uri)
         {
-            Process.Start(uri);
+            WebLinks.OpenUrl(uri);
         }
 
         bool IWpfController.ShowInviteOnDefaultSandboxDialog()

@@ -1,5 +1,5 @@
 using System;
-using System.Diagnostics;
+using App.Resources;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -48,7 +48,7 @@ namespace SolsaTec.GUI
 
         public void OpenHostUrlInWebBrowser()
         {
-            Process.Start(hostUrl);
+            WebLinks.OpenUrl(hostUrl);
         }
 
         private void Serve()
