@@ -409,6 +409,11 @@ namespace SyvoNor.Utils
         /// </summary>
         public static string GetLongPathName(string path)
         {
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+            {
+                // No 8.3 short names off Windows.
+                return path;
+            }
             var buffer = new StringBuilder(1024);
             uint length = GetLongPathNameW(path, buffer, (uint)buffer.Capacity);
             if (length > buffer.Capacity)
@@ -433,6 +438,10 @@ namespace SyvoNor.Utils
         /// </summary>
         public static long GetFileOnDiskSize(string path)
         {
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+            {
+                return new FileInfo(path).Length;
+            }
             uint low = GetCompressedFileSizeW(path, out uint high);
             if (low == 0xFFFFFFFF && Marshal.GetLastWin32Error() != 0)
             {

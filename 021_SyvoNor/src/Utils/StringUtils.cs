@@ -28,8 +28,50 @@ namespace SyvoNor.Utils
         public static readonly Regex EmailListRegex =
             new Regex(@"^\s*""?([^""<>]*?)""?\s*(?:<\s*([^<>\s]+@[^<>\s]+)\s*>)?\s*$", RegexOptions.Compiled);
 
-        [DllImport("shlwapi.dll", CharSet = CharSet.Unicode, ExactSpelling = true)]
-        public static extern int StrCmpLogicalW(string psz1, string psz2);
+        [DllImport("shlwapi.dll", CharSet = CharSet.Unicode, ExactSpelling = true, EntryPoint = "StrCmpLogicalW")]
+        private static extern int NativeStrCmpLogicalW(string psz1, string psz2);
+
+        /// <summary>
+        /// Explorer's sort order: case-insensitive, runs of digits compared as numbers ("a2" before
+        /// "a10"). shlwapi on Windows, the same rule in managed code elsewhere.
+        /// </summary>
+        public static int StrCmpLogicalW(string psz1, string psz2)
+        {
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+            {
+                return NativeStrCmpLogicalW(psz1, psz2);
+            }
+            string a = psz1 ?? string.Empty;
+            string b = psz2 ?? string.Empty;
+            int i = 0, j = 0;
+            while (i < a.Length && j < b.Length)
+            {
+                if (char.IsDigit(a[i]) && char.IsDigit(b[j]))
+                {
+                    int si = i, sj = j;
+                    while (i < a.Length && char.IsDigit(a[i])) i++;
+                    while (j < b.Length && char.IsDigit(b[j])) j++;
+                    string na = a.Substring(si, i - si).TrimStart('0');
+                    string nb = b.Substring(sj, j - sj).TrimStart('0');
+                    int cmp = na.Length != nb.Length ? na.Length.CompareTo(nb.Length) : string.CompareOrdinal(na, nb);
+                    if (cmp != 0)
+                    {
+                        return Math.Sign(cmp);
+                    }
+                }
+                else
+                {
+                    int cmp = string.Compare(a[i].ToString(), b[j].ToString(), StringComparison.CurrentCultureIgnoreCase);
+                    if (cmp != 0)
+                    {
+                        return Math.Sign(cmp);
+                    }
+                    i++;
+                    j++;
+                }
+            }
+            return Math.Sign((a.Length - i).CompareTo(b.Length - j));
+        }
 
         public static byte[] StringToUTF8Bytes(string str)
         {
