@@ -15,6 +15,10 @@ namespace SyvoNor.Utils
         // The "Release" value of .NET Framework 4.6.2.
         private const int NET462_RELEASE = 394802;
 
+        // Off Windows (Mono) there are no NDP keys: the framework is the runtime running this code,
+        // which implements the 4.x profile this program targets.
+        private static bool IsWindows => Environment.OSVersion.Platform == PlatformID.Win32NT;
+
         private static int GetRelease()
         {
             using (RegistryKey key = Registry.LocalMachine.OpenSubKey(NDP_V4_FULL_KEY))
@@ -25,6 +29,10 @@ namespace SyvoNor.Utils
 
         public static bool IsNet40OrLaterInstalled()
         {
+            if (!IsWindows)
+            {
+                return Environment.Version.Major >= 4;
+            }
             using (RegistryKey full = Registry.LocalMachine.OpenSubKey(NDP_V4_FULL_KEY))
             using (RegistryKey client = Registry.LocalMachine.OpenSubKey(NDP_V4_CLIENT_KEY))
             {
@@ -34,6 +42,10 @@ namespace SyvoNor.Utils
 
         public static bool IsNet462OrLaterInstalled()
         {
+            if (!IsWindows)
+            {
+                return Environment.Version.Major >= 4;
+            }
             return GetRelease() >= NET462_RELEASE;
         }
 
