@@ -178,8 +178,7 @@ namespace ShellExtensionInstaller
                 }
                 else
                 {
-                    clsidKey.SetValue("System.IsPinnedToNameSpaceTree", "{E024F1C1-AA67-4748-A1EC-6B900D35BF7B}",
-                        RegistryValueKind.DWord);
+                    clsidKey.SetValue("System.IsPinnedToNameSpaceTree", 1, RegistryValueKind.DWord);
                 }
             }
         }

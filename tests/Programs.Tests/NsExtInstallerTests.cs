@@ -1,0 +1,76 @@
+using System;
+using System.IO;
+using System.Reflection;
+using Microsoft.Win32;
+using Xunit;
+
+namespace Programs.Tests
+{
+    // The registrar (005) run through its own DoJob against Mono's file-backed registry.
+    public class NsExtInstallerTests
+    {
+        private const string Clsid = "{C18463BF-812E-4BA5-ABD3-C5EA6C473AE2}";
+        private const string MyComputerNameSpace = @"Software\Microsoft\Windows\CurrentVersion\Explorer\MyComputer\NameSpace";
+
+        private static void DoJob(params string[] args)
+        {
+            Assembly.Load("NsExtInstaller").GetType("ShellExtensionInstaller.ShellExtensionRegistrar")
+                .GetMethod("DoJob", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { args });
+        }
+
+        private static object Pinned()
+        {
+            using (var key = Registry.ClassesRoot.OpenSubKey(@"CLSID\" + Clsid))
+            {
+                return key?.GetValue("System.IsPinnedToNameSpaceTree");
+            }
+        }
+
+        // The LogicNP registration tool is a Windows host program; a shell script under its name
+        // (on PATH) stands in for it and records its arguments.
+        private static string InstallDirWithToolStandIn()
+        {
+            var dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
+            foreach (var tool in new[] { "RegisterExtensionDotNet40.exe", "RegisterExtensionDotNet40_x86.exe" })
+            {
+                var script = Path.Combine(dir, tool);
+                File.WriteAllText(script, "#!/bin/sh\necho \"$0 $@\" >> \"" + dir + "/tool.log\"\n");
+                System.Diagnostics.Process.Start("chmod", "+x \"" + script + "\"").WaitForExit();
+            }
+            return dir;
+        }
+
+        [Fact]
+        public void InstallAllPinsTheExtensionUnderThisPcAndUninstallUnpinsIt()
+        {
+            var dir = InstallDirWithToolStandIn();
+            var path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", dir + ":" + path);
+            try
+            {
+                DoJob("Install All", dir);
+                Assert.Contains("/exefilename:Renlenia.ShellNamespace.dll", File.ReadAllText(Path.Combine(dir, "tool.log")));
+                Assert.Equal(1, Pinned());
+                using (var key = Registry.LocalMachine.OpenSubKey(MyComputerNameSpace))
+                {
+                    Assert.Equal(1, key.GetValue(Clsid));
+                }
+
+                DoJob("Uninstall", dir);
+                Assert.Null(Pinned());
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", path);
+            }
+        }
+
+        [Fact]
+        public void WithoutTheRegistrationToolNothingIsRegistered()
+        {
+            Registry.ClassesRoot.DeleteSubKeyTree(@"CLSID\" + Clsid, false);
+            DoJob("Install All", Path.GetTempPath());
+            Assert.Null(Pinned());
+        }
+    }
+}
