@@ -112,7 +112,7 @@ namespace Downstream
             var opType = FileVersionObjectInfo.GetOpType(deletedBean.opType);
             switch (opType)
             {
-                case Renlenia.Common.OperationType.RENAME:
+                case Renlenia.Common.OperationType.Rename:
                 case Renlenia.Common.OperationType.MOVE_TO_TRASH:
                     // Adjacency here is by ID, not just by list position. For example, IDs 41 and
                     // 42 pair, but 41 and 43 do not.
@@ -121,7 +121,7 @@ namespace Downstream
                     {
                         if (!deletedBean.deleted && createdBean.deleted &&
                             DownstreamObjectCommand.GetObjectTypeFromStr(deletedBean.objectType) ==
-                            ObjectType.File)
+                            ObjectType.FILE)
                         {
                             if (createdBean.objectType == deletedBean.objectType)
                             {

@@ -92,3 +92,12 @@ namespace SolsaTec.Interceptor
         }
     }
 }
+
+namespace Downstream
+{
+    internal partial class ApiEndpoints
+    {
+        private static long ExecuteWriteMetaRequest(SolsaTec.Connection.RenleniaRequest request) => SendRequestForVersion(request);
+    }
+
+}

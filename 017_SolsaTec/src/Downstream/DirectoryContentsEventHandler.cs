@@ -38,7 +38,7 @@ namespace Downstream
 
             // Only deletes may join, plus moves flagged deleted when ignoreDeleteAncestor is set;
             // anything else ends the group.
-            if (curCmd.OpType != OperationType.DELETE)
+            if (curCmd.OpType != OperationType.Delete)
             {
                 if (!ShouldIgnore(curCmd))
                 {
@@ -47,7 +47,7 @@ namespace Downstream
             }
 
             var firstEvent = _commands[0];
-            if (firstEvent.ObjectType == ObjectType.Directory)
+            if (firstEvent.ObjectType == ObjectType.DIRECTORY)
             {
                 // A non-directory first command never takes followers, so such a group always
                 // holds exactly one command.
@@ -84,7 +84,7 @@ namespace Downstream
             {
                 for (var i = 1; i < _commands.Count; i++)
                 {
-                    if (_commands[i].ObjectType == ObjectType.Directory)
+                    if (_commands[i].ObjectType == ObjectType.DIRECTORY)
                     {
                         firstEvent.DirCount++;
                     }

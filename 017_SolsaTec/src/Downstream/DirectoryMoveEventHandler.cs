@@ -74,15 +74,15 @@ namespace Downstream
 
         public static bool IsDirectoryCreated(ServerAppCommand c)
         {
-            return c.ObjectType == ObjectType.Directory
+            return c.ObjectType == ObjectType.DIRECTORY
                 && c.OpType == OperationType.Create
                 && !c.Deleted;
         }
 
         public static bool IsDirectoryDeleted(ServerAppCommand c)
         {
-            return c.ObjectType == ObjectType.Directory
-                && c.OpType == OperationType.DELETE
+            return c.ObjectType == ObjectType.DIRECTORY
+                && c.OpType == OperationType.Delete
                 && c.Deleted;
         }
 

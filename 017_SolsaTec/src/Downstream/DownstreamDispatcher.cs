@@ -263,7 +263,7 @@ namespace Downstream
             {
                 DownstreamObjectCommand downstreamObject = new DownstreamObjectCommand.Builder(
                         renleniaObject.NsPath,
-                        renleniaObject.Dir ? ObjectType.Directory : ObjectType.File,
+                        renleniaObject.Dir ? ObjectType.DIRECTORY : ObjectType.FILE,
                         renleniaObject.Version + 1,
                         true,
                         storedCommand.SrcMachineName,
@@ -283,7 +283,7 @@ namespace Downstream
         {
             AuxInfoBean auxInfo = downstreamObject.AuxInfo;
             Preconditions.CheckArgument(auxInfo != null && auxInfo.isLocked, "SetObjectLocked should not be called with unlocked aux info.");
-            Preconditions.CheckState(downstreamObject.ObjectType == ObjectType.File, "The locked object must be a file.");
+            Preconditions.CheckState(downstreamObject.ObjectType == ObjectType.FILE, "The locked object must be a file.");
 
             if (objectLocked)
             {

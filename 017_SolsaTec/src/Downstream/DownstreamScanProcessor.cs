@@ -188,7 +188,7 @@ namespace Downstream
                 foreach (DownstreamObjectCommand downstreamObjectCommand in downstreamObjectCommands)
                 {
                     result.Add(downstreamObjectCommand);
-                    if (downstreamObjectCommand.ObjectType == Renlenia.Common.ObjectType.Directory)
+                    if (downstreamObjectCommand.ObjectType == SolsaTec.Common.ObjectType.DIRECTORY)
                     {
                         // A folder is descended only if it is readable or leads to a readable
                         // path. Other folders are still returned as commands but are not listed.
@@ -231,7 +231,7 @@ namespace Downstream
                             continue;
                         }
                     }
-                    if (downstreamObjectCommand.ObjectType == Renlenia.Common.ObjectType.File)
+                    if (downstreamObjectCommand.ObjectType == SolsaTec.Common.ObjectType.FILE)
                     {
                         if (SandboxACL.HasReadCap(context.GetPathCaps(downstreamObjectCommand.RenleniaPath)))
                         {

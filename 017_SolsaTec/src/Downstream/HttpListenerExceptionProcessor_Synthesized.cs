@@ -462,7 +462,7 @@ namespace Downstream
 
 				SolsaTec.Common.RenleniaPath renleniaPath = curCmd.RenleniaPath;
 
-				commonParent = ((curCmd.ObjectType == Renlenia.Common.ObjectType.Directory) ? renleniaPath : renleniaPath.GetParent());
+				commonParent = ((curCmd.ObjectType == SolsaTec.Common.ObjectType.DIRECTORY) ? renleniaPath : renleniaPath.GetParent());
 
 				return true;
 
@@ -536,7 +536,7 @@ namespace Downstream
 
 			{
 
-				if (commands[num].ObjectType == Renlenia.Common.ObjectType.Directory)
+				if (commands[num].ObjectType == SolsaTec.Common.ObjectType.DIRECTORY)
 
 				{
 
@@ -588,7 +588,7 @@ namespace Downstream
 
 				}
 
-				if (serverAppCommand.ObjectType == Renlenia.Common.ObjectType.Directory)
+				if (serverAppCommand.ObjectType == SolsaTec.Common.ObjectType.DIRECTORY)
 
 				{
 

@@ -35,7 +35,7 @@ namespace Downstream
 
             switch (command.ObjectType)
             {
-                case Renlenia.Common.ObjectType.Directory:
+                case SolsaTec.Common.ObjectType.DIRECTORY:
                     try
                     {
                         var directoryInfo = new Pri.LongPath.DirectoryInfo(absolutePath);
@@ -91,7 +91,7 @@ namespace Downstream
                         Logger.Warn(StringPool.GetString(3049) + absolutePath, accessException);
                     }
                     break;
-                case Renlenia.Common.ObjectType.File:
+                case SolsaTec.Common.ObjectType.FILE:
                     try
                     {
                         var fileInfo = new Pri.LongPath.FileInfo(absolutePath);

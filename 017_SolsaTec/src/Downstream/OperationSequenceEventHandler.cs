@@ -43,7 +43,7 @@ namespace Downstream
                 }
                 else
                 {
-                    _theEvent.Type = OperationType.DELETE;
+                    _theEvent.Type = OperationType.Delete;
                 }
 
                 return true;

@@ -78,6 +78,11 @@ namespace Downstream
 
         #region The names the other callers use for the current endpoint
 
+        public static ProxyEndpoints Current => Instance;
+
+        /// <summary>True once an endpoint with a host is in use (configured, saved or chosen).</summary>
+        public bool IsConfigured => currentEndPoint != null && !string.IsNullOrEmpty(currentEndPoint.Primary.HostName);
+
         public ServerEndpoint Endpoint => CurrentEndPoint;
 
         public EpServerInfo Primary => AppServer;

@@ -26,7 +26,7 @@ namespace Downstream
             {
                 // The first command must be a file; any other type fails the precondition instead
                 // of starting a group.
-                Preconditions.CheckArgument(curCmd.ObjectType == ObjectType.File);
+                Preconditions.CheckArgument(curCmd.ObjectType == ObjectType.FILE);
                 _theEvent = new DownstreamEvent(curCmd);
                 return true;
             }
@@ -35,7 +35,7 @@ namespace Downstream
             // command at 600 or later still joins, since the first minus it is at most 600
             // seconds.
             if (curCmd.OpType == OperationType.Read && 
-                curCmd.ObjectType == ObjectType.File && 
+                curCmd.ObjectType == ObjectType.FILE && 
                 _theEvent.Timestamp - curCmd.Timestamp <= SEC_CONTINUOUS_DELTA_FILE_UPDATE &&
                 _theEvent.SrcPath.Equals(curCmd.RenleniaPath))
             {

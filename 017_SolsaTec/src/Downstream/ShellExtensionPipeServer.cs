@@ -1,4 +1,3 @@
-using static SolsaTec.GUI.RenleniaInteractor;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -511,7 +510,7 @@ namespace Downstream
 
         private void reportNTFSRepealed(string folder, NSSandboxContext sandboxContext)
         {
-            Ui.AsyncShowNotification(ToolTipIcon.Warning,
+            SolsaTec.GUI.RenleniaInteractor.Ui.AsyncShowNotification(ToolTipIcon.Warning,
                 StringResources.NTFS_ACCESS_DENIED,
                 string.Format(StringResources.PLEASE_RESET_SYNC_FOLDER_PERM_FOR_NTFS.Replace("<br />", "\n")), () =>
                 {
@@ -521,7 +520,7 @@ namespace Downstream
 
         private void reportNTFSRepealedToPromptUser(string folder, NSSandboxContext sandboxContext)
         {
-            if (Ui.WpfController.ShowMessageBox(string.Format(StringResources.YOUR_DISK_HAS_A_FOLDER_THAT_ACL_MISTAKE_SYSTEM, folder),
+            if (SolsaTec.GUI.RenleniaInteractor.Ui.WpfController.ShowMessageBox(string.Format(StringResources.YOUR_DISK_HAS_A_FOLDER_THAT_ACL_MISTAKE_SYSTEM, folder),
                     StringResources.TIPS_TITLE,
                     MessageBoxButton.YesNo, MessageLevel.Warning, false) ==
                 MessageBoxResult.Yes)

@@ -36,7 +36,7 @@ namespace Downstream
                 {
                     switch (cmd.ObjectType)
                     {
-                        case ObjectType.Directory:
+                        case ObjectType.DIRECTORY:
                             EvroTorShortcut.AppendSuffixAndRemove(c.RenleniaPath, true);
                             break;
                         case ObjectType.Invalid:

@@ -233,7 +233,7 @@ internal class UpstreamDeleteHandler : SyncHandler {
             // Subdirectories are emptied depth-first before the directory itself is deleted; any
             // failure below makes the whole call return false without undoing deletions that
             // already went through.
-            if (remoteChild.ObjectType == Renlenia.Common.ObjectType.Directory) {
+            if (remoteChild.ObjectType == SolsaTec.Common.ObjectType.DIRECTORY) {
                 if (DeleteRemoteChildren(command,
                                          context,
                                          remoteChild

@@ -1,3 +1,4 @@
+using Renlenia.Common.Helpers;
 using App.Resources;
 using Newtonsoft.Json;
 using SolsaTec.Context;

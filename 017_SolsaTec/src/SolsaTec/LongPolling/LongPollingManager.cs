@@ -1,4 +1,3 @@
-using static SolsaTec.GUI.RenleniaInteractor;
 using Downstream;
 using log4net;
 using SolsaTec.Connection;
@@ -458,7 +457,7 @@ namespace SolsaTec.LongPolling
                 UserSession.Instance().NotifySyncManagerResumed();
             }
             UserSession.Instance().IsPaidUser = user.isPaidUser;
-            LifeCycle.WakeupSyncThread();
+            SolsaTec.GUI.RenleniaInteractor.LifeCycle.WakeupSyncThread();
             // Back to ENABLE_ALL only after user info has been applied, so a failure above leaves
             // the restart pending.
             if (InternalPollingContext.State == PollingState.RESART_EVENT_POLLING)
@@ -517,7 +516,7 @@ namespace SolsaTec.LongPolling
                     if ("E_SandboxNotFound".Equals(e.ErrorCode))
                     {
                         log.Fatal("!!!!!!!!!!! DEAD STATE!!!!!!");
-                        LifeCycle.AsyncExit(false);
+                        SolsaTec.GUI.RenleniaInteractor.LifeCycle.AsyncExit(false);
                     }
                     else if (!this.HandleRequestException(e))
                     {
@@ -587,7 +586,7 @@ namespace SolsaTec.LongPolling
             else if (e.IsUnauthorized)
             {
                 UserSession.Instance().IsAuthFailed = true;
-                LifeCycle.AsyncShowAuthFailedSignInDialogAndQuitApp("E_TicketExpired".Equals(e.ErrorCode));
+                SolsaTec.GUI.RenleniaInteractor.LifeCycle.AsyncShowAuthFailedSignInDialogAndQuitApp("E_TicketExpired".Equals(e.ErrorCode));
 
                 log.Info($"{nameof(HandleRequestException)} ->  Request unauthorized.", e);
 
@@ -596,7 +595,7 @@ namespace SolsaTec.LongPolling
             }
             else if ("E_AppUpgradeRequired".Equals(e.ErrorCode))
             {
-                Ui.AsyncOpenAppUpgradeRequiredDialog();
+                SolsaTec.GUI.RenleniaInteractor.Ui.AsyncOpenAppUpgradeRequiredDialog();
 
                 // The user may dismiss the dialog accidentally, so we need to
                 // infinitely sleep to let the value of ShouldQuitApp last.

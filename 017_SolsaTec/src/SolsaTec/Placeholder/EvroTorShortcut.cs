@@ -38,7 +38,7 @@ namespace SolsaTec.Common
             SandboxIdValue = sandbox.ID;
             SandboxMagic = sandbox.Identifier.Magic;
             NsPath = command.RenleniaPath.ToRenleniaPath();
-            IsDir = command.ObjectType == ObjectType.Directory;
+            IsDir = command.ObjectType == ObjectType.DIRECTORY;
             Version = command.Version;
             Size = command.Size;
             Hash = command.SHA256HashBase64;
@@ -73,7 +73,7 @@ namespace SolsaTec.Common
         public DownstreamObjectCommand ToCommand(NSSandbox sandbox)
         {
             var path = RenleniaPath.FromRenleniaPath(sandbox, NsPath);
-            return new DownstreamObjectCommand.Builder(path, IsDir ? ObjectType.Directory : ObjectType.File, Version, false,
+            return new DownstreamObjectCommand.Builder(path, IsDir ? ObjectType.DIRECTORY : ObjectType.FILE, Version, false,
                     null, new AuxInfoBean(0L))
                 .Size(Size)
                 .SHA256HashBase64(Hash)

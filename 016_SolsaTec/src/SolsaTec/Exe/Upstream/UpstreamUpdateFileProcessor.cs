@@ -1,3 +1,4 @@
+using Renlenia.Common.Helpers;
 using log4net;
 using SolsaTec.Common;
 using SolsaTec.Connection;

@@ -108,7 +108,7 @@ public abstract class DownstreamProcessor
                 var path = RenleniaPath.FromAbsolutePath(sandbox, file);
                 // Only garbage file system objects are removed; any other file marks the directory
                 // as modified, and enumeration continues so every garbage file still gets cleared.
-                if (!path.IsGarbageFSObject())
+                if (!RenleniaPathHelper.IsGarbageFSObject(path))
                 {
                     errorType = DetermineSyncExceptionType(sandbox, path);
                     Logger.Info($"`{path}`target!=null,жүҖеңЁзӣ®еҪ•`{dirPath}`жӢ’з»қиҷҡжӢҹзӣ®еҪ•зҡ„йҖ’еҪ’еҲ йҷӨ");

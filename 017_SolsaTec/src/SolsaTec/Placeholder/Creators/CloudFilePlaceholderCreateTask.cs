@@ -27,7 +27,7 @@ namespace SolsaTec.Placeholder.Creators
             var mtime = modifiedTime ?? new DateTime(DateTimeUtils.UnixEpochSecondsToUtcTicks(command.MTimeInSeconds), DateTimeKind.Utc);
             try
             {
-                CloudFileService.Create(path.ToAbsolutePath(), command.ObjectType == Renlenia.Common.ObjectType.Directory,
+                CloudFileService.Create(path.ToAbsolutePath(), command.ObjectType == SolsaTec.Common.ObjectType.DIRECTORY,
                     mtime, createTime ?? mtime, command.Size, path.Sandbox.ID, command.PopulateOnDemand);
                 return true;
             }
