@@ -34,7 +34,9 @@ namespace SyvoNor.NamedPipe
         
         private readonly string pipeName;        
 
-        private readonly Thread[] listeningThreads;
+        private readonly int listenerCount;
+
+        private Thread[] listeningThreads = new Thread[0];
 
         private const string PIPE_PREFIX = @"\\.\pipe\";
 
@@ -77,13 +79,25 @@ namespace SyvoNor.NamedPipe
         public AbstractNamedPipeServer(string pipeName, int listenerCount)
         {
             this.pipeName = pipeName;
+            this.listenerCount = Math.Max(1, listenerCount);
+        }
 
-            listeningThreads = new Thread[Math.Max(1, listenerCount)];
-            for (int i = 0; i < listeningThreads.Length; i++)
+        /// <summary>
+        /// True while a listening thread runs (a listener ends only when the pipe cannot be
+        /// created).
+        /// </summary>
+        public bool IsRunning
+        {
+            get
             {
-                listeningThreads[i] = new Thread(ListenForClients);
-                // A background thread does not keep the process alive on shutdown.
-                listeningThreads[i].IsBackground = true;
+                foreach (Thread listeningThread in listeningThreads)
+                {
+                    if (listeningThread.IsAlive)
+                    {
+                        return true;
+                    }
+                }
+                return false;
             }
         }
 
@@ -93,7 +107,15 @@ namespace SyvoNor.NamedPipe
         public virtual void Start()
         {                             
             //Run the task in a separate thread
-            foreach (Thread listeningThread in listeningThreads)
+            var threads = new Thread[listenerCount];
+            for (int i = 0; i < threads.Length; i++)
+            {
+                threads[i] = new Thread(ListenForClients);
+                // A background thread does not keep the process alive on shutdown.
+                threads[i].IsBackground = true;
+            }
+            listeningThreads = threads;
+            foreach (Thread listeningThread in threads)
             {
                 listeningThread.Start();
             }
@@ -116,7 +138,7 @@ namespace SyvoNor.NamedPipe
                 pipeName,
                 DUPLEX ,
                 0,
-                (uint)Math.Max(MAX_PIPE_INSTANCE, 2 * listeningThreads.Length),
+                (uint)Math.Max(MAX_PIPE_INSTANCE, 2 * listenerCount),
                 (uint)BUFFER_SIZE,
                 (uint)BUFFER_SIZE,
                 0,
