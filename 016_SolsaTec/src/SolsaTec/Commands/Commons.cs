@@ -53,7 +53,11 @@ namespace SolsaTec.Common {
 
     public enum ObjectType {
         FILE,
-        DIRECTORY
+        DIRECTORY,
+        // The newer code's names of the same two kinds.
+        IS_FILE = FILE,
+        IS_DIR = DIRECTORY,
+        Directory = DIRECTORY
     }
 
     /// <summary>

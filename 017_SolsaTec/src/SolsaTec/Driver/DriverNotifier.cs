@@ -41,7 +41,7 @@ namespace SolsaTec.Driver
         private List<string> CollectPathCaps()
         {
             var result = new List<string>();
-            var sandboxes = Downstream.SandboxRegistry.SandboxRegistry.Instance.Sandboxes;
+            var sandboxes = Downstream.SandboxRegistry.SandboxRegistry.Instance.Contexts;
             if (sandboxes == null)
             {
                 return result;

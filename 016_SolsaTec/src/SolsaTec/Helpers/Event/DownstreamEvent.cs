@@ -1,5 +1,6 @@
 using System;
 using SolsaTec.Commands;
+using SolsaTec.Context;
 using SolsaTec.Common;
 
 using SolsaTec.Properties;
