@@ -101,3 +101,13 @@ namespace Downstream
     }
 
 }
+
+namespace Downstream
+{
+    internal partial class ApiEndpoints
+    {
+        /// <summary>Keeps the local record of an object whose metadata the server already has (case variants).</summary>
+        public static void UpdateMetaData(SolsaTec.Common.RenleniaObject oldObject, SolsaTec.Common.RenleniaObject newObject) =>
+            UpdateNSObjectToDatabase(oldObject, newObject);
+    }
+}

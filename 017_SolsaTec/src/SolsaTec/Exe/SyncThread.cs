@@ -638,7 +638,7 @@ namespace SolsaTec.Exe
                     }
 
                     PollingResponse.ChannelResponse currentChannel = null;
-                    foreach (var channelResponse in rsp.RspOnChannels)
+                    foreach (var channelResponse in rsp.Channels)
                     {
                         if (userChannelIdentity.Equals(channelResponse.ChannelId))
                         {

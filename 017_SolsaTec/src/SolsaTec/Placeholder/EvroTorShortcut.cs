@@ -108,8 +108,8 @@ namespace SolsaTec.Common
         {
             try
             {
-                var json = NTFSUtils.ReadAdsString(absolutePath, AdsName);
-                return string.IsNullOrEmpty(json) ? null : JsonConvert.DeserializeObject<EvroTorShortcut>(json);
+                var (found, json) = NTFSUtils.ReadAdsString(absolutePath, AdsName);
+                return !found || string.IsNullOrEmpty(json) ? null : JsonConvert.DeserializeObject<EvroTorShortcut>(json);
             }
             catch (Exception e)
             {

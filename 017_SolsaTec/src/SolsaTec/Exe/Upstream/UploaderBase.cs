@@ -6,7 +6,7 @@ using Pri.LongPath;
 
 namespace SolsaTec.Exe.Upstream
 {
-    using Downstream;
+    using global::Downstream;
     using System;
 
     public abstract class UploaderBase
