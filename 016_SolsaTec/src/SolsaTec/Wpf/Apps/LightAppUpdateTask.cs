@@ -81,7 +81,7 @@ namespace SolsaTec.Wpf.Apps
 
             var argument = new List<string>()
                            {
-                               $"-f \"{registryModificationFilePath}\""
+                               $"--path=\"{registryModificationFilePath}\""
                            };
             if (isAdd)
             {
@@ -89,8 +89,8 @@ namespace SolsaTec.Wpf.Apps
             }
 
             argument.AddRange(GetUserAppDataPaths());
-            // Launcher flags and the helper path come first. Only the helper's own arguments are
-            // joined with commas for the third parameter.
+            // Launcher flags and the helper path come first. Only the helper's own arguments make
+            // the command line of the elevated fallback (the third parameter).
             var arguments = new List<string>
                             {
                                 "--no-block",
@@ -101,21 +101,22 @@ namespace SolsaTec.Wpf.Apps
 
             return ProcessUtils.StartProcessFromMaintenanceServiceWithUacFallback(registryModifierPath,
                                                                                   arguments.ToArray(),
-                                                                                  string.Join(",", argument),
+                                                                                  string.Join(" ", argument),
                                                                                   null);
 
             IEnumerable<string> GetUserAppDataPaths()
             {
                 // Entries read name:path, and a SpecialFolder value interpolates as its name, e.g.
                 // "ApplicationData:". Trimming the trailing separator makes GetDirectoryName
-                // return the parent: "C:\A\B\" gives "C:\A".
+                // return the parent: "C:\A\B\" gives "C:\A". Each is passed as
+                // --placeholder={<name>}=path, the form the registry modifier reads.
                 var userPaths = new List<string>
                                 {
                                     $"{Environment.SpecialFolder.ApplicationData}:{Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData)}",
                                     $"renlenia:{Path.GetDirectoryName(RenleniaDirectories.Current.TrimEnd(Path.DirectorySeparatorChar))}",
                                     $"{Environment.SpecialFolder.CommonApplicationData}:{Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData)}"
                                 };
-                return userPaths.Select(x => $"<{x}>");
+                return userPaths.Select(x => x.Split(new[] { ':' }, 2)).Select(x => $"--placeholder=\"{{<{x[0]}>}}={x[1]}\"");
             }
         }
 

@@ -1,4 +1,5 @@
 using Prism.Mvvm;
+using NSEndpoint = Downstream.ServerEndpoint;
 
 namespace SolsaTec.Wpf.Models
 {

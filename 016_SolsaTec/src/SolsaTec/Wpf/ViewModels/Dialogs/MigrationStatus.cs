@@ -2,8 +2,6 @@ using System.Data.SQLite;
 using System.Windows;
 using log4net;
 using Newtonsoft.Json;
-using SolsaTec.Wpf.Infrastructure.Config;
-using SolsaTec.Wpf.Infrastructure.Service;
 using Pri.LongPath;
 
 namespace SolsaTec.Wpf.ViewModels.Dialogs

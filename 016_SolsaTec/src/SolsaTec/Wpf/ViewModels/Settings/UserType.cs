@@ -1,9 +1,5 @@
-using Hardcodet.Wpf.TaskbarNotification;
 using SolsaTec.Wpf.Infrastructure;
-using SolsaTec.Wpf.Services;
-using SolsaTec.Wpf.Source.CloudFileProvider;
 using SolsaTec.Wpf.Helpers;
-using SolsaTec.Wpf.Base;
 using Prism.Navigation;
 using Prism.Services.Dialogs;
 using SolsaTec.Wpf.ViewModels.Dialogs;
