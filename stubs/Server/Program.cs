@@ -126,6 +126,8 @@ namespace ServerStandIn
                 else if (a.StartsWith("--password=")) password = a.Substring(11);
                 else if (int.TryParse(a, out var p)) port = p;
             }
+            // Long polls hold a pool thread each while they wait.
+            ThreadPool.SetMinThreads(32, 32);
             var api = new Api(new Store(user, password));
             var listener = new HttpListener();
             listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
