@@ -24,6 +24,21 @@ namespace
         public EpServerInfo CometServer { get { return cometServer; } }
         public String BaseUrl { get { return siteName; } }
 
+        /// <summary>
+        /// The site URL under the name the link builder reads.
+        /// </summary>
+        public String WebsiteUrl { get { return siteName; } }
+
+        /// <summary>
+        /// An alternative pair the server offers: its hosts, reached with the schemes of the pair in
+        /// use, and the same site.
+        /// </summary>
+        public ServerEndpoints(EndPointBean bean, EpServerInfo currentAppServer, EpServerInfo currentCometServer, String siteName)
+            : this(new EpServerInfo(bean.appServer, currentAppServer.ProtoScheme),
+                   new EpServerInfo(bean.cometSubServer, currentCometServer.ProtoScheme ?? currentAppServer.ProtoScheme),
+                   siteName)
+            {}
+
         public ServerEndpoints(EpServerInfo appServer, String siteName)
             : this(appServer, default(EpServerInfo), siteName)
             {}

@@ -95,7 +95,7 @@ namespace SolsaTec.Context
                 else
                 {
                     message = string.Format(Resources.DOWNLOADED_SINGLE_FILE,
-                        Path.GetFileName(lastFilePath).ShortenString(40));
+                        StringUtils.ShortenString(Path.GetFileName(lastFilePath), 40));
                 }
                 ClearStatistics();
             }
