@@ -83,4 +83,58 @@ namespace SolsaTec.GUI
     {
         internal const string USER_DEVICES_MANAGE_URL = "USER_DEVICES_MANAGE_URL";
     }
+
+    /// <summary>
+    /// Codes the e-mail and SMS passcode dialogs switch on: the RequestException codes for a wrong
+    /// passcode or password and for a temporary block.
+    /// </summary>
+    internal static class ErrorCode
+    {
+        internal const string AuthFailed = Connection.RequestException.ERROR_CODE_AUTH_FAILED;
+        internal const string TANOutOfCompare = Connection.RequestException.ERROR_CODE_BLOCKED_TEMPORARILY;
+        internal const string SMS_INVALID_PASSCODE = Connection.RequestException.ERROR_CODE_TWOFACTOR_AUTH_FAILED;
+        internal const string TEMP_ERRORCODE_SMS_BLOCKED = Connection.RequestException.ERROR_CODE_BLOCKED_TEMPORARILY;
+    }
+
+    internal static class ReturnCode
+    {
+        internal const System.Net.HttpStatusCode ServerError = System.Net.HttpStatusCode.InternalServerError;
+    }
+
+    /// <summary>
+    /// Hit-test results of WM_NCHITTEST (winuser.h).
+    /// </summary>
+    internal static class MessageParam
+    {
+        internal static readonly System.IntPtr HTCLIENT = (System.IntPtr)1;
+        internal static readonly System.IntPtr HTTRANSPARENT = (System.IntPtr)(-1);
+    }
+
+    /// <summary>
+    /// The links the client is told to follow (renlenia://renlenia/&lt;command&gt;?...) through its
+    /// URL pipe. No registration of the scheme is in the project; the values come from the
+    /// constants' names (the edit command is the "/edit" link of the web page).
+    /// </summary>
+    internal static class SystemMessage
+    {
+        internal const string TELL_RENLENIA_SCHEME = "renlenia";
+        internal const string TELL_RENLENIA_HOST = "renlenia";
+        internal const string TELL_RENLENIA_EDIT_FILE = "edit";
+        internal const string TELL_RENLENIA_OPEN_FILE = "open";
+        internal const string TELL_RENLENIA_OPEN_LOCATION = "location";
+    }
+}
+
+namespace SolsaTec.Resource
+{
+    /// <summary>
+    /// The product name shown to the user (the resource table's RENLENIA).
+    /// </summary>
+    internal static class Environment
+    {
+        internal static string CompanyProductName
+        {
+            get { return App.Resources.LocalizedResources.RENLENIA; }
+        }
+    }
 }

@@ -92,7 +92,7 @@ namespace SolsaTec.GUI
             BeginInvokeIfReady(recentUpdatePanel.UpdateSandboxesComboBox);
         }
 
-        public void AsyncUpdateEventCount(int unreadCount)
+        public void AsyncUpdateEventCount(long unreadCount)
         {
             BeginInvokeIfReady(() =>
             {

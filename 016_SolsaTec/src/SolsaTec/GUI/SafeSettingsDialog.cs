@@ -63,7 +63,7 @@ namespace SolsaTec.GUI
                 if (e.Error is RequestException)
                 {
                     RequestException reqEx = (RequestException)e.Error;
-                    if (reqEx.ReturnCode >= 500)
+                    if ((int)reqEx.ReturnCode >= 500)
                         StatusUpdate(LocalizedResources.FAILED_TO_CONNECT_TO_SERVER, true);
                     else if ("020004".Equals(reqEx.ErrorCode) || "020003".Equals(reqEx.ErrorCode) || "020005".Equals(reqEx.ErrorCode) || "020006".Equals(reqEx.ErrorCode))
                     {
