@@ -251,7 +251,7 @@ namespace Downstream
         {
             // This pings the session's testing server. Any status other than 204 throws a
             // ConnectionException.
-            PingServer(SharingOptions.Session.TestingServerInfo);
+            PingServer(ProxyEndpoints.Instance.AppServer);
         }
 
         public static void PingServer(EpServerInfo serverInfo)
