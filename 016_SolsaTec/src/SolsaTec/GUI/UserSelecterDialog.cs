@@ -8,6 +8,7 @@ namespace SolsaTec.GUI
 
     using App.Resources;
 
+    using SolsaTec.Common;
     using static SolsaTec.Common.SignedInUsers;
     using SolsaTec.GUI.UI;
     using SolsaTec.Helpers;
