@@ -42,3 +42,13 @@ namespace Downstream
         public const string LogVolumeTrackerTrackCaseExist = "LogVolumeTrackerTrackCaseExist";
     }
 }
+
+namespace SolsaTec.NamedPipeServerImpl
+{
+    /// <summary>The pipe servers' reply texts, by name (no text table ships with the code: each value is its key).</summary>
+    internal static class L
+    {
+        public const string USER_REQUEST_INVALID = "USER_REQUEST_INVALID";
+        public const string USER_REQUEST_UNSUPPORTED = "USER_REQUEST_UNSUPPORTED";
+    }
+}

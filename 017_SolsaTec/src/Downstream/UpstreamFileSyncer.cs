@@ -170,7 +170,7 @@ namespace Downstream {
 
                                 // The signature is built only when the snapshot's SHA-256 matches
                                 // the server hash exactly.
-                                if (digestBuilder.Digest.Base64.Equals(currentObject.ServerSha256HashBase64,
+                                if (digestBuilder.Digest.HashBase64.Equals(currentObject.ServerSha256HashBase64,
                                         StringComparison.Ordinal)) {
                                     sigFileInfo = HashAndCreateSigFile(tempFilePath, RenleniaPath);
                                 }

@@ -234,7 +234,7 @@ namespace App.Resources
                 ContentHasher hasher = ContentHasher.Create(fs);
                 hasher.ProcessStream();
 
-                return remoteHash.Equals(hasher.Digest.StandardHashAsString);
+                return remoteHash.Equals(hasher.Digest.HashBase64);
             }
         }
     }

@@ -130,3 +130,21 @@ namespace App.Resources
         }
     }
 }
+
+namespace App.Resources
+{
+    /// <summary>The disk holding a download target has less free space than the file needs.</summary>
+    internal class SpaceNotEnoughException : System.IO.IOException
+    {
+        public SpaceNotEnoughException(string path, long requiredBytes)
+            : base("Not enough free space for " + requiredBytes + " bytes at " + path)
+        {
+            Path = path;
+            RequiredBytes = requiredBytes;
+        }
+
+        public string Path { get; }
+
+        public long RequiredBytes { get; }
+    }
+}

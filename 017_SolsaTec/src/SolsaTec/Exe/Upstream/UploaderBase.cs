@@ -20,7 +20,7 @@ namespace SolsaTec.Exe.Upstream
         protected bool HashEquals(RenleniaPath path, string sha256HashBase64) {
             DigestBuilder builder = DigestBuilder.Create(path.ToAbsolutePath());
             builder.Append2();
-            return sha256HashBase64.Equals(builder.Digest.Base64);
+            return sha256HashBase64.Equals(builder.Digest.HashBase64);
         }
         /// <summary>
         /// Gives dest, a separator and the last segment of src; for src "x/b.txt" that segment is

@@ -154,7 +154,7 @@ namespace SolsaTec.Placeholder.OpValidators {
       if (sndCtx == null || sndCtx.IsPrivate) {
         return false;
       }
-      return DirectoryUtils.IsDescendant(sndCtx.Name.LocalAbsPath, path);
+      return DirectoryUtils.IsDescendant(sndCtx.Name.LocalAbsPath, path, true);
     }
 
     /// <summary>
