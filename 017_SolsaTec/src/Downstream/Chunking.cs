@@ -112,26 +112,3 @@ namespace Downstream
     }
 }
 
-namespace Downstream
-{
-    internal partial class ApiEndpoints
-    {
-        /// <summary>
-        /// True when the body is gzip encoded; no encoding is plain. The server sends no other
-        /// encoding, so any other one is refused.
-        /// </summary>
-        private static bool IsGzipEncoded(SolsaTec.Connection.Shims.HttpWebResponseShim response)
-        {
-            var encoding = response.ContentEncoding;
-            if (string.IsNullOrEmpty(encoding))
-            {
-                return false;
-            }
-            if (!encoding.Equals("gzip", System.StringComparison.OrdinalIgnoreCase))
-            {
-                throw new System.ApplicationException("Unsupported content encoding from the server: " + encoding);
-            }
-            return true;
-        }
-    }
-}
