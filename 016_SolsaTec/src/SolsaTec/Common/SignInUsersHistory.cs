@@ -27,6 +27,19 @@ namespace SolsaTec.Common
         {
             [JsonProperty("hasSentRedEnvelopeData")]
             public bool HasSentRedEnvelopeData { get; set; }
+
+            // The activity events the newer client reports once per user.
+            [JsonProperty("hasSentUploadFileEvent")]
+            public bool HasSentUploadFileEvent { get; set; }
+
+            [JsonProperty("hasSentShareLinkEvent")]
+            public bool HasSentShareLinkEvent { get; set; }
+
+            [JsonProperty("hasSentCreatePrivateFolderEvent")]
+            public bool HasSentCreatePrivateFolderEvent { get; set; }
+
+            [JsonProperty("hasSentCreateSharedFolderEvent")]
+            public bool HasSentCreateSharedFolderEvent { get; set; }
         }
         
         private readonly object _syncRoot = new object();
@@ -121,7 +134,18 @@ namespace SolsaTec.Common
             SetUserActivityInfo(username, info => info.HasSentRedEnvelopeData = true);
         }
 
-        private void SetUserActivityInfo(string username, Action<UserActivity> setter)
+        /// <summary>
+        /// The user's flags; a user without an entry has none set.
+        /// </summary>
+        internal UserActivity GetUserActivityInfo(string username)
+        {
+            lock (_syncRoot)
+            {
+                return UserSignInInfos.TryGetValue(username, out var activity) && activity != null ? activity : new UserActivity();
+            }
+        }
+
+        internal void SetUserActivityInfo(string username, Action<UserActivity> setter)
         {
             lock (_syncRoot)
             {
