@@ -1,3 +1,4 @@
+using SyvoNor.DataStructure;
 using System.Collections.Generic;
 using System.IO;
 using log4net;

@@ -1,3 +1,4 @@
+using SyvoNor.DataStructure;
 using SolsaTec.Commands;
 using System;
 using System.Collections.Generic;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using log4net;
 using System.ServiceProcess;
 using System.IO;
-using SysConfig = SolsaTec.Config;
 using System.Security.Cryptography;
 using SolsaTec.DAO;
 using SyvoNor.Utils;

@@ -20,7 +20,7 @@ namespace SolsaTec.NamedPipeClient.NTFSWatcher
     /// Connects to the change-journal pipe in the constructor and, once started, relays journal
     /// progress and file events for a fixed set of roots on one volume.
     /// </summary>
-    class NTFSWatcherClient : PipeClient
+    class NTFSWatcherClient : SyvoNor.NamedPipe.AbstractNamedPipeClient
     {
         public delegate void NTFSActionHandler(char volume, String path, ImmutableNTFSJournalInfo info, EventType type);
         public delegate void NTFSWatcherClientFailedHandle(Exception e);
