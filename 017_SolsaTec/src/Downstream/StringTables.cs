@@ -3,6 +3,7 @@ namespace Downstream
     /// <summary>The log texts of the engine, by name (no text table ships with the code: each value is its key).</summary>
     internal static class Strings
     {
+        public const string CONFIG_ENTRY_TOO_LARGE = "CONFIG_ENTRY_TOO_LARGE";
         public const string DB_OBJECT_MISSING_0_1 = "DB_OBJECT_MISSING_0_1";
         public const string DB_SANDBOX_OBJECT_MISSING = "DB_SANDBOX_OBJECT_MISSING";
         public const string DETECT_OUTLOOK_RELEASE_414587 = "DETECT_OUTLOOK_RELEASE_414587";
@@ -24,6 +25,8 @@ namespace Downstream
         public const string INFO_OUTLOOKADDIN_STOP_POLICY_RULE = "INFO_OUTLOOKADDIN_STOP_POLICY_RULE";
         public const string MIGRATE = "MIGRATE";
         public const string MIGRATION_RETRY = "MIGRATION_RETRY";
+        public const string NTF_USER_WILL_UPLOAD_FORBIDED_TYPE_FILE = "NTF_USER_WILL_UPLOAD_FORBIDED_TYPE_FILE";
+        public const string PRECONDITION_CHECK_RESULT_EMPTY_NULLABLE = "PRECONDITION_CHECK_RESULT_EMPTY_NULLABLE";
         public const string PROCESSING_COMMAND_WITH_FROM = "PROCESSING_COMMAND_WITH_FROM";
     }
 

@@ -1,3 +1,4 @@
+using Downstream;
 using Renlenia.Common.Models.Outlook;
 using App.Resources;
 using log4net;

@@ -1,3 +1,4 @@
+using Downstream;
 using log4net;
 using Microsoft.Win32;
 using Renlenia.Common;

@@ -1,3 +1,4 @@
+using Renlenia.Common.Exceptions;
 using SolsaTec.Commands;
 using System;
 using System.Collections.Generic;

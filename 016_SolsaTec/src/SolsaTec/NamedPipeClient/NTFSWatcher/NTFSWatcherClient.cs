@@ -1,3 +1,4 @@
+using Renlenia.Common.Exceptions;
 using SolsaTec.Disk;
 using SyvoNor.Utils;
 using System;
