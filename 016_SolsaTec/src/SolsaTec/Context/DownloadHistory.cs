@@ -101,7 +101,7 @@ namespace SolsaTec.Context
             }
             // Called outside the lock so that showing the GUI balloon does not hold up threads
             // recording downloads.
-            RenleniaGUI.Instance.AsyncShowBalloonMsg(icon, title, message, openFileOnClick);
+            MainFormBridge.Call("AsyncShowBalloonMsg", icon, title, message, openFileOnClick);
         }
     }
 }

@@ -174,7 +174,7 @@ namespace SolsaTec.Helpers
                     if (BasicUtils.IsXpOrWin2K3) {
                         Process.Start(exeFilePath, "-q -norestart");
                     } else {
-                        RenleniaGUI.Instance.AsyncShowDotNetUpgradeDialog(upgradeTarget,
+                        MainFormBridge.Call("AsyncShowDotNetUpgradeDialog", upgradeTarget,
                             exeFilePath);
                     }
                 }

@@ -3,6 +3,7 @@ using ICSharpCode.SharpZipLib.Zip;
 using log4net;
 using Microsoft.VisualBasic.Devices;
 using SolsaTec.Common;
+using SolsaTec.GUI;
 using SolsaTec.GUI.UI;
 using SolsaTec.Shared;
 using SolsaTec.Upgrade;

@@ -1262,7 +1262,7 @@ namespace SolsaTec.Helpers
                     lastEventId, sandbox);
 
             eventResponse.AddCommands(DiscardPastVersions(eventsInfo));
-			RenleniaGUI.Instance.AsyncNotifyMainFormUpdateRecentList();
+			MainFormBridge.Call("AsyncNotifyMainFormUpdateRecentList");
 			return eventResponse;
         }
 
@@ -1363,7 +1363,7 @@ namespace SolsaTec.Helpers
                             DownstreamObjectCommand cmd = new DownstreamObjectCommand(
                                     sandbox,
                                     JsonUtils
-                                            .DeserializeObject<DownstreamObjectEntityBean>(
+                                            .DeserializeObject<SolsaTec.Commands.TimestampedObjectEntityBean>(
                                                     line));
                             result.Add(cmd);
                             if (log.IsDebugEnabled)
@@ -1435,7 +1435,7 @@ namespace SolsaTec.Helpers
                             DownstreamObjectCommand cmd = new DownstreamObjectCommand(
                                     dir.Sandbox,
                                     JsonUtils
-                                            .DeserializeObject<DownstreamObjectEntityBean>(
+                                            .DeserializeObject<SolsaTec.Commands.TimestampedObjectEntityBean>(
                                                     line));
                             result.Add(cmd);
                             // The marker ends up as the last entry of this page. If a page is
@@ -1504,7 +1504,7 @@ namespace SolsaTec.Helpers
                             }
 
                             DownstreamObjectEntityBean cmdEntity = JsonUtils
-                                            .DeserializeObject<DownstreamObjectEntityBean>(
+                                            .DeserializeObject<SolsaTec.Commands.TimestampedObjectEntityBean>(
                                                     line);
 							String path = StringUtils.UTF8BytesToString(cmdEntity.path);
                             result.Add(path);

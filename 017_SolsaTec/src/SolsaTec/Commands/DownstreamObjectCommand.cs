@@ -79,7 +79,7 @@ namespace SolsaTec.Commands
                    bean.version,
                    bean.size, bean.hash, bean.deleted, bean.compressible,
                    bean.srcMachineName, bean.exAttr,
-                   bean.auxInfo, bean.tblId, bean.image, bean.timestamp)
+                   bean.auxInfo, bean.tblId, bean.image, TimestampedObjectEntityBean.TimestampOf(bean))
         {
 
         }
@@ -273,7 +273,7 @@ namespace SolsaTec.Commands
         /// </summary>
         public DownstreamObjectEntityBean ToBean()
         {
-            DownstreamObjectEntityBean bean = new DownstreamObjectEntityBean()
+            TimestampedObjectEntityBean bean = new TimestampedObjectEntityBean()
             {
                 id = this.id
             };

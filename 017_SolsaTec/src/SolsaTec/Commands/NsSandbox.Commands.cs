@@ -148,7 +148,7 @@ namespace SolsaTec.Commands {
         /// </summary>
         [Serializable]
         [Newtonsoft.Json.JsonObject(Newtonsoft.Json.MemberSerialization.OptOut)]
-        public class EntityBean : Renlenia.Common.DownstreamObjectEntityBean {
+        public class EntityBean : TimestampedObjectEntityBean {
 
             /// <summary>
             /// Defaults to empty rather than null, so a bean built without these values still has

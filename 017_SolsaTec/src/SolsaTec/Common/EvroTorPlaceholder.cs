@@ -267,7 +267,7 @@ namespace SolsaTec.Common
                 // negative leaves the file time untouched.
                 var lastModifiedTime = exAttr != null && exAttr.ModifiedTimeInSeconds > 0
                     ? exAttr.ModifiedTimeInSeconds
-                    : CmdBean.timestamp;
+                    : TimestampedObjectEntityBean.TimestampOf(CmdBean);
                 if (lastModifiedTime <= 0)
                 {
                     return;
