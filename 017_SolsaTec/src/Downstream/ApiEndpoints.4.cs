@@ -102,7 +102,7 @@ namespace Downstream
 
         /// <summary>
         /// Returns createdBean only when it directly follows deletedBean, with ID exactly one
-        /// higher and the same opType. The op must be RENAME or MOVE_TO_TRASH. The first bean must
+        /// higher and the same opType. The op must be Rename or Delete (a move to the trash). The first bean must
         /// not be deleted and the second must be. Both must have the same object type, and that
         /// type must be File. Otherwise it returns null.
         /// </summary>
@@ -112,8 +112,8 @@ namespace Downstream
             var opType = FileVersionObjectInfo.GetOpType(deletedBean.opType);
             switch (opType)
             {
-                case Renlenia.Common.OperationType.Rename:
-                case Renlenia.Common.OperationType.MOVE_TO_TRASH:
+                case SolsaTec.Common.OperationType.Rename:
+                case SolsaTec.Common.OperationType.Delete:
                     // Adjacency here is by ID, not just by list position. For example, IDs 41 and
                     // 42 pair, but 41 and 43 do not.
                     if (deletedBean.id + 1 == createdBean.id &&

@@ -112,3 +112,18 @@ namespace Downstream
     }
 }
 
+
+namespace Downstream
+{
+    /// <summary>Reply header names and encodings of the server's paged replies.</summary>
+    internal static class Config
+    {
+        /// <summary>The event id the next page starts from (RenleniaRequest.LATEST_EVENTID_HEADER in the older code).</summary>
+        public const string HEADER_FIELD_NEXT_EVENT_ID = "x-latest-event";
+
+        /// <summary>Present while the server has more to send (RenleniaRequest.MORE_DATA_HEADER in the older code).</summary>
+        public const string HEADER_FIELD_NEXT = "x-more-data";
+
+        public const string HTTP_CONTENT_ENCODING_GZIP = "gzip";
+    }
+}

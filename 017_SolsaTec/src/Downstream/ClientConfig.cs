@@ -118,7 +118,7 @@ internal class ClientConfig
             }
 
             var helper = NetworkConfigurator.Instance;
-            helper.Apply(etpconf);
+            helper.LoadCustomizationJson(etpconf);
             // Unlike the speed limit, these are always overwritten, so a configuration without
             // them turns single sign-on off.
             this.SSOAuthUri = etpconf.SSOAuthUri;

@@ -12,6 +12,17 @@ namespace Downstream
     /// </summary>
     class PendingCommandQueue<T> where T : ICommand
     {
+        /// <summary>The second path a command touches (a move's source), for the commands that have one.</summary>
+        private static SolsaTec.Common.RenleniaPath AuxiliaryPathOf(T command)
+        {
+            switch (command)
+            {
+                case DownstreamCommand d: return d.AuxiliaryPath;
+                case SolsaTec.Context.UpstreamCommand u: return u.AuxiliaryPath;
+                default: return null;
+            }
+        }
+
         private readonly TimeSpan _delay = TimeSpan.FromSeconds(15);
         private readonly LinkedList<CommandEntry> queue = new LinkedList<CommandEntry>();
         class CommandEntry
@@ -80,9 +91,9 @@ namespace Downstream
             // auxiliary paths in every pairing, so a move touching two paths blocks commands on
             // either.
             return _IsPrefix(op1.RenleniaPath, op2.RenleniaPath) ||
-                   op1.AuxiliaryPath != null && _IsPrefix(op1.AuxiliaryPath, op2.RenleniaPath) ||
-                   op2.AuxiliaryPath != null && _IsPrefix(op2.AuxiliaryPath, op1.RenleniaPath) ||
-                   (op1.AuxiliaryPath != null && op2.AuxiliaryPath != null && _IsPrefix(op1.AuxiliaryPath, op2.AuxiliaryPath));
+                   AuxiliaryPathOf(op1) != null && _IsPrefix(AuxiliaryPathOf(op1), op2.RenleniaPath) ||
+                   AuxiliaryPathOf(op2) != null && _IsPrefix(AuxiliaryPathOf(op2), op1.RenleniaPath) ||
+                   (AuxiliaryPathOf(op1) != null && AuxiliaryPathOf(op2) != null && _IsPrefix(AuxiliaryPathOf(op1), AuxiliaryPathOf(op2)));
         }
 
         public bool ConflictsWith(T op)
