@@ -16,6 +16,24 @@ namespace App.Resources
     /// </summary>
     internal static class AccountApi
     {
+        /// <summary>Id of the newest event of the sandbox on the server.</summary>
+        internal static long GetLatestEventId(NSSandbox sandbox)
+        {
+            return ApiEndpoints.GetLatestEventId(sandbox);
+        }
+
+        /// <summary>The sandbox's events after <paramref name="firstId"/>, as commands.</summary>
+        internal static SolsaTec.Exe.Downstream.DownstreamEventsResponse GetEvents(NSSandbox sandbox, long firstId)
+        {
+            return ApiEndpoints.FetchDownstreamEvents(sandbox, firstId);
+        }
+
+        /// <summary>The folder's children on the server.</summary>
+        internal static List<SolsaTec.Commands.DownstreamObjectCommand> ListDirectory(RenleniaPath dir, string revisionToken)
+        {
+            return ApiEndpoints.ListDirectory(dir, revisionToken);
+        }
+
         #region Sign-in and account
 
         public static UserLoginResponse Login(string userName, string password, string passcode) =>

@@ -78,6 +78,9 @@ namespace SolsaTec.Common
 
         public RenleniaPath NsPath => nsPath;
 
+        /// <summary>The object's path; the name the older (016) sync processors use for NsPath.</summary>
+        public RenleniaPath Path => nsPath;
+
         public bool Dir => dir;
 
         public string SHA256HashBase64 => sha256hashBase64;
@@ -185,6 +188,36 @@ namespace SolsaTec.Common
         public bool Unpopulated => unpopulated;
 
         public IList<DirCaseVariant> DirCaseVariants => dirCaseVariants;
+
+        /// <summary>
+        /// Whether the item at <paramref name="absPath"/> matches this object: any directory for a
+        /// directory object; for a file the same size and both timestamps (metadata only, content
+        /// is not read). The older (016) sync processors compare this way.
+        /// </summary>
+        public bool IsSame(string absPath)
+        {
+            if (dir)
+            {
+                return Pri.LongPath.Directory.Exists(absPath);
+            }
+            if (!Pri.LongPath.File.Exists(absPath))
+            {
+                return false;
+            }
+            return IsSame(new FileFingerprint(absPath));
+        }
+
+        /// <summary>Same size and both timestamps as the fingerprint (files only).</summary>
+        public bool IsSame(FileFingerprint fingerprint)
+        {
+            if (dir)
+            {
+                return false;
+            }
+            return fingerprint.LastWriteTimeUTCTicks == modifiedTime
+                && fingerprint.CreateTimeUTCTicks == createTime
+                && fingerprint.Size == size;
+        }
 
         /// <summary>
         /// Determine whether the object is same with object on file system with same absolute path (sync root path + renlenia path)
@@ -495,10 +528,10 @@ namespace SolsaTec.Common
                 {
                     sigFilePath = null;
                 }
-                else if (!Path.IsPathRooted(@var))
+                else if (!Pri.LongPath.Path.IsPathRooted(@var))
                 {
                     //is relative path
-                    sigFilePath = Path.Combine(UserDataPathHelper.PATH_RDIFF_SIG_DIR, @var);
+                    sigFilePath = Pri.LongPath.Path.Combine(UserDataPathHelper.PATH_RDIFF_SIG_DIR, @var);
                 }
                 else
                 {
@@ -507,7 +540,7 @@ namespace SolsaTec.Common
                     // directory: a case-insensitive prefix followed by a separator. So
                     // "<sigdir>x\f" and the directory itself are rejected, and
                     // SigFileRelativePath's Substring stays valid.
-                    if (@var.Length > rdiffSigDir.Length && @var.StartsWith(rdiffSigDir, StringComparison.InvariantCultureIgnoreCase) && @var[rdiffSigDir.Length] == Path.DirectorySeparatorChar)
+                    if (@var.Length > rdiffSigDir.Length && @var.StartsWith(rdiffSigDir, StringComparison.InvariantCultureIgnoreCase) && @var[rdiffSigDir.Length] == Pri.LongPath.Path.DirectorySeparatorChar)
                     {
                         sigFilePath = @var;
                     }

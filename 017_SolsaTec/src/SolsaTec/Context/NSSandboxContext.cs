@@ -251,6 +251,14 @@ namespace SolsaTec.Context {
         /// <summary>
         ///     Store unlock result.
         /// </summary>
+        /// <summary>
+        ///     Release a lock after a local change (the older processors' call): the release
+        ///     carries the path's latest order stamp, which it keeps.
+        /// </summary>
+        public void Unlock(RenleniaPath nsPath) {
+            lockedFiles.ReleaseLock(nsPath, GetMostRecentOpOrderStamp(nsPath), true);
+        }
+
         public void UpstreamUnlock(RenleniaPath nsPath, long opOrderStamp) {
             lockedFiles.ReleaseLock(nsPath, opOrderStamp, true);
         }
@@ -279,6 +287,24 @@ namespace SolsaTec.Context {
         #endregion Locked Files
 
         public string ConfigTableName => configTableName;
+
+        private IgnorePathList ignorePathList;
+
+        /// <summary>
+        ///     The sandbox's ignored paths (the older processors' list), read from the database
+        ///     on first use.
+        /// </summary>
+        public IgnorePathList IgnorePathList {
+            get {
+                IgnorePathList list = ignorePathList;
+                if (list == null) {
+                    list = IgnorePathList.LoadFromDB(Name);
+                    ignorePathList = list;
+                }
+                return list;
+            }
+            set { ignorePathList = value; }
+        }
 
         public bool WipeDataWhenLostAccess {
             get {
@@ -611,6 +637,38 @@ namespace SolsaTec.Context {
         public bool IsAncestorOfReadablePath(RenleniaPath path, bool serverOrder) {
             Preconditions.CheckArgument(object.Equals(path.Sandbox, sandboxName));
             return pathCapsTrie.IsAncestorOfExplicitReadablePath(path, serverOrder, false);
+        }
+
+        /// <summary>
+        /// The older (016) processors' form of <see cref="IsAncestorOfReadablePath"/> (local order).
+        /// </summary>
+        public bool IsAcestorOfReadablePath(RenleniaPath path) {
+            return IsAncestorOfReadablePath(path, false);
+        }
+
+        /// <summary>
+        /// The path's capabilities as the older permission value the 016 processors test with
+        /// SandboxACL.IsPermission*: Manage gives MANAGE (read-write), read and write READ_WRITE,
+        /// read READ_ONLY, write WRITE_ONLY, preview PREVIEW_ONLY, nothing NO_RIGHT.
+        /// </summary>
+        public SandboxPermission GetPathPerm(RenleniaPath nsPath) {
+            Caps caps = GetPathCaps(nsPath);
+            if (HasManageCap(caps) && HasReadWriteCap(caps)) {
+                return SandboxPermission.MANAGE;
+            }
+            if (HasReadWriteCap(caps)) {
+                return SandboxPermission.READ_WRITE;
+            }
+            if (HasReadCap(caps)) {
+                return SandboxPermission.READ_ONLY;
+            }
+            if (HasWriteCap(caps)) {
+                return SandboxPermission.WRITE_ONLY;
+            }
+            if (HasPreviewCap(caps)) {
+                return SandboxPermission.PREVIEW_ONLY;
+            }
+            return SandboxPermission.NO_RIGHT;
         }
 
         public bool IsAncestorOfWritablePath(RenleniaPath path, bool serverOrder) {
