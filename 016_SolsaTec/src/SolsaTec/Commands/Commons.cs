@@ -57,7 +57,11 @@ namespace SolsaTec.Common {
         // The newer code's names of the same two kinds.
         IS_FILE = FILE,
         IS_DIR = DIRECTORY,
-        Directory = DIRECTORY
+        Directory = DIRECTORY,
+        // A folder of the synced tree, as the newer interceptors name the directory kind.
+        RenleniaDir = DIRECTORY,
+        // No valid kind (a command whose object type could not be read).
+        Invalid = -1
     }
 
     /// <summary>
@@ -77,7 +81,12 @@ namespace SolsaTec.Common {
         Unlock,
         // The newer code's names of Add and Unlock.
         Create = Add,
-        UnLock = Unlock
+        UnLock = Unlock,
+        // Operations only the newer server events carry: a read of the object, a change of the
+        // sandbox's ignore file, and a request to sync a folder again from scratch.
+        Read,
+        UpdateIgnoreFile,
+        ForceResyncDir
     }
 
     /// <summary>

@@ -278,7 +278,9 @@ namespace SolsaTec.Commands
                 id = this.id
             };
             bean.path = this.RenleniaPath.ToRenleniaPathUTF8Bytes();
-            bean.objectType = this.objectType.ToString();
+            // Written as the server spells it ("file"/"dir"), the form GetObjectTypeFromStr reads
+            // back; ToString would give one of the enum's alias names.
+            bean.objectType = this.objectType == ObjectType.FILE ? "file" : "dir";
             bean.version = this.version;
             bean.size = this.size;
             bean.hash = this.hash;
@@ -303,7 +305,7 @@ namespace SolsaTec.Commands
             {
                 return ObjectType.IS_FILE;
             }
-            else if (type.ToLowerInvariant() == "dir")
+            else if (type.ToLowerInvariant() == "dir" || type.ToLowerInvariant() == "directory")
             {
                 return ObjectType.IS_DIR;
             }

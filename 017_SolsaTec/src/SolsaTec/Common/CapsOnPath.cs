@@ -42,6 +42,12 @@ namespace SolsaTec.Common
         /// Order-sensitive: the same entries in a different order are not equal. Neither list may
         /// be null.
         /// </summary>
+        /// <summary>The older callers' name of <see cref="AreEqual"/>.</summary>
+        public static bool Equal(IList<CapsOnPath> o1, IList<CapsOnPath> o2)
+        {
+            return AreEqual(o1, o2);
+        }
+
         public static bool AreEqual(IList<CapsOnPath> o1, IList<CapsOnPath> o2)
         {
             if (o1.Count != o2.Count)

@@ -19,6 +19,9 @@ namespace SolsaTec.Common
         private const string OP_PURGE = "PURGE";
         private const string OP_LOCK = "LOCK";
         private const string OP_UNLOCK = "UNLOCK";
+        private const string OP_READ = "READ";
+        private const string OP_UPDATE_IGNORE_FILE = "UPDATE_IGNORE_FILE";
+        private const string OP_FORCE_RESYNC_DIR = "FORCE_RESYNC_DIR";
 
         [JsonProperty]
         private long version;
@@ -110,6 +113,9 @@ namespace SolsaTec.Common
                 case OperationType.Purge: return OP_PURGE;
                 case OperationType.Lock: return OP_LOCK;
                 case OperationType.UnLock: return OP_UNLOCK;
+                case OperationType.Read: return OP_READ;
+                case OperationType.UpdateIgnoreFile: return OP_UPDATE_IGNORE_FILE;
+                case OperationType.ForceResyncDir: return OP_FORCE_RESYNC_DIR;
                 default: throw new ArgumentOutOfRangeException("尚不支持对此操作的本地化显示: " + type);
             }
         }
@@ -138,6 +144,12 @@ namespace SolsaTec.Common
                     return OperationType.Lock;
                 case OP_UNLOCK:
                     return OperationType.UnLock;
+                case OP_READ:
+                    return OperationType.Read;
+                case OP_UPDATE_IGNORE_FILE:
+                    return OperationType.UpdateIgnoreFile;
+                case OP_FORCE_RESYNC_DIR:
+                    return OperationType.ForceResyncDir;
             }
             throw new ArgumentOutOfRangeException("尚不支持对此操作的本地化显示: " + opStr);
         }
