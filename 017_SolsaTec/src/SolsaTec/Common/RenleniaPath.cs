@@ -197,6 +197,15 @@ namespace SolsaTec.Common
             return hashCode;
         }
 
+        /// <summary>
+        /// Text of the path followed by the character, so log lines written as
+        /// <c>path + ':' + message</c> read as string concatenation.
+        /// </summary>
+        public static string operator +(RenleniaPath path, char c)
+        {
+            return (path == null ? string.Empty : path.ToString()) + c;
+        }
+
         public override string ToString()
         {
             return string.Format("{0} *sandbox {1}", renleniaPath, sandbox);

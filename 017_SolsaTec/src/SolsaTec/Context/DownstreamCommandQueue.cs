@@ -229,6 +229,29 @@ namespace SolsaTec.Context
             }
         }
 
+        /// <summary>
+        /// Whether a bind of the sandbox with this identifier is still queued (the older session's
+        /// form, which knows only the identifier).
+        /// </summary>
+        public bool HasPendingBindCommand(Renlenia.Common.SandboxIdentifier identifier)
+        {
+            lock (this)
+            {
+                var result = false;
+                commandQueue.ForEach(command =>
+                {
+                    var pendingSnd = command as DownstreamBindSandboxCommand;
+                    if (pendingSnd == null)
+                    {
+                        return true;
+                    }
+                    result = pendingSnd.SandboxInfo.ToIdentifier().Equals(identifier);
+                    return !result;
+                }, false);
+                return result;
+            }
+        }
+
         public void DiscardDuplicateAndEnqueue(DownstreamBindSandboxCommand command)
         {
             lock (this)

@@ -73,6 +73,18 @@ namespace SolsaTec.Context
       return JsonUtils.SerializeObject((object) UpstreamCheckPoint.Bean.FromUpstreamCheckPoint(this));
     }
 
+    /// <summary>The checkpoint saved for the sandbox (the older restart code's call).</summary>
+    public static UpstreamCheckPoint ReadFromDB(NSSandboxContext context)
+    {
+      return context.ReadUpstreamCheckPointFromDb();
+    }
+
+    /// <summary>Drops the sandbox's saved checkpoint (the older restart code's call).</summary>
+    public static void DeleteFromDB(NSSandboxContext context)
+    {
+      context.DeleteSavedUpstreamCheckPoint();
+    }
+
     public static UpstreamCheckPoint FromJson(string json, NSSandbox sandbox)
     {
       // A null or empty string restores as the empty checkpoint rather than failing.

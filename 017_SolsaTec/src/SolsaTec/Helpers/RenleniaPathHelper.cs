@@ -15,7 +15,7 @@ using Path = Pri.LongPath.Path;
 
 namespace SolsaTec.Helpers
 {
-    public class RenleniaPathHelper
+    public static class RenleniaPathHelper
     {
         private static readonly ILog Logger =
             LogManager.GetLogger(typeof(RenleniaPathHelper));
@@ -26,7 +26,7 @@ namespace SolsaTec.Helpers
             CONTENT_CONFLICT
         }
 
-        public static RenleniaPath ToConflictPath(RenleniaPath path,
+        public static RenleniaPath ToConflictPath(this RenleniaPath path,
             EConflictType type,
             string nickName)
         {
