@@ -171,6 +171,14 @@ namespace SolsaTec.Helpers {
         /// <param name="webSiteURL"></param>
         /// <returns></returns>
         public static bool OpenNSUrlWithAutoLogin(string webSiteURL) {
+            return OpenWebSiteUrl(GetNSUrlWithAutoLogin(webSiteURL));
+        }
+
+        /// <summary>
+        /// The signed auto-login URL that <see cref="OpenNSUrlWithAutoLogin"/> opens, for callers
+        /// that hand the link on instead of opening it.
+        /// </summary>
+        public static string GetNSUrlWithAutoLogin(string webSiteURL) {
             // something like `/d/#tab=xx::id=x::magic=y`
             Uri u = new Uri(webSiteURL, UriKind.RelativeOrAbsolute);
             // Only path, query and fragment are signed and sent, so the host of the URL passed in
@@ -181,8 +189,7 @@ namespace SolsaTec.Helpers {
             // The safe-guard setting becomes the force-login flag, and that flag is covered by the
             // signature.
             bool enableSafeGuard = PropertyDAO.GetBool(RenleniaDb.Instance, "config", "enable_safe_guard", false);
-            path = getAutoLoginUrl(path, token, enableSafeGuard);
-            return OpenWebSiteUrl(path);
+            return getAutoLoginUrl(path, token, enableSafeGuard);
         }
 
         private static string getAutoLoginUrl(string webSiteURL, string token, bool forceLogin) {
@@ -292,6 +299,19 @@ namespace SolsaTec.Helpers {
 
         public static bool OpenPricingPage() {
             return OpenNSUrlWithAutoLogin(GetWebSiteRootURL() + "s/pricing");
+        }
+
+        /// <summary>
+        /// The pricing page for teams. Its own address is not in the source, so this is the
+        /// pricing page (signed in) as <see cref="OpenPricingPage"/> opens it.
+        /// </summary>
+        public static bool OpenTeamPricingPage() {
+            return OpenPricingPage();
+        }
+
+        /// <summary>The user's workspace on the web site: the web console, signed in.</summary>
+        public static bool OpenWorkspace() {
+            return OpenNSUrlWithAutoLogin(GetWebConsoleUrl());
         }
 
         public static bool OpenEnterprisePage() {
