@@ -589,13 +589,15 @@ namespace App.Resources
     public bool IsCommandPendingFor(SandboxIdentifier identifier)
     {
       //if pending bind, return true
-      if (DownstreamQueue.HasPendingBindCommand(identifier)) return true;
+      // The queue matches a pending bind by the sandbox's info; the known sandboxes give it.
+      var sandboxInfo = SandboxCache.Instance.Sandboxes.Find(s => s.ToIdentifier().Equals(identifier));
+      if (sandboxInfo != null && DownstreamQueue.HasPendingBindCommand(sandboxInfo)) return true;
       //if binding, return true;
       ICommand currentCommand = CurrentCommand;
       // A sandbox counts as pending if a bind command for it is queued or one is the command now
       // running.
       if (currentCommand is DownstreamBindSandboxCommand) {
-        if (((DownstreamBindSandboxCommand)currentCommand).SanboxInfo.ToIdentifier().Equals(identifier)) return true;
+        if (((DownstreamBindSandboxCommand)currentCommand).SandboxInfo.ToIdentifier().Equals(identifier)) return true;
       }
 
       return false;

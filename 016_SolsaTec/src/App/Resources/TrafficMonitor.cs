@@ -54,7 +54,7 @@ namespace App.Resources
 
         private void ReportUpload()
         {
-            if (Program.IsProduction)
+            if (SolsaTec.Program.IsProduction)
             {
                 return;
             }
