@@ -18,7 +18,7 @@ namespace Downstream
 			// Only each entity's Key is kept. The list keeps the order FetchDirectoryEntities
 			// returns, and duplicates are not removed.
 			List<DownstreamObjectEntityBean> entities = FetchDirectoryEntities(sandbox, path, cursor);
-			return Enumerable.ToList(Enumerable.Select(entities, (DownstreamObjectEntityBean entity) => entity.Key));
+			return Enumerable.ToList(Enumerable.Select(entities, (DownstreamObjectEntityBean entity) => SyvoNor.Utils.StringUtils.UTF8BytesToString(entity.path)));
         }
 
         public static PublishedObjectInfo PublishObject(RenleniaPath path, PublishedObjectInfo info)
@@ -46,10 +46,10 @@ namespace Downstream
             {
                 logger.Debug(StringPool.GetString(88340) + ((path == null) ? null : path.ToString()));
             }
-            // The ACL sent depends only on whether session sharing is enabled: 0 when it is, 1
-            // when it is not. The value is cast to WebACL.ACL and then back to int, so only the
+            // The ACL sent depends only on whether the deployment shares publicly: 0 when it does, 1
+            // on a private deployment. The value is cast to WebACL.ACL and then back to int, so only the
             // number reaches the request.
-            WebACL.ACL acl = (WebACL.ACL)(SharingOptions.Session.IsEnabled ? 0 : 1);
+            WebACL.ACL acl = (WebACL.ACL)(!ProxyEndpoints.Instance.IsPrivateDeployment ? 0 : 1);
             RenleniaRequest request = RenleniaRequest.MakePublishObjectByEmailRequest(path, emails, sendNotification, message, (int)acl, groupIds, GetAuthToken());
             using (HttpWebResponseShim response = RenleniaNetManager.SendHttpRequest(request, null))
             {
@@ -228,10 +228,10 @@ namespace Downstream
                 {
                     isInitialized = true;
                 }
-                // Sandboxes are published to AppState only after every decoupled entry has its
+                // Sandboxes are published to the sandbox cache only after every decoupled entry has its
                 // PathPerms filled in, so readers never see an entry whose permissions are still
                 // missing.
-                AppState.Session.Sandboxes = userInfoBean.sandboxes;
+                App.Resources.SandboxCache.Instance.Sandboxes = userInfoBean.sandboxes;
                 return userInfoBean;
             }
         }

@@ -121,7 +121,7 @@ namespace Downstream {
                     _linkToSandbox.Remove(linkPath);
                     // The maps are cleared before the file is deleted, so a failed delete still
                     // leaves the link untracked.
-                    linkPath.DeleteFileQuietly();
+                    IOUtils.DeleteFileQuietly(linkPath);
                 }
             }
         }
@@ -212,7 +212,7 @@ namespace Downstream {
                     // Links still in the table point at no known non-placeholder folder, so they
                     // are stale.
                     foreach (var danglingLink in linksByTarget.Values) {
-                        danglingLink.DeleteFileQuietly();
+                        IOUtils.DeleteFileQuietly(danglingLink);
                     }
                 }
                 catch (Exception e) {

@@ -254,7 +254,7 @@ namespace Downstream
         /// </summary>
         public static void RefreshUnreadableSandboxIds()
         {
-            List<SandboxInfo> sandboxInfos = AppState.GetSandboxInfos();
+            List<SandboxInfo> sandboxInfos = App.Resources.SandboxCache.Instance.Sandboxes;
             List<long> unreadableIds = sandboxInfos?
                 .Where(info => !SandboxACL.HasReadCap(info.Caps))
                 .Select(info => info.SandboxId)
@@ -436,7 +436,7 @@ namespace Downstream
             Preconditions.CheckState(StringPool.GetString(77120).Equals(Thread.CurrentThread.Name), StringPool.GetString(77713));
             NSSandbox sandbox = context.Name;
             Preconditions.CheckState(!MirrorHelper.IsMirrorSandbox(sandbox));
-            SandboxInfo info = AppState.Session.GetSandboxInfo(sandbox.ID);
+            SandboxInfo info = App.Resources.SandboxCache.Instance.FindSandboxById(sandbox.ID);
             // If the folder cannot live as a mirror (no server info, no read right, or mirror
             // location not on NTFS), it is unbound instead of moved.
             if (!CanMoveToMirror(sandbox.ID)) {
@@ -584,7 +584,7 @@ namespace Downstream
         /// </summary>
         private static bool CanMoveToMirror(long sandboxId)
         {
-            SandboxInfo info = AppState.Session.GetSandboxInfo(sandboxId);
+            SandboxInfo info = App.Resources.SandboxCache.Instance.FindSandboxById(sandboxId);
             if (info == null) {
                 return false;
             }

@@ -161,7 +161,7 @@ namespace App.Resources
             // requested.
             if (sandbox.WipeDataWhenLostAccess)
             {
-                RemoteWipeHelper.WipeSandboxByEncryptionAsync(sandboxToRemove, sandbox.RemoteWipeKey);
+                RemoteWipeHelper.WipeSandboxByEncryptionAsync(sandboxToRemove, sandbox.RemoteWipeKey, sandboxToRemove.IsPlaceholder);
             }
             else if (sandboxToRemove.IsPlaceHolder)
             {
@@ -689,7 +689,7 @@ namespace App.Resources
                 SandboxRegistry.Instance.RemoveContext(oldSandbox);
                 if (context.WipeDataWhenLostAccess)
                 {
-                    RemoteWipeHelper.WipeSandboxByEncryptionAsync(oldSandbox, context.RemoteWipeKey);
+                    RemoteWipeHelper.WipeSandboxByEncryptionAsync(oldSandbox, context.RemoteWipeKey, oldSandbox.IsPlaceholder);
                 }
             }
             else
