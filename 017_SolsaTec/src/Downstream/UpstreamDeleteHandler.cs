@@ -1,3 +1,4 @@
+using Polly;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -28,6 +28,7 @@ namespace App.Resources
     using SolsaTec.LANSync.Client;
     using SolsaTec.Context;
     using Rdiff;
+    using SolsaTec.Exceptions;
 
     internal class DownstreamWriter : DownstreamProcessor
     {

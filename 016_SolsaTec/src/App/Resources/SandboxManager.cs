@@ -163,7 +163,7 @@ namespace App.Resources
             {
                 RemoteWipeHelper.WipeSandboxByEncryptionAsync(sandboxToRemove, sandbox.RemoteWipeKey, sandboxToRemove.IsPlaceholder);
             }
-            else if (sandboxToRemove.IsPlaceHolder)
+            else if (sandboxToRemove.IsPlaceholder)
             {
                 RemoteWipeHelper.RecyclePlaceholderSandboxAsync(sandboxToRemove);
             }

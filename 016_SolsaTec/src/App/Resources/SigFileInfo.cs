@@ -148,3 +148,57 @@ namespace App.Resources
         public long RequiredBytes { get; }
     }
 }
+
+namespace App.Resources
+{
+    /// <summary>
+    /// Whether this process may change a file or create entries in a folder before a download
+    /// writes there. Where the file system keeps Windows ACLs the current user's rules decide; a
+    /// read-only file never allows writing.
+    /// </summary>
+    internal static class FileSystemAccessCheck
+    {
+        public static bool HasAccess(Pri.LongPath.FileSystemInfo info, System.Security.AccessControl.FileSystemRights rights)
+        {
+            if (!info.Exists)
+            {
+                return false;
+            }
+            bool isDirectory = (info.Attributes & System.IO.FileAttributes.Directory) != 0;
+            if (!isDirectory && (info.Attributes & System.IO.FileAttributes.ReadOnly) != 0
+                && (rights & System.Security.AccessControl.FileSystemRights.Write) != 0)
+            {
+                return false;
+            }
+            try
+            {
+                System.Security.AccessControl.FileSystemSecurity security = isDirectory
+                    ? (System.Security.AccessControl.FileSystemSecurity)new System.IO.DirectoryInfo(info.FullName).GetAccessControl()
+                    : new System.IO.FileInfo(info.FullName).GetAccessControl();
+                var identity = System.Security.Principal.WindowsIdentity.GetCurrent();
+                bool allowed = false;
+                foreach (System.Security.AccessControl.FileSystemAccessRule rule in
+                         security.GetAccessRules(true, true, typeof(System.Security.Principal.SecurityIdentifier)))
+                {
+                    if (!(identity.User.Equals(rule.IdentityReference) || identity.Groups.Contains(rule.IdentityReference))
+                        || (rule.FileSystemRights & rights) == 0)
+                    {
+                        continue;
+                    }
+                    if (rule.AccessControlType == System.Security.AccessControl.AccessControlType.Deny)
+                    {
+                        return false;
+                    }
+                    allowed = true;
+                }
+                return allowed;
+            }
+            catch (System.Exception e) when (e is System.PlatformNotSupportedException || e is System.NotImplementedException
+                                             || e is System.NotSupportedException)
+            {
+                // No ACLs on this file system: the read-only check above is all there is.
+                return true;
+            }
+        }
+    }
+}

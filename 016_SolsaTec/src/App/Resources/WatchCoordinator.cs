@@ -109,7 +109,7 @@ namespace App.Resources {
         }
 
         private void EnqueuePreamble(string path, EventType eventType, ImmutableNTFSJournalInfo journalInfo) {
-            executor.Execute(new UpstreamPreambleTask(path, eventType, journalInfo));
+            executor.Execute(new UpstreamPreambleTask(path, eventType, journalInfo, false));
         }
     }
 }

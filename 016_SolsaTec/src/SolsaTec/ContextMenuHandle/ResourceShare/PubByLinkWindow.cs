@@ -45,7 +45,7 @@ namespace SolsaTec.ContextMenuHandle.ResourceShare {
         private List<string> _acls;
         private RenleniaPath _renleniaPath;
         private BackgroundWorker worker;
-        private PublishedObjectInfo _pubObjInfo;
+        private SolsaTec.Common.PublishedObjectInfo _pubObjInfo;
 
         private void OnShown(object sender, EventArgs e)
         {
@@ -88,7 +88,7 @@ namespace SolsaTec.ContextMenuHandle.ResourceShare {
                                 EndPointManager.Instance.IsForeignHost)
                         ? WebACL.PublicWebACL
                         : WebACL.SigninUserWebACL;
-                    e.Result = AccountApi.SetPubObject(_renleniaPath, new PublishedObjectInfo(acl));
+                    e.Result = AccountApi.SetPubObject(_renleniaPath, new SolsaTec.Common.PublishedObjectInfo(acl));
                 }
                 else
                 {
@@ -168,7 +168,7 @@ namespace SolsaTec.ContextMenuHandle.ResourceShare {
             }
             else
             {
-                this._pubObjInfo = (PublishedObjectInfo)e.Result;
+                this._pubObjInfo = (SolsaTec.Common.PublishedObjectInfo)e.Result;
                 // Swaps the loading panel for the result panel now that the link is known.
                 this.copySettingPanel.Visible = false;
                 this.panel1.Visible = true;

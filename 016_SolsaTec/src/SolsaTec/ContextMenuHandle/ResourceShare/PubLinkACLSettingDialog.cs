@@ -24,10 +24,10 @@ namespace SolsaTec.ContextMenuHandle.ResourceShare
         private static readonly String DELIMITER = StringTable.DecodeString(177515) + LocalizedResources.GROUP + StringTable.DecodeString(177518);
         private ContactList _contactList;
         private readonly RenleniaPath _renleniaPath;
-        private PublishedObjectInfo _pubObjInfo;
+        private SolsaTec.Common.PublishedObjectInfo _pubObjInfo;
         private readonly Dictionary<String, int> _groups;
 
-        public PubLinkACLSettingDialog(RenleniaPath renleniaPath, PublishedObjectInfo pubObjInfo)
+        public PubLinkACLSettingDialog(RenleniaPath renleniaPath, SolsaTec.Common.PublishedObjectInfo pubObjInfo)
         {
             Preconditions.CheckNotNull(renleniaPath);
             Preconditions.CheckNotNull(pubObjInfo);
@@ -241,12 +241,12 @@ namespace SolsaTec.ContextMenuHandle.ResourceShare
                     // The remembered scope is a single flag that is true only when the public
                     // scope (index 2) was saved. It is written only after a successful publish.
                     PropertyDAO.Save(RenleniaDb.Instance, StringTable.DecodeString(41862), StringTable.DecodeString(176206), (this.comboBoxACL.SelectedIndex == 2));
-                    var newInfo = arg.Result as PublishedObjectInfo;
+                    var newInfo = arg.Result as SolsaTec.Common.PublishedObjectInfo;
                     if (null != newInfo)
                     {
                         // The server's returned info replaces the local copy, so PubObjInfo
                         // reflects what was actually saved. If the result is not a
-                        // PublishedObjectInfo, the edited local copy is kept.
+                        // SolsaTec.Common.PublishedObjectInfo, the edited local copy is kept.
                         _pubObjInfo = newInfo;
                     }
                     DialogResult = DialogResult.OK;
@@ -255,7 +255,7 @@ namespace SolsaTec.ContextMenuHandle.ResourceShare
             loading.Run();
         }
 
-        public PublishedObjectInfo PubObjInfo
+        public SolsaTec.Common.PublishedObjectInfo PubObjInfo
         {
             get { return this._pubObjInfo; }
         }
