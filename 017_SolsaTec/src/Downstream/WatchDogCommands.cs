@@ -1,3 +1,4 @@
+using Mono.Options;
 using System.Collections.Generic;
 using Newtonsoft.Json;
 using SolsaTec.Common;
