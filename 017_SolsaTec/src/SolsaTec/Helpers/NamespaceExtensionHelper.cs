@@ -6,7 +6,6 @@ using Renlenia.LibCurl;
 using SyvoNor.Utils;
 using Pri.LongPath;
 
-using SolsaTec.Resources;
 namespace SolsaTec.Helpers
 {
     /// <summary>

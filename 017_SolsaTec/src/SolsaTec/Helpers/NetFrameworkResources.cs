@@ -1,8 +1,10 @@
-namespace SolsaTec.Resources
+namespace SolsaTec.Helpers
 {
     /// <summary>
     /// Texts and fixed names used by NetFxUpgrader and NamespaceExtensionHelper. The original is a
-    /// resource table (SolsaTec.Resources.NetFrameworkResources) that did not come with the client,
+    /// resource table (SolsaTec.Resources.NetFrameworkResources) that did not come with the client;
+    /// it is kept in SolsaTec.Helpers, its callers' namespace, because a SolsaTec.Resources
+    /// namespace would hide the `Resources` class (SolsaTec.Properties) that other files name,
     /// so its entries are written here: the log and check messages in plain English, the file and
     /// registry names from the rest of the tree. The maintenance service's and the namespace
     /// installer's switch names are not in the tree; the values below are assumed and need checking

@@ -5,6 +5,8 @@ namespace SolsaTec.Helpers
     /// </summary>
     public enum NetFxUpgradeTarget
     {
-        NET462
+        NET462,
+        // The upgrader's name of the same target.
+        FX_46_2 = NET462
     }
 }

@@ -12,7 +12,6 @@ using static SolsaTec.GUI.TaskbarNotifierMgr;
 using SolsaTec.Upgrade;
 using SyvoNor.Utils;
 
-using SolsaTec.Resources;
 namespace SolsaTec.Helpers
 {
     /// <summary>
