@@ -271,7 +271,7 @@ namespace SolsaTec.Commands
         /// Inverse of the bean constructor: the object type is written with ToString and the path
         /// as UTF-8 bytes. PopulateOnDemand is not written, so it is lost in a round trip.
         /// </summary>
-        public DownstreamObjectEntityBean ToBean()
+        public TimestampedObjectEntityBean ToBean()
         {
             TimestampedObjectEntityBean bean = new TimestampedObjectEntityBean()
             {

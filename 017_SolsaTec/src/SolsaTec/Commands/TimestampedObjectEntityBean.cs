@@ -1,3 +1,4 @@
+using System;
 using Newtonsoft.Json;
 using Renlenia.Common;
 
@@ -20,6 +21,39 @@ namespace SolsaTec.Commands
         {
             TimestampedObjectEntityBean timed = bean as TimestampedObjectEntityBean;
             return timed != null ? timed.timestamp : 0L;
+        }
+
+        /// <summary>
+        /// Reads a member declared as the plain bean into this subclass, so a stored bean keeps
+        /// its timestamp (writing already includes it: the runtime type is written).
+        /// </summary>
+        public class Converter : JsonConverter
+        {
+            public override bool CanWrite => false;
+
+            public override bool CanConvert(Type objectType)
+            {
+                return typeof(DownstreamObjectEntityBean).IsAssignableFrom(objectType);
+            }
+
+            public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
+            {
+                if (reader.TokenType == JsonToken.Null)
+                {
+                    return null;
+                }
+                Type target = objectType.IsAssignableFrom(typeof(TimestampedObjectEntityBean))
+                    ? typeof(TimestampedObjectEntityBean)
+                    : objectType;
+                object bean = Activator.CreateInstance(target);
+                serializer.Populate(reader, bean);
+                return bean;
+            }
+
+            public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
+            {
+                throw new NotSupportedException();
+            }
         }
     }
 }

@@ -55,6 +55,7 @@ namespace SolsaTec.Common
         /// 远程具体文件的实体数据
         /// </summary>
         [JsonProperty("cmdBean")]
+        [JsonConverter(typeof(TimestampedObjectEntityBean.Converter))]
         public DownstreamObjectEntityBean CmdBean { get; private set; }
 
         public long OriginalFileSize => CmdBean.size;
