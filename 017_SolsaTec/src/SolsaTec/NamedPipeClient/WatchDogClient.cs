@@ -53,10 +53,6 @@ namespace SolsaTec.NamedPipeClient {
     }
 
     /// <summary>
-    /// Exit and restart-client requests do not wait for a reply, presumably because the receiver
-    /// may be shutting down.
-    /// </summary>
-    /// <summary>
     /// Request codes under the names StartParamsHelper sends them by.
     /// </summary>
     public enum ClientRequest {
@@ -70,6 +66,10 @@ namespace SolsaTec.NamedPipeClient {
       SendRequestCheckResponse((byte)code, msg);
     }
 
+    /// <summary>
+    /// Exit and restart-client requests do not wait for a reply, presumably because the receiver
+    /// may be shutting down.
+    /// </summary>
     public void ExitWatchDog() {
       SendRequestNoResponse(CMD_NOTIFY_EXIT, null);
     }
