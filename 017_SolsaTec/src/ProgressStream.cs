@@ -8,7 +8,7 @@ namespace
 /// Read-only pass-through that reports each read's byte count to the callback. Writes and Begin/End
 /// calls throw NotSupportedException.
 /// </summary>
-internal sealed class
+internal class
     ProgressStream : Stream {
     private Stream
         inner;
