@@ -36,7 +36,12 @@ namespace SolsaTec.Context
         
         private static readonly Lazy<GrowthBookContext> INSTANCE = new Lazy<GrowthBookContext>(() => new GrowthBookContext());
         private static readonly Atomic CACHE_FILE_ATOMIC = new Atomic();
-        private static readonly string FEATURE_URL = UrlUtils.JoinUri(RestServers.WEBSITE_URL, "/d/json/features");
+        // The features JSON on the web site (the site root as WebUrlHelper resolves it, ending in '/').
+        private static string FEATURE_URL => WebUrlHelper.GetWebSiteRootURL() + "d/json/features";
+
+        // Attribute carrying the signed-in user's name. The API class naming it is not in the tree;
+        // the key is assumed (only targeting rules read it, and the stand-in evaluates none).
+        private const string USERNAME_ATTRIBUTE = "username";
 
         public static GrowthBookContext Instance => INSTANCE.Value;
 
@@ -304,7 +309,7 @@ namespace SolsaTec.Context
                 }
                 
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(FEATURE_URL);
-                request.Method = Urls.HTTP_METHOD_GET;
+                request.Method = WebRequestMethods.Http.Get;
                 using HttpWebResponse response = (HttpWebResponse)request.GetResponse();
                 // GetResponse throws for non-success codes, so those arrive in the catch below and
                 // also yield an empty string.
@@ -422,7 +427,7 @@ namespace SolsaTec.Context
             // attributes.
             Preconditions.CheckArgument(!string.IsNullOrEmpty(userName));
             JObject json = new JObject();
-            json.Add(GrowthBookDecoratedApi.USERNAME, userName);
+            json.Add(USERNAME_ATTRIBUTE, userName);
             return JsonUtils.SerializeObject(json);
         }
         
