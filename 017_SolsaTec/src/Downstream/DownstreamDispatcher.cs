@@ -19,6 +19,21 @@ namespace Downstream
     /// </summary>
     internal class DownstreamDispatcher
     {
+        /// <summary>
+        /// Sets or clears the read-only attribute; true when it was changed, so the caller
+        /// restores it afterwards (IOUtils.SetFileReadonly reports nothing).
+        /// </summary>
+        private static bool ChangeReadonly(string path, bool readOnly)
+        {
+            var info = new System.IO.FileInfo(path);
+            if (!info.Exists || info.IsReadOnly == readOnly)
+            {
+                return false;
+            }
+            info.IsReadOnly = readOnly;
+            return true;
+        }
+
         private static readonly ILog logger = LogManager.GetLogger(typeof(DownstreamDispatcher));
 
         private readonly DownstreamObjectHandler objectDeleteProcessor;
@@ -118,7 +133,7 @@ namespace Downstream
                         // restore it.
                         if (currentObject != null && !currentObject.Dir)
                         {
-                            fileReadonlySet = IOUtils.SetFileReadonly(renleniaPath.ToAbsolutePath(), false);
+                            fileReadonlySet = ChangeReadonly(renleniaPath.ToAbsolutePath(), false);
                         }
 
                         // The stored object differs only by path form from the command's path (for
@@ -153,7 +168,7 @@ namespace Downstream
 
                             if (File.Exists(renleniaPath.ToAbsolutePath()))
                             {
-                                fileReadonlySet = IOUtils.SetFileReadonly(renleniaPath.ToAbsolutePath(), false);
+                                fileReadonlySet = ChangeReadonly(renleniaPath.ToAbsolutePath(), false);
                             }
                         }
 

@@ -355,7 +355,7 @@ namespace Downstream
 
 				SolsaTec.Event.DownstreamEvent downstreamEvent = events[num];
 
-				if (downstreamEvent.Type != Renlenia.Common.OperationType.Move && downstreamEvent.Type != Renlenia.Common.OperationType.MoveXip)
+				if (downstreamEvent.Type != SolsaTec.Common.OperationType.Move && downstreamEvent.Type != SolsaTec.Common.OperationType.MoveXip)
 
 				{
 
@@ -378,7 +378,7 @@ namespace Downstream
 
 					dictionary.Add(downstreamEvent.SrcPath, null);
 
-					if (downstreamEvent.Type == Renlenia.Common.OperationType.MoveXip)
+					if (downstreamEvent.Type == SolsaTec.Common.OperationType.MoveXip)
 
 					{
 
@@ -470,7 +470,7 @@ namespace Downstream
 
 			// Only creates, deletes and, when includeUpdates is set, live updates can join. Each
 			// one widens commonParent to an ancestor covering both paths.
-			if (curCmd.OpType == Renlenia.Common.OperationType.Create || curCmd.OpType == Renlenia.Common.OperationType.Delete || IsGroupableUpdate(curCmd))
+			if (curCmd.OpType == SolsaTec.Common.OperationType.Create || curCmd.OpType == SolsaTec.Common.OperationType.Delete || IsGroupableUpdate(curCmd))
 
 			{
 
@@ -504,7 +504,7 @@ namespace Downstream
 
 			{
 
-				if (command.OpType == Renlenia.Common.OperationType.Update)
+				if (command.OpType == SolsaTec.Common.OperationType.Edit)
 
 				{
 

@@ -70,9 +70,15 @@ namespace Downstream
             }
         }
 
+        /// <summary>The registered context of a found sandbox; null when none was found.</summary>
+        private static NSSandboxContext ToContext(NSSandbox found)
+        {
+            return found == null ? null : SandboxRegistry.SandboxRegistry.Instance.FindContext(found);
+        }
+
         private void ScanExisting(string directory)
         {
-            foreach (var path in Pri.LongPath.Directory.EnumerateFileSystemEntries(directory, StringPool.GetString(40168), System.IO.SearchOption.TopDirectoryOnly))
+            foreach (var path in System.IO.Directory.EnumerateFileSystemEntries(directory, StringPool.GetString(40168), System.IO.SearchOption.TopDirectoryOnly))
             {
                 // Links are skipped here, as in OnCreated; only OnChanged acts on them.
                 var isDirectory = Pri.LongPath.File.GetAttributes(path).HasFlag(System.IO.FileAttributes.Directory);
@@ -137,7 +143,7 @@ namespace Downstream
                         if (!isCloudFileItem)
                         {
                             var target = ShellLinkHelper.GetShellLinkTarget(path);
-                            sandbox = SandboxRegistry.SandboxRegistry.Instance.FindSandboxByPath(target);
+                            sandbox = ToContext(SandboxRegistry.SandboxRegistry.Instance.FindSandboxByPath(target));
                             if (sandbox != null)
                             {
                                 CloudFileService.TryConvertToPlaceholder(path, sandbox.Name.ID, CF_CONVERT_FLAGS.CF_CONVERT_FLAG_MARK_IN_SYNC);
@@ -148,7 +154,7 @@ namespace Downstream
                             // For an existing placeholder, the file id is used rather than the
                             // link target.
                             var fileId = CloudFileService.GetPlaceholderFileId(path);
-                            sandbox = SandboxRegistry.SandboxRegistry.Instance.FindSandboxByFileId(fileId);
+                            sandbox = ToContext(SandboxRegistry.SandboxRegistry.Instance.FindSandboxByFileId(fileId));
                         }
                         // Only a sandbox that is not itself a placeholder has its pin state
                         // mirrored, and the method returns either way.

@@ -51,6 +51,9 @@ namespace Downstream
             }
 
             var blocks = digestBuilder.Blocks;
+            // Blocks are read through the subclass's wrapper (throttling, progress); the position
+            // is set on the underlying stream, which the wrappers read from without buffering.
+            Stream body = WrapStream(path, stream);
             bool singleBlock = blocks.Count == 1;
             long offset = 0;
             foreach (BlockRecord block in blocks)
@@ -58,12 +61,21 @@ namespace Downstream
                 if (singleBlock || !ApiEndpoints.CheckBlock(block.RecordBase64))
                 {
                     stream.Seek(offset, SeekOrigin.Begin);
-                    ApiEndpoints.StoreBlock(stream, block.Length, block.RecordUrlSafeBase64, CompressionMethod.NONE);
+                    ApiEndpoints.StoreBlock(body, block.Length, block.RecordUrlSafeBase64, CompressionMethod.NONE);
                 }
                 offset += block.Length;
             }
             ApiEndpoints.StoreBlockList(digestBuilder.BlockHashes, digest.RecordUrlSafeBase64);
             return plan;
+        }
+
+        /// <summary>
+        /// The stream the block contents are read from; subclasses wrap it to report progress or
+        /// to throttle. The base sends the file stream as it is.
+        /// </summary>
+        protected virtual Stream WrapStream(RenleniaPath path, Stream stream)
+        {
+            return stream;
         }
 
         /// <summary>A new version of an existing object goes up the same way as new content.</summary>

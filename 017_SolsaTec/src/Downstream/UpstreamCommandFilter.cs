@@ -37,9 +37,11 @@ namespace Downstream
 			}
 
 			var cmdType = ((UpstreamCommand)command).Type;
-			if (cmdType == UpstreamCommandType.COMMIT_CREATE_FOLDER ||
-			    cmdType == UpstreamCommandType.COMMIT_UPDATE_FILE ||
-			    cmdType == UpstreamCommandType.COMMIT_CREATE_FILE)
+			// The built command types are 016's: a folder commit is a FolderChange, a file create or
+			// update a FileChange (COMMIT_CREATE_FOLDER / COMMIT_CREATE_FILE / COMMIT_UPDATE_FILE in
+			// 017's enum). A FileChange that deletes fails the rename below and passes unchanged.
+			if (cmdType == UpstreamCommandType.FolderChange ||
+			    cmdType == UpstreamCommandType.FileChange)
 			{
 				var path = command.RenleniaPath;
 				var name = path.GetName();

@@ -54,10 +54,13 @@ namespace Downstream
                         StringResources.NOTIFYICON_BALLONTIP_TEXT_MISSING_LOCAL_FOLDER, () => RenleniaInteractor.Ui.ShowFolderMovedDetailDialog(sandbox), false);
 
                     RenleniaInteractor.Ui.ShowFolderMovedDetailDialog(sandbox);
-                    throw new PauseSyncException(StringPool.GetString(137686) +
-                                                 sandbox.Name 
+                    // The built PauseSyncException carries its fixed message only, so the
+                    // sandbox details go to the log before it is thrown.
+                    LogManager.GetLogger(typeof(UpstreamUnbindHandler)).Warn(StringPool.GetString(137686) +
+                                                 sandbox.Name
                                                  + StringPool.GetString(137777) +
                                                  sandbox.LocalAbsPath + StringPool.GetString(137832));
+                    throw new PauseSyncException();
                 case MissingLocalFolderPolicy.TranslateToPlaceholder:
                 {
                     SandboxManager.MoveSandboxToNewLocation(context, this.coordinator);

@@ -7,6 +7,7 @@ namespace App.Resources
 {
     using System.IO;
     using SolsaTec.Common;
+    using VirusDetectedException = SolsaTec.Common.VirusDetectedException;
     using SolsaTec.Commands;
     using SyvoNor.Utils;
     using SolsaTec.Exe.Downstream;

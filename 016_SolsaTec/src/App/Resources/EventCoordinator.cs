@@ -7,6 +7,7 @@ using SyvoNor.Utils;
 using System;
 using System.Collections.Generic;
 using Event = SolsaTec.DAO.EventDAO.Event;
+using LockEventHandler = Downstream.LockEventHandler;
 
 namespace App.Resources
 {

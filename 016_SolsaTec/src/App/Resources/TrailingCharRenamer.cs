@@ -47,8 +47,10 @@ namespace App.Resources
 
             switch (((UpstreamCommand)command).Type)
             {
-                case UpstreamCommandType.CREATE_DIR:
-                case UpstreamCommandType.CREATE_FILE:
+                // CREATE_DIR / CREATE_FILE in the enum this was written against; the built enum
+                // has the folder and file change types.
+                case UpstreamCommandType.FolderChange:
+                case UpstreamCommandType.FileChange:
                     RenleniaPath path = command.RenleniaPath;
                     string name = path.GetName();
                     if (!string.IsNullOrEmpty(name))
