@@ -202,7 +202,7 @@ namespace SolsaTec.Helpers {
                         Arguments = StringTable.DecodeString(74248),
                         FileName = postUpdaterExePath,
                         WindowStyle = ProcessWindowStyle.Hidden
-                    }, showErrorMsg: true);
+                    });
                     // A failed launch returns false, which stops IsDependantsAllRight.
                     if (!isRunSuccess) {
                         LOGGER.Warn(StringTable.DecodeString(74283) + postUpdaterExePath + StringTable.DecodeString(74332));
@@ -263,9 +263,9 @@ namespace SolsaTec.Helpers {
                 } else {
                     // 提示关闭可能存在的冲突应用程序
                     if (isDropboxStartOnBoot)
-                        RenleniaGUI.Instance.AsyncShowBalloonMsg(ToolTipIcon.Info, string.Empty,
+                        MainFormBridge.Call("AsyncShowBalloonMsg", ToolTipIcon.Info, string.Empty,
                             String.Format(LocalizedResources.WOULD_YOU_LIKE_TO_DISABLE_APP_AUTOSTART, ONE_DRIVE),
-                            delegate (object sender, EventArgs e) {
+                            (EventHandler)delegate (object sender, EventArgs e) {
                                 // Startup for OneDrive is disabled only if the user clicks the
                                 // balloon, never automatically.
                                 DisableOtherAppOnBoot(ONE_DRIVE);
@@ -293,9 +293,9 @@ namespace SolsaTec.Helpers {
             LOGGER.Info(StringTable.DecodeString(74707) + appName + ' ' + result + ".");
 
             string text = String.Format(LocalizedResources.DISABLING_APP_AUTOSTART, appName) + ' ' + result;
-            RenleniaGUI.Instance.AsyncShowBalloonMsg(ToolTipIcon.Info, string.Empty,
+            MainFormBridge.Call("AsyncShowBalloonMsg", ToolTipIcon.Info, string.Empty,
                 text,
-                delegate (object sender, EventArgs e) {
+                (EventHandler)delegate (object sender, EventArgs e) {
                     WebLinks.OpenUrl(StringTable.DecodeString(85334));
                 }
             );
