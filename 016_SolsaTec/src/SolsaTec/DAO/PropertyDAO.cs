@@ -11,16 +11,6 @@ namespace SolsaTec.DAO
     public class PropertyDAO
     {
         public const string SYSTEM_CONFIG_TABLE = "config";
-
-        /// <summary>
-        /// Table of the sync thread's notice state (when a notice was last shown, and the flags it
-        /// keeps through SaveNoticeState/GetNoticeState). No separate table of that name survives in
-        /// either copy, so these keys live in the system config table.
-        /// </summary>
-        public const string PnCategory = SYSTEM_CONFIG_TABLE;
-
-        /// <summary>Key: the date the low-disk-space notice was last shown (ShortDateString).</summary>
-        public const string LowStorageLastNofity = "low_storage_last_notify";
         internal const string ColumnId = "id";
         internal const string ColumnKey = "key";
         internal const string ColumnValue = "value";

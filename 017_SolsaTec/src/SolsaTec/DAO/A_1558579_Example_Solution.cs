@@ -158,6 +158,36 @@ namespace SolsaTec.DAO {
         /// writes and reads it as "sandbox").
         /// </summary>
         public const string PROPERTY_NAME_SANDBOX_CONFIG = "sandbox";
+
+        /// <summary>
+        /// Table of the sync thread's notice state (when a notice was last shown, and the flags it
+        /// keeps through its notice-state calls). No separate table of that name survives, so these
+        /// keys live in the system config table.
+        /// </summary>
+        public const string PnCategory = SYSTEM_CONFIG_TABLE;
+
+        /// <summary>Key: the date the low-disk-space notice was last shown (ShortDateString).</summary>
+        public const string LowStorageLastNofity = "low_storage_last_notify";
+
+        /// <summary>Tables by the names the older sign-in dialog uses.</summary>
+        public static class Dirs
+        {
+            /// <summary>The internal property table (<see cref="PROPERTY_KEY_INTERNAL"/>).</summary>
+            public static readonly string Internal = PROPERTY_KEY_INTERNAL;
+        }
+
+        /// <summary>
+        /// Keys by the names the older sign-in dialog uses: the account's e-mail is the stored user
+        /// name, the login token is stored encrypted; need_reauth and predefined_email have no
+        /// constant elsewhere and keep their own names.
+        /// </summary>
+        public static class Key
+        {
+            public const string user_email = Property.PROPERTY_KEY_USER_NAME;
+            public const string login_token = Property.PROPERTY_KEY_ENCRYPTED_TOKEN;
+            public const string need_reauth = "need_reauth";
+            public const string predefined_email = "predefined_email";
+        }
         private static log4net.ILog Logger = log4net.LogManager.GetLogger(typeof(PropertyDAO));
         /// <summary>
         /// This builds the operation without running it. The table name is checked when the
