@@ -271,6 +271,11 @@ namespace SolsaTec.DAO {
         public static Property Get(Renlenia.Common.DAO.SQLOperator instance, string tableName, string key) {
             return instance.ExecuteSQLReader<Property>(GetOp(tableName, key), true);
         }
+        /// <summary>The stored string, or null when the key is missing or empty.</summary>
+        public static string GetString(Renlenia.Common.DAO.SQLOperator instance, string tableName, string key) {
+            return GetString(instance, tableName, key, null);
+        }
+
         public static string GetString(Renlenia.Common.DAO.SQLOperator instance, string tableName, string key, string defaultValue) {
             Property property = Get(instance, tableName, key);
             // An empty stored value counts the same as a missing row, so callers get defaultValue
