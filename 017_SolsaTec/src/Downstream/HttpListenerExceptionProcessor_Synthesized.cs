@@ -239,6 +239,15 @@ namespace Downstream
 
 		}
 
+		/// <summary>
+		/// 017's OperationType.MoveXip (a move across sync folders); the built enum has no such member
+		/// yet, so it is matched by name and no event matches until the enum gains it.
+		/// </summary>
+		private static bool IsMoveXip(SolsaTec.Common.OperationType type)
+		{
+			return type.ToString() == "MoveXip";
+		}
+
 		private EventCursor GetCursor(long sandboxId, string editorAccount, string machineName)
 
 		{
@@ -355,7 +364,7 @@ namespace Downstream
 
 				SolsaTec.Event.DownstreamEvent downstreamEvent = events[num];
 
-				if (downstreamEvent.Type != SolsaTec.Common.OperationType.Move && downstreamEvent.Type != SolsaTec.Common.OperationType.MoveXip)
+				if (downstreamEvent.Type != SolsaTec.Common.OperationType.Move && !IsMoveXip(downstreamEvent.Type))
 
 				{
 
@@ -378,7 +387,7 @@ namespace Downstream
 
 					dictionary.Add(downstreamEvent.SrcPath, null);
 
-					if (downstreamEvent.Type == SolsaTec.Common.OperationType.MoveXip)
+					if (IsMoveXip(downstreamEvent.Type))
 
 					{
 
