@@ -247,6 +247,15 @@ namespace SolsaTec.Helpers
             return Path.Combine(PATH_APP_TEMP, Path.GetRandomFileName() + ".tmp");
         }
 
+        /// <summary>
+        /// The older account dialog's name for <see cref="RemoveUserAndCleanupUserData"/>: signs
+        /// the account out of the list and deletes its data.
+        /// </summary>
+        public static void DeleteUserData(UserDataPath dataPath)
+        {
+            RemoveUserAndCleanupUserData(dataPath);
+        }
+
         // Clean up the space of a user
         public static void RemoveUserAndCleanupUserData(UserDataPath dataPath)
         {
