@@ -107,6 +107,15 @@ namespace SolsaTec.Common
         _allPathsUnderUserRoot.Add(MirrorDir);
       }
       public string AccountName { get; }
+
+      /// <summary>
+      /// Same account (the account dialog's comparison): account names compared exactly, as the
+      /// signed-in list compares them.
+      /// </summary>
+      public bool IsEquals(UserDataPath other)
+      {
+        return other != null && string.Equals(AccountName, other.AccountName, StringComparison.Ordinal);
+      }
       public string RdiffSigDir { get; } // absolute
       public string DbDir { get; } // absolute
       public string MirrorDir { get; } // absolute

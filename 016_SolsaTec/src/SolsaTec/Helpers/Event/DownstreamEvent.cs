@@ -30,6 +30,9 @@ namespace SolsaTec.Event
 
         public Int64 EventId;
 
+        /// <summary>The object's extended attributes from the server command (virus flag, times).</summary>
+        public Renlenia.Common.ExAttribute ExAttr;
+
         public DownstreamEvent(ServerAppCommand cmd)
         {
             Type = cmd.OpType;
@@ -52,6 +55,7 @@ namespace SolsaTec.Event
                 Size = cmd.Size;
             }
             EventId = cmd.EventID;
+            ExAttr = cmd.ExAttr;
         }
 
         /// <summary>
