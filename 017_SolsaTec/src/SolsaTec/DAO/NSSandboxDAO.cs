@@ -287,6 +287,12 @@ namespace SolsaTec.DAO
             );
         }
 
+        /// <summary>The older home-migration dialog's name for <see cref="MigrateSandboxPath"/>.</summary>
+        public static void MigrateHome(NSSandbox oldSandbox, String newHome)
+        {
+            MigrateSandboxPath(oldSandbox, newHome);
+        }
+
         public static void MigrateSandboxPath(NSSandbox oldSandbox, String newHome)
         {
             var sql = new SqlOperation<object>((cmd) =>
