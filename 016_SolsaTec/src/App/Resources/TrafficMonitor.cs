@@ -69,6 +69,12 @@ namespace App.Resources
         /// <summary>
         /// ReportUpload runs outside the lock so the event requests do not hold it.
         /// </summary>
+        /// <summary>DownstreamWriter's name for <see cref="RecordDownload"/> (a finished download).</summary>
+        public void ReportFileDone(RenleniaPath path, long size, bool isLan, long realSize)
+        {
+            RecordDownload(path, size, isLan, realSize);
+        }
+
         public void RecordUpload(RenleniaPath path, long size, long realSize)
         {
             lock (this)

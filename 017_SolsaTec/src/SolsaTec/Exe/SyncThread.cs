@@ -13,6 +13,9 @@ using SolsaTec.DAO;
 using SolsaTec.Disk;
 using SolsaTec.Driver;
 using SolsaTec.Exceptions;
+// Both namespaces define these; DownstreamWriter (the file writer) throws the SolsaTec.Common ones.
+using SyncPausedException = SolsaTec.Common.SyncPausedException;
+using VirusDetectedException = SolsaTec.Common.VirusDetectedException;
 using SolsaTec.GUI;
 using SolsaTec.Helpers;
 using SolsaTec.Interceptor;
