@@ -136,7 +136,8 @@ namespace Downstream
         public int LockedFilePeriodicalUploadIntervalMinutes { get; set; }
         public int BadgeShowMode { get; set; }
         public bool IsBadgeWelcomeShowed { get; set; }
-        public string MirrorSyncRootConnectionKey { get; set; }
+        /// <summary>Connection key of the mirror folder's cloud-files sync root (0 until connected).</summary>
+        public long MirrorSyncRootConnectionKey { get; set; }
 
         /// <summary>
         /// Sync of a folder stops when the user paused it, or it was paused on battery saver or a
