@@ -69,7 +69,7 @@ namespace App.Resources
 			{
 				return false;
 			}
-			return SolsaTec.Shared.SandboxACL.HasReadCap(SolsaTec.Context.NSSandboxContext.GetPathCaps(path, capsOnPaths));
+			return Renlenia.Common.SandboxACL.HasReadCap(SolsaTec.Context.NSSandboxContext.GetPathCaps(path, capsOnPaths));
 		}
 
 		public override string ToString()

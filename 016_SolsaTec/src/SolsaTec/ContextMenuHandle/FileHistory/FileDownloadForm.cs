@@ -13,6 +13,8 @@ using Path = Pri.LongPath.Path;
 using FileInfo = Pri.LongPath.FileInfo;
 using LongPathFile = Pri.LongPath.File;
 using SolsaTec.Shared;
+// The status codes a ServerException carries are the HTTP ones.
+using RenleniaStatusCode = System.Net.HttpStatusCode;
 
 namespace SolsaTec.ContextMenuHandle.FileHistory
 {
