@@ -49,7 +49,7 @@ namespace App.Resources
             }
 
             // Ignored paths are dropped quietly, without recording a sync error.
-            if (RenleniaPathHelper.IsIgnoredFSObject(sc, command.RenleniaPath))
+            if (RenleniaPathHelper.IsIgnoredFSObject(sc, command.RenleniaPath, out _))
             {
                 if (logger.IsDebugEnabled)
                 {

@@ -125,7 +125,7 @@ namespace App.Resources
                     LOG.Warn("Windows peculiar path cannot be here " + localPath, aex);
                     // Rethrown as InvalidPathCharsException so the outer handler records the whole
                     // folder as an illegal-character sync error.
-                    throw new System.IO.InvalidPathCharsException(aex);
+                    throw new SolsaTec.Exceptions.InvalidPathCharsException(aex);
                 }
 
                 foreach (string p in dir)
@@ -175,7 +175,7 @@ namespace App.Resources
                     //忽略: 不存在的或者类型无法识别的文件
                 }
             }
-            catch (System.IO.InvalidPathCharsException)
+            catch (SolsaTec.Exceptions.InvalidPathCharsException)
             {
                 SyncErrorMgr.Instance.RecordSyncError(localPath,
                     SyncErrorsReason.ILLEGAL_CHARACTER);

@@ -3,6 +3,7 @@ using System;
 using SolsaTec.Context;
 using SolsaTec.Helpers;
 using log4net;
+using ObjectType = SolsaTec.Common.ObjectType;
 
 namespace SolsaTec.Interceptor
 {
@@ -39,7 +40,7 @@ namespace SolsaTec.Interceptor
                 return null;
             }
 
-            if (RenleniaPathHelper.IsIgnoredFSObject(context, command.RenleniaPath))
+            if (RenleniaPathHelper.IsIgnoredFSObject(context, command.RenleniaPath, out _))
             {
                 if (log.IsDebugEnabled)
                 {
