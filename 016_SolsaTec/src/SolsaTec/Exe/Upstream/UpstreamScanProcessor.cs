@@ -1,3 +1,4 @@
+using InvalidPathCharsException = SolsaTec.Exceptions.InvalidPathCharsException;
 using SolsaTec.Context;
 using SolsaTec.DAO;
 using SyvoNor.DataStructure;
