@@ -209,6 +209,33 @@ namespace SolsaTec.Placeholder
                 .Select(DirectoryUtils.CalculateDirSizeRecursively).Sum();
         }
 
+        /// <summary>
+        /// Whether asking the user to free placeholder cache can help a full disk at
+        /// <paramref name="path"/>: a placeholder sync folder lies on the same volume and holds
+        /// content on disk. (No copy of the original body is in the tree; this is what the callers,
+        /// SyncThread on SpaceNotEnough and the GUI's disk-space check, use it to decide.)
+        /// </summary>
+        public static bool ShouldManualCleanup(string path)
+        {
+            if (string.IsNullOrEmpty(path))
+            {
+                return false;
+            }
+            try
+            {
+                var root = System.IO.Path.GetPathRoot(System.IO.Path.GetFullPath(path));
+                return GetPlaceholderSandboxList().Any(sandbox =>
+                    !string.IsNullOrEmpty(sandbox.LocalAbsPath)
+                    && string.Equals(System.IO.Path.GetPathRoot(sandbox.LocalAbsPath), root, StringComparison.OrdinalIgnoreCase)
+                    && DirectoryUtils.CalculateDirSizeRecursively(new RenleniaDirectoryInfo(sandbox.LocalAbsPath)) > 0);
+            }
+            catch (Exception e)
+            {
+                TAG.Warn("Cannot tell whether placeholder cleanup helps for " + path, e);
+                return false;
+            }
+        }
+
         private static List<NSSandbox> GetPlaceholderSandboxList()
         {
             return SandboxRegistry.Instance.PlaceHolderSandboxes;
