@@ -45,6 +45,13 @@ namespace Renlenia.Common {
             /// Signed-in users get nothing, so only the creator can reach the folder (as GetDefaultPerm).
             /// </summary>
             AccessibleByMe = NO_RIGHT,
+            /// <summary>
+            /// The older sharing dialog's names (016 SyncFolderACLControl): OWNER is a member or
+            /// group with the manage right, shown as manager; BEFORE_SIGNED is the signed level of a
+            /// folder shared with invitees only, which signed-in users cannot reach.
+            /// </summary>
+            OWNER = MANAGE,
+            BEFORE_SIGNED = NO_RIGHT,
         }
         [Flags]
         public enum Caps {

@@ -259,6 +259,9 @@ namespace Renlenia.StorageProvider
         public enum CF_OPERATION_ACK_DATA_FLAGS : uint { CF_OPERATION_ACK_DATA_FLAG_NONE = 0 }
 
         [Flags]
+        public enum CF_OPERATION_TRANSFER_PLACEHOLDERS_FLAGS : uint { None = 0, DisableOnDemandPopulation = 1 }
+
+        [Flags]
         public enum CF_OPERATION_ACK_DEHYDRATE_FLAGS : uint { CF_OPERATION_ACK_DEHYDRATE_FLAG_NONE = 0 }
 
         [Flags]
@@ -507,6 +510,21 @@ namespace Renlenia.StorageProvider
             public long ReturnedLength;
         }
 
+        /// <summary>
+        /// The answer to a fetch-placeholders request: the folder's children (PlaceholderCount
+        /// CF_PLACEHOLDER_CREATE_INFO structures at PlaceholderArray), or a failure status.
+        /// </summary>
+        [StructLayout(LayoutKind.Sequential)]
+        public struct TransferPlaceholders
+        {
+            public CF_OPERATION_TRANSFER_PLACEHOLDERS_FLAGS Flags;
+            public int CompletionStatus;
+            public long PlaceholderTotalCount;
+            public IntPtr PlaceholderArray;
+            public uint PlaceholderCount;
+            public uint EntriesProcessed;
+        }
+
         [StructLayout(LayoutKind.Sequential)]
         public struct AckData
         {
@@ -555,6 +573,7 @@ namespace Renlenia.StorageProvider
             public TransferData TransferData;
             public RetrieveData RetrieveData;
             public AckData AckData;
+            public TransferPlaceholders TransferPlaceholders;
             public RestartHydration RestartHydration;
             public AckDehydrate AckDehydrate;
             public AckRename AckRename;

@@ -473,6 +473,37 @@ namespace Renlenia.StorageProvider
                 case CF_OPERATION_TYPE.AckData:
                     transfer.AckStatus = parameters.Union.AckData.CompletionStatus;
                     return S_OK;
+                case CF_OPERATION_TYPE.TransferPlaceholders:
+                {
+                    // The children are created in the folder being listed; a folder whose listing
+                    // is complete is not asked again.
+                    var placeholders = parameters.Union.TransferPlaceholders;
+                    transfer.AckStatus = placeholders.CompletionStatus;
+                    if (placeholders.CompletionStatus != 0)
+                    {
+                        return S_OK;
+                    }
+
+                    uint processed = 0;
+                    var size = Marshal.SizeOf(typeof(CF_PLACEHOLDER_CREATE_INFO));
+                    for (var i = 0; i < placeholders.PlaceholderCount; i++)
+                    {
+                        var entry = placeholders.PlaceholderArray + i * size;
+                        var created = (CF_PLACEHOLDER_CREATE_INFO)Marshal.PtrToStructure(entry, typeof(CF_PLACEHOLDER_CREATE_INFO));
+                        Marshal.WriteInt32(entry, (int)Marshal.OffsetOf(typeof(CF_PLACEHOLDER_CREATE_INFO), "Result"),
+                            CreatePlaceholder(transfer.Path, ref created));
+                        processed++;
+                    }
+
+                    parameters.Union.TransferPlaceholders.EntriesProcessed = processed;
+                    var folder = Find(transfer.Path);
+                    if (folder != null && placeholders.Flags.HasFlag(CF_OPERATION_TRANSFER_PLACEHOLDERS_FLAGS.DisableOnDemandPopulation))
+                    {
+                        folder.OnDemandPopulation = false;
+                    }
+
+                    return S_OK;
+                }
                 case CF_OPERATION_TYPE.AckDehydrate:
                     transfer.AckStatus = parameters.Union.AckDehydrate.CompletionStatus;
                     return S_OK;

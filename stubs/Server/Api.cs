@@ -84,10 +84,25 @@ namespace ServerStandIn
             if (!routes.TryGetValue(path, out var h)) throw new ApiError(404, "IllegalArgument", "no such call: " + path);
             lock (st.Lock)
             {
-                if (!Open.Contains(path) && r.Ctx.Request.Headers["Authorization"] != st.Account.Token)
+                if (!Open.Contains(path) && !IsSession(r.Ctx.Request.Headers["Authorization"]))
                     throw new ApiError(401, "UnAuthorized", "no valid session");
                 h(r);
             }
+        }
+
+        /// <summary>
+        /// The client sends its session as Base64(user) "-" Base64(machine) ":" token
+        /// (RenleniaRequestHelper.GetAuthorizationHeader); the user must be the account and the token
+        /// its session token. A bare token is taken as well.
+        /// </summary>
+        bool IsSession(string auth)
+        {
+            if (auth == null) return false;
+            int colon = auth.IndexOf(':');
+            if (colon < 0) return auth == st.Account.Token;
+            var user = Req.DecodeText(auth.Substring(0, colon).Split('-')[0]);
+            return auth.Substring(colon + 1) == st.Account.Token
+                && string.Equals(user, st.Account.UserName, StringComparison.OrdinalIgnoreCase);
         }
 
         // ---- account, sign-in and devices ----

@@ -1,5 +1,5 @@
 using log4net;
-using SolsaTec.Helpers;
+using SolsaTec.GUI;
 using SyvoNor.Utils;
 using System;
 using System.Diagnostics;
@@ -22,10 +22,7 @@ namespace SolsaTec
         private const String WATCH_DOG_PROCESS_NAME = "FendaDex.exe";
 
         private static volatile EventWaitHandle keepAliveEvent = null;
-        // The main form is looked up by name (SolsaTec.GUI.RenleniaGUI, its static Instance and
-        // SyncSetStartArgs, through MainFormBridge), so this entry point builds while the GUI area
-        // is still out of the build; without it Main stops, logged, where the form would be shown.
-        private static volatile Form mainForm = null;
+        private static volatile RenleniaGUI mainForm = null;
 
         public static readonly bool IS_DEBUG = false;
         public static readonly bool IS_ENTERPRISE = false;
@@ -60,27 +57,9 @@ namespace SolsaTec
             StartWatchDog();
 
             log.Info("Current renlenia version is " + UpgradeThread.CURRENT_VERSION);
-            mainForm = CreateMainForm(args);
-            if (mainForm == null)
-            {
-                log.Fatal("The main form " + MainFormBridge.MAIN_FORM_TYPE_NAME + " is not part of this build; stopping before the GUI.");
-                return;
-            }
+            mainForm = RenleniaGUI.Instance;
+            mainForm.SyncSetStartArgs(args);
             Application.Run(mainForm);
-        }
-
-        /// <summary>
-        /// RenleniaGUI.Instance, handed the start arguments (SyncSetStartArgs); null when the form
-        /// is not in this build.
-        /// </summary>
-        internal static Form CreateMainForm(string[] args)
-        {
-            Form form = MainFormBridge.Instance as Form;
-            if (form != null)
-            {
-                MainFormBridge.Call("SyncSetStartArgs", new object[] { args });
-            }
-            return form as Form;
         }
 
         private static void StartWatchDog()

@@ -29,6 +29,34 @@ namespace Downstream
 
         #endregion
 
+        #region Listing
+
+        /// <summary>The server entries of one folder (all pages), for filling an on-demand folder.</summary>
+        public static System.Collections.Generic.List<DownstreamObjectEntityBean> ListDirectoryEntities(RenleniaPath dir)
+        {
+            return FetchDirectoryEntities(dir.Sandbox.Identifier, dir.ToRenleniaPath(), null);
+        }
+
+        #endregion
+
+        #region Badge
+
+        /// <summary>
+        /// The token the badge helper presents to the badge event server, with that server's host
+        /// and scheme (handed on to the badge over the badge pipe).
+        /// </summary>
+        public static BadgeServerTokenResponse GetBadgeServerToken()
+        {
+            var request = RenleniaRequest.MakeGetBadgeServerTokenRequest(GetAuthToken());
+            using (HttpWebResponseShim response = RenleniaNetManager.SendHttpRequest(request, null))
+            {
+                RenleniaNetManager.ConfirmStatusCode(HttpStatusCode.OK, response.StatusCode, request);
+                return RenleniaNetManager.RetrieveJsonObjectFromResponse<BadgeServerTokenResponse>(response);
+            }
+        }
+
+        #endregion
+
         #region Replies
 
         /// <summary>Sends a metadata write and returns the object version the server assigned.</summary>
@@ -125,9 +153,9 @@ namespace Downstream
 
         public static void ReplicateDeletion(RenleniaObject renleniaObject) => Delete(renleniaObject);
 
-        public static void RecordSubdirectoriesFromSubEntries(RenleniaPath dirPath, System.Collections.Generic.IList<RenleniaObject> children)
+        public static void RecordSubdirectoriesFromSubEntries(RenleniaPath dirPath, System.Collections.Generic.IEnumerable<RenleniaObject> children)
         {
-            RenleniaObjectDAO.InsertDirChildren(dirPath, children);
+            RenleniaObjectDAO.InsertDirChildren(dirPath, System.Linq.Enumerable.ToList(children));
         }
 
         #endregion
@@ -204,5 +232,21 @@ namespace Downstream
         }
 
         #endregion
+    }
+}
+
+namespace Downstream
+{
+    /// <summary>Reply of the badge server token request (ApiEndpoints.GetBadgeServerToken).</summary>
+    internal class BadgeServerTokenResponse
+    {
+        [Newtonsoft.Json.JsonProperty("token")]
+        public string Token { get; set; }
+
+        [Newtonsoft.Json.JsonProperty("domainName")]
+        public string DomainName { get; set; }
+
+        [Newtonsoft.Json.JsonProperty("useSSL")]
+        public bool UseSSL { get; set; }
     }
 }

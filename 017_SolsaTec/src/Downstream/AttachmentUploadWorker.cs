@@ -144,7 +144,7 @@ namespace Downstream
             var provider = new ProgressStreamProvider(new Action<long>(ReportProgress));
             try
             {
-                provider.Upload(renleniaPath);
+                provider.UploadFileIfChanged(renleniaPath);
             }
             catch (Exception ex)
             {

@@ -42,15 +42,12 @@ namespace Downstream
                     service.Start();
                     service.WaitForStatus(ServiceControllerStatus.Running);
                 }
+                // Inside the try: where services cannot be controlled (Mono), Close throws as Status does.
+                service.Close();
             }
             catch (Exception e) // could not found
             {
                 log.Warn(ClientStrings.CannotStartRenleniaService, e);
-            }
-            finally
-            {
-                // Close releases the controller handle whether or not the start worked.
-                service.Close();
             }
         }
 

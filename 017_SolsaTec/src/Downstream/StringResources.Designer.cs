@@ -787,6 +787,12 @@ namespace Downstream {
             }
         }
         
+        internal static string DOCUMENTS_URL {
+            get {
+                return ResourceManager.GetString("DOCUMENTS_URL", resourceCulture);
+            }
+        }
+        
         internal static string DONOT_SYNC_CODE_FILES {
             get {
                 return ResourceManager.GetString("DONOT_SYNC_CODE_FILES", resourceCulture);

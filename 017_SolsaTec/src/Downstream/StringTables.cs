@@ -3,6 +3,8 @@ namespace Downstream
     /// <summary>The log texts of the engine, by name (no text table ships with the code: each value is its key).</summary>
     internal static class Strings
     {
+        public const string CMD_NOTIFYICON_MSG_NO_TRAFFIC = "CMD_NOTIFYICON_MSG_NO_TRAFFIC";
+        public const string CMD_NOTIFYICON_MSGFORMAT = "CMD_NOTIFYICON_MSGFORMAT";
         public const string CONFIG_ENTRY_TOO_LARGE = "CONFIG_ENTRY_TOO_LARGE";
         public const string DB_OBJECT_MISSING_0_1 = "DB_OBJECT_MISSING_0_1";
         public const string DB_SANDBOX_OBJECT_MISSING = "DB_SANDBOX_OBJECT_MISSING";
@@ -10,6 +12,7 @@ namespace Downstream
         public const string DOWNSYNC_FROM_0_TO_1 = "DOWNSYNC_FROM_0_TO_1";
         public const string ERROR_CANNOT_DETECT_OUTLOOK_3453601 = "ERROR_CANNOT_DETECT_OUTLOOK_3453601";
         public const string ERROR_CREATE_SANDBOX = "ERROR_CREATE_SANDBOX";
+        public const string EXC_UNSUPPORTED_NOTIFYSTATE = "EXC_UNSUPPORTED_NOTIFYSTATE";
         public const string ERROR_DELETE_MAIL_ITEM_FOLDER_THROWS = "ERROR_DELETE_MAIL_ITEM_FOLDER_THROWS";
         public const string ERROR_DETECT_OUTLOOK_453213 = "ERROR_DETECT_OUTLOOK_453213";
         public const string ERROR_DETECT_OUTLOOK_RELEASEVERSION = "ERROR_DETECT_OUTLOOK_RELEASEVERSION";
@@ -26,6 +29,7 @@ namespace Downstream
         public const string MIGRATE = "MIGRATE";
         public const string MIGRATION_RETRY = "MIGRATION_RETRY";
         public const string NTF_USER_WILL_UPLOAD_FORBIDED_TYPE_FILE = "NTF_USER_WILL_UPLOAD_FORBIDED_TYPE_FILE";
+        public const string PRE_TRAFFIC_RATE_SMALLER_THAN_ZERO = "PRE_TRAFFIC_RATE_SMALLER_THAN_ZERO";
         public const string PRECONDITION_CHECK_RESULT_EMPTY_NULLABLE = "PRECONDITION_CHECK_RESULT_EMPTY_NULLABLE";
         public const string PROCESSING_COMMAND_WITH_FROM = "PROCESSING_COMMAND_WITH_FROM";
     }

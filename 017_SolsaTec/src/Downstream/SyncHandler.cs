@@ -134,7 +134,7 @@ namespace Downstream
 namespace App.Resources
 {
     /// <summary>The 016 handlers' name for <see cref="Downstream.SyncHandler"/>, the base of the upstream handlers.</summary>
-    internal abstract class CommandHandlerBase : Downstream.SyncHandler
+    internal abstract partial class CommandHandlerBase : Downstream.SyncHandler
     {
     }
 }

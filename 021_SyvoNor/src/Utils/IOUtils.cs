@@ -227,14 +227,20 @@ namespace SyvoNor.Utils
             return total;
         }
 
-        public static void SetFileReadonly(string path, bool readOnly)
+        /// <summary>
+        /// Sets or clears the read-only attribute; true when the call changed it, so a caller that
+        /// cleared it knows to put it back.
+        /// </summary>
+        public static bool SetFileReadonly(string path, bool readOnly)
         {
             FileAttributes attributes = File.GetAttributes(path);
             FileAttributes updated = readOnly ? attributes | FileAttributes.ReadOnly : attributes & ~FileAttributes.ReadOnly;
             if (updated != attributes)
             {
                 File.SetAttributes(path, updated);
+                return true;
             }
+            return false;
         }
 
         public static void Move(string source, string target)

@@ -111,6 +111,15 @@ namespace SyvoNor.Utils
             return UTF8BytesToString(Convert.FromBase64String(base64));
         }
 
+        /// <summary>
+        /// True when every character is basic ASCII (0..127), the range SQLite's NOCASE folds; an
+        /// empty string counts as ASCII.
+        /// </summary>
+        public static bool IsAllBasicAsciiCharacter(this string str)
+        {
+            return str.All(c => c <= 127);
+        }
+
         public static bool IsNullOrWhiteSpace(string str)
         {
             return string.IsNullOrWhiteSpace(str);

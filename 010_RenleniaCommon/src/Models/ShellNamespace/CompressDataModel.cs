@@ -44,6 +44,20 @@ namespace Renlenia.Common.Models.ShellNamespace {
         [JsonProperty("pinToDisk")]
         public bool PinToDisk { get; private set; }
 
+        /// <summary>
+        /// The folder the items were selected in (the shell sends no parent): that of the first
+        /// folder, or of the first file if there are no folders, as the download dialog names the
+        /// job. Null when there is no item.
+        /// </summary>
+        public string Parent {
+            get {
+                var first = (CompressFolders != null && CompressFolders.Any())
+                    ? CompressFolders.First()
+                    : CompressFiles?.FirstOrDefault();
+                return first == null ? null : System.IO.Path.GetDirectoryName(first);
+            }
+        }
+
         public bool IsValid {
             get {
                 return (CompressFiles != null && CompressFiles.Any()) ||

@@ -87,7 +87,7 @@ namespace App.Resources
             try
             {
                 sigFile = GenerateSigFile(fs, builder.NsPath);
-                builder.SigFileCRC32(sigFile.Crc32).SigFilePath(sigFile.FilePath).IsImage(currentObj.IsImage);
+                builder.SigFileCRC32(sigFile.Crc32).SigFilePath(sigFile.AbsolutePath).IsImage(currentObj.IsImage);
                 AccountApi.UpdateObject(currentObj, builder.Build());
                 succeeded = true;
             }
@@ -97,7 +97,7 @@ namespace App.Resources
                 // orphan is left; on success the record owns it.
                 if (!succeeded && sigFile != null)
                 {
-                    IOUtils.DeleteFileQuietly(sigFile.FilePath);
+                    IOUtils.DeleteFileQuietly(sigFile.AbsolutePath);
                 }
             }
         }
@@ -131,7 +131,7 @@ namespace App.Resources
                 return;
             }
 
-            FileEntry entry = UploadContent(currentObj.NsPath, fs, absolutePath, hasher, currentObj);
+            FileEntry entry = ResolveFileEntry(currentObj.NsPath, fs, absolutePath, hasher);
 
             if (log.IsDebugEnabled)
             {

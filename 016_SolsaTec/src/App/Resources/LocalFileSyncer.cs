@@ -42,7 +42,7 @@ namespace App.Resources {
             }
 
             /* 更新索引 */
-            AccountApi.UpdateLocalIndex(path, contentKey, storageInfo.Name, storageInfo.IsValid, containSpaceInfo.HashBase64, containSpaceInfo.Size, exAttr);
+            Downstream.ApiEndpoints.UploadFile(path, contentKey, storageInfo.Name, storageInfo.IsValid, containSpaceInfo.HashBase64, containSpaceInfo.Size, exAttr);
         }
 
         public void Handle(RenleniaPath path) {
@@ -54,7 +54,7 @@ namespace App.Resources {
             }
             // The fingerprint is taken before the snapshot, so the recorded mtime can predate
             // later writes.
-            FileFingerprint tLocalFp = new FileFingerprint(nativeFile);
+            FileFingerprint tLocalFp = new FileFingerprint(nativeFile.FullName);
             string tSnapshotPath = null;
 
             // The snapshot is deleted in the finally block on every path, including a throw before
@@ -73,7 +73,7 @@ namespace App.Resources {
                         Log.Debug(StringTable.DecodeString(3406) /*@"uploadFileAndUpdateMetaData, hash of full file "*/ + tContainsSpaceInfo.HashBase64);
                     }
                     /*  处理Busy逻辑 */
-                    FileEntry tStorageInfo = EvaluateStorage(path, tFile, tSnapshotPath, tMemStream);
+                    FileEntry tStorageInfo = ResolveFileEntry(path, tFile, tSnapshotPath, tMemStream);
 
                     // A storage location here means the file is busy. The index is then left
                     // untouched and the caller sees the exception.

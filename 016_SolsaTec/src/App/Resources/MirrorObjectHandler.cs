@@ -95,17 +95,17 @@ namespace App.Resources {
                     }
                 }
             }
-            RenleniaObject control = RenleniaObject.Builder.FileBuilder(currentObject).UseCacheSpace(!dataPinned).SigFileCRC32(tSigFileCRC32.Crc32).SigFilePath(tSigFileCRC32.FilePath).Build();
+            RenleniaObject control = RenleniaObject.Builder.Clone(currentObject).UseCacheSpace(!dataPinned).SigFileCRC32(tSigFileCRC32.Crc32).SigFilePath(tSigFileCRC32.AbsolutePath).Build();
 
             // The flag turns true only after the index update returns. If that update throws, the
             // new sig file is deleted so none is left that the index does not reference.
             bool gotExceptions = false;
             try {
-                AccountApi.UpdateLocalIndexes(currentObject, control);
+                AccountApi.UpdateObject(currentObject, control);
                 gotExceptions = true;
             } finally {
                 if (!gotExceptions) {
-                    SyvoNor.Utils.IOUtils.DeleteFileQuietly(tSigFileCRC32.FilePath);
+                    SyvoNor.Utils.IOUtils.DeleteFileQuietly(tSigFileCRC32.AbsolutePath);
                 }
             }
         }
@@ -117,9 +117,9 @@ namespace App.Resources {
             }
             // Cache use and all sig info are cleared together, so the index never keeps a sig path
             // for a placeholder.
-            RenleniaObject no = RenleniaObject.Builder.FileBuilder(currentObject).UseCacheSpace(false).ClearSigInfo().Build();
+            RenleniaObject no = RenleniaObject.Builder.Clone(currentObject).UseCacheSpace(false).ClearSigInfo().Build();
 
-            AccountApi.UpdateLocalIndexes(currentObject, no);
+            AccountApi.UpdateObject(currentObject, no);
         }
 
         private static SigFileInfo CreateSigFile(string snapshotPath, RenleniaPath path) {

@@ -189,12 +189,12 @@ namespace App.Resources
                     EventDb.Instance.OverwriteDatabase();
                     var propertyList = new List<Property>
                     {
-                        new Property(PropertyDAO.ACCOUNT_USERNAME, param.Email),
-                        new Property(PropertyDAO.PASSCODE, EncryptedToken.Encrypt(passcode)),
-                        new Property(PropertyDAO.API_SECRET, apiSecret),
-                        new Property(PropertyDAO.CLIENT_VERSION, UpgradeThread.CURRENT_VERSION.ToString())
+                        new Property(Const.PROPERTY_USER, param.Email),
+                        new Property(Const.PROPERTY_TOKEN, EncryptedToken.Encrypt(passcode)),
+                        new Property(Const.PROPERTY_DEVICE_ID, apiSecret),
+                        new Property(Const.PROPERTY_CURRENT_VERSION, UpgradeThread.CURRENT_VERSION.ToString())
                     };
-                    PropertyDAO.BatchSave(RenleniaDb.Instance, Property.TABLE_NAME, propertyList);
+                    PropertyDAO.BatchSave(RenleniaDb.Instance, Const.USER_RELATED_PROPERTIES, propertyList);
                     // This call comes after the new account's data is saved locally.
                     SyncSession.MarkShutdownRequested();
                     var info = AccountApi.GetUserInfo();

@@ -170,7 +170,7 @@ namespace App.Resources
             // a usable local file.
             if (mayWriteRemoteObj)
             {
-                AccountApi.UploadBuiltObject(original);
+                Downstream.ApiEndpoints.UpdateLocalExAttr(original);
             }
         }
 

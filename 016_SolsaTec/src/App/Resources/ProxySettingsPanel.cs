@@ -119,7 +119,7 @@ namespace App.Resources
         /// </summary>
         public void LoadSettings()
         {
-            SolsaTec.Common.ProxyInfo proxy = SolsaTec.Common.NsConfig.Instance.Proxy;
+            SolsaTec.Connection.ProxyInfo proxy = SolsaTec.Common.NsConfig.Instance.Proxy;
             savedEnabled = proxy.IsEnabled;
             savedAddress = proxy.Address;
             savedPort = proxy.Port;
@@ -300,7 +300,7 @@ namespace App.Resources
             savedPassword = proxyPassword;
 
 
-            SolsaTec.Common.ProxyInfo newProxyInfo = new SolsaTec.Common.ProxyInfo();
+            SolsaTec.Connection.ProxyInfo newProxyInfo = new SolsaTec.Connection.ProxyInfo();
             newProxyInfo.IsEnabled = savedEnabled;
             newProxyInfo.Address = savedAddress;
             newProxyInfo.Port = savedPort;

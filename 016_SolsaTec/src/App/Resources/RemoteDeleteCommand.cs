@@ -71,8 +71,8 @@ namespace App.Resources
                 {
                     throw new IOException("Cannot delete remote object due to lock present " + lockInfo);
                 }
-                OperationStamp entry = AccountApi.FileMetadata(nsPath, false, false);
-                ctx.UpstreamUnlock(nsPath, entry.OpOrderStamp);
+                SolsaTec.Connection.ServerLockResult entry = Downstream.ApiEndpoints.UpdateFileLock(nsPath, false, false);
+                ctx.UpstreamUnlock(nsPath, entry.OperationOrderStamp);
             }
             // The server object is deleted before the local record, so a failed request leaves the
             // record in place for a retry.

@@ -64,7 +64,7 @@ namespace App.Resources
             // Letter case is fixed before the permission check, so permissions are looked up with
             // the recorded path.
             c = validateUpstreamPathLetterCase(c);
-            if (c.Type == UpstreamCommandType.Empty)
+            if (c.Type == UpstreamCommandType.RevertMove)
             {
                 return c;
             }

@@ -250,7 +250,7 @@ namespace App.Resources
                         var streamFlag = false;
                         using (var partialStream =
                                AccountApi.
-                               GetPartialDownloadStream(
+                               Download(
                                    path, 0, 
                                    model.Version, 
                                    ref streamFlag, null, true)
@@ -476,7 +476,7 @@ namespace App.Resources
 
         private static bool IsClientRunning()
         {
-            return AccountApi.AssertRenleniaProcessIsRunning();
+            return Downstream.UserSession.IsInited;
         }
 
         private static NamedPipeFrame GetUserDataPath(byte magicNumber)
@@ -580,7 +580,7 @@ namespace App.Resources
                             GetPathUrl(
                                 model.SandboxId,
                                 model.SandboxMagic,
-                                RenleniaConst.EARLY_START_FOR_FILEOPERATION));
+                                Renlenia.Common.Constants.ND_ROOT_PATH));
         }
 
         private static void DownloadPlaceholderFile(string content)
@@ -679,9 +679,9 @@ namespace App.Resources
 
             return
                 AccountApi.
-                    PostDownloadStreamHandle(
+                    GetDownloadStream(
                         AccountApi.
-                            GetPartialDownloadStream(
+                            Download(
                                 command.
                                     RenleniaPath, 0, version, 
                                     ref streamFlag, null, useCache));
@@ -754,7 +754,7 @@ namespace App.Resources
                 {
                     CreateShortcutBean shortcut =
                         AccountApi.
-                            AddShortcutToRoot(
+                            CreateShortcut(
                                 path.
                                     Sandbox.
                                     Identifier, 

@@ -21,12 +21,6 @@ namespace App.Resources
 
         public long Crc32 { get; }
 
-        public string Path => AbsolutePath;
-
-        public long Size => Crc32;
-
-        public long Crc => Crc32;
-
         public bool IsFound()
         {
             return AbsolutePath != null && Crc32 != -1;

@@ -90,7 +90,7 @@ namespace App.Resources
                     DownstreamEventsResponse eventsResponse = AccountApi.GetEvents(sandbox, savedEventId);
                     // Polling continues from the id the events response reports, not the one read
                     // before the request.
-                    latestEventId = eventsResponse.RequestId;
+                    latestEventId = eventsResponse.Sequence;
                     new EventsApplier(eventsResponse, watchCoordinator).Apply();
                 }
                 catch (RequestException ex)
@@ -158,7 +158,7 @@ namespace App.Resources
                 result.Add(child);
                 // Runs for every listed child before descending, so shortcuts are attempted for
                 // files and directories alike.
-                SyncShortcutCreator.TryCreate(child);
+                EvroTorShortcut.TryCreate(child);
                 if (child.ObjectType == ObjectType.DIRECTORY)
                 {
                     command.TargetPath = child.RenleniaPath;

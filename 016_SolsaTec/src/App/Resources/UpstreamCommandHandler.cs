@@ -109,7 +109,7 @@ namespace App.Resources
             LinkedList<WriteMetaDataParams> movedPairs = new LinkedList<WriteMetaDataParams>();
             NSSandbox sandbox = selfNsPath.Sandbox;
 
-            HashSet<RenleniaPath> visited = new HashSet<RenleniaPath>(new RenleniaPathEqualityComparer());
+            HashSet<RenleniaPath> visited = new HashSet<RenleniaPath>(Downstream.RenleniaPathComparer.Instance);
             // 将父目录也放到已处理列表
             RenleniaPath root = selfNsPath.GetParent();
             visited.Add(root);
@@ -131,7 +131,7 @@ namespace App.Resources
                         renleniaPath = o.NsPath,
                         objectType = "dir",
                         version = o.Version + 1,
-                        operation = Constants.OP_DELETE
+                        operation = RenleniaRequest.OPERATION_DELETE
                     };
                     // AddFirst reverses the order, so old directories are deleted deepest-first
                     // once every write has been listed.
@@ -167,7 +167,7 @@ namespace App.Resources
                     }
 
                     m.objectType = "dir";
-                    m.operation = Constants.OP_WRITE;
+                    m.operation = RenleniaRequest.OPERATION_ADD;
                     ret.Add(m);
 
                     // Only a directory that was actually written is marked visited, so children of
@@ -204,7 +204,7 @@ namespace App.Resources
                     m.objectType = "file";
                     // Same parent folder means a rename; a different parent means a move.
                     bool isNotMoved = m.renleniaPath.GetParent().ToAbsolutePath().Equals(m.origRenleniaPath.GetParent().ToAbsolutePath());
-                    m.operation = isNotMoved ? Constants.OP_RENAME : Constants.OP_MOVE;
+                    m.operation = isNotMoved ? RenleniaRequest.OPERATION_RENAME : RenleniaRequest.OPERATION_MOVE;
                     m.version = o.Version + 1;
                     ret.Add(m);
                 }
@@ -249,7 +249,7 @@ namespace App.Resources
                 parameters = parameters.Count() > MAX_NUM_MOVE_ITEMS
                     ? parameters.Skip(MAX_NUM_MOVE_ITEMS)
                     : Enumerable.Empty<WriteMetaDataParams>();
-                var results = AccountApi.WriteMetaDatas(selfNsPath, toNsPath, param);
+                var results = Downstream.ApiEndpoints.MoveDir(selfNsPath, toNsPath, param);
                 Preconditions.CheckState(selfNsPath.Sandbox.Equals(toNsPath.Sandbox));
                 NSSandbox sandbox = selfNsPath.Sandbox;
                 foreach (var result in results)
@@ -310,7 +310,7 @@ namespace App.Resources
                             if (!origObj.IsServerObjectDiffernt)
                             {
                                 SigFileInfo t = DownstreamFolderPatchSync(origObj.SigFileAbsolutePath, origObj.SigFileCRC32, dest);
-                                builder.SigFileCRC32(t.crc).SigFilePath(t.sigFilePath);
+                                builder.SigFileCRC32(t.Crc32).SigFilePath(t.AbsolutePath);
                             }
                             nsdel = builder.Build();
                         }
@@ -322,7 +322,7 @@ namespace App.Resources
                         }
                     }
 
-                    AccountApi.DownstreamRenleniaObject(nsdel);
+                    Downstream.ApiEndpoints.SaveObject(nsdel);
 
                     // Only paths that are already placeholders are rewritten. Hydrated files keep
                     // their content.
@@ -413,14 +413,14 @@ namespace App.Resources
             if (!ApplyMetaDataTryLowCost(cmd))
             {
                 var path = cmd.RenleniaPath.ToAbsolutePath();
-                var children = FastDirectoryEnumerator.EnumerateFiles(path, "*", System.IO.SearchOption.AllDirectories).Select(x => x.Path);
+                var children = Directory.EnumerateFiles(path, "*", System.IO.SearchOption.AllDirectories);
                 // A folder holding only shortcuts is checked against the server first. If the
                 // server reports it deleted, the local copy is removed instead of being uploaded
                 // again.
                 if (children.Any() && children.All(x => EvroTorShortcut.IsShortcut(x)))
                 {
                     var sandbox = cmd.RenleniaPath.Sandbox;
-                    var res = AccountApi.UpdateRefreshingDownStreamState(sandbox, new List<RenleniaPath> { cmd.RenleniaPath });
+                    var res = Downstream.ApiEndpoints.GetBatchMetaData(sandbox, new List<RenleniaPath> { cmd.RenleniaPath });
                     if (res.Any())
                     {
                         var first = res.First();
@@ -440,9 +440,9 @@ namespace App.Resources
                     }
                 }
 
-                var ret = AccountApi.WriteDirectoryMetaData(cmd.RenleniaPath);
+                var ret = Downstream.ApiEndpoints.UpdateMetaData(cmd.RenleniaPath);
 
-                AccountApi.DownstreamRenleniaObject(RenleniaObject.Builder
+                Downstream.ApiEndpoints.SaveObject(RenleniaObject.Builder
                     .DirectoryBuilder(ret.path, ret.version).Build());
             }
 

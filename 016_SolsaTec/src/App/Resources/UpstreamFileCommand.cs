@@ -37,8 +37,8 @@ namespace App.Resources
             try
             {
                 result = CreateAndPutSigFile(sigFilePath, sigFileCRC32, hashCalculatedStream, nsObjectBuilder.NsPath);
-                nsObjectBuilder.SigFilePath(result.sigFileAbsolutePath)
-                    .SigFileCRC32(result.sigFileCRC32);
+                nsObjectBuilder.SigFilePath(result.AbsolutePath)
+                    .SigFileCRC32(result.Crc32);
                 AccountApi.NSObjectsCommit(nsObjectBuilder.Build());
 
                 seccess = true;
@@ -51,7 +51,7 @@ namespace App.Resources
                 {
                     if (result != null)
                     {
-                        IOUtils.DeleteFileQuietly(result.sigFileAbsolutePath);
+                        IOUtils.DeleteFileQuietly(result.AbsolutePath);
                     }
                 }
             }
@@ -124,10 +124,10 @@ namespace App.Resources
             // rather than matched by hash.
             if (fileFingerprint.Size > 0L && IsRemoteFileTheSame(command, hashCalculatedStream, fileFingerprint, fileMetadata))
             {
-                SyncSession.GetInstance().SyncStatus.print(nsPath, fileFingerprint.Size, 0L);
+                SyncSession.GetInstance().SyncStatus.RecordUpload(nsPath, fileFingerprint.Size, 0L);
                 return;
             }
-            FileEntry createFileParam = CreateFileParam(nsPath, hashCalculatedStream, localFilePath, localNSExAttributeBuilder);
+            FileEntry createFileParam = ResolveFileEntry(nsPath, hashCalculatedStream, localFilePath, localNSExAttributeBuilder);
             // A non-null Location means a file of that name already exists remotely; creating
             // would collide, so the command fails instead.
             if (createFileParam.Location != null)
@@ -193,8 +193,8 @@ namespace App.Resources
             try
             {
                 // Unlocking needs the current operation order stamp from the server.
-                OperationStamp entry = AccountApi.FileMetadata(nsPath, false, false);
-                ctx.UpstreamUnlock(nsPath, entry.OpOrderStamp);
+                ServerLockResult entry = Downstream.ApiEndpoints.UpdateFileLock(nsPath, false, false);
+                ctx.UpstreamUnlock(nsPath, entry.OperationOrderStamp);
                 return true;
             }
             catch (RequestException e)

@@ -255,7 +255,7 @@ namespace App.Resources
                         }
 
                         // 拿到了JournalID,可能有状态变化
-                        ImmutableNTFSJournalInfo journalInfo = new ImmutableNTFSJournalInfo(status);
+                        ImmutableNTFSJournalInfo journalInfo = new ImmutableNTFSJournalInfo(status.JournalID, status.LatestUSN);
                         // State is checked again after the blocking read, so no notification goes
                         // out once Stop has been called.
                         if(WatchState.Started == state)
@@ -275,13 +275,13 @@ namespace App.Resources
                                 log.DebugFormat("VolumeChange:{0}", record);
                             }
 
-                            ImmutableNTFSJournalInfo journalInfo = new ImmutableNTFSJournalInfo(record);
+                            ImmutableNTFSJournalInfo journalInfo = new ImmutableNTFSJournalInfo(record.JournalId, record.CurrentUSN);
                             ChangeHandler handler = this.changed;
                             // Same recheck as for status frames. The handler is also read into a
                             // local to avoid a race with unsubscribe.
                             if(handler != null && WatchState.Started == state  )
                             {                                  
-                                handler(volume, ToFullPath(record.VolumeRelativePath), journalInfo, record.IsDir ? EventType.DIR : EventType.FILE);
+                                handler(volume, ToFullPath(record.VolumeRelativePath), journalInfo, record.IsDir ? EventType.DIR_CHANGE : EventType.FILE_CHANGE);
                             }
                         }
                         else

@@ -86,7 +86,10 @@ namespace SolsaTec.Common {
         // sandbox's ignore file, and a request to sync a folder again from scratch.
         Read,
         UpdateIgnoreFile,
-        ForceResyncDir
+        ForceResyncDir,
+        // An operation the badge notifier leaves out (GrpcBadgeNamedPipeClient); no server
+        // operation string maps to it.
+        LeadPath
     }
 
     /// <summary>

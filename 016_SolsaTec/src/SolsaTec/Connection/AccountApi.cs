@@ -34,6 +34,12 @@ namespace App.Resources
             return ApiEndpoints.ListDirectory(dir, revisionToken);
         }
 
+        /// <summary>The Outlook add-in's name for <see cref="ListDirectory"/>.</summary>
+        internal static List<SolsaTec.Commands.DownstreamObjectCommand> ListStats(RenleniaPath dir, string revisionToken)
+        {
+            return ApiEndpoints.ListDirectory(dir, revisionToken);
+        }
+
         #region Sign-in and account
 
         public static UserLoginResponse Login(string userName, string password, string passcode) =>
@@ -111,6 +117,10 @@ namespace App.Resources
         public static PublishedObjectInfo SetPubObject(RenleniaPath path, PublishedObjectInfo info) =>
             ApiEndpoints.PublishObject(path, info);
 
+        /// <summary>The Outlook add-in's name for <see cref="Publish(RenleniaPath, PublishedObjectInfo)"/>.</summary>
+        public static PublishedObjectInfo PublishDocument(RenleniaPath path, PublishedObjectInfo info) =>
+            ApiEndpoints.PublishObject(path, info);
+
         public static void SendShareEmail(RenleniaPath path, ICollection<string> recipients, bool ccToMyself,
             string body, ICollection<int> groupIds) =>
             RenleniaRequestHelper.PublishObjectByEmail(path, recipients, ccToMyself, body, groupIds);
@@ -154,7 +164,16 @@ namespace App.Resources
 
         #region Web edit
 
-        public static WebEditInfo GetInfo(string url) => RenleniaRequestHelper.GetWebEditInfo(url);
+        /// <summary>The web-edit info of a file (lock and file addresses, whether it is a folder).</summary>
+        public static SolsaTec.WebEdit.WebEditInfoBean GetInfo(string url)
+        {
+            var request = RenleniaRequest.MakeGetWebEditInfoRequest(url);
+            using (var response = RenleniaNetManager.SendHttpRequest(request))
+            {
+                RenleniaNetManager.ConfirmStatusCode(HttpStatusCode.OK, response.StatusCode, request);
+                return RenleniaNetManager.RetrieveJsonObjectFromResponse<SolsaTec.WebEdit.WebEditInfoBean>(response);
+            }
+        }
 
         public static Stream DownloadFile(string url) => RenleniaRequestHelper.DownloadWebEditFile(url);
 
@@ -183,14 +202,20 @@ namespace App.Resources
         public static UpdateMetaDataResult UpdateMetaData(RenleniaPath destination, RenleniaPath source, long version) =>
             ApiEndpoints.CopyObject(destination, source, version);
 
+        // The placeholder handler (PlaceholderSyncHandler) calls these three where its newer copy,
+        // Downstream.UpstreamFileChangeHandler, calls RestoreFile, RenameObject and CopyObject.
+
+        /// <summary>Brings back the server version of a file at its own path.</summary>
         public static UpdateMetaDataResult UpdateMetaDataForNewFile(RenleniaPath destination, RenleniaPath source, long version) =>
-            ApiEndpoints.CopyObject(destination, source, version);
+            ApiEndpoints.RestoreFile(destination, source, version);
 
+        /// <summary>The server object of a moved placeholder moves with it (a rename on the server).</summary>
         public static UpdateMetaDataResult UpdateMetaDataForNewFile(RenleniaPath destination, RenleniaObject original) =>
-            ApiEndpoints.CopyObject(destination, original.NsPath, original.Version);
+            ApiEndpoints.RenameObject(destination, original);
 
+        /// <summary>The server object is copied to the new path; the original stays.</summary>
         public static UpdateMetaDataResult UpdateMetaDataForRenamedFile(RenleniaPath destination, RenleniaPath source, long version) =>
-            ApiEndpoints.MoveObject(destination, source, version);
+            ApiEndpoints.CopyObject(destination, source, version);
 
         public static void DeleteObject(RenleniaObject renleniaObject) => RenleniaRequestHelper.DeleteObject(renleniaObject);
 
@@ -260,9 +285,25 @@ namespace App.Resources
 
         public static void SendPin(string phone) => ApiEndpoints.SendVerifyRegPhoneMessage(phone, new CaptchaInfo());
 
+        /// <summary>
+        /// Registers a new account (phone and its code may be null) and returns the session token
+        /// the server hands the new account.
+        /// </summary>
+        public static string Signup(string userName, string password, string nickName, string phone, string phoneCode) =>
+            ApiEndpoints.Signup(userName, password, nickName, phone, phoneCode).Token;
+
         public static UserInfoBean GetAccountInfo() => RenleniaRequestHelper.GetUserInfo();
 
         public static UserInfoBean GetServerData() => RenleniaRequestHelper.GetUserInfo();
+
+        /// <summary>
+        /// The driver's question (pipe code 0x22): this client runs from the install folder, the folder
+        /// IntegrityDetectionHelper also compares the running version with.
+        /// </summary>
+        internal static bool IsInstallInstance() =>
+            string.Equals(Path.GetFullPath(System.Windows.Forms.Application.StartupPath).TrimEnd('\\', '/'),
+                Path.GetFullPath(SyvoNor.Utils.DirectoryUtils.RENLENIA_INSTALL_DIR).TrimEnd('\\', '/'),
+                System.StringComparison.OrdinalIgnoreCase);
 
         /// <summary>
         /// A user is signed in on this client: the session's identity could be read.

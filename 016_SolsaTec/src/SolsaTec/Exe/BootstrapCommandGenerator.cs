@@ -171,7 +171,7 @@ namespace SolsaTec.Exe
             List<DownstreamObjectCommand> dirToFileCommands = new List<DownstreamObjectCommand>();
             NSSandboxContext sandboxContext = NSSandboxContainer.Instance.GetOrThrow(this.allObjectsResponse.Sandbox);
             RenleniaObject localObject;
-            foreach (DownstreamObjectCommand command in this.allObjectsResponse.DownstreamCommandList)
+            foreach (DownstreamObjectCommand command in this.allObjectsResponse.Commands)
             {
                 if (command.Deleted)
                 {
@@ -226,7 +226,7 @@ namespace SolsaTec.Exe
             }
             // The checkpoint is set only after every bootstrap command is queued, so later events
             // start after this snapshot.
-            sandboxContext.DownstreamQ.CheckPointEventId(this.allObjectsResponse.LatestEventID);
+            sandboxContext.DownstreamQ.CheckPointEventId(this.allObjectsResponse.Sequence);
             bool needRootScan = this.listener.NeedUpstreamRootScan(sandboxContext.Name.LocalAbsPath);
             if (needRootScan)
             {
@@ -242,18 +242,18 @@ namespace SolsaTec.Exe
                 UpstreamCheckPoint checkPoint = UpstreamCheckPoint.ReadFromDB(sandboxContext);
                 sandboxContext.UpstreamQ.Enqueue(checkPoint);
             }
-            this.reInitLocalEventsDB(sandboxContext.Name, this.allObjectsResponse.LatestEventID);
+            this.reInitLocalEventsDB(sandboxContext.Name, this.allObjectsResponse.Sequence);
             // The rescan flag is passed inverted: without a root scan, permission changes must be
             // detected here.
             NSSandboxHelper.DetectPathPermsChanged(sandboxContext, !needRootScan, false);
             this.listener.RootReadyToWatch(sandboxContext.Name.LocalAbsPath);
         }
 
-        private SolsaTec.Context.DownstreamObjectCommand GetDeleteCommand(SolsaTec.DAO.RenleniaObject o)
+        private DownstreamObjectCommand GetDeleteCommand(RenleniaObject o)
         {
             // One version above the local record, so the delete supersedes it under
             // IsCommandSupercedeLocalObject.
-            return (new SolsaTec.Context.DownstreamObjectCommand.Builder(o.Path, (o.Dir ? SolsaTec.Context.ObjectType.DIRECTORY : SolsaTec.Context.ObjectType.FILE), o.Version + (long)1, true, SolsaTec.Context.RuntimeContext.GetContext().MachineName)).Build();
+            return (new DownstreamObjectCommand.Builder(o.Path, (o.Dir ? ObjectType.DIRECTORY : ObjectType.FILE), o.Version + (long)1, true, RuntimeContext.GetContext().MachineName, null)).Build();
         }
 
         /// <summary>

@@ -214,6 +214,25 @@ namespace SolsaTec.GUI
         }
 
         /// <summary>
+        /// Whether the dialog closes itself when the placeholder download it waits on ends
+        /// (RenleniaGUI's compress flow).
+        /// </summary>
+        public bool IsAutoClose { get; set; } = true;
+
+        /// <summary>
+        /// Ends the wait for the download: a failed download is reported, then the dialog closes
+        /// without the cancel prompt.
+        /// </summary>
+        public void ShowMessageBoxAndClose(bool success)
+        {
+            if (!success)
+            {
+                MessageBox.Show(this, LocalizedResources.COMPRESS_FAIL, LocalizedResources.TIPS_TITLE, MessageBoxButtons.OK);
+            }
+            CancelCompressWithoutConfirm();
+        }
+
+        /// <summary>
         /// 取消压缩任务，不弹出确认框
         /// </summary>
         public void CancelCompressWithoutConfirm()

@@ -59,13 +59,14 @@ namespace SolsaTec.GUI
 
     /// <summary>
     /// Server error codes the contact picker and the upload target dialog compare with: the
-    /// RequestException codes for the same cases. No code for a locked group is known; its value is
-    /// its name.
+    /// RequestException codes for the same cases. No code for a locked group or for sharing outside
+    /// the team that the admin disabled is known; their values are their names.
     /// </summary>
     internal static class RequestErrorCode
     {
         internal const string TEAM_NOT_EXIST = Connection.RequestException.ERROR_CODE_NO_SUCH_GROUP;
         internal const string SHARE_FOLDER_LOCKED = "SHARE_FOLDER_LOCKED";
+        internal const string ADMIN_DISABLE_CUSTOM_TO_NON_TEAM_MEMBER = "ADMIN_DISABLE_CUSTOM_TO_NON_TEAM_MEMBER";
         internal const string NO_PERMISSION_MANAGE_GROUP = Connection.RequestException.ERROR_CODE_UNAUTHORIZED;
     }
 

@@ -9,6 +9,7 @@ using SolsaTec.Connection;
 using SolsaTec.Helpers;
 using Resources = App.Resources.LocalizedResources;
 using SolsaTec.Context;
+using SolsaTec.Commands;
 
 namespace SolsaTec.GUI {
     public partial class IgnoreDirSelectForm : Form {

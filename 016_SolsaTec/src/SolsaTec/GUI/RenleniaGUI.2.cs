@@ -3,6 +3,7 @@ using System.Text;
 using log4net;
 using App.Resources;
 using SolsaTec.Common;
+using SolsaTec.Connection;
 using SolsaTec.Context;
 using SolsaTec.Extensions;
 using SolsaTec.Upgrade;
@@ -69,7 +70,7 @@ namespace SolsaTec.GUI
                             // Only disabled sandboxes the user can read are rebound; sandboxes
                             // that are already syncing, or that lack read capability, keep their
                             // current state.
-                            if (poSandbox.SyncState == SandboxSyncState.DISABLED)
+                            if (poSandbox.SyncState == SandboxSyncState.NotSynced)
                             {
                                 if (SandboxACL.HasReadCap(poSandbox.Caps))
                                 {
@@ -257,17 +258,11 @@ namespace SolsaTec.GUI
             MigrateCacheProgressDialog progressDialog = new MigrateCacheProgressDialog();
             progressDialog.Show();
             backgroundWorker = new BackgroundWorker();
-            // The cache directory is moved only when the signed-in account differs from the old
-            // user name. The init flag is cleared in both cases.
+            // The user root's folders move to the new root and the sync folders' records follow
+            // (UserRootMigrator).
             backgroundWorker.DoWork += delegate (object sender, DoWorkEventArgs e)
             {
-                if (!Global.Instance.AccountInfo.UserName.Equals(param.OldUserName))
-                {
-                    string newPath = DatabaseMigrationHelper.Migrate_CacheDir(param.OldUserName, param.OldUserId,
-                        param.OldNsCacheDirectory, param.NewUserName, param.NewUserId, param.NewNsCacheDirectory);
-                    Global.Instance.Preferences.CacheDirectory = newPath;
-                }
-                RenleniaFolderInitFlagController.Instance.ClearInitFlag();
+                new UserRootMigrator(param).Migrate();
             };
             // RunWorkerCompleted is raised on the thread that started the worker, so the error
             // dialog and InitFinished run there. InitFinished runs even after a failure, so

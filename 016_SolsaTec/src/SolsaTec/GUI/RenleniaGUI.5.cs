@@ -184,7 +184,7 @@ namespace SolsaTec.GUI {
         /// Safe to call from any thread: the balloon is shown later on the UI thread, and is
         /// dropped if the form has no handle or is disposed.
         /// </summary>
-        public void AsyncShowBalloonMsg(ToolTipIcon icon, string title, string text, EventHandler handler)
+        public void AsyncShowBalloonMsg(ToolTipIcon icon, string title, string text, EventHandler handler = null)
         {
             Action<ToolTipIcon, string, string, EventHandler> @delegate = this.ShowTrayBalloonTip;
             IAsyncResult asyncResult = this.BeginInvoke(@delegate,
@@ -569,15 +569,14 @@ namespace SolsaTec.GUI {
                 }
             });
 
-            // Closing the dialog cancels the download, whether or not it finished, and re-ignores
-            // partial-file extensions in the parent folder. Errors are swallowed, but the finally
-            // block always removes the cache entry so a later request can start again.
+            // Closing the dialog cancels the download, whether or not it finished. Errors are
+            // swallowed, but the finally block always removes the cache entry so a later request
+            // can start again.
             currentForm.FormClosed += (s, e) =>
             {
                 try
                 {
-                    PlaceholderDownloadManager.Instance.CancelDownloadTask(fileId);
-                    DataWatcher.IgnoreExt(compressInfo.Parent, "." + Configure.PartialFile);
+                    fileId.CancelDownloadWithoutConfirm();
                 }
                 catch (Exception) { }
                 finally

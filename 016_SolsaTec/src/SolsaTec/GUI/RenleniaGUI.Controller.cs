@@ -10,6 +10,7 @@ using Renlenia.Common.Models.CopyHook;
 using Renlenia.Common.Models.ShellNamespace;
 using Renlenia.StorageProvider;
 using SolsaTec.Common;
+using SolsaTec.Context;
 using SolsaTec.ContextMenuHandle.FileHistory;
 using SolsaTec.ContextMenuHandle.ResourceShare;
 using SolsaTec.GUI.ConflictProcess;
@@ -234,6 +235,11 @@ namespace SolsaTec.GUI
         void IWpfController.OpenNorleRioFile(string uri)
         {
             WebLinks.OpenUrl(uri);
+        }
+
+        void IWpfController.OpenLightAppFile(string url)
+        {
+            WebLinks.OpenUrl(url);
         }
 
         bool IWpfController.ShowInviteOnDefaultSandboxDialog()

@@ -356,7 +356,7 @@ namespace SolsaTec.GUI
 
         private void rest_link_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
-            WebLinks.OpenUrl(Constants.URL.RESET_PASSWORD);
+            WebUrlHelper.OpenResetPasswordPage();
         }
 
         private void txtPassword_TextChanged(object sender, EventArgs e)

@@ -556,11 +556,11 @@ namespace SolsaTec.GUI {
                         UpdateGUIState(ProgressState.InvalidUser);
                     }
                     else if (exception.ErrorCode
-                        .Equals(Constants.ErrorCodes.MAX_SANDBOX)) {
+                        .Equals(RequestException.ERROR_CODE_TOO_MANY_SANDBOXES)) {
                         UpdateGUIState(ProgressState.TooManyFolders);
                     }
                     else if (exception.ErrorCode
-                        .Equals(Constants.ErrorCodes.GROUP_COLLABORATOR_LIMIT_EXCEED)) {
+                        .Equals(RequestException.ERROR_CODE_TOO_MANY_COLLABORATORS)) {
                         // A payload of null, "0" or "1" shows the collaborator-limit warning. Any
                         // other payload throws.
                         if (exception.Payload == null || exception.Payload.Equals("0")) {
@@ -583,7 +583,7 @@ namespace SolsaTec.GUI {
                         }
                     }
                     else if (exception.ErrorCode
-                        .Equals(Constants.ErrorCodes.GROUP_DENY_SHARING)) {
+                        .Equals(RequestException.ERROR_CODE_GROUP_SHARING_DENIED)) {
                         DialogResult result124 = MessageBox.Show(
                             string.Format(
                                 LocalizedResources.GROUP_SHARING_DENIED,
@@ -593,7 +593,7 @@ namespace SolsaTec.GUI {
                             MessageBoxIcon.Warning);
                     }
                     else if (exception.ErrorCode
-                        .Equals(Constants.ErrorCodes.ADMIN_DISABLE_CUSTOM_TO_NON_TEAM_MEMBER)) {
+                        .Equals(RequestErrorCode.ADMIN_DISABLE_CUSTOM_TO_NON_TEAM_MEMBER)) {
                         DialogResult result13 = MessageBox.Show(
                             LocalizedResources.ADMIN_DISABLE_SHAREING_TO_NON_TEAM_NUMBERS);
                     }

@@ -1,6 +1,7 @@
 using System.Drawing;
 using System.Windows.Forms;
 using App.Resources;
+using SolsaTec.Helpers;
 using SyvoNor.Utils;
 
 namespace SolsaTec.GUI

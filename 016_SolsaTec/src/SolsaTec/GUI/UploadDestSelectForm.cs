@@ -260,7 +260,7 @@ namespace SolsaTec.GUI {
                 node.ForeColor = Color.Gray;
             }
             node.Tag = new NodeData(sandbox, path, caps);
-            var dummy = new TreeNode(Constants.LOADING);
+            var dummy = new TreeNode(LocalizedResources.LOADING);
             node.Nodes.Add(dummy);
             return node;
         }

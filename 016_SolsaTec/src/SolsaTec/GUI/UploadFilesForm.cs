@@ -722,7 +722,7 @@ namespace SolsaTec.GUI
             {
                 var digest = ContentHasher.Create(s);
                 digest.ProcessStream();
-                return hash.Equals(digest.Digest.MD5DigestInBase64);
+                return hash.Equals(digest.Digest.HashBase64);
             }
         }
 

@@ -7,6 +7,7 @@ using SolsaTec.Disk;
 using SolsaTec.DAO;
 using SolsaTec.GUI;
 using SyvoNor.Utils;
+using SolsaTec.Commands;
 using SolsaTec.Connection;
 using System;
 using System.Collections.Generic;
@@ -179,7 +180,7 @@ namespace SolsaTec.Helpers {
         public static void NotifySyncThreadToUnbindSandbox(NSSandbox sandbox) {
             // The unbind is handed to the sync thread through the downstream root queue, because
             // UnbindSandbox must run on that thread.
-            DownstreamUnbindSandboxCommand command = new DownstreamUnbindSandboxCommand(sandbox);
+            DownstreamUnbindSandboxCommand command = new DownstreamUnbindSandboxCommand(sandbox, false);
             RuntimeContext.GetContext().DownstreamRootQueue.Enqueue(command);
         }
 
@@ -210,7 +211,7 @@ namespace SolsaTec.Helpers {
             if (!attributes.IsAclAllowSystem) {
                 NTFSUtils.AddSystemToAclAndResetSubDir(path);
             }
-            NSSandboxDAO.InitSandbox(newSandbox, info.MonoPerm, info.PathPerms, true);
+            NSSandboxDAO.InitSandbox(newSandbox, info.PathPerms);
             NSSandboxContext context = new NSSandboxContext(newSandbox);
             context.SetInfo(info);
             // The first full scan is queued before the context becomes visible in the container
@@ -261,7 +262,7 @@ namespace SolsaTec.Helpers {
                 // A folder is only announced if it is not in the known set, the user can read it,
                 // and it is not marked do-not-sync.
                 if (!sndIdSnapshot.ContainsKey(info.SandboxId)
-                    && SandboxACL.IsPermissionReadable(info.MonoPerm)
+                    && SandboxACL.IsPermissionReadable(ToPermission(info.Caps))
                     && info.DoNotSync == false) {
                     newSnds.Add(info);
                 }
@@ -334,7 +335,7 @@ namespace SolsaTec.Helpers {
                         NSSandboxHelper.NotifySyncThreadToUnbindSandbox(sandboxCtx.Name);
                     }
                 } else {
-                    if (!SandboxACL.IsPermissionReadable(info.MonoPerm)) {
+                    if (!SandboxACL.IsPermissionReadable(ToPermission(info.Caps))) {
                         log.Warn("Sandbox " + sandboxCtx.Name + " can not be read by user, so we unbound the local directory");
                         if (syncThreadInit) {
                             NSSandboxHelper.UnbindSandbox(sandboxCtx.Name, generator);
@@ -487,12 +488,46 @@ namespace SolsaTec.Helpers {
         /// <param name="sandboxCtx"></param>
         /// <param name="scheduleUpstreamScan"></param>
         /// <param name="scheduleDownstreamScan"></param>
+        private static IList<PermOnPath> ToPermOnPath(IList<CapsOnPath> caps) {
+            var perms = new List<PermOnPath>(caps.Count);
+            foreach (CapsOnPath c in caps) {
+                perms.Add(new PermOnPath(c.Path, ToPermission(c.Caps)));
+            }
+            return perms;
+        }
+
+        /// <summary>
+        /// Capabilities as the older permission value, the mapping NSSandboxContext.GetPathPerm
+        /// uses for one path.
+        /// </summary>
+        private static SandboxACL.SandboxPermission ToPermission(SandboxACL.Caps caps) {
+            if (SandboxACL.HasManageCap(caps) && SandboxACL.HasReadWriteCap(caps)) {
+                return SandboxACL.SandboxPermission.MANAGE;
+            }
+            if (SandboxACL.HasReadWriteCap(caps)) {
+                return SandboxACL.SandboxPermission.READ_WRITE;
+            }
+            if (SandboxACL.HasReadCap(caps)) {
+                return SandboxACL.SandboxPermission.READ_ONLY;
+            }
+            if (SandboxACL.HasWriteCap(caps)) {
+                return SandboxACL.SandboxPermission.WRITE_ONLY;
+            }
+            if (SandboxACL.HasPreviewCap(caps)) {
+                return SandboxACL.SandboxPermission.PREVIEW_ONLY;
+            }
+            return SandboxACL.SandboxPermission.NO_RIGHT;
+        }
+
         public static void DetectPathPermsChanged(NSSandboxContext sandboxCtx, bool scheduleUpstreamScan, bool scheduleDownstreamScan) {
             NSSandbox sandbox = sandboxCtx.Name;
             var newBeans = NSSandboxDAO.GetPathPerms(sandbox);
-            IList<PermOnPath> newPerms =
-                newBeans.ConvertAll(bean => new PermOnPath(sandbox, bean));
-            IList<PermOnPath> oldPerms = sandboxCtx.PathPerms;
+            // The context and the database hold capabilities; the comparison below works on the
+            // permission each one amounts to.
+            IList<CapsOnPath> newCaps =
+                newBeans.ConvertAll(bean => new CapsOnPath(sandbox, bean));
+            IList<PermOnPath> newPerms = ToPermOnPath(newCaps);
+            IList<PermOnPath> oldPerms = ToPermOnPath(sandboxCtx.PathPerms);
 
             // We reserve this comparison in case we double-fire the sync method
             // The comparison is pretty fast anyway
@@ -599,7 +634,7 @@ namespace SolsaTec.Helpers {
                     // The missing parent folders are queued before the scan itself, so their
                     // metadata is in the queue ahead of the scan's own results.
                     AddDownstreamParentPathCommand(sandboxCtx, path, downScanScheduled);
-                    sandboxCtx.DownstreamQ.Enqueue(new DownstreamScanCommand(path, newPerms));
+                    sandboxCtx.DownstreamQ.Enqueue(new DownstreamScanCommand(path, newCaps));
                 }
             }
             if (upScans.Count > 0) {
@@ -620,12 +655,12 @@ namespace SolsaTec.Helpers {
                     // queued before the scan command.
                     AddUpstreamParentPathCommand(sandboxCtx, path, upScanScheduled);
                     sandboxCtx.UpstreamQ.Enqueue(new UpstreamScanCommand(path,
-                                        UpstreamCommandDestination.ExecutionQueueTail, newPerms));
+                                        UpstreamCommandDestination.ExecutionQueueTail, newCaps));
                 }
             }
             // This runs last, after every scan and unbind command has been queued for the new
             // permissions.
-            sandboxCtx.SetPermDiffFromDB();
+            sandboxCtx.SetPermDiffFromDb();
         }
 
         /// <summary>

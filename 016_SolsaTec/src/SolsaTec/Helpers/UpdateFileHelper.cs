@@ -10,6 +10,7 @@ using SolsaTec.Common;
 using SolsaTec.Exe.Upstream;
 using SolsaTec.Connection;
 using SolsaTec.Disk;
+using Renlenia.Common.Helpers;
 
 namespace SolsaTec.Helpers
 {
@@ -345,7 +346,7 @@ namespace SolsaTec.Helpers
             // The MD5 is taken over the uncompressed data and sent even when the body is
             // compressed. Hashing moves the stream, and CompressData reads from the current
             // position.
-            string fsMd5 = StringUtils.BytesToURLSafeBase64String(HashAlgorithms.getMd5Digest(fs));
+            string fsMd5 = StringUtils.BytesToURLSafeBase64String(HashAlgorithms.GetMd5Digest(fs));
 
             switch (method)
             {
@@ -421,7 +422,7 @@ namespace SolsaTec.Helpers
             }
             // Hashing reads the stream, so the compression that follows starts wherever the hash
             // left it.
-            string fsMd5 = StringUtils.BytesToURLSafeBase64String(HashAlgorithms.getMd5Digest(fs));
+            string fsMd5 = StringUtils.BytesToURLSafeBase64String(HashAlgorithms.GetMd5Digest(fs));
 
             CompressionMethod method = CompressedFileList.IsFileCompressed(nsPath) ?
                     CompressionMethod.NONE : CompressionMethod.DEFLATE;
@@ -701,7 +702,7 @@ namespace SolsaTec.Helpers
 
             // The fingerprint is taken before the file is opened; its write time becomes the
             // server-side timestamp.
-            FileFingerprint expectedFileInfo = new FileFingerprint(info);
+            FileFingerprint expectedFileInfo = new FileFingerprint(absPath);
 
             FileStream fs = null;
             try

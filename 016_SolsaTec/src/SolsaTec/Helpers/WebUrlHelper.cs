@@ -281,6 +281,29 @@ namespace SolsaTec.Helpers {
             return true;
         }
 
+        /// <summary>
+        /// With throwOnFailure, a browser that cannot be started is not swallowed but reaches the
+        /// caller as the exception (the caller shows its message); otherwise as OpenWebSiteUrl(url).
+        /// </summary>
+        public static bool OpenWebSiteUrl(string webSiteURL, bool throwOnFailure) {
+            if (!throwOnFailure) {
+                return OpenWebSiteUrl(webSiteURL);
+            }
+            Preconditions.CheckArgument(Uri.IsWellFormedUriString(webSiteURL, UriKind.Absolute),
+                "url must be absolute");
+            Process.Start(webSiteURL);
+            return true;
+        }
+
+        /// <summary>
+        /// The signed-in user's gift-task page on the gift-task server the account info names
+        /// (the tray icon polls its status under the same path: {server}/task/{uid}/status).
+        /// </summary>
+        public static string GetGiftTaskUrl() {
+            UserInfoBean user = Downstream.ApiEndpoints.GetUserInfo();
+            return user.giftTaskServer + "/task/" + user.uid;
+        }
+
         public static bool OpenHelperCenter() {
             return OpenWebSiteUrl(URL_HELPER_CENTER);
         }

@@ -25,7 +25,7 @@ namespace SolsaTec.Interceptor
             Preconditions.CheckArgument(!(path.IsRoot), "Why root path needs to be mapped?");
             for (RenleniaPath parent = path.GetParent(); !parent.IsRoot; parent = parent.GetParent())
             {
-                DAO.RenleniaObject ancestorObject = DAO.RenleniaObjectDAO.GetObject(parent);
+                RenleniaObject ancestorObject = RenleniaObjectDAO.GetObject(parent);
                 if (ancestorObject != null)
                 {
                     // Taking the suffix by the parent's length keeps the leading separator and
@@ -115,7 +115,9 @@ namespace SolsaTec.Interceptor
             // current path, not a stale one.
             command = MapPath(command);
 
-            if (command.Type == UpstreamCommandType.UnknownPath)
+            // A path on neither side of the disk (the older command type UnknownPath).
+            string absPath = command.RenleniaPath.ToAbsolutePath();
+            if (!System.IO.File.Exists(absPath) && !System.IO.Directory.Exists(absPath))
             {
                 // user may deleted the file after NTFSWatcher put the event
                 // into the q. We need to deliver the event to the download task 

@@ -35,6 +35,10 @@ namespace SolsaTec.LANSync
             NO_SUCH_FILE = 3,
 
             BUSY = 4,
+            // Replies of ListDirExecutor; their numbers are not in the source (assumed: the free
+            // values between BUSY and GET_EVENT_ID).
+            LIST_DIR_SUCCESS = 6,
+            LIST_DIR_NOT_FOUND = 7,
             GET_EVENT_ID = 8,
         }
 

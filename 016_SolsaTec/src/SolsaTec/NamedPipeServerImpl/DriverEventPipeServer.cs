@@ -66,7 +66,7 @@ namespace SolsaTec.NamedPipeServerImpl
             RenleniaGUI.Instance.AsyncShowBalloonMsg(
                 ToolTipIcon.Error, 
                 LocalizedResources.RENLENIA_ERROR_TITLE,
-                String.Format(LocalizedResources.READONLY_FILE, Pri.LongPath.Path.GetFileName(dataStr)));
+                String.Format(LocalizedResources.READONLY_FILE, Pri.LongPath.Path.GetFileName(dataStr)), null);
         }
 
         private static void ProcessDeleteFileDenied(String dataStr)
@@ -74,7 +74,7 @@ namespace SolsaTec.NamedPipeServerImpl
             RenleniaGUI.Instance.AsyncShowBalloonMsg(
                 ToolTipIcon.Error,
                 LocalizedResources.RENLENIA_ERROR_TITLE,
-                String.Format(LocalizedResources.CANNOT_DELETE_FILE, Pri.LongPath.Path.GetFileName(dataStr)));            
+                String.Format(LocalizedResources.CANNOT_DELETE_FILE, Pri.LongPath.Path.GetFileName(dataStr)), null);            
         }
 
         /// <summary>

@@ -261,7 +261,7 @@ namespace SolsaTec.NamedPipeServerImpl
             if (!string.IsNullOrEmpty(body))
             {
                 var model = JsonUtils.DeserializeObject<MailItemInfo>(body);
-                AttachmentUploadContext.Instance.AddNewMailItemToUpload(model);
+                AttachmentUploadContext.Instance.AddMailItem(model);
             }
             return NamedPipeFrame.NewEmptyFrame(magicNumber, (byte)NamedPipeResponseType.WELL_FORMED_GOOD);
         }

@@ -37,7 +37,7 @@ namespace SolsaTec.Upgrade {
             }
             // The hash includes the experimental version, so each new experimental release draws a
             // different user group, while one user's bucket stays fixed for a given version.
-            if (Math.Abs((GetHashCode(userId, versionInfo.ExperimentalVersionNumbers) % 100)) < versionInfo.UserPercentageInExperimental) {
+            if (Math.Abs((GetHashCode(userId, versionInfo.ExperimentalVersion) % 100)) < versionInfo.ExperimentalPercentage) {
                 return true;
             }
             return false;
@@ -60,12 +60,12 @@ namespace SolsaTec.Upgrade {
             foreach (LatestVersionInfo clientVersion in LatestVersions) {
                 if (clientVersion.OperationSystem.Equals(channel, StringComparison.OrdinalIgnoreCase)) {
                     if (ShouldUpgrade2ExperimentalVersion(clientVersion)) {
-                        if (CurrentVersion < clientVersion.ExperimentalVersionNumbers) {
-                            return new VersionInfo(clientVersion.ExperimentalVersionNumbers, clientVersion.ExUrl);
+                        if (CurrentVersion < clientVersion.ExperimentalVersion) {
+                            return new VersionInfo(clientVersion.ExperimentalVersion, clientVersion.ExperimentalUrl);
                         }
                     } else {
                         if (CurrentVersion < clientVersion.StableVersion) {
-                            return new VersionInfo(clientVersion.StableVersion, clientVersion.StUrl);
+                            return new VersionInfo(clientVersion.StableVersion, clientVersion.StableUrl);
                         }
                     }
                     break;

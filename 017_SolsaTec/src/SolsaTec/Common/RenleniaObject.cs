@@ -409,6 +409,8 @@ namespace SolsaTec.Common
                 this.isDir = isDir;
             }
 
+            public RenleniaPath Path => path;
+
             public static Builder DirectoryBuilder(RenleniaPath path, long version)
             {
                 return new Builder(path, version, true);

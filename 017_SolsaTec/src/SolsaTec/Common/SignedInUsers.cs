@@ -122,6 +122,7 @@ namespace SolsaTec.Common
       public string AppTempDir { get; } // absolute
       public string DlCacheDir { get; } // absolute
       public string OutlookAddinDir { get; } // absolute
+      public bool IsEnterprise => File.Exists(Path.Combine(DbDir, "EMAIL"));
       public ReadOnlyCollection<string> AllPathsUnderUserRoot =>
           _allPathsUnderUserRoot.AsReadOnly();
       /// <summary>

@@ -98,6 +98,26 @@ namespace SolsaTec.DAO
         }
 
         /// <summary>
+        /// Records a server entry that waits to be filled into its folder; the new row id is the file
+        /// id its placeholder is created with.
+        /// </summary>
+        public static long Insert(RenleniaPath dirPath, DownstreamObjectEntityBean bean)
+        {
+            return RenleniaDb.Instance.ExecuteSQLNonQuery(cmd =>
+            {
+                cmd.CommandText = "INSERT INTO " + TABLE_NAME + " (" + COLUMN_SANDBOX_ID + "," + COLUMN_SANDBOX_MAGIC + "," +
+                                  COLUMN_DIR_PATH + "," + COLUMN_PATH + "," + COLUMN_DATA +
+                                  ") VALUES (@sandbox_id,@sandbox_magic,@dir_path,@path,@data); SELECT last_insert_rowid();";
+                cmd.Parameters.AddWithValue("@sandbox_id", dirPath.Sandbox.ID);
+                cmd.Parameters.AddWithValue("@sandbox_magic", dirPath.Sandbox.Magic);
+                cmd.Parameters.AddWithValue("@dir_path", dirPath.ToRenleniaPath());
+                cmd.Parameters.AddWithValue("@path", bean.path);
+                cmd.Parameters.AddWithValue("@data", JsonConvert.SerializeObject(bean));
+                return (long)cmd.ExecuteScalar();
+            }, false);
+        }
+
+        /// <summary>
         /// The sync folder and entry behind a placeholder's file id; both null if there is no such row.
         /// </summary>
         public static (SandboxIdentifier, DownstreamObjectEntityBean) GetByRowId(long rowId)

@@ -1269,8 +1269,7 @@ namespace SolsaTec.Exe
                 {
                     // Cleared before pre-populating so this runs only once, even if it fails.
                     UserSession.GetCurrent().NeedsPrePopulatePlaceholderSandbox = false;
-                    var _ =
-                        DirectoryUtils.PrePopulatePlaceholderSandboxes(UserDataPathHelper.RENLENIA_MIRROR_DIR);
+                    DirectoryUtils.PrePopulatePlaceholderSandboxes(UserDataPathHelper.RENLENIA_MIRROR_DIR);
                 }
             }
         }
@@ -1529,7 +1528,7 @@ namespace SolsaTec.Exe
                         StorageExhaustedPayload.From(ex);
                     var notificationPath = UserSession.GetCurrent().CurrentCommand.RenleniaPath;
                     var sandbox = notificationPath.Sandbox;
-                    var info = SandboxInfoDaoShaft.INSTANCE.GetSandboxById(sandbox.ID);
+                    var info = App.Resources.SandboxCache.Instance.FindSandboxById(sandbox.ID);
                     // A missing payload, the user's own ownership, or an unknown sandbox counts as
                     // the user's own storage. Otherwise the sandbox owner's storage is full.
                     if (payload == null || (payload.owner == UserSession.GetCurrent().UserName || info == null))
@@ -1578,7 +1577,7 @@ namespace SolsaTec.Exe
                     {
                         var friendlyAccountName = StringUtils.GetFriendlyAccoutName(payload.owner, payload.nickName);
                         var path = UserSession.GetCurrent().CurrentCommand.RenleniaPath.Sandbox;
-                        var sandboxName = NSSandboxMgr.Instance.GetByID(path.ID)?.Name ?? Path.GetFileName(path.LocalAbsPath);
+                        var sandboxName = App.Resources.SandboxCache.Instance.FindSandboxById(path.ID)?.Name ?? Path.GetFileName(path.LocalAbsPath);
                         UserSession.GetCurrent().IsSandboxAccountExpired = true;
                         UserSession.GetCurrent().AccountExpiredSandboxName = sandboxName;
                         if (log.IsInfoEnabled)
@@ -1674,7 +1673,7 @@ namespace SolsaTec.Exe
         /// </summary>
         private ICommand TryFetchingCommand()
         {
-            var command = UserSession.GetCurrent().DownstreamRootQueue.Dequeue();
+            ICommand command = UserSession.GetCurrent().DownstreamRootQueue.Dequeue();
             if (command != null)
             {
                 return command;

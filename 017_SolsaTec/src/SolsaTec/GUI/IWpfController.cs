@@ -144,6 +144,11 @@ namespace SolsaTec.GUI
 
         void OpenNorleRioFile(string uri);
 
+        /// <summary>
+        /// Opens a web page (the gift-task page) in the client's light app.
+        /// </summary>
+        void OpenLightAppFile(string url);
+
         bool ShowInviteOnDefaultSandboxDialog();
 
         /// <summary>

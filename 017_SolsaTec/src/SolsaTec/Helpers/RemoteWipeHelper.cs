@@ -28,6 +28,25 @@ namespace SolsaTec.Helpers {
             var task = Task.Run(() => WipeSandboxByEncryption(sandbox, remoteWipeKey, isPlaceholderSandbox));
         }
 
+        /// <summary>
+        /// Fire and forget, like WipeSandboxByEncryptionAsync: a placeholder folder with content is
+        /// renamed and moved to the conflicts root rather than recycled; an empty one goes to the
+        /// recycle bin, with rename as the fallback.
+        /// </summary>
+        public static void RecyclePlaceholderSandboxAsync(NSSandbox sandbox) {
+            var task = Task.Run(() => {
+                if (DirectoryUtils.CalculateDirSize(sandbox.LocalAbsPath, DirectoryUtils.FilterOption.None) > 0L) {
+                    string renamedPath;
+                    if (IOUtils.TryRenameDirToDel(sandbox.LocalAbsPath, out renamedPath)) {
+                        UserDataPathHelper.TryMoveDelDirToConflictsRoot(renamedPath);
+                    }
+                }
+                else {
+                    IOUtils.TryRecycleDirAndFallbackToRename(sandbox.LocalAbsPath);
+                }
+            });
+        }
+
         private static void WipeDirByEncryptionAndRename(NSSandbox sandbox, byte[] remoteWipeKey) {
             var directoryInfo = new DirectoryInfo(sandbox.LocalAbsPath);
             // Records the sandbox ID inside the folder before it is encrypted and renamed, so the

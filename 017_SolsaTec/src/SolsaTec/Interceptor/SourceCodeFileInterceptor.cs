@@ -60,8 +60,8 @@ namespace SolsaTec.Interceptor
                     _seenSource = 0;
                     _sourceFilter.Clear();
                     SolsaTec.GUI.RenleniaInteractor.Ui.AsyncShowNotification(System.Windows.Forms.ToolTipIcon.Warning,
-                        WindowsFormResources.TIPS_TITLE, WindowsFormResources.DONOT_SYNC_CODE_FILES,
-                        (o, args) => { var _ = WebUrlHelper.OpenWebSiteUrl(AppConstants.CONFIG_HOME_PAGE); });
+                        Downstream.StringResources.TIPS_TITLE, Downstream.StringResources.DONOT_SYNC_CODE_FILES,
+                        () => { var _ = WebUrlHelper.OpenWebSiteUrl(AppConstants.CONFIG_HOME_PAGE); });
                 }
             }
 

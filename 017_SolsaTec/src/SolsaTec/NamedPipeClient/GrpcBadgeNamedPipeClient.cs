@@ -210,7 +210,7 @@ namespace SolsaTec.NamedPipeClient
         {
             return DoGrpcOperationAsync(() =>
             {
-                var response = ApiEndpoints.GetBadgeServerTokenResponse();
+                var response = ApiEndpoints.GetBadgeServerToken();
                 // A null token response sends nothing, but the operation still completes with an
                 // empty reply.
                 if (response != null)

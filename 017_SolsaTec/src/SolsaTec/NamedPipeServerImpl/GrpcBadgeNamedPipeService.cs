@@ -41,7 +41,7 @@ namespace SolsaTec.NamedPipeServerImpl
 
             try
             {
-                var nsContext = Downstream.SandboxRegistry.SandboxRegistry.Instance.GetContext(request.AbsolutePath);
+                var nsContext = Downstream.SandboxRegistry.SandboxRegistry.Instance.GetSandboxContextByAbsolutePath(request.AbsolutePath);
                 if (nsContext == null)
                 {
                     return emptyTask;
@@ -255,7 +255,7 @@ namespace SolsaTec.NamedPipeServerImpl
                 var absolutePath = request.AbsolutePath;
                 // An empty path skips the registry lookup and is treated the same as a file
                 // outside every sandbox, which shows the not-found notification.
-                var sandbox = String.IsNullOrEmpty(absolutePath) ? null : Downstream.SandboxRegistry.SandboxRegistry.Instance.GetContext(absolutePath);
+                var sandbox = String.IsNullOrEmpty(absolutePath) ? null : Downstream.SandboxRegistry.SandboxRegistry.Instance.GetSandboxContextByAbsolutePath(absolutePath);
                 if (sandbox == null)
                 {
                     SendFileNotFoundNotification();
@@ -268,7 +268,7 @@ namespace SolsaTec.NamedPipeServerImpl
                 {
                     Ui.WpfController.ShowMessageBox(Downstream.StringResources.DISCUSS_ONLY_FOR_TEAM_USERS,
                         Downstream.StringResources.FAILED_TO_OPEN_DISCUSS,
-                        Renlenia.Common.MessageLevel.ERROR);
+                        icon: Renlenia.Common.MessageLevel.ERROR);
                     return Task.FromResult(new Empty());
                 }
 
@@ -282,7 +282,7 @@ namespace SolsaTec.NamedPipeServerImpl
                     {
                         // The open result is kept but never checked.
                         var isOpenSuccess = WebUrlHelper.OpenWebSiteUrl(
-                            WebUrlHelper.GetAutoLoginUrl(
+                            WebUrlHelper.GetNSUrlWithAutoLogin(
                                 Downstream.ApiEndpoints.GetDiscussLink(
                                     RenleniaPath.FromAbsolutePath(sandbox.Name, absolutePath)
                                 )
@@ -294,7 +294,7 @@ namespace SolsaTec.NamedPipeServerImpl
                         Ui.WpfController.ShowMessageBox(
                             e.Message,
                             Downstream.StringResources.FAILED_TO_OPEN_DISCUSS,
-                            Renlenia.Common.MessageLevel.ERROR);
+                            icon: Renlenia.Common.MessageLevel.ERROR);
                         _logger.Warn("Error occured when open discuss site {" + absolutePath + "}.", e);
                     }
                 });
@@ -311,7 +311,7 @@ namespace SolsaTec.NamedPipeServerImpl
             try
             {
                 var absolutePath = request.AbsolutePath;
-                var sandbox = String.IsNullOrEmpty(absolutePath) ? null : Downstream.SandboxRegistry.SandboxRegistry.Instance.GetContext(absolutePath);
+                var sandbox = String.IsNullOrEmpty(absolutePath) ? null : Downstream.SandboxRegistry.SandboxRegistry.Instance.GetSandboxContextByAbsolutePath(absolutePath);
                 if (sandbox == null)
                 {
                     SendFileNotFoundNotification();
@@ -335,7 +335,7 @@ namespace SolsaTec.NamedPipeServerImpl
             try
             {
                 var absolutePath = request.AbsolutePath;
-                var sandbox = String.IsNullOrEmpty(absolutePath) ? null : Downstream.SandboxRegistry.SandboxRegistry.Instance.GetContext(absolutePath);
+                var sandbox = String.IsNullOrEmpty(absolutePath) ? null : Downstream.SandboxRegistry.SandboxRegistry.Instance.GetSandboxContextByAbsolutePath(absolutePath);
                 if (sandbox == null)
                 {
                     SendFileNotFoundNotification();
@@ -382,7 +382,7 @@ namespace SolsaTec.NamedPipeServerImpl
             try
             {
                 var absolutePath = fileEvent.AbsolutePath;
-                var sandbox = Downstream.SandboxRegistry.SandboxRegistry.Instance.GetContext(absolutePath);
+                var sandbox = Downstream.SandboxRegistry.SandboxRegistry.Instance.GetSandboxContextByAbsolutePath(absolutePath);
                 // Open events are recorded only for a sandbox that is ready to watch. Events for
                 // any other path are dropped without a log entry.
                 if (sandbox != null && sandbox.IsReadyToWatch)

@@ -5,7 +5,7 @@ using Windows.UI.Notifications;
 using log4net;
 using Microsoft.Toolkit.Uwp.Notifications;
 using Downstream;
-using SolsaTec.GUI.RenleniaInteractor.Ui;
+using SolsaTec.GUI;
 using SyvoNor.Utils;
 using ToastNotification = Windows.UI.Notifications.ToastNotification;
 
@@ -168,7 +168,7 @@ public static class SystemNotification
         if (message.Length > _messageLimitNotificationIcon)
             message = message.Substring(0, _messageLimitNotificationIcon);
         // The cast relies on NotificationIcon values matching ToolTipIcon's numeric values.
-        TaskbarIconController.ShowBalloonTip((System.Windows.Forms.ToolTipIcon) icon, title, message, action);
+        RenleniaInteractor.Ui.TaskbarIconController.ShowBalloonTip((System.Windows.Forms.ToolTipIcon) icon, title, message, action);
     }
 
     public static void Clear()

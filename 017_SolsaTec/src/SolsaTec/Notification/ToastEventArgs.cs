@@ -5,7 +5,6 @@ using SolsaTec.Commands;
 using SolsaTec.Context;
 using SolsaTec.Helpers;
 
-using SolsaTec.Resources;
 namespace SolsaTec.Notification
 {
     /// <summary>

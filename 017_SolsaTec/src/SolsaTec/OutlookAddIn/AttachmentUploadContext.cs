@@ -39,7 +39,7 @@ namespace SolsaTec.OutlookAddIn
         {
             // First, try to query existing ones
             SandboxIdentifier sandbox = null;
-            foreach (var x in SandboxCatalog.Instance.sandboxes)
+            foreach (var x in App.Resources.SandboxCache.Instance.Sandboxes)
             {
                 if (x.Name.Equals(OUTLOOK_SANDBOX_NAME, StringComparison.InvariantCultureIgnoreCase))
                 {

@@ -640,7 +640,7 @@ namespace SolsaTec.Placeholder
                     {
                         RenleniaPath = renleniaPath.ToRenleniaPath(),
                         ProcessName = processName,
-                        ProcessId = pid,
+                        ProcessId = (int)pid,
                     };
                     if (log.IsDebugEnabled)
                     {

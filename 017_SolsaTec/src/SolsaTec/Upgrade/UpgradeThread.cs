@@ -59,6 +59,18 @@ namespace SolsaTec.Upgrade
         }
 
         /// <summary>
+        /// The tray form's start: with checkNetFx false (a start after an upgrade) the loop skips
+        /// the .NET framework step.
+        /// </summary>
+        public void BeginCheckForUpgrade(bool checkNetFx)
+        {
+            _checkNetFx = checkNetFx;
+            BeginCheckForUpgrade();
+        }
+
+        private bool _checkNetFx = true;
+
+        /// <summary>
         /// Does nothing when no task of type T matches the name. Each handler removes both handlers
         /// before calling back, so only the first of Completed or Error reaches the caller and
         /// repeated calls do not pile up subscriptions.
@@ -180,7 +192,7 @@ namespace SolsaTec.Upgrade
 
             // On an older framework the thread only starts the framework installer and exits; no
             // update checks run until the process starts again.
-            if (!DotNetVersionUtil.IsNet462OrLaterInstalled())
+            if (_checkNetFx && !DotNetVersionUtil.IsNet462OrLaterInstalled())
             {
                 var netFxUpgrader = new NetFxUpgrader(WebUrlHelper.GetWebSiteRootURL());
                 netFxUpgrader.DownloadAndInstall(NetFxUpgradeTarget.NET462);

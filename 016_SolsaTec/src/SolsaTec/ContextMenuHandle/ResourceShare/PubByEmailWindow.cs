@@ -372,7 +372,7 @@ namespace SolsaTec.ContextMenuHandle.ResourceShare {
 
             //path, recipients, is_pubber_only, email_body, contact_ids
 
-            SolsaTec.GUI.UI.LoadingForm loadingForm = new SolsaTec.GUI.UI.LoadingForm(LocalizedResources.SENDING_EMAIL_PLEASE_WAIT);
+            SolsaTec.GUI.LoadingForm loadingForm = new SolsaTec.GUI.LoadingForm(LocalizedResources.SENDING_EMAIL_PLEASE_WAIT);
             loadingForm.DoWork += new DoWorkEventHandler(this.SendEmail_DoWork);
             loadingForm.RunWorkerCompleted += new RunWorkerCompletedEventHandler(this.SendEmail_RunWorkerCompleted);
             loadingForm.Run(request);

@@ -186,7 +186,7 @@ namespace SolsaTec.Exe.Downstream {
                 // rename new object to case-conflict path,
                 string nickname = RuntimeContext.GetContext().NickName;
                 RenleniaPath destPath = RenleniaPathHelper.ToConflictPath(
-                    command.RenleniaPath, RenleniaPathHelper.EConfictType.CASE_CONFLICT, true, nickname);
+                    command.RenleniaPath, RenleniaPathHelper.EConflictType.CASE_CONFLICT, nickname);
 
                 try {
                     // The timestamps are UTC ticks, matching the ticks form that RenleniaObject

@@ -8,6 +8,10 @@ using SolsaTec.Helpers;
 using System;
 using System.Data.SQLite;
 using SyvoNor.Utils;
+using SolsaTec.Extensions;
+using Renlenia.Common.Exceptions;
+using DownstreamScanProcessor = Downstream.DownstreamScanProcessor;
+using JournalWatchCoordinator = Downstream.JournalWatchCoordinator;
 
 namespace SolsaTec.Exe.Downstream
 {
@@ -46,7 +50,7 @@ namespace SolsaTec.Exe.Downstream
 
             if (command is DownstreamScanCommand)
             {
-                scanProcessor.Process((DownstreamScanCommand)command);
+                scanProcessor.HandleScan((DownstreamScanCommand)command);
             }
 
             // If unbind
@@ -173,7 +177,7 @@ namespace SolsaTec.Exe.Downstream
                 ctx.Lock(nsPath, info);
 
                 // If not locked by this machine, set local file readonly
-                if (!info.IsLockedByThisMachine)
+                if (!info.IsLockedByThisMachine())
                 {
                     IOUtils.SetFileReadonly(nsPath.ToAbsolutePath(), true);
                 }
@@ -199,14 +203,15 @@ namespace SolsaTec.Exe.Downstream
             /// <summary>
             /// Every processor gets a default here. The update processor is shared with the
             /// case-conflict processor, so replacing it later through UpdateProcessor does not
-            /// change the instance the default case-conflict processor uses.
+            /// change the instance the default case-conflict processor uses. The scan processor is
+            /// the newer one (Downstream), which watches through the coordinator.
             /// </summary>
-            public Builder(FileSystemListener generator)
+            public Builder(FileSystemListener generator, JournalWatchCoordinator coordinator)
             {
                 deleteProcessor = new DownstreamDeleteProcessor();
                 updateProcessor = new DownstreamUpdateProcessor();
                 caseConflictProcessor = new DownstreamCaseConflictProcessor(updateProcessor);
-                scanProcessor = new DownstreamScanProcessor(generator);
+                scanProcessor = new DownstreamScanProcessor(coordinator);
                 unbindProcessor = new DownstreamUnbindSandboxProcessor(generator);
             }
 

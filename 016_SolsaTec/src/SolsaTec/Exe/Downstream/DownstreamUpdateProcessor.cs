@@ -18,6 +18,7 @@ using SolsaTec.Connection;
 using SolsaTec.Helpers;
 using SolsaTec.Exe;
 using SolsaTec.LANSync;
+using SolsaTec.LANSync.Client;
 using SolsaTec.Disk;
 using SyvoNor.Utils;
 
@@ -140,7 +141,7 @@ namespace SolsaTec.Exe.Downstream
                 {
                     // With no extended attribute, date is DateTime.MinValue. It never equals a
                     // real LastWriteTime, so only the hash comparison can succeed.
-                    DateTime date = command.ExAttr != null ? BasicUtils.FromJavaUtcTimeToLocalTime(command.ExAttr.ModifiedTime) : DateTime.MinValue;
+                    DateTime date = command.ExAttr != null ? BasicUtils.FromJavaUtcTimeToLocalTime(command.ExAttr.ModifiedTimeInSeconds * 1000) : DateTime.MinValue;
                     using (FileStream fs = new FileStream(localPath, FileMode.Open, FileAccess.Read, FileShare.Read))
                     {
                         BlockListCalculator calc = BlockListCalculator.GetCalculator(fs);
@@ -659,7 +660,7 @@ namespace SolsaTec.Exe.Downstream
 
             string tmpFile = null;
             bool tmpFileIsGood = false;
-            LANSyncClient.GetFileResult res;
+            GetFileResult res;
             try
             {
                 LANSyncClient client = new LANSyncClient(context, peer);
@@ -1189,7 +1190,7 @@ namespace SolsaTec.Exe.Downstream
             string path = nsPath.ToAbsolutePath();
 
             // A missing time or one of zero or less leaves the filesystem time unchanged.
-            if (attr == null || attr.ModifiedTime <= 0)
+            if (attr == null || attr.ModifiedTimeInSeconds <= 0)
             {
                 // we don't want to set last modified time here.
                 return;
@@ -1198,7 +1199,7 @@ namespace SolsaTec.Exe.Downstream
             try
             {
                 // A failure to set the time is only logged and does not fail the update.
-                File.SetLastWriteTime(path, BasicUtils.FromJavaUtcTimeToLocalTime(attr.ModifiedTime));
+                File.SetLastWriteTime(path, BasicUtils.FromJavaUtcTimeToLocalTime(attr.ModifiedTimeInSeconds * 1000));
             }
             catch (Exception e)
             {

@@ -12,6 +12,8 @@ using Newtonsoft.Json.Linq;
 using System.Threading;
 using SolsaTec.Disk;
 using SyvoNor.Utils;
+using SolsaTec.Extensions;
+using Renlenia.Common.Exceptions;
 
 namespace SolsaTec.Exe.Upstream
 {
@@ -341,7 +343,7 @@ namespace SolsaTec.Exe.Upstream
         {
             NSSandboxContext sCtx = NSSandboxContainer.Instance.Get(nsPath.Sandbox);
             LockInfo lkInfo = sCtx.GetLockInfo(nsPath);
-            if (lkInfo != null && !lkInfo.IsLockedByThisMachine)
+            if (lkInfo != null && !lkInfo.IsLockedByThisMachine())
             {
                 throw new IOException("file is being locked, " + lkInfo);
             }
@@ -354,7 +356,7 @@ namespace SolsaTec.Exe.Upstream
                 return;
             }
             // A lock held by another machine is never released here.
-            if (!lkInfo.IsLockedByThisMachine) { //locked by others
+            if (!lkInfo.IsLockedByThisMachine()) { //locked by others
                 return;
             }
             RenleniaRequestHelper.UpdateFileLock(path,false);

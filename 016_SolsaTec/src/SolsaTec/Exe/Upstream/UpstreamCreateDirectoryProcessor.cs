@@ -40,7 +40,7 @@ namespace SolsaTec.Exe.Upstream
 
             // The local record takes the path and version the server returned, not the command's
             // own path.
-            DAO.RenleniaObject obj = DAO.RenleniaObject.Builder.DirectoryBuilder(res.path, res.version).Build();
+            RenleniaObject obj = RenleniaObject.Builder.DirectoryBuilder(res.path, res.version).Build();
             RenleniaRequestHelper.InsertToLocalDB(obj);
         }
     }

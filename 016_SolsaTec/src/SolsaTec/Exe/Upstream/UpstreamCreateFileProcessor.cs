@@ -80,7 +80,7 @@ namespace SolsaTec.Exe.Upstream
         /// </summary>
         private UpdateMetaDataResult SynchronizeMetaData(BlockListName localObjectBlockListName, RenleniaPath path, SyncResult syncRet, FileFingerprint srcFileInfo)
         {
-            long mtime = srcFileInfo.LastWriteTimeUTCTicks.FromUtcTicksToSecondsSince1970();
+            long mtime = BasicUtils.FromUtcTicksToSecondsSince1970(srcFileInfo.LastWriteTimeUTCTicks);
             // Negative times, which come from write times before 1970, are clamped to 0.
             mtime = mtime < 0 ? 0 : mtime;
             CreateFileParam param = new CreateFileParam();
@@ -183,7 +183,7 @@ namespace SolsaTec.Exe.Upstream
                 // copy of it.
                 if (SandboxACL.IsPermissionRW(ctx.GetPathPerm(nbo.Path)) && !File.Exists(nbo.Path.ToAbsolutePath()))
                 {
-                    CheckFileLocked(nbo.Path);
+                    UpstreamCommandProcessor.CheckFileLocked(nbo.Path);
                     if (log.IsDebugEnabled)
                     {
                         log.DebugFormat("Try to send a move request from {0} to {1}", nbo.Path, command.RenleniaPath);

@@ -9,6 +9,7 @@ using SolsaTec.Helpers;
 using SolsaTec.Context;
 using SolsaTec.Interceptor;
 using SyvoNor.Utils;
+using SolsaTec.Extensions;
 using log4net;
 
 namespace SolsaTec.Exe.Upstream
@@ -30,7 +31,7 @@ namespace SolsaTec.Exe.Upstream
             LockInfo lockInfo = ctx.GetLockInfo(toDeletePath);
             if (lockInfo != null)
             {
-                if (!lockInfo.IsLockedByThisMachine)
+                if (!lockInfo.IsLockedByThisMachine())
                 {
                     throw new IOException("file is being locked, " + lockInfo);
                 }

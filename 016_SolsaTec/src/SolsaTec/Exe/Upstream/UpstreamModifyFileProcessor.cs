@@ -20,7 +20,7 @@ namespace SolsaTec.Exe.Upstream {
             FileFingerprint srcFileInfo) {
 
 
-            long lastModifiedTimeSecondsSinceEpoc = srcFileInfo.LastWriteTimeUTCTicks.FromUtcTicksToSecondsSince1970();
+            long lastModifiedTimeSecondsSinceEpoc = BasicUtils.FromUtcTicksToSecondsSince1970(srcFileInfo.LastWriteTimeUTCTicks);
             // Times before 1970 convert to negative seconds, so they are clamped to 0.
             lastModifiedTimeSecondsSinceEpoc = lastModifiedTimeSecondsSinceEpoc < 0 ? 0 : lastModifiedTimeSecondsSinceEpoc;
 

@@ -176,7 +176,7 @@ namespace SolsaTec.Exe.Upstream
                 }
 
                 RenleniaObjectDAO.DeleteRecursively(path,
-                        (p) =>
+                        (p, isDir) =>
                         {
                             return !SandboxACL.IsPermissionReadable(
                                     ctx.GetPathPerm(p));

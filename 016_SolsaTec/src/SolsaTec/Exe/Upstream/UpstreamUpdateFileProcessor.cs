@@ -9,6 +9,7 @@ using SolsaTec.Helpers;
 using SyvoNor.Utils;
 using System;
 using System.IO;
+using zlib;
 
 namespace SolsaTec.Exe.Upstream {
     /// <summary>
@@ -470,7 +471,7 @@ namespace SolsaTec.Exe.Upstream {
             }
 
             //caculate md5
-            string md5hash = StringUtils.BytesToURLSafeBase64String(HashAlgorithms.getMd5Digest(fs));
+            string md5hash = StringUtils.BytesToURLSafeBase64String(HashAlgorithms.GetMd5Digest(fs));
 
             // The MD5 is taken over the uncompressed data, and hashing moves fs, so each branch
             // that reads fs afterwards seeks back first.
@@ -593,7 +594,7 @@ namespace SolsaTec.Exe.Upstream {
                 log.Debug("Upload full object...");
             }
 
-            string md5hash = StringUtils.BytesToURLSafeBase64String(HashAlgorithms.getMd5Digest(fs));
+            string md5hash = StringUtils.BytesToURLSafeBase64String(HashAlgorithms.GetMd5Digest(fs));
 
             CompressionMethod method = (SolsaTec.Disk.CompressedFileList.IsFileCompressed(path)
                                         ? CompressionMethod.NONE
@@ -747,7 +748,7 @@ namespace SolsaTec.Exe.Upstream {
             // size and name would disagree.
             Preconditions.CheckArgument(fs.Length == size, "File length is not the same with the blocklist name size. {0} vs. {1}", fs.Length, size);
             if (size > 0) {
-                var magick = ImageHelper.DetectImageMagick(path, fs);
+                var magick = ImageHelper.DetectImageMagick(path.ToRenleniaPath(), fs);
                 // Compression attributes are not used for image uploads, and there may not be a
                 // whole number of blocks. Compressed images must not be stored as uncompressed
                 // blocks.

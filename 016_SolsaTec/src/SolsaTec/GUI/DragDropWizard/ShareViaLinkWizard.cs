@@ -29,7 +29,7 @@ namespace SolsaTec.GUI.DragDropWizard
             // pic_Tips
             // 
             resources.ApplyResources(this.pic_Tips, "pic_Tips");
-            this.pic_Tips.Image = LocalizedResources.share_link;
+            this.pic_Tips.Image = LocalizedResources.get_share_link;
             // 
             // label2
             // 

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using App.Resources;
 using SolsaTec.DAO;
+using SolsaTec.Helpers;
 using SyvoNor.Utils;
 
 namespace SolsaTec.GUI.MainFormControl

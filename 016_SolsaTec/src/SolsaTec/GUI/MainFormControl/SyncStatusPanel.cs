@@ -13,6 +13,7 @@ using SolsaTec.Helpers;
 using SyvoNor.Utils;
 using SolsaTec.GUI.UI;
 using App.Resources;
+using Strings = Downstream.Strings;
 
 namespace SolsaTec.GUI.MainFormControl
 {

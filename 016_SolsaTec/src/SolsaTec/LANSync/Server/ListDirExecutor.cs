@@ -7,6 +7,7 @@ using SolsaTec.Common;
 using SolsaTec.Context;
 using SolsaTec.DAO;
 using SyvoNor.Utils;
+using SolsaTec.Commands;
 
 namespace SolsaTec.LANSync.Server {
     /// <summary>
@@ -119,7 +120,7 @@ namespace SolsaTec.LANSync.Server {
                     bean.size = 0;
                 } else {
                     bean.objectType = "file";
-                    bean.mtime = obj.ModifiedTime.FromUtcTicksToSecondsSince1970();
+                    bean.mtime = BasicUtils.FromUtcTicksToSecondsSince1970(obj.ModifiedTime);
                     // A modified time before 1970 would give a negative number of seconds, which
                     // would clash with the -1 that marks a directory.
                     bean.mtime = bean.mtime < 0 ? 0 : bean.mtime;
@@ -155,15 +156,15 @@ namespace SolsaTec.LANSync.Server {
         /// sandbox key and the IV taken from the request.
         /// </summary>
         public override void Process() {
-            ListDirParams reqParams = ListDirParams.Deserialize(requestHeader.MsgBytes);
-            log.DebugFormat("Get ListDirRequest with path {0} for {1}", reqParams.path, tcpClient.Client.RemoteEndPoint);
+            ListDirParams reqParams = ListDirParams.Deserialize(RequestHeader.MsgBytes);
+            log.DebugFormat("Get ListDirRequest with path {0} for {1}", reqParams.path, TcpClient.Client.RemoteEndPoint);
             RenleniaPath dirPath = GetDirPath(reqParams);
             ListDirResult listResult = ListDirectory(dirPath);
-            NetworkStream networkStream = tcpClient.GetStream();
+            NetworkStream networkStream = TcpClient.GetStream();
             if (listResult != null) {
-                NSSandboxContext sandboxCtx = requestHeader.SandboxContext;
+                NSSandboxContext sandboxCtx = RequestHeader.SandboxContext;
                 byte[] sessionKeyBytes = sandboxCtx.LANSyncAES128Key;
-                byte[] ivBytes = requestHeader.Aes128IV;
+                byte[] ivBytes = RequestHeader.Aes128IV;
                 byte[] encrypedListResult = listResult.Serialize();
                 byte[] resultCiphered = null;
                 resultCiphered = SyvoNor.Utils.CipherUtils.AES128Encrypt(
@@ -178,16 +179,16 @@ namespace SolsaTec.LANSync.Server {
                 byte[] headerBytes = header.Serialize();
                 networkStream.Write(headerBytes, 0, headerBytes.Length);
                 networkStream.Write(resultCiphered, 0, resultCiphered.Length);
-                log.DebugFormat("Respond ListDir successfully to {0}", tcpClient.Client.RemoteEndPoint);
+                log.DebugFormat("Respond ListDir successfully to {0}", TcpClient.Client.RemoteEndPoint);
             } else {
                 ResponseWithCode(networkStream, LANSyncHeader.MsgCode.LIST_DIR_NOT_FOUND);
-                log.DebugFormat("directory {0}" + "is NOT found for peer {1}", dirPath, tcpClient.Client.RemoteEndPoint);
+                log.DebugFormat("directory {0}" + "is NOT found for peer {1}", dirPath, TcpClient.Client.RemoteEndPoint);
             }
 
         }
 
         private RenleniaPath GetDirPath(ListDirParams reqParams) {
-            NSSandbox sandbox = requestHeader.SandboxContext.Name;
+            NSSandbox sandbox = RequestHeader.SandboxContext.Name;
             RenleniaPath dirPath = RenleniaPath.FromRenleniaPath(sandbox, reqParams.path);
             return dirPath;
         }
@@ -240,8 +241,8 @@ namespace SolsaTec.LANSync.Server {
 
         private void ResponseWithCode(NetworkStream networkStream, LANSyncHeader.MsgCode code) {
             LANSyncHeader seq = new LANSyncHeader(
-                requestHeader.SandboxContext,
-                requestHeader.Aes128IV, code, 0);
+                RequestHeader.SandboxContext,
+                RequestHeader.Aes128IV, code, 0);
             byte[] bytes = seq.Serialize();
             networkStream.Write(bytes, 0, bytes.Length);
         }

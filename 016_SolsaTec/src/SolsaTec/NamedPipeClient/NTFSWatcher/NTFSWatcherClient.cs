@@ -13,6 +13,7 @@ using SolsaTec.Common;
 using Microsoft.Win32.SafeHandles;
 using Microsoft.Win32;
 using SolsaTec.NamedPipeClient;
+using SyvoNor.NamedPipe;
 using System.Collections.ObjectModel;
 
 namespace SolsaTec.NamedPipeClient.NTFSWatcher
@@ -147,7 +148,7 @@ namespace SolsaTec.NamedPipeClient.NTFSWatcher
                 NTFSWatchSuccessResponse success = (NTFSWatchSuccessResponse) rsp;
                 log.DebugFormat("Get NTFS feed back {0}", success);
 
-                ImmutableNTFSJournalInfo journalInfo = new ImmutableNTFSJournalInfo(success);
+                ImmutableNTFSJournalInfo journalInfo = new ImmutableNTFSJournalInfo(success.JournalID, success.LatestUSN);
                 // Rechecked after the blocking read so no handler runs once Stop has been called.
                 if (listenState == ListenState.Listening)
                 {
@@ -160,7 +161,7 @@ namespace SolsaTec.NamedPipeClient.NTFSWatcher
                 NTFSFileEventResponse fileEvent = (NTFSFileEventResponse) rsp;
                 log.DebugFormat("Get NTFS file event {0}", fileEvent);
 
-                ImmutableNTFSJournalInfo info = new ImmutableNTFSJournalInfo(fileEvent);
+                ImmutableNTFSJournalInfo info = new ImmutableNTFSJournalInfo(fileEvent.JournalId, fileEvent.CurrentUSN);
                 NTFSActionHandler watcher = this.OnNTFSAction;
                 if (watcher != null && listenState == ListenState.Listening)
                 {

@@ -25,7 +25,7 @@ namespace SolsaTec.Placeholder.DataProviders {
                                          long requiredLength,
                                          CancellationToken token,
                                          int status = unchecked((int)0xC000CF12)) {
-      Preconditions.CheckArgument(status != Win32.NTSTATUS.STATUS_SUCCESS);
+      Preconditions.CheckArgument(status != NTSTATUS.STATUS_SUCCESS);
       try {
         DataTransferService.TransferData(connectionKey,
                                         transferKey,

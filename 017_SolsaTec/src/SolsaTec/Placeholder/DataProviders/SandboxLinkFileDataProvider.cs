@@ -38,7 +38,7 @@ namespace SolsaTec.Placeholder.DataProviders {
                             requiredFileOffset,
                             requiredLength,
                             token,
-                            Win32.NTSTATUS.STATUS_CLOUD_FILE_NOT_SUPPORTED);
+                            NTSTATUS.STATUS_CLOUD_FILE_NOT_SUPPORTED);
           return;
         }
 

@@ -30,21 +30,21 @@ namespace SolsaTec.Placeholder.OpValidators {
       // Deletes issued by this client's own process are always allowed, so its own sync work is
       // never blocked by these rules.
       if (SolsaTecProcessName.Equals(processName, StringComparison.OrdinalIgnoreCase)) {
-        return Win32.NTSTATUS.STATUS_SUCCESS;
+        return NTSTATUS.STATUS_SUCCESS;
       }
 
       // A path that is already gone, a garbage object or an excluded item has nothing to guard, so
       // the delete passes.
       if (!IOUtils.Exists(targetPath)) {
-        return Win32.NTSTATUS.STATUS_SUCCESS;
+        return NTSTATUS.STATUS_SUCCESS;
       }
 
       if (RenleniaPathHelper.IsGarbageFSObject(targetPath)) {
-        return Win32.NTSTATUS.STATUS_SUCCESS;
+        return NTSTATUS.STATUS_SUCCESS;
       }
 
       if (CloudFileService.IsItemExcluded(targetPath)) {
-        return Win32.NTSTATUS.STATUS_SUCCESS;
+        return NTSTATUS.STATUS_SUCCESS;
       }
 
       var sndCtx = SandboxRegistry.Instance.GetSandboxContext(targetPath);
@@ -57,14 +57,14 @@ namespace SolsaTec.Placeholder.OpValidators {
           // Deleting the sandbox root itself is allowed here; only items inside a shared folder
           // are checked for write access below.
           if (isRoot) {
-            return Win32.NTSTATUS.STATUS_SUCCESS;
+            return NTSTATUS.STATUS_SUCCESS;
           }
 
           var isExplorer = ExplorerProcessName.Equals(processName, StringComparison.OrdinalIgnoreCase);
           // When the storage provider copy hook is supported, Explorer directory deletes are left
           // to that hook and not checked again here.
           if (isExplorer && isDir && CloudFileUtils.IsStorageProviderCopyHookSupported) {
-            return Win32.NTSTATUS.STATUS_SUCCESS;
+            return NTSTATUS.STATUS_SUCCESS;
           }
 
           // 如果试图对同Share的文件夹调用 delete API，提示错误
@@ -81,7 +81,7 @@ namespace SolsaTec.Placeholder.OpValidators {
           }
           // An initialised sandbox path that passed the checks above is allowed, so the shortcut
           // check below only runs outside an initialised sandbox.
-          return Win32.NTSTATUS.STATUS_SUCCESS;
+          return NTSTATUS.STATUS_SUCCESS;
         }
       }
 
@@ -106,7 +106,7 @@ namespace SolsaTec.Placeholder.OpValidators {
         }
       }
 
-      return Win32.NTSTATUS.STATUS_SUCCESS;
+      return NTSTATUS.STATUS_SUCCESS;
     }
   }
 

@@ -27,13 +27,13 @@ namespace SolsaTec.Placeholder.OpValidators {
                                                   byte[] fileIdentity,
                                                   CF_CALLBACK_RENAME_FLAGS renameFlags) {
       if (SolsaTecProcessName.Equals(processName, StringComparison.OrdinalIgnoreCase)) {
-        return Win32.NTSTATUS.STATUS_SUCCESS;
+        return NTSTATUS.STATUS_SUCCESS;
       }
 
       // 一些破坏性的操作需要取消掉，在这种情况下一般不会走到这一步
       // 这里是最后防守一条
       if (RenleniaPathHelper.IsGarbageFSObject(srcPath)) {
-        return Win32.NTSTATUS.STATUS_SUCCESS;
+        return NTSTATUS.STATUS_SUCCESS;
       }
 
       // 是否是文件夹
@@ -42,12 +42,12 @@ namespace SolsaTec.Placeholder.OpValidators {
       // A move into the recycle bin is a delete from the user's view and is allowed here. The
       // match ignores case because the path is upper-cased first.
       if (destPath.ToUpperInvariant().Contains("$RECYCLE.BIN\\")) {
-        return Win32.NTSTATUS.STATUS_SUCCESS;
+        return NTSTATUS.STATUS_SUCCESS;
       }
 
       var isExplorer = ExplorerProcessName.Equals(processName, StringComparison.OrdinalIgnoreCase);
       if (isExplorer && isDir && CloudFileUtils.IsStorageProviderCopyHookSupported) {
-        return Win32.NTSTATUS.STATUS_SUCCESS;
+        return NTSTATUS.STATUS_SUCCESS;
       }
 
       // The on-demand checks only apply when both source and target are inside the sync scope.
@@ -131,7 +131,7 @@ namespace SolsaTec.Placeholder.OpValidators {
                                                                     Renlenia.Common.MessageLevel.WARN);
               switch (result) {
                 case System.Windows.MessageBoxResult.Yes:
-                  return Win32.NTSTATUS.STATUS_SUCCESS;
+                  return NTSTATUS.STATUS_SUCCESS;
                 case System.Windows.MessageBoxResult.No:
                   return unchecked((int)0xC000CF18);
               }
@@ -178,7 +178,7 @@ namespace SolsaTec.Placeholder.OpValidators {
         }
       }
 
-      return Win32.NTSTATUS.STATUS_SUCCESS;
+      return NTSTATUS.STATUS_SUCCESS;
     }
   }
 }
