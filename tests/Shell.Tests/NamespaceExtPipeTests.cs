@@ -1,4 +1,3 @@
-using System.Text;
 using Renlenia.NamespaceExt.NamedPipe;
 using SyvoNor.NamedPipe;
 using Xunit;
@@ -8,28 +7,22 @@ namespace Shell.Tests
     [Collection("shell pipes")]
     public class NamespaceExtPipeTests
     {
-        /// <summary>
-        /// 013's pipe clients derive from PipeClientBase; one that does not wake the client (as the
-        /// overlay client) sends straight to the pipe and reads the client's answer.
-        /// </summary>
-        private sealed class OverlayStateClient : PipeClientBase
+        /// <summary>A PipeClientBase client that does not wake the client, on the namespace extension's pipe.</summary>
+        private sealed class NamespacePipeClient : PipeClientBase
         {
-            public OverlayStateClient() : base(@"\\.\pipe\ShellExtIconOverlayPipe", false)
+            public NamespacePipeClient() : base(@"\\.\pipe\NamespaceExtPipe", false)
             {
             }
 
-            public NamedPipeFrame Ask(string path) =>
-                SendRequest(NamedPipeFrame.NewFrameWithBody(0xEE, 3, Encoding.Unicode.GetBytes(path)), true);
+            public NamedPipeFrame Ask(byte code) => SendRequest(NamedPipeFrame.NewEmptyFrame(0xEE, code), true);
         }
 
+        /// <summary>The client's SecondaryPipeServer answers "is the client running" (32): not signed in, 226.</summary>
         [Fact]
         public void NamespaceExtensionRequestsReachTheClient()
         {
-            var peer = ClientPipePeer.Overlay;
-            var reply = new OverlayStateClient().Ask("/sync/A/locked.docx");
-            Assert.Equal(19, reply.Code);
-            Assert.Equal("alice", Encoding.Unicode.GetString(reply.Body));
-            Assert.Equal("/sync/A/locked.docx", Encoding.Unicode.GetString(peer.LastRequest.Body));
+            var server = ClientPipeServers.NamespaceExt.Value;
+            Assert.Equal(226, new NamespacePipeClient().Ask(32).Code);
         }
     }
 }

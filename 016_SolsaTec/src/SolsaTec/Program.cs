@@ -1,5 +1,6 @@
 using log4net;
 using SolsaTec.GUI;
+using SolsaTec.Helpers;
 using SyvoNor.Utils;
 using System;
 using System.Diagnostics;
@@ -57,6 +58,9 @@ namespace SolsaTec
             StartWatchDog();
 
             log.Info("Current renlenia version is " + UpgradeThread.CURRENT_VERSION);
+            // The client's data folders (app data, logs, config, web edit, user root) are made
+            // before the tray form uses them, as the later copy of this entry point does.
+            UserDataPathHelper.Init();
             mainForm = RenleniaGUI.Instance;
             mainForm.SyncSetStartArgs(args);
             Application.Run(mainForm);

@@ -37,7 +37,7 @@ namespace SolsaTec.Badge {
                 return;
             }
 
-            I18nManager.Instance.Add(Resource.ResourceManager);
+            I18nManager.Instance.Add(SolsaTec.Badge.Properties.Resource.ResourceManager);
             I18nManager.Instance.CurrentUICulture = Thread.CurrentThread.CurrentUICulture;
             I18nManager.Instance.CurrentUICultureChanged += (_, currentUICultureChangedEventArgs) => {
                 Logger.Info($"收到系统区域设置更改通知, 正在切换到 '{currentUICultureChangedEventArgs.NewUICulture}'");

@@ -25,7 +25,7 @@ namespace SolsaTec.GUI
 
         public IWpfController WpfController
         {
-            get { return gui; }
+            get { return gui.UiController; }
         }
 
         public ITaskbarIconController TaskbarIconController

@@ -1,9 +1,10 @@
-namespace Renlenia.WindowsHook.Helpers
+namespace Renlenia.WindowsHook
 {
     /// <summary>
     /// Window class names (as UI Automation reports them) of the file dialog and the controls the
     /// quick-switch button fills in: the dialog, its file-name box (control 1148), the address
     /// toolbar (control 1001) and its edit, the open button, and WPS's own path edit.
+    /// (In Renlenia.WindowsHook, so the view finds it before Renlenia.Common.Constants, which it also imports.)
     /// </summary>
     public static class Constants
     {
