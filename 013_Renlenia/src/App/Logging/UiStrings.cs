@@ -7,7 +7,8 @@ namespace App.Logging
     /// <summary>
     /// The texts and menu pictures of the namespace extension (UiStrings.resx). The texts were not in the
     /// tree: each value is its key. The pictures were not either: each is one blank placeholder image; the
-    /// new-document templates are empty files.
+    /// new-document templates are empty files. The menu verbs are command names the items switch on, not shown
+    /// to the user: constants, each its own name.
     /// </summary>
     internal static class UiStrings
     {
@@ -37,7 +38,7 @@ namespace App.Logging
         internal static string DOWNLOAD_AND_SYNC => Get(nameof(DOWNLOAD_AND_SYNC));
         internal static string DOWNLOAD_AND_SYNC_FILE_HELP => Get(nameof(DOWNLOAD_AND_SYNC_FILE_HELP));
         internal static string DOWNLOAD_AND_SYNC_FOLDER_HELP => Get(nameof(DOWNLOAD_AND_SYNC_FOLDER_HELP));
-        internal static string DOWNLOAD_AND_SYNC_VERB => Get(nameof(DOWNLOAD_AND_SYNC_VERB));
+        internal const string DOWNLOAD_AND_SYNC_VERB = nameof(DOWNLOAD_AND_SYNC_VERB);
         internal static string DO_NOT_HAVE_WRITE_ACCESS => Get(nameof(DO_NOT_HAVE_WRITE_ACCESS));
         internal static string DROP_ITEM_PATH_FORMAT => Get(nameof(DROP_ITEM_PATH_FORMAT));
         internal static string FAILED_TO_CREATE_FILE => Get(nameof(FAILED_TO_CREATE_FILE));
@@ -45,88 +46,88 @@ namespace App.Logging
         internal static string INVITE_FRIEND_TO_SYNC => Get(nameof(INVITE_FRIEND_TO_SYNC));
         internal static string MENU_ITEM_ADD_BOOKMARK => Get(nameof(MENU_ITEM_ADD_BOOKMARK));
         internal static string MENU_ITEM_ADD_BOOKMARK_HELP => Get(nameof(MENU_ITEM_ADD_BOOKMARK_HELP));
-        internal static string MENU_ITEM_ADD_BOOKMARK_VERB => Get(nameof(MENU_ITEM_ADD_BOOKMARK_VERB));
+        internal const string MENU_ITEM_ADD_BOOKMARK_VERB = nameof(MENU_ITEM_ADD_BOOKMARK_VERB);
         internal static string MENU_ITEM_CANCEL_JOIN => Get(nameof(MENU_ITEM_CANCEL_JOIN));
         internal static string MENU_ITEM_COPY => Get(nameof(MENU_ITEM_COPY));
         internal static string MENU_ITEM_COPY_HELP => Get(nameof(MENU_ITEM_COPY_HELP));
-        internal static string MENU_ITEM_COPY_VERB => Get(nameof(MENU_ITEM_COPY_VERB));
+        internal const string MENU_ITEM_COPY_VERB = nameof(MENU_ITEM_COPY_VERB);
         internal static string MENU_ITEM_CREATE_DESKTOP_SHORTCUT => Get(nameof(MENU_ITEM_CREATE_DESKTOP_SHORTCUT));
         internal static string MENU_ITEM_CREATE_DESKTOP_SHORTCUT_HELP => Get(nameof(MENU_ITEM_CREATE_DESKTOP_SHORTCUT_HELP));
-        internal static string MENU_ITEM_CREATE_DESKTOP_SHORTCUT_VERB => Get(nameof(MENU_ITEM_CREATE_DESKTOP_SHORTCUT_VERB));
+        internal const string MENU_ITEM_CREATE_DESKTOP_SHORTCUT_VERB = nameof(MENU_ITEM_CREATE_DESKTOP_SHORTCUT_VERB);
         internal static string MENU_ITEM_CREATE_NEW_SYNC_FOLDER => Get(nameof(MENU_ITEM_CREATE_NEW_SYNC_FOLDER));
         internal static string MENU_ITEM_CUT => Get(nameof(MENU_ITEM_CUT));
         internal static string MENU_ITEM_CUT_HELP => Get(nameof(MENU_ITEM_CUT_HELP));
-        internal static string MENU_ITEM_CUT_VERB => Get(nameof(MENU_ITEM_CUT_VERB));
+        internal const string MENU_ITEM_CUT_VERB = nameof(MENU_ITEM_CUT_VERB);
         internal static string MENU_ITEM_DELETE => Get(nameof(MENU_ITEM_DELETE));
         internal static string MENU_ITEM_DELETE_HELP => Get(nameof(MENU_ITEM_DELETE_HELP));
-        internal static string MENU_ITEM_DELETE_VERB => Get(nameof(MENU_ITEM_DELETE_VERB));
+        internal const string MENU_ITEM_DELETE_VERB = nameof(MENU_ITEM_DELETE_VERB);
         internal static string MENU_ITEM_DOC => Get(nameof(MENU_ITEM_DOC));
         internal static string MENU_ITEM_DOC_HELP => Get(nameof(MENU_ITEM_DOC_HELP));
-        internal static string MENU_ITEM_DOC_VERB => Get(nameof(MENU_ITEM_DOC_VERB));
+        internal const string MENU_ITEM_DOC_VERB = nameof(MENU_ITEM_DOC_VERB);
         internal static string MENU_ITEM_EXPLORER => Get(nameof(MENU_ITEM_EXPLORER));
         internal static string MENU_ITEM_EXPLORER_HELP => Get(nameof(MENU_ITEM_EXPLORER_HELP));
-        internal static string MENU_ITEM_EXPLORER_VERB => Get(nameof(MENU_ITEM_EXPLORER_VERB));
+        internal const string MENU_ITEM_EXPLORER_VERB = nameof(MENU_ITEM_EXPLORER_VERB);
         internal static string MENU_ITEM_FREE_UP_SPACE => Get(nameof(MENU_ITEM_FREE_UP_SPACE));
         internal static string MENU_ITEM_FREE_UP_SPACE_HELP => Get(nameof(MENU_ITEM_FREE_UP_SPACE_HELP));
-        internal static string MENU_ITEM_FREE_UP_SPACE_VERB => Get(nameof(MENU_ITEM_FREE_UP_SPACE_VERB));
+        internal const string MENU_ITEM_FREE_UP_SPACE_VERB = nameof(MENU_ITEM_FREE_UP_SPACE_VERB);
         internal static string MENU_ITEM_GET_SAHRE_LINK => Get(nameof(MENU_ITEM_GET_SAHRE_LINK));
         internal static string MENU_ITEM_GET_SAHRE_LINK_HELP => Get(nameof(MENU_ITEM_GET_SAHRE_LINK_HELP));
-        internal static string MENU_ITEM_GET_SAHRE_LINK_VERB => Get(nameof(MENU_ITEM_GET_SAHRE_LINK_VERB));
+        internal const string MENU_ITEM_GET_SAHRE_LINK_VERB = nameof(MENU_ITEM_GET_SAHRE_LINK_VERB);
         internal static string MENU_ITEM_LOCKED_BY => Get(nameof(MENU_ITEM_LOCKED_BY));
         internal static string MENU_ITEM_MD => Get(nameof(MENU_ITEM_MD));
         internal static string MENU_ITEM_MD_HELP => Get(nameof(MENU_ITEM_MD_HELP));
-        internal static string MENU_ITEM_MD_VERB => Get(nameof(MENU_ITEM_MD_VERB));
+        internal const string MENU_ITEM_MD_VERB = nameof(MENU_ITEM_MD_VERB);
         internal static string MENU_ITEM_NBMX => Get(nameof(MENU_ITEM_NBMX));
         internal static string MENU_ITEM_NBMX_HELP => Get(nameof(MENU_ITEM_NBMX_HELP));
-        internal static string MENU_ITEM_NBMX_VERB => Get(nameof(MENU_ITEM_NBMX_VERB));
+        internal const string MENU_ITEM_NBMX_VERB = nameof(MENU_ITEM_NBMX_VERB);
         internal static string MENU_ITEM_NEW => Get(nameof(MENU_ITEM_NEW));
         internal static string MENU_ITEM_NEW_FOLDER => Get(nameof(MENU_ITEM_NEW_FOLDER));
         internal static string MENU_ITEM_NEW_FOLDER_HELP => Get(nameof(MENU_ITEM_NEW_FOLDER_HELP));
-        internal static string MENU_ITEM_NEW_FOLDER_VERB => Get(nameof(MENU_ITEM_NEW_FOLDER_VERB));
+        internal const string MENU_ITEM_NEW_FOLDER_VERB = nameof(MENU_ITEM_NEW_FOLDER_VERB);
         internal static string MENU_ITEM_NGM => Get(nameof(MENU_ITEM_NGM));
         internal static string MENU_ITEM_NGM_HELP => Get(nameof(MENU_ITEM_NGM_HELP));
-        internal static string MENU_ITEM_NGM_VERB => Get(nameof(MENU_ITEM_NGM_VERB));
+        internal const string MENU_ITEM_NGM_VERB = nameof(MENU_ITEM_NGM_VERB);
         internal static string MENU_ITEM_NOL => Get(nameof(MENU_ITEM_NOL));
         internal static string MENU_ITEM_NOL_HELP => Get(nameof(MENU_ITEM_NOL_HELP));
-        internal static string MENU_ITEM_NOL_VERB => Get(nameof(MENU_ITEM_NOL_VERB));
+        internal const string MENU_ITEM_NOL_VERB = nameof(MENU_ITEM_NOL_VERB);
         internal static string MENU_ITEM_OPEN => Get(nameof(MENU_ITEM_OPEN));
         internal static string MENU_ITEM_OPEN_HELP => Get(nameof(MENU_ITEM_OPEN_HELP));
         internal static string MENU_ITEM_OPEN_IN_WEB_BROWSER => Get(nameof(MENU_ITEM_OPEN_IN_WEB_BROWSER));
-        internal static string MENU_ITEM_OPEN_VERB => Get(nameof(MENU_ITEM_OPEN_VERB));
+        internal const string MENU_ITEM_OPEN_VERB = nameof(MENU_ITEM_OPEN_VERB);
         internal static string MENU_ITEM_OPEN_WITH => Get(nameof(MENU_ITEM_OPEN_WITH));
         internal static string MENU_ITEM_OPEN_WITH_HELP => Get(nameof(MENU_ITEM_OPEN_WITH_HELP));
-        internal static string MENU_ITEM_OPEN_WITH_VERB => Get(nameof(MENU_ITEM_OPEN_WITH_VERB));
+        internal const string MENU_ITEM_OPEN_WITH_VERB = nameof(MENU_ITEM_OPEN_WITH_VERB);
         internal static string MENU_ITEM_PPT => Get(nameof(MENU_ITEM_PPT));
         internal static string MENU_ITEM_PPT_HELP => Get(nameof(MENU_ITEM_PPT_HELP));
-        internal static string MENU_ITEM_PPT_VERB => Get(nameof(MENU_ITEM_PPT_VERB));
+        internal const string MENU_ITEM_PPT_VERB = nameof(MENU_ITEM_PPT_VERB);
         internal static string MENU_ITEM_RENAME => Get(nameof(MENU_ITEM_RENAME));
         internal static string MENU_ITEM_RENAME_HELP => Get(nameof(MENU_ITEM_RENAME_HELP));
-        internal static string MENU_ITEM_RENAME_VERB => Get(nameof(MENU_ITEM_RENAME_VERB));
+        internal const string MENU_ITEM_RENAME_VERB = nameof(MENU_ITEM_RENAME_VERB);
         internal static string MENU_ITEM_SET_PERMISSION => Get(nameof(MENU_ITEM_SET_PERMISSION));
         internal static string MENU_ITEM_SET_PERMISSION_HELP => Get(nameof(MENU_ITEM_SET_PERMISSION_HELP));
-        internal static string MENU_ITEM_SET_PERMISSION_VERB => Get(nameof(MENU_ITEM_SET_PERMISSION_VERB));
+        internal const string MENU_ITEM_SET_PERMISSION_VERB = nameof(MENU_ITEM_SET_PERMISSION_VERB);
         internal static string MENU_ITEM_STOP_SYNC => Get(nameof(MENU_ITEM_STOP_SYNC));
-        internal static string MENU_ITEM_SYNC_FILE_OR_FOLDER_VERB => Get(nameof(MENU_ITEM_SYNC_FILE_OR_FOLDER_VERB));
+        internal const string MENU_ITEM_SYNC_FILE_OR_FOLDER_VERB = nameof(MENU_ITEM_SYNC_FILE_OR_FOLDER_VERB);
         internal static string MENU_ITEM_SYNC_TO_LOCAL => Get(nameof(MENU_ITEM_SYNC_TO_LOCAL));
         internal static string MENU_ITEM_TXT => Get(nameof(MENU_ITEM_TXT));
         internal static string MENU_ITEM_TXT_HELP => Get(nameof(MENU_ITEM_TXT_HELP));
-        internal static string MENU_ITEM_TXT_VERB => Get(nameof(MENU_ITEM_TXT_VERB));
+        internal const string MENU_ITEM_TXT_VERB = nameof(MENU_ITEM_TXT_VERB);
         internal static string MENU_ITEM_VIEW_BASIC_INFO => Get(nameof(MENU_ITEM_VIEW_BASIC_INFO));
         internal static string MENU_ITEM_VIEW_FILE_HISTORY => Get(nameof(MENU_ITEM_VIEW_FILE_HISTORY));
         internal static string MENU_ITEM_VIEW_FILE_HISTORY_HELP => Get(nameof(MENU_ITEM_VIEW_FILE_HISTORY_HELP));
-        internal static string MENU_ITEM_VIEW_FILE_HISTORY_VERB => Get(nameof(MENU_ITEM_VIEW_FILE_HISTORY_VERB));
+        internal const string MENU_ITEM_VIEW_FILE_HISTORY_VERB = nameof(MENU_ITEM_VIEW_FILE_HISTORY_VERB);
         internal static string MENU_ITEM_VIEW_FOLDER_RECENT_UPDATES => Get(nameof(MENU_ITEM_VIEW_FOLDER_RECENT_UPDATES));
         internal static string MENU_ITEM_VIEW_FOLDER_RECENT_UPDATES_HELP => Get(nameof(MENU_ITEM_VIEW_FOLDER_RECENT_UPDATES_HELP));
-        internal static string MENU_ITEM_VIEW_FOLDER_RECENT_UPDATES_VERB => Get(nameof(MENU_ITEM_VIEW_FOLDER_RECENT_UPDATES_VERB));
+        internal const string MENU_ITEM_VIEW_FOLDER_RECENT_UPDATES_VERB = nameof(MENU_ITEM_VIEW_FOLDER_RECENT_UPDATES_VERB);
         internal static string MENU_ITEM_VIEW_RECENT_UPDATES => Get(nameof(MENU_ITEM_VIEW_RECENT_UPDATES));
         internal static string MENU_ITEM_VIEW_RECENT_UPDATES_HELP => Get(nameof(MENU_ITEM_VIEW_RECENT_UPDATES_HELP));
-        internal static string MENU_ITEM_VIEW_RECENT_UPDATES_VERB => Get(nameof(MENU_ITEM_VIEW_RECENT_UPDATES_VERB));
+        internal const string MENU_ITEM_VIEW_RECENT_UPDATES_VERB = nameof(MENU_ITEM_VIEW_RECENT_UPDATES_VERB);
         internal static string MENU_ITEM_XLS => Get(nameof(MENU_ITEM_XLS));
         internal static string MENU_ITEM_XLS_HELP => Get(nameof(MENU_ITEM_XLS_HELP));
-        internal static string MENU_ITEM_XLS_VERB => Get(nameof(MENU_ITEM_XLS_VERB));
+        internal const string MENU_ITEM_XLS_VERB = nameof(MENU_ITEM_XLS_VERB);
         internal static string MENU_ITEM_ZIP => Get(nameof(MENU_ITEM_ZIP));
         internal static string MENU_ITEM_ZIP_HELP => Get(nameof(MENU_ITEM_ZIP_HELP));
-        internal static string MENU_ITEM_ZIP_VERB => Get(nameof(MENU_ITEM_ZIP_VERB));
+        internal const string MENU_ITEM_ZIP_VERB = nameof(MENU_ITEM_ZIP_VERB);
         internal static string MESSAGE_BOX_CAPTION_DELETE_FILE => Get(nameof(MESSAGE_BOX_CAPTION_DELETE_FILE));
         internal static string MESSAGE_BOX_CAPTION_DELETE_FOLDER => Get(nameof(MESSAGE_BOX_CAPTION_DELETE_FOLDER));
         internal static string MESSAGE_BOX_CAPTION_DELETE_MULTIPLE_ITEMS => Get(nameof(MESSAGE_BOX_CAPTION_DELETE_MULTIPLE_ITEMS));
@@ -157,7 +158,7 @@ namespace App.Logging
         internal static string UPLOAD_AND_SYNC => Get(nameof(UPLOAD_AND_SYNC));
         internal static string UPLOAD_AND_SYNC_FILE_HELP => Get(nameof(UPLOAD_AND_SYNC_FILE_HELP));
         internal static string UPLOAD_AND_SYNC_FOLDER_HELP => Get(nameof(UPLOAD_AND_SYNC_FOLDER_HELP));
-        internal static string UPLOAD_AND_SYNC_VERB => Get(nameof(UPLOAD_AND_SYNC_VERB));
+        internal const string UPLOAD_AND_SYNC_VERB = nameof(UPLOAD_AND_SYNC_VERB);
 
         internal static Image BookMarkIcon => Placeholder;
         internal static Image FileHistoryIcon => Placeholder;

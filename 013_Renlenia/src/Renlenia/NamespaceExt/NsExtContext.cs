@@ -189,7 +189,7 @@ namespace Renlenia.NamespaceExt
             if (string.IsNullOrEmpty(path)) return false;
             foreach (var item in SandboxInfoList)
             {
-                if (item.SyncState == SandboxSyncState.NA) continue;
+                if (item.SyncState == SandboxSyncState.NotSynced) continue;
                 if (item.IsPrivate) continue;
                 var sandboxLocalAbsPath = item.Sandbox?.LocalAbsPath;
                 if (!string.IsNullOrEmpty(sandboxLocalAbsPath)

@@ -1,3 +1,4 @@
+extern alias ComServer;
 using System;
 using System.Drawing;
 using System.Windows.Forms;
@@ -13,6 +14,8 @@ using SyvoNor.Utils;
 using Pri.LongPath;
 using ILog = log4net.ILog;
 using LogManager = log4net.LogManager;
+// The thumbnail helper of the shell side (009), not the client's class of the same name.
+using ImageHelper = ComServer::SolsaTec.Helpers.ImageHelper;
 
 namespace Renlenia.NamespaceExt
 {

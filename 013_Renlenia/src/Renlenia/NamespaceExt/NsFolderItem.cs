@@ -13,7 +13,6 @@ using Renlenia.Common.Helpers;
 using Renlenia.NamespaceExt.NamedPipe;
 using SolsaTec.Common;
 using SolsaTec.Helpers;
-using SolsaTec.Utils;
 using SyvoNor.Utils;
 using Pri.LongPath;
 using App.Logging;

@@ -205,7 +205,7 @@ namespace Renlenia.NamespaceExt
             // instead of the last path segment, and its path stays empty, which the menu code
             // treats as not synced.
             var localPath = sandboxInfo.Sandbox?.LocalAbsPath ?? string.Empty;
-            var syncState = sandboxInfo.SyncState == SandboxSyncState.Sync;
+            var syncState = sandboxInfo.SyncState == SandboxSyncState.SyncedToDisk;
             var name = string.IsNullOrEmpty(localPath)
               ? sandboxInfo.Name
               : Path.GetFileName(localPath);
@@ -315,7 +315,7 @@ namespace Renlenia.NamespaceExt
           // name shown in the view resolves to the same folder.
           if (name.Equals(displayName, StringComparison.InvariantCultureIgnoreCase))
           {
-            var syncState = sandboxInfo.SyncState == SandboxSyncState.Sync;
+            var syncState = sandboxInfo.SyncState == SandboxSyncState.SyncedToDisk;
             return new NsSandboxItem(
               sandboxInfo.SandboxId,
               name,
@@ -398,12 +398,12 @@ namespace Renlenia.NamespaceExt
         {
           // A folder that is not synced opens its web address. A synced folder opens its local
           // directory. Any other state falls back to the framework's default browse.
-          case SandboxSyncState.NonSync:
+          case SandboxSyncState.NotSynced:
             NsExtPipeClient.Instance.OpenSandboxAccessUrl(
               sandboxInfo.SandboxId,
               sandboxInfo.SandboxMagic);
             return true;
-          case SandboxSyncState.Sync:
+          case SandboxSyncState.SyncedToDisk:
             Shell.OpenFolderInExplorer(sandboxInfo.Sandbox.LocalAbsPath, true);
             return true;
           default:
