@@ -60,6 +60,15 @@ namespace Renlenia.Common {
             Read = 0x02,
             Write = 0x04,
             Manage = 0x08,
+            /// <summary>
+            /// The caps each sharing level gives (PERM_TO_CAPS), under the names the new-sync-folder
+            /// list shows them by (016 Wpf NewSyncFolderItem).
+            /// </summary>
+            PREVIEW_ONLY = Preview,
+            READ_ONLY = Read | Preview,
+            WRITE_ONLY = Write,
+            READ_WRITE_PRIVATE = Read | Write | Preview,
+            MANAGER = Read | Write | Manage | Preview,
         }
         /// <summary>
         /// Indexed by SandboxPermission value 0 to 5; for example MANAGE (4) gives Read, Write,

@@ -1,9 +1,11 @@
 using System;
 using System.Diagnostics;
 using System.Reflection;
-using System.Text;
+using App.Resources;
+using Downstream;
 using FendaDex;
-using SyvoNor.NamedPipe;
+using SolsaTec.Common;
+using SolsaTec.NamedPipeClient;
 using Xunit;
 
 namespace WatchDog.Tests
@@ -16,18 +18,11 @@ namespace WatchDog.Tests
     {
         const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public;
 
-        /// <summary>Sends requests the way the client's WatchDogClient does (same pipe, same codes).</summary>
-        class PipeClient : AbstractNamedPipeClient
-        {
-            public PipeClient() : base(@"\\.\pipe\FendaDexPipe") { }
-            public void Send(byte code, string msg)
-            {
-                SendRequestCheckResponse(code, msg == null ? null : Encoding.UTF8.GetBytes(msg));
-                // Under Mono the SyvoNor server opens a new pipe stream after each answer; a request
-                // sent before that lands on the closing one and is reset.
-                System.Threading.Thread.Sleep(200);
-            }
-        }
+        /// <summary>
+        /// Under Mono the SyvoNor server opens a new pipe stream after each answer; a request sent
+        /// before that lands on the closing one and is reset.
+        /// </summary>
+        static void Pause() => System.Threading.Thread.Sleep(200);
 
         static object Call(object target, string method, params object[] args) =>
             (target as Type ?? target.GetType()).GetMethod(method, Any).Invoke(target is Type ? null : target, args);
@@ -57,26 +52,41 @@ namespace WatchDog.Tests
             return watchDog;
         });
 
+        /// <summary>
+        /// The client's own senders (WatchDogNotifier as the GUI calls it, WatchDogClient) over the
+        /// real pipe; the client's ParseArguments reads the next start's arguments back.
+        /// </summary>
         [Fact]
-        public void PipeCommandsReachTheNextClientStart()
+        public void ClientRequestsReachTheNextClientStart()
         {
             var watchDog = Served.Value;
-            var client = new PipeClient();
             Call(Counter(watchDog), "CountTearDown");
-            client.Send(0x22, "bWlncmF0ZQ==");
-            client.Send(0x24, "msg");
-            client.Send(0x25, "bob@renlenia.example");
-            Assert.Equal("--restart=1 --migrate=bWlncmF0ZQ== --ignorepath=msg --switch-account=bob@renlenia.example", NextStartArguments(watchDog));
-            // Each value reaches one start only; the reset request clears the restart count.
-            client.Send(0x21, null);
+            WatchDogNotifier.MigrateSandboxPath(new NSSandbox(7, 8, "/tmp/sync"), "/tmp/moved");
+            Pause();
+            WatchDogClient.Instance.NotifyIgnorePathChanged();
+            Pause();
+            WatchDogNotifier.SwitchAccount("bob@renlenia.example");
+            Pause();
+            string next = NextStartArguments(watchDog);
+            Assert.Contains(" --ignorepath=change --switch-account=bob@renlenia.example", next);
+            var parsed = WatchDogNotifier.ParseArguments(next.Split(' '));
+            Assert.Equal(1, parsed.NumericId);
+            Assert.Equal("/tmp/moved", parsed.Sandbox3.NewRootDir);
+            Assert.Equal("/tmp/sync", parsed.Sandbox3.Sandbox.LocalAbsPath);
+            Assert.True(parsed.HasArgument(WatchDogNotifier.ArgumentKey.Path));
+            // Each value reaches one start only; the restart request clears the restart count.
+            WatchDogNotifier.RestartWatchDog();
+            Pause();
             Assert.Equal("--restart=0", NextStartArguments(watchDog));
         }
 
+        /// <summary>The 017 client's user-root move (code 38) is the bootstrapper's: FendaDex refuses it.</summary>
         [Fact]
-        public void UnknownRequestGetsNoOkResponse()
+        public void UserRootMigrationIsRefused()
         {
             var unused = Served.Value;
-            Assert.ThrowsAny<Exception>(() => new PipeClient().Send(38, "cache"));
+            Assert.ThrowsAny<Exception>(() => WatchDogCommands.SendUserRootMigration("/tmp/a", "/tmp/b"));
+            Pause();
         }
 
         [Fact]
@@ -98,6 +108,11 @@ namespace WatchDog.Tests
                 Assert.True((bool)Call(counter, "CountTearDown"), "stop " + i);
             }
             Assert.False((bool)Call(counter, "CountTearDown"));
+            // A stop more than 10 minutes after the previous one starts the count again.
+            counter.GetType().GetField("lastTearDownTime", Any).SetValue(counter, DateTime.Now.AddMinutes(-11));
+            Assert.True((bool)Call(counter, "CountTearDown"));
+            Assert.Equal("--restart=1", NextStartArguments(watchDog));
+            Call(counter, "CountTearDown");
             watchDog.ResetTearDownCounter();
             Assert.True((bool)Call(counter, "CountTearDown"));
             Assert.Equal("--restart=1", NextStartArguments(watchDog));

@@ -68,6 +68,15 @@ namespace Renlenia.Common.Helpers
         /// </summary>
         public static bool CreateOrUpdateShellLink(string targetPath, string linkPath)
         {
+            return CreateOrUpdateShellLink(targetPath, IntPtr.Zero, linkPath);
+        }
+
+        /// <summary>
+        /// The same, with the target set by its shell item id list when pidl is not zero (the shell
+        /// extension's items; 013 NsRoot, NsFolderItem). The caller frees the pidl.
+        /// </summary>
+        public static bool CreateOrUpdateShellLink(string targetPath, IntPtr pidl, string linkPath)
+        {
             if (File.Exists(linkPath) &&
                 string.Equals(GetShellLinkTarget(linkPath), targetPath, StringComparison.OrdinalIgnoreCase))
             {
@@ -77,7 +86,14 @@ namespace Renlenia.Common.Helpers
             try
             {
                 var shellLink = (IShellLinkW)link;
-                shellLink.SetPath(targetPath);
+                if (pidl != IntPtr.Zero)
+                {
+                    shellLink.SetIDList(pidl);
+                }
+                else
+                {
+                    shellLink.SetPath(targetPath);
+                }
                 shellLink.SetWorkingDirectory(Path.GetDirectoryName(targetPath));
                 ((IPersistFile)link).Save(linkPath, true);
                 return true;

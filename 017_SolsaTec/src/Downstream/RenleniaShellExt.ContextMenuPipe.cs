@@ -18,6 +18,11 @@ namespace Downstream
         /// </summary>
         private const string MULTI_SELECTION_DELIMITER = "\r\n";
 
+        /// <summary>
+        ///     Share by e-mail (the tray form's handler; the older shell extension sends it)
+        /// </summary>
+        private const byte CODE_ITEM_32 = 0x20;
+
         private const byte CODE_ITEM_33 = 0x21;
 
         private const byte CODE_ITEM_34 = 0x22;
@@ -73,6 +78,8 @@ namespace Downstream
         {
             mWpfController = wpfController;
         }
+
+        public event PathActionHandler? ItemCommand32;
 
         public event PathActionHandler? ItemCommand33;
 
@@ -139,6 +146,9 @@ namespace Downstream
 
             switch (request.Code)
             {
+                case CODE_ITEM_32:
+                    SingleHandler = ItemCommand32;
+                    break;
                 case CODE_ITEM_33:
                     // The event's current delegate is captured here, before the UI-thread hop.
                     // Subscribers added or removed after this point do not affect this request.

@@ -33,6 +33,10 @@ namespace SyvoNor.Utils
 
         public static readonly string PATH_USER_HOME_DIR = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
 
+        // The icons the client keeps in the user's application data (it copies the install folder's
+        // "icons" there); the shell extension, loaded in Explorer, reads the overlay icons from it.
+        public static readonly string OVERLAY_ICON_FODLER = Path.Combine(APPDATA_RENLENIA_DIR, "icons");
+
         public static readonly string CONFIG_FILE_DIR = Path.Combine(APPDATA_RENLENIA_DIR, "config");
 
         public static readonly string PATH_LOGS_DIR = Path.Combine(APPDATA_RENLENIA_DIR, "logs");

@@ -404,7 +404,7 @@ namespace Renlenia.NamespaceExt
               sandboxInfo.SandboxMagic);
             return true;
           case SandboxSyncState.SyncedToDisk:
-            Shell.OpenFolderInExplorer(sandboxInfo.Sandbox.LocalAbsPath, true);
+            Shell.OpenFileInExplorer(sandboxInfo.Sandbox.LocalAbsPath, true);
             return true;
           default:
             return base.OnExplore(e);

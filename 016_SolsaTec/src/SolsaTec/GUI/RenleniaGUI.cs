@@ -327,6 +327,8 @@ namespace SolsaTec.GUI
             // visible.
             Hide();
             EnsureFreeDiskSpace();
+            // The designer kept the icon's Visible value in the form's resources, under a hidden key.
+            ActivateNotifyIcon();
 
             // When the restart count is over the limit, startup stops here and only the crash
             // guide and upgrade check run.

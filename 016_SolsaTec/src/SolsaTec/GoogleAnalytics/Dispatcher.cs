@@ -153,6 +153,12 @@ namespace SolsaTec.GoogleAnalytics
         private bool DispatchHit(Hit hit)
         {
             Preconditions.CheckNotNull(hit);
+            // Analytics is one of the optional online features: with the build's switch
+            // (FeatureFlags.IsDisabled) the hit is dropped unsent.
+            if (Downstream.FeatureFlags.IsDisabled)
+            {
+                return true;
+            }
             string postBody = String.Format("v={0}&tid={1}&cid={2}&an={3}&av={4}&{5}&qt={6}",
                 PROTOCOL_VERSION, GATracker.TRACKER_ID, clientId, GATracker.APP_NAME,
                 GATracker.APP_VERSION, hit.HitString, hit.GetQueueTime());

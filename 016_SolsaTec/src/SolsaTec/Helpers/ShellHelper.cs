@@ -1,4 +1,5 @@
 using log4net;
+using Microsoft.Win32;
 using Renlenia.Common;
 using SolsaTec.Common;
 using System;
@@ -43,6 +44,12 @@ namespace SolsaTec.Helpers
 
         [DllImport("shell32.dll", CharSet = CharSet.Unicode)]
         private static extern void SHChangeNotify(int wEventId, uint uFlags, string dwItem1, IntPtr dwItem2);
+
+        [DllImport("shell32.dll", EntryPoint = "SHChangeNotify")]
+        private static extern void SHChangeNotifyIdList(int wEventId, uint uFlags, IntPtr dwItem1, IntPtr dwItem2);
+
+        [DllImport("shell32.dll", CharSet = CharSet.Unicode)]
+        private static extern int SHParseDisplayName(string pszName, IntPtr pbc, out IntPtr ppidl, uint sfgaoIn, out uint psfgaoOut);
 
         [DllImport("shell32.dll")]
         private static extern int SHQueryUserNotificationState(out QueryUserNotificationState state);
@@ -256,13 +263,105 @@ namespace SolsaTec.Helpers
         {
         }
 
+        private static NamespaceExtTarget? namespaceExtTarget;
+
         /// <summary>
-        /// The namespace extension's target folder follows the mirror directory; the registry
-        /// entry is the installer's (no registry off Windows), so only a refresh is sent here.
+        /// Where the namespace entry is registered, as last read by <see cref="UpdateNamespaceExtTarget"/>
+        /// (the first use reads it too).
+        /// </summary>
+        public static NamespaceExtTarget NamespaceExtTarget
+        {
+            get
+            {
+                if (!namespaceExtTarget.HasValue)
+                {
+                    namespaceExtTarget = ReadNamespaceExtTarget();
+                }
+                return namespaceExtTarget.Value;
+            }
+        }
+
+        /// <summary>
+        /// Reads again where the namespace entry is registered (the registration tool moves it) and
+        /// asks the shell to reload its view.
         /// </summary>
         public static void UpdateNamespaceExtTarget()
         {
+            namespaceExtTarget = ReadNamespaceExtTarget();
             NotifyShellServiceRefresh();
+        }
+
+        /// <summary>
+        /// Pinned to the navigation pane's tree (System.IsPinnedToNameSpaceTree on the root's CLSID),
+        /// else the hive holding the root's CLSID: the machine's when the tool registered it there,
+        /// else the user's. With no entry at all (as off Windows) the user's.
+        /// </summary>
+        private static NamespaceExtTarget ReadNamespaceExtTarget()
+        {
+            try
+            {
+                using (RegistryKey clsid = Registry.ClassesRoot.OpenSubKey(NetFrameworkResources.NAMESPACE_EXT_HANDLER))
+                {
+                    if (clsid != null && Equals(clsid.GetValue("System.IsPinnedToNameSpaceTree"), 1))
+                    {
+                        return NamespaceExtTarget.NavigationPane;
+                    }
+                }
+                using (RegistryKey machine = Registry.LocalMachine.OpenSubKey(@"Software\Classes\" + NetFrameworkResources.NAMESPACE_EXT_HANDLER))
+                {
+                    return machine != null ? NamespaceExtTarget.Hklm : NamespaceExtTarget.Hkcu;
+                }
+            }
+            catch (Exception e)
+            {
+                log.Warn("Cannot read the namespace extension's registration", e);
+                return NamespaceExtTarget.Hkcu;
+            }
+        }
+
+        /// <summary>Tells the shell the namespace root's children changed, so it lists them again.</summary>
+        public static void RefreshNamespaceRoot()
+        {
+            IntPtr pidl = GetPIDLFromPath("::" + NetFrameworkResources.NAMESPACE_EXT_HANDLER.Substring("CLSID\\".Length));
+            if (pidl == IntPtr.Zero)
+            {
+                return;
+            }
+            try
+            {
+                SHChangeNotifyIdList(SHCNE_UPDATEDIR, SHCNF_IDLIST | SHCNF_FLUSHNOWAIT, pidl, IntPtr.Zero);
+            }
+            catch (Exception e)
+            {
+                log.Warn("SHChangeNotify failed for the namespace root", e);
+            }
+            finally
+            {
+                Marshal.FreeCoTaskMem(pidl);
+            }
+        }
+
+        /// <summary>
+        /// The shell's item ID list of a path or parsing name; the caller frees it with
+        /// Marshal.FreeCoTaskMem. IntPtr.Zero when the shell cannot parse it, and off Windows.
+        /// </summary>
+        public static IntPtr GetPIDLFromPath(string path)
+        {
+            if (!IsWindows || string.IsNullOrEmpty(path))
+            {
+                return IntPtr.Zero;
+            }
+            try
+            {
+                IntPtr pidl;
+                uint attributes;
+                return SHParseDisplayName(path, IntPtr.Zero, out pidl, 0, out attributes) == 0 ? pidl : IntPtr.Zero;
+            }
+            catch (Exception e)
+            {
+                log.Warn("SHParseDisplayName failed for " + path, e);
+                return IntPtr.Zero;
+            }
         }
 
         /// <summary>Whether the namespace entry sits under "This PC"; never off Windows.</summary>

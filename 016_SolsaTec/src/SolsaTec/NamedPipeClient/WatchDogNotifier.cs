@@ -1,38 +1,32 @@
 using System.Collections.Generic;
 using Mono.Options;
-using Newtonsoft.Json;
 using SolsaTec.Common;
-using SolsaTec.NamedPipeClient;
+using Downstream;
 using SyvoNor.Utils;
 
 namespace App.Resources
 {
     /// <summary>
-    /// The client's side of the watchdog: sends it the requests whose effect shows at the next
-    /// start (restart, sync-folder move, account switch) and reads the options the watchdog, the
-    /// shell extension and the URL handler start the client with.
+    /// The client's side of the watchdog under the names the 016 GUI calls: the requests whose
+    /// effect shows at the next start (restart, sync-folder move, account switch) are sent by 017's
+    /// WatchDogCommands; ParseArguments reads the options the watchdog, the shell extension and the
+    /// URL handler start the client with (WatchDogCommands' own option names are hidden strings).
     /// </summary>
     internal static class WatchDogNotifier
     {
         public static void RestartWatchDog()
         {
-            WatchDogClient.Instance.NotifyRestart();
+            WatchDogCommands.SendRestart();
         }
 
         public static void SwitchAccount(string accountName)
         {
-            WatchDogClient.Instance.NotifySwitchAccount(accountName);
+            WatchDogCommands.SendSwitchAccount(accountName);
         }
 
-        /// <summary>
-        /// The JSON is Base64-encoded so it travels as the value of the migrate= option, which
-        /// ParseArguments decodes.
-        /// </summary>
         public static void MigrateSandboxPath(NSSandbox sandbox, string newRootDir)
         {
-            string json = JsonUtils.SerializeObject(new SandboxPathMigrationParam(sandbox, newRootDir));
-            byte[] bytes = StringUtils.StringToUTF8Bytes(StringUtils.BytesToBase64String(StringUtils.StringToUTF8Bytes(json)));
-            WatchDogClient.Instance.NotifyHomeMigration(bytes);
+            WatchDogCommands.SendSandboxMigration(sandbox, newRootDir);
         }
 
         /// <summary>
@@ -54,46 +48,22 @@ namespace App.Resources
             return new ParsedArguments(values);
         }
 
-        [JsonObject(MemberSerialization.OptIn)]
-        public class SandboxPathMigrationParam
+        /// <summary>
+        /// WatchDogCommands' class under the name the GUI reads it by: MigrateSandboxPath sends that
+        /// JSON (Base64 as the migrate= value), ParseArguments reads it back into this one.
+        /// </summary>
+        public class SandboxPathMigrationParam : WatchDogCommands.SandboxPathMigrationParam
         {
-            [JsonProperty]
-            private NSSandbox sandbox;
-
-            [JsonProperty]
-            private string newRootDir;
-
-            public SandboxPathMigrationParam(NSSandbox sandbox, string newRootDir)
+            public SandboxPathMigrationParam(NSSandbox sandbox, string newRootDir) : base(sandbox, newRootDir)
             {
-                this.sandbox = sandbox;
-                this.newRootDir = newRootDir;
-            }
-
-            public NSSandbox Sandbox
-            {
-                get { return sandbox; }
-            }
-
-            public string NewRootDir
-            {
-                get { return newRootDir; }
             }
         }
 
-        [JsonObject(MemberSerialization.OptIn)]
-        public class UserRootMigrateParam
+        public class UserRootMigrateParam : WatchDogCommands.UserRootMigrateParam
         {
-            public UserRootMigrateParam(string oldPath, string newPath)
+            public UserRootMigrateParam(string oldPath, string newPath) : base(oldPath, newPath)
             {
-                this.OldPath = oldPath;
-                this.NewPath = newPath;
             }
-
-            [JsonProperty]
-            public string OldPath { get; }
-
-            [JsonProperty]
-            public string NewPath { get; }
         }
 
         public class ParsedArguments

@@ -130,7 +130,7 @@ namespace SolsaTec.DAO
             return new Renlenia.Common.DAO.SQLOperator.SqlOperation<List<NSSandbox>>((cmd) =>
             {
                 List<String> tableSuffixs = new List<String>();
-                cmd.CommandText = $@"SELECT name FROM sqlite_master WHERE type='table' AND name LIKE '{PARAM_TABLE_PREFIX}%'";
+                cmd.CommandText = $@"SELECT name FROM sqlite_master WHERE type='table' AND name LIKE {PARAM_TABLE_PREFIX} || '%'";
                 String orNameLike = SANDBOX_CONFIG_TABLE_PREFIX.Replace("%", "\\%").Replace("_", "\\_");
                 orNameLike += "%";
                 cmd.Parameters.AddWithValue("orname", orNameLike);

@@ -207,6 +207,40 @@ namespace SolsaTec.Helpers
 			return false;
 		}
 
+		/// <summary>
+		/// The same check on an absolute path in the mirror (the namespace extension has no
+		/// sandbox to make a RenleniaPath from): the item's own marker, else that of its first
+		/// existing parent directory inside the mirror.
+		/// </summary>
+		public static bool IsDataPinnedLegacy(string absPath)
+		{
+			if (!MirrorHelper.IsPathInMirror(absPath))
+			{
+				return false;
+			}
+
+			if (IsPinAdsExists(absPath))
+			{
+				return IsPinAdsSet(absPath);
+			}
+			if (Directory.Exists(absPath))
+			{
+				return false;
+			}
+
+			var parent = Path.GetDirectoryName(absPath);
+			while (!string.IsNullOrEmpty(parent) && MirrorHelper.IsPathInMirror(parent))
+			{
+				if (Directory.Exists(parent))
+				{
+					return IsPinAdsExists(parent) && IsPinAdsSet(parent);
+				}
+				parent = Path.GetDirectoryName(parent);
+			}
+
+			return false;
+		}
+
 		public static bool SetPinFlag(string absPath, bool pinned)
 		{
 			Preconditions.CheckArgument(!string.IsNullOrEmpty(absPath), "absPath is empty");
