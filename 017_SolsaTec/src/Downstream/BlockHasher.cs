@@ -57,7 +57,16 @@ namespace Downstream
             Logger = log4net.LogManager.GetLogger(typeof(BlockHasher));
             if (SyvoNor.Utils.WinPlatformUtils.GetPlatform() == SyvoNor.Utils.WinPlatformUtils.Platform.X64)
             {
-                var vendor = GetCpuVendor();
+                string vendor = null;
+                try
+                {
+                    vendor = GetCpuVendor();
+                }
+                catch (DllNotFoundException)
+                {
+                    // The native library ships with the Windows installer; without it the managed
+                    // hasher is used.
+                }
                 // The native library is used only on x64, and only when the reported vendor
                 // exactly matches one of two pooled names.
                 NativeAvailable = !string.IsNullOrWhiteSpace(vendor) &&

@@ -66,7 +66,7 @@ namespace Downstream
                 RenleniaPath movedPath = TryToDeleteOrRenameDiskItem(objectInDB, command.RenleniaPath);
 
                 if (movedPath != null &&
-                    SandboxRegistry.SandboxRegistry.Instance.GetSandboxContext(sandbox).Plugin.CanResolveConflictContent(command.RenleniaPath))
+                    SandboxRegistry.SandboxRegistry.Instance.GetSandboxContext(sandbox).Plugin?.CanResolveConflictContent(command.RenleniaPath) == true)
                 {
                     IOUtils.Move(movedPath.ToAbsolutePath(), command.RenleniaPath.ToAbsolutePath());
                 }

@@ -73,9 +73,12 @@ namespace SyvoNor.Utils
             return Math.Sign((a.Length - i).CompareTo(b.Length - j));
         }
 
+        /// <summary>
+        /// Null stays null (017 RenleniaRequest leaves a null initiator out of the JSON this way).
+        /// </summary>
         public static byte[] StringToUTF8Bytes(string str)
         {
-            return UTF8.GetBytes(str);
+            return str == null ? null : UTF8.GetBytes(str);
         }
 
         public static string UTF8BytesToString(byte[] bytes)

@@ -1,67 +1,78 @@
+using System;
+using System.Text;
+using App.Resources;
+using Downstream;
+using Newtonsoft.Json.Linq;
 using SolsaTec.Connection;
-using SolsaTec.Helpers;
 using Xunit;
 
 namespace Client.Tests.Core
 {
     /// <summary>
-    /// Requests built by RenleniaRequest and sent by RenleniaNetManager, the way the API calls do it,
-    /// against a local HTTP server.
+    /// Sign-in as the sign-in dialog does it (AccountApi.Login: RenleniaRequest.MakeLoginRequest sent by
+    /// RenleniaNetManager, the reply parsed), against a local HTTP server the client's endpoint points at.
     /// </summary>
-    public class ConnectionTests
+    [Collection(ClientState.Name)]
+    public class ConnectionTests : IDisposable
     {
-        private static WebEditInfo FetchWebEditInfo(string url)
+        private readonly ServerEndpoint previous = ProxyEndpoints.Instance.CurrentEndPoint;
+
+        private static LocalServer Serve(int status, string contentType, string body)
         {
-            var request = RenleniaRequest.MakeGetWebEditInfoRequest(url);
-            using (var response = RenleniaNetManager.SendHttpRequest(request))
-            {
-                RenleniaNetManager.ConfirmStatusCode(System.Net.HttpStatusCode.OK, response.StatusCode, request);
-                return RenleniaNetManager.RetrieveJsonObjectFromResponse<WebEditInfo>(response);
-            }
+            var server = new LocalServer(status, contentType, body);
+            var host = new Uri(server.BaseUrl).Authority;
+            ProxyEndpoints.Instance.UseEndPoint(new ServerEndpoint(new EpServerInfo(host, ServerEndpoint.HttpPrefix),
+                server.BaseUrl + StringPool.GetString(48275)));
+            return server;
+        }
+
+        public void Dispose()
+        {
+            ProxyEndpoints.Instance.UseEndPoint(previous);
         }
 
         [Fact]
-        public void WebEditInfoIsFetchedAndItsReplyParsed()
+        public void SignInPostsTheCredentialsAndReadsTheToken()
         {
-            using (var server = new LocalServer(200, "application/json; charset=utf-8",
-                       "{\"url\":\"http://127.0.0.1/edit/a.docx\",\"unlockUrl\":\"http://127.0.0.1/unlock\",\"maxSize\":1048576,\"path\":\"/docs/a.docx\",\"version\":7,\"sandboxId\":42}"))
+            using (var server = Serve(200, "application/json; charset=utf-8",
+                       "{\"token\":\"t-123\",\"userName\":\"alice@example.invalid\",\"nickName\":\"Alice\"}"))
             {
-                var info = FetchWebEditInfo(server.BaseUrl + "webedit/info?id=9");
+                var reply = AccountApi.Login("alice@example.invalid", "pässword", null);
 
                 var request = server.Request.Result;
-                Assert.Equal("GET", request.HttpMethod);
-                Assert.Equal("/webedit/info", request.Url.AbsolutePath);
-                Assert.Equal("9", request.QueryString["id"]);
-                Assert.Equal("http://127.0.0.1/edit/a.docx", info.url);
-                Assert.Equal(1048576, info.maxSize);
-                Assert.Equal(7, info.version);
-                Assert.Equal(42, info.sandboxId);
+                Assert.Equal("POST", request.HttpMethod);
+                Assert.Equal("/cmd/loginV2", request.Url.AbsolutePath);
+                var body = JObject.Parse(server.Body);
+                Assert.Equal("alice@example.invalid", Encoding.UTF8.GetString(Convert.FromBase64String((string)body["username"])));
+                Assert.Equal("pässword", Encoding.UTF8.GetString(Convert.FromBase64String((string)body["passwd"])));
+                Assert.Equal("t-123", reply.token);
+                Assert.Equal("alice@example.invalid", reply.userName);
             }
         }
 
         [Fact]
-        public void ErrorReplyBecomesRequestExceptionWithTheServersCode()
+        public void RefusedSignInIsAnUnauthorizedRequestExceptionWithTheServersCode()
         {
-            using (var server = new LocalServer(404, "application/json",
-                       "{\"errorCode\":\"ObjectNotFound\",\"detailMsg\":\"no such object\"}"))
+            using (Serve(401, "application/json", "{\"errorCode\":\"AuthenticationFailed\",\"detailMsg\":\"wrong password\"}"))
             {
-                var e = Assert.Throws<RequestException>(() => FetchWebEditInfo(server.BaseUrl + "webedit/info"));
+                var e = Assert.Throws<RequestException>(() => AccountApi.Login("alice@example.invalid", "wrong", null));
 
-                Assert.Equal("ObjectNotFound", e.ErrorCode);
-                Assert.Equal("no such object", e.DetailMsg);
-                Assert.Equal(System.Net.HttpStatusCode.NotFound, e.ReturnCode);
+                Assert.Equal(RequestException.ERROR_CODE_AUTH_FAILED, e.ErrorCode);
+                Assert.Equal("wrong password", e.DetailMsg);
+                Assert.Equal(System.Net.HttpStatusCode.Unauthorized, e.ReturnCode);
+                Assert.True(e.IsUnauthorized);
             }
         }
 
         [Fact]
         public void TextErrorReplyOfA4xxIsAnIllegalArgument()
         {
-            using (var server = new LocalServer(400, "text/plain", "bad path"))
+            using (Serve(400, "text/plain", "bad user name"))
             {
-                var e = Assert.Throws<RequestException>(() => FetchWebEditInfo(server.BaseUrl + "webedit/info"));
+                var e = Assert.Throws<RequestException>(() => AccountApi.Login("alice", "x", null));
 
                 Assert.Equal(RequestException.ERROR_CODE_ILLEGAL_ARGUMENT, e.ErrorCode);
-                Assert.Equal("bad path", e.DetailMsg);
+                Assert.Equal("bad user name", e.DetailMsg);
             }
         }
     }

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using SolsaTec.Common;
 using SolsaTec.DAO;
@@ -9,13 +10,32 @@ namespace Client.Tests.Core
     /// The signed-in user's database (RenleniaDb, a real SQLite file in the user's data folder)
     /// through the DAO classes.
     /// </summary>
-    public class DaoTests
+    [Collection(ClientState.Name)]
+    public class DaoTests : IDisposable
     {
-        static DaoTests()
+        private static bool schemaCreated;
+        private readonly string previousUser = SignedInUsers.Instance.ActiveUser;
+
+        public DaoTests()
         {
             SignedInUsers.Instance.SwitchActiveAccount("dao-test@example.invalid");
-            Directory.CreateDirectory(Path.GetDirectoryName(SolsaTec.Helpers.UserDataPathHelper.RENLENIA_DB_FILE));
-            LockedFileDAO.CreateSchema();
+            // The next request opens the database file of this account.
+            RenleniaDb.Instance.Close();
+            if (!schemaCreated)
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(SolsaTec.Helpers.UserDataPathHelper.RENLENIA_DB_FILE));
+                LockedFileDAO.CreateSchema();
+                schemaCreated = true;
+            }
+        }
+
+        public void Dispose()
+        {
+            if (previousUser != null)
+            {
+                SignedInUsers.Instance.SwitchActiveAccount(previousUser);
+            }
+            RenleniaDb.Instance.Close();
         }
 
         private static NSSandbox Sandbox(long id)

@@ -9,7 +9,7 @@ namespace Client.Tests.Core
 {
     /// <summary>
     /// An HTTP listener on 127.0.0.1 that answers one request with a fixed status and body and keeps
-    /// what was asked.
+    /// what was asked (the request and its body).
     /// </summary>
     internal sealed class LocalServer : IDisposable
     {
@@ -17,6 +17,7 @@ namespace Client.Tests.Core
 
         public string BaseUrl { get; }
         public Task<HttpListenerRequest> Request { get; }
+        public string Body { get; private set; }
 
         public LocalServer(int status, string contentType, string body)
         {
@@ -30,6 +31,10 @@ namespace Client.Tests.Core
             Request = Task.Run(() =>
             {
                 var context = listener.GetContext();
+                using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
+                {
+                    Body = reader.ReadToEnd();
+                }
                 var bytes = Encoding.UTF8.GetBytes(body);
                 context.Response.StatusCode = status;
                 context.Response.ContentType = contentType;

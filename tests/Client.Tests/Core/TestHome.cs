@@ -27,4 +27,14 @@ namespace Client.Tests.Core
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Root, "data"));
         }
     }
+
+    /// <summary>
+    /// Tests that change the client's process-wide state (the signed-in account, the server endpoint)
+    /// run alone, and put back what they changed.
+    /// </summary>
+    [Xunit.CollectionDefinition(Name, DisableParallelization = true)]
+    public class ClientState
+    {
+        public const string Name = "client state";
+    }
 }

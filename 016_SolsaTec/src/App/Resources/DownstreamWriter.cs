@@ -750,7 +750,7 @@ namespace App.Resources
                 if (aFile != null)
                 {
                     NSSandboxContext context = SandboxRegistry.Instance.GetContextByPath(localPath);
-                    if (context.Plugin.CanResolveConflictContent(downstreamEvent.RenleniaPath))
+                    if (context.Plugin?.CanResolveConflictContent(downstreamEvent.RenleniaPath) == true)
                     {
                         if (!EvroTorPlaceholder.IsPlaceholder(aFile.ToAbsolutePath()))
                         {
@@ -1076,8 +1076,8 @@ namespace App.Resources
             {
                 NSSandboxContext context = SandboxRegistry.Instance.GetContext(
                     downstreamEvent.RenleniaPath.Sandbox);
-                if (context.Plugin.CanResolveConflictContent(
-                    downstreamEvent.RenleniaPath))
+                if (context.Plugin?.CanResolveConflictContent(
+                    downstreamEvent.RenleniaPath) == true)
                 {
                     if (!EvroTorPlaceholder.IsPlaceholder(aFile.ToAbsolutePath()))
                     {
@@ -1176,8 +1176,8 @@ namespace App.Resources
                 {
                     NSSandboxContext context = SandboxRegistry.Instance.GetContext(
                         downstreamEvent.RenleniaPath.Sandbox);
-                    if (context.Plugin.CanResolveConflictContent(
-                        downstreamEvent.RenleniaPath))
+                    if (context.Plugin?.CanResolveConflictContent(
+                        downstreamEvent.RenleniaPath) == true)
                     {
                         if (!EvroTorPlaceholder.IsPlaceholder(aFile.ToAbsolutePath()))
                         {

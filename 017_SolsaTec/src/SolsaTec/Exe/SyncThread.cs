@@ -1257,7 +1257,7 @@ namespace SolsaTec.Exe
         {
             foreach (var item in SandboxRegistry.Instance.SandboxContexts)
             {
-                item.Plugin.OnSyncCompleted(item.Name);
+                item.Plugin?.OnSyncCompleted(item.Name);
             }
         }
 

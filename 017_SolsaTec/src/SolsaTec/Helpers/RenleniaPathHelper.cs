@@ -425,7 +425,7 @@ namespace SolsaTec.Helpers
             if (IsIgnoredFSObject(nsPath, out syncErrorReason)) return true;
 
             // The plugin is asked only after all built-in rules have passed.
-            if (cxt.Plugin.ShouldNotSync(nsPath))
+            if (cxt.Plugin?.ShouldNotSync(nsPath) == true)
             {
                 syncErrorReason = SyncErrorReason.TempFile;
                 return true;

@@ -111,8 +111,17 @@ namespace SolsaTec.GUI.UI
 
             // Shows the popup topmost without activating it, so focus stays with the window the
             // user is working in.
-            ShowWindow(this.Handle, SW_SHOWNOACTIVATE);
-            SetWindowPos(this.Handle, HWND_TOPMOST, this.Left, this.Top, this.Width, this.Height, SWP_NOACTIVATE);
+            try
+            {
+                ShowWindow(this.Handle, SW_SHOWNOACTIVATE);
+                SetWindowPos(this.Handle, HWND_TOPMOST, this.Left, this.Top, this.Width, this.Height, SWP_NOACTIVATE);
+            }
+            catch (EntryPointNotFoundException)
+            {
+                // No user32 (not Windows): the same topmost popup through WinForms.
+                this.TopMost = true;
+                this.Show();
+            }
 
             // Calling again while shown restarts the stay time. A popup that is sliding down snaps
             // back to full size, and one that is still appearing keeps growing.

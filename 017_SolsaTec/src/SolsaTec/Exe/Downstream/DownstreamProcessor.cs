@@ -396,6 +396,6 @@ public abstract class DownstreamProcessor
             return;
         }
 
-        sandboxContext.Plugin.AfterDownstreamUpdate(command);
+        sandboxContext.Plugin?.AfterDownstreamUpdate(command);
     }
 }
