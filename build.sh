@@ -1,5 +1,5 @@
 #!/usr/bin/env bash
-# build.sh        builds every project of All.slnxx
+# build.sh        builds every project of All.slnx
 # build.sh test   builds, then runs every test assembly under tests/ with xunit's console runner (Mono, Xvfb)
 set -euo pipefail
 cd "$(dirname "$0")"

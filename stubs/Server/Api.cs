@@ -105,6 +105,14 @@ namespace ServerStandIn
                 && string.Equals(user, st.Account.UserName, StringComparison.OrdinalIgnoreCase);
         }
 
+        /// <summary>The machine of the session header (null without one): the source a real server names in each event.</summary>
+        static string SessionMachine(Req r)
+        {
+            var auth = r.Ctx.Request.Headers["Authorization"];
+            int colon = auth?.IndexOf(':') ?? -1, dash = colon < 0 ? -1 : auth.IndexOf('-');
+            return dash < 0 || dash > colon ? null : Req.DecodeText(auth.Substring(dash + 1, colon - dash - 1));
+        }
+
         // ---- account, sign-in and devices ----
 
         void CheckCredentials(Req r)
@@ -213,8 +221,9 @@ namespace ServerStandIn
             return permToCaps[s.Members.Values.DefaultIfEmpty(0).Max()];
         }
 
+        /// <summary>The root with the folder's caps first, then each path with an ACL of its own.</summary>
         static List<object> PermList(Sandbox s) =>
-            s.PathAcls.Keys.Select(p => (object)new { path = p, caps = Caps(s, p) }).ToList();
+            new[] { "/" }.Concat(s.PathAcls.Keys.Where(p => p != "/")).Select(p => (object)new { path = p, caps = Caps(s, p) }).ToList();
 
         static void RequireCaps(Sandbox s, string path, int caps)
         {
@@ -224,7 +233,7 @@ namespace ServerStandIn
         void CreateSandbox(Req r)
         {
             if (st.Sandboxes.Count >= 100) throw new ApiError(403, "TooManySandboxes");
-            var s = st.CreateSandbox(r.Str("name") ?? "", r.Str("desc", "description") ?? "", (int)r.Long(0, "acl", "aclId"), r.Bool("doNotSync"), false);
+            var s = st.CreateSandbox(r.Str("name") ?? "", r.Str("desc", "description") ?? "", r.Field("acl", "aclId"), r.Bool("doNotSync"), false);
             r.Send(SandboxInfo(s));
         }
 
@@ -234,7 +243,7 @@ namespace ServerStandIn
             RequireCaps(s, "/", 8);
             s.Name = r.Str("name") ?? s.Name;
             s.Desc = r.Str("desc", "description") ?? s.Desc;
-            s.Acl = (int)r.Long(s.Acl, "acl", "aclId");
+            s.Acl = r.Field("acl", "aclId") ?? s.Acl;
             if (r.Field("doNotSync") != null) s.DoNotSync = r.Bool("doNotSync");
             s.Serial++;
             st.UserChannelSerial++;
@@ -323,7 +332,7 @@ namespace ServerStandIn
             var op = (F("operation") ?? "").ToLowerInvariant();
             var isDir = (F("objectType") ?? "file").StartsWith("dir", StringComparison.OrdinalIgnoreCase);
             var orig = Req.DecodePath(F("origPath"));
-            var machine = Req.DecodeText(F("initiator")) ?? r.Ctx.Request.Headers["User-Agent"];
+            var machine = Req.DecodeText(F("initiator")) ?? SessionMachine(r);
             bool compressible = F("compressible") == "True" || F("compressible") == "true";
             var exAttr = j["exAttr"]?.Type == JTokenType.Object ? j["exAttr"].ToObject<object>() : null;
             if (path == null || path == "/") throw new ApiError(400, "InvalidObjectMetaData", "path");
@@ -414,7 +423,7 @@ namespace ServerStandIn
             var s = Sb(r);
             var path = Store.Normalize(r.Str("destPath"));
             var name = st.NewBlob(new byte[0]);
-            r.Send(new { version = st.Apply(s, path, false, "ADD", 0, null, name, null, false, null, false).Version });
+            r.Send(new { version = st.Apply(s, path, false, "ADD", 0, null, name, null, false, SessionMachine(r), false).Version });
         }
 
         void CreateShortcut(Req r)
@@ -424,7 +433,7 @@ namespace ServerStandIn
             var target = Encoding.UTF8.GetBytes("[InternetShortcut]\r\nURL=http://" + r.Host + "/browse/" + s.Id.ToString("x") + dest + "\r\n");
             var name = st.NewBlob(target);
             var file = dest + ".url";
-            st.Apply(s, file, false, "ADD", target.Length, null, name, null, false, null, false);
+            st.Apply(s, file, false, "ADD", target.Length, null, name, null, false, SessionMachine(r), false);
             r.Send(new { shortcutName = file.Substring(file.LastIndexOf('/') + 1) });
         }
 
@@ -709,7 +718,7 @@ namespace ServerStandIn
             RequireCaps(s, to, 4);
             if (!s.Objects.TryGetValue(from, out var src)) throw new ApiError(404, "ObjectNotFound", from);
             var v = src.History.LastOrDefault(h => h.Version == version && !h.Deleted) ?? throw new ApiError(404, "ObjectNotFound", from + "@" + version);
-            var n = st.Apply(s, to, false, "RESTORE", v.Size, v.Hash, v.Content, src.ExAttr, src.Compressible, null, false, from);
+            var n = st.Apply(s, to, false, "RESTORE", v.Size, v.Hash, v.Content, src.ExAttr, src.Compressible, SessionMachine(r), false, from);
             r.Send(new { version = n.Version });
         }
 
@@ -734,7 +743,7 @@ namespace ServerStandIn
             var s = Sb(r);
             var path = r.PathField("path");
             var o = Live(s, path);
-            var machine = r.Ctx.Request.Headers["User-Agent"] ?? "";
+            var machine = SessionMachine(r) ?? "";
             var toLock = r.Bool("toLock", "fileLocked");
             s.Locks.TryGetValue(path, out var cur);
             if (toLock)
@@ -765,7 +774,7 @@ namespace ServerStandIn
             foreach (var c in src.Objects.Values.Where(c => !c.Deleted && (c == root || c.Path.StartsWith(root.Path + "/", StringComparison.OrdinalIgnoreCase))).OrderBy(c => c.Path.Length).ToList())
             {
                 var v = c == root && version > 0 ? c.History.LastOrDefault(h => h.Version == version) ?? c.History.Last() : c.History.Last();
-                st.Apply(dest, destPath + c.Path.Substring(root.Path.Length), c.IsDir, "COPY", v.Size, v.Hash, v.Content, c.ExAttr, c.Compressible, null, false, c.Path);
+                st.Apply(dest, destPath + c.Path.Substring(root.Path.Length), c.IsDir, "COPY", v.Size, v.Hash, v.Content, c.ExAttr, c.Compressible, SessionMachine(r), false, c.Path);
             }
             var id = Guid.NewGuid().ToString("N");
             st.CopyTasks[id] = "done";

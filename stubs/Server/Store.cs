@@ -8,6 +8,7 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
+using Newtonsoft.Json.Linq;
 
 namespace ServerStandIn
 {
@@ -66,7 +67,8 @@ namespace ServerStandIn
     {
         public long Id, Magic;
         public string Name, Desc, Owner, ChannelId;
-        public int Acl;
+        /// <summary>The folder's SandboxACL as the client sends it (signed, users, userNicks, groups).</summary>
+        public JToken Acl;
         public bool IsDefault, DoNotSync;
         public byte[] LanCipher;
         public readonly Dictionary<string, int> Members = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
@@ -105,7 +107,7 @@ namespace ServerStandIn
                 // Derived from the account, so a restarted server still knows the token a client kept.
                 Token = Convert.ToBase64String(Sha256(Encoding.UTF8.GetBytes("session:" + user + ":" + password)))
             };
-            CreateSandbox("", "", 0, false, true);
+            CreateSandbox("", "", new JObject { ["signed"] = 0 }, false, true);
         }
 
         public static long NowMillis() => DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
@@ -120,7 +122,7 @@ namespace ServerStandIn
             return Convert.ToBase64String(b).TrimEnd('=').Replace('+', '-').Replace('/', '_');
         }
 
-        public Sandbox CreateSandbox(string name, string desc, int acl, bool doNotSync, bool isDefault)
+        public Sandbox CreateSandbox(string name, string desc, JToken acl, bool doNotSync, bool isDefault)
         {
             var cipher = new byte[32];
             lock (rng) rng.GetBytes(cipher);

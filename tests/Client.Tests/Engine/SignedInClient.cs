@@ -60,6 +60,8 @@ namespace Client.Tests.Engine
             WaitForPort(port);
 
             SignedInUsers.Instance.SwitchActiveAccount(User);
+            // The next request opens the database file of this account.
+            RenleniaDb.Instance.Close();
             Directory.CreateDirectory(Path.GetDirectoryName(UserDataPathHelper.RENLENIA_DB_FILE));
             host = new EpServerInfo("127.0.0.1:" + port, "http://");
             UseServer();
@@ -70,9 +72,6 @@ namespace Client.Tests.Engine
             Set(typeof(RuntimeContext), session, "machineName", "engine-test-machine");
             Set(typeof(RuntimeContext), session, "sessionToken", login.token);
             Set(typeof(RuntimeContext), null, "instance", new Lazy<RuntimeContext>(() => session));
-            // Nothing sets the limit outside a private deployment, and 0 refuses every file (asked of
-            // the UserSession owner).
-            session.MaxFileSize = long.MaxValue;
             // The older session (App.Resources.SyncSession, read by the download writer) likewise,
             // with an empty traffic history as TrafficMonitor starts with when none is stored.
             var traffic = Partly<TrafficMonitor>();
@@ -94,22 +93,10 @@ namespace Client.Tests.Engine
             var sandbox = new NSSandbox(info.SandboxId, info.SandboxMagic, local);
             // The tables RenleniaDb, EventDb and NSSandboxDAO.InitSandbox make after their
             // hidden-SQL property tables.
-            try
-            {
-                LockedFileDAO.CreateSchema();
-            }
-            catch (System.Data.SQLite.SQLiteException)
-            {
-                // Made already by another test of this run.
-            }
+            LockedFileDAO.CreateSchema();
             EventDAO.CreateSchema();
             RenleniaDb.Instance.ExecuteSQLNonQuery(RenleniaObjectDAO.CreateObjectTableOp(NSSandboxDAO.GetObjectTableName(sandbox)));
             Context = Partly<NSSandboxContext>(sandbox);
-            if (info.PathPerms.Count == 0)
-            {
-                // The stand-in lists no root entry for the account's own folder (asked of its owner).
-                info.PathPerms.Add(new CapsOnPathBean(RenleniaPath.GetRoot(sandbox), info.Caps));
-            }
             Context.SetInfo(info);
             Downstream.SandboxRegistry.SandboxRegistry.Instance.AddContext(Context);
         }

@@ -81,7 +81,12 @@ namespace Downstream
         public string Language { get; set; }
         public long MemberSince { get; set; }
         public long UsedStorageSize { get; set; }
-        public long MaxFileSize { get; set; }
+        /// <summary>
+        /// Largest file that is synced. A deployment's configuration (ClientConfig.Apply) sets it;
+        /// until then 5 GiB, the default the older session (SyncSession.QuotaBytes) keeps for the
+        /// same setting.
+        /// </summary>
+        public long MaxFileSize { get; set; } = 5L * 1024 * 1024 * 1024;
         public bool IsPhoneVerified { get; set; }
         public bool IsFreeTrialTeam { get; set; }
         public bool OnlineEdit { get; set; }
