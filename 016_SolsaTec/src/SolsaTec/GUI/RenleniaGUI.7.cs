@@ -217,6 +217,12 @@ namespace SolsaTec.GUI
 			}
 			StartUpdatePipeServer();
 			StartOutlookAddInPipe();
+			StartLocalPipeServer();
+			// The sync-status flyout of the Explorer add-in asks this pipe (Windows 10 1709 and later).
+			if (CloudFileUtils.IsStorageProviderStatusUISupported)
+			{
+				new Downstream.StatusPipeServer().Start();
+			}
 			StartBackgroundServices();
 			RequeueMissingUploads();
 			ResumeAttachmentUploads();
