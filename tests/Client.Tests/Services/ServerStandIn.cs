@@ -1,22 +1,16 @@
 using System;
-using System.Diagnostics;
-using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using Newtonsoft.Json.Linq;
 
 namespace Client.Tests.Services
 {
     /// <summary>
-    /// The server stand-in (stubs/Server, built beside these tests' slot) started on a free port of
-    /// 127.0.0.1 for the tests that follow URLs the server hands out, stopped when disposed; or the one
-    /// the signed-in client talks to. Calls made here play another device or the web site (sign-in,
-    /// storing content), not the client.
+    /// The server stand-in the signed-in client talks to (Engine/SignedInClient runs it). Calls made here
+    /// play another device or the web site (storing content), not the client.
     /// </summary>
-    internal sealed class ServerStandIn : IDisposable
+    internal sealed class ServerStandIn
     {
-        private readonly Process process;
         private readonly string token;
 
         public string BaseUrl { get; }
@@ -26,33 +20,6 @@ namespace Client.Tests.Services
         {
             BaseUrl = baseUrl;
             this.token = token;
-        }
-
-        public ServerStandIn()
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            BaseUrl = "http://127.0.0.1:" + port;
-            process = Process.Start(new ProcessStartInfo("mono", "\"" + FindExe() + "\" --port=" + port)
-            {
-                UseShellExecute = false, RedirectStandardOutput = true
-            });
-            process.StandardOutput.ReadLine(); // "Server stand-in listening on ..."
-            token = (string)Call("/cmd/loginV2?userName=user@renlenia.example&password=password", null)["token"];
-        }
-
-        private static string FindExe()
-        {
-            var slot = Environment.GetEnvironmentVariable("BUILD_SLOT");
-            var bin = string.IsNullOrEmpty(slot) ? "bin" : "bin." + slot;
-            for (var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); dir != null; dir = dir.Parent)
-            {
-                var exe = Path.Combine(dir.FullName, "stubs", "Server", bin, "Debug", "net48", "Server.exe");
-                if (File.Exists(exe)) return exe;
-            }
-            throw new FileNotFoundException("stubs/Server is not built (dotnet build stubs/Server/Server.csproj)");
         }
 
         /// <summary>A call to the stand-in with the account's session; the JSON reply.</summary>
@@ -75,19 +42,6 @@ namespace Client.Tests.Services
             var meta = new JObject { ["path"] = path, ["operation"] = "overwrite", ["objectType"] = "file", ["fullObject"] = name };
             Call("/cmd/writeObjectMetaV1" + query, Encoding.UTF8.GetBytes(meta.ToString()));
             return query;
-        }
-
-        public void Dispose()
-        {
-            if (process == null) return;
-            try
-            {
-                process.Kill();
-            }
-            catch (InvalidOperationException)
-            {
-            }
-            process.Dispose();
         }
     }
 }

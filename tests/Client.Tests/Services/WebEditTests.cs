@@ -3,6 +3,9 @@ using System.IO;
 using System.Text;
 using System.Threading;
 using App.Resources;
+using Client.Tests.Engine;
+using Downstream;
+using SolsaTec.Context;
 using SolsaTec.WebEdit;
 using SyvoNor.Utils;
 using Xunit;
@@ -16,6 +19,7 @@ namespace Client.Tests.Services
     /// the streams in AccountApi.CreateCopyStream (traffic meter): that needs the signed-in RuntimeContext,
     /// whose properties are read with hidden SQL (PropertyDAO), so the streams go unwrapped here.
     /// </summary>
+    [Collection(Client.Tests.Core.ClientState.Name)]
     public class WebEditTests
     {
         private static string Download(string url)
@@ -30,7 +34,8 @@ namespace Client.Tests.Services
         [Fact]
         public void EditedFileIsDownloadedWatchedAndUploadedBack()
         {
-            using (var server = new ServerStandIn())
+            SignedInClient.Current.UseServer();
+            var server = new ServerStandIn("http://" + ProxyEndpoints.Instance.AppServer.HostName, RuntimeContext.GetContext().SessionToken);
             {
                 var query = server.PutFile("/notes.txt", Encoding.UTF8.GetBytes("first"));
                 var editUrl = (string)server.Call("/cmd/officeEditLink" + query + "&path=/notes.txt", null)["url"];
