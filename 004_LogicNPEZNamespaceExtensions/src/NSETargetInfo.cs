@@ -170,11 +170,14 @@ namespace LogicNP.EZNamespaceExtensions
 			{
 				nseVisibility = nseVisibility,
 				iconIndex = iconIndex,
+				sortOrderIndex = sortOrderIndex,
 				iconFile = iconFile,
+				tileInfo = tileInfo,
 				infoTip = infoTip,
 				fileSystemFolder = fileSystemFolder,
 				cpCategory = cpCategory,
 				protocol = protocol,
+				rootNodeProperties = (Hashtable)rootNodeProperties.Clone(),
 			};
 
 		}
