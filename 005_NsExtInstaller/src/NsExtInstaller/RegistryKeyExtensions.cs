@@ -59,7 +59,7 @@ namespace NsExtInstaller
         {
             foreach (var valueName in sourceNode.GetValueNames())
             {
-                var value = sourceNode.GetValue(valueName);
+                var value = sourceNode.GetValue(valueName, null, RegistryValueOptions.DoNotExpandEnvironmentNames);
                 var valueKind = sourceNode.GetValueKind(valueName);
                 targetNode.SetValue(valueName, value, valueKind);
             }
