@@ -1,5 +1,6 @@
 using Google.Protobuf;
 using Grpc.Core;
+using System;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -53,10 +54,9 @@ namespace App.Wiring
             // Serialization runs synchronously here, so a marshaller error throws from WriteAsync
             // rather than faulting a task.
             var payload = MessageSerializer.Serialize(ProtoMarshaller, message);
-            // The send is not awaited, so the returned task completes before the bytes go out and
-            // send failures never reach the caller.
-            Stream.GetConnection().SendMessageAsync(payload).Forget();
-            return Task.CompletedTask;
+            // The returned task completes when the send does, so send failures reach the caller.
+            Func<Task> send = async () => await Stream.GetConnection().SendMessageAsync(payload);
+            return send();
         }
     }
 }
