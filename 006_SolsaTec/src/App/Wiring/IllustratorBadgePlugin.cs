@@ -314,6 +314,12 @@ namespace App.Wiring
                 {
                     _log.Warn($"No running Illustrator is connected to Badge App. Reason: {e}");
                 }
+                finally
+                {
+                    // Cleared once the attempt ends, so a later event can try again after a failed
+                    // one.
+                    _ensureInstance = null;
+                }
             });
             return _illustratorApp;
         }
@@ -397,7 +403,10 @@ namespace App.Wiring
             // Ready is tied to a non-null app. The rescan then runs immediately instead of waiting
             // for the next window event.
             _isAppReady = _illustratorApp != null;
-            _ = ConnectToRunningAppAsync();
+            if (_isAppReady)
+            {
+                _ = ConnectToRunningAppAsync();
+            }
         }
 
         private void OnWindowMoveOrResize(IntPtr window, bool isMove)
