@@ -87,8 +87,7 @@ namespace SolsaTec.Badge.Common.Win32Interops
                 }
 
                 ExceptionDispatchInfo e = null;
-                // The thread delegate must set threadComId in every path, or the SpinUntil below
-                // never returns.
+                // The SpinUntil below returns once the thread sets threadComId or has exited.
                 var thread = new Thread (delegate ()
                 {
                     try
@@ -98,8 +97,8 @@ namespace SolsaTec.Badge.Common.Win32Interops
                     catch (Exception capture)
                     {
                         e = ExceptionDispatchInfo.Capture (capture);
-                        // Returning here leaves threadComId at zero, so the spin wait in Run keeps
-                        // waiting.
+                        // Returning here leaves threadComId at zero; the spin wait in Run ends when
+                        // the thread exits and the error is rethrown there.
                         return;
                     }
 
@@ -128,7 +127,7 @@ namespace SolsaTec.Badge.Common.Win32Interops
                 // STA.
                 thread.SetApartmentState (ApartmentState.STA);
                 thread.Start ();
-                SpinWait.SpinUntil (() => threadComId != 0);
+                SpinWait.SpinUntil (() => threadComId != 0 || !thread.IsAlive);
 
                 // A failure from Dispatcher.Run after start-up is seen here only if it happened
                 // before this check.
