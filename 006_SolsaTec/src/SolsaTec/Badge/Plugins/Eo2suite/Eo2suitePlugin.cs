@@ -153,8 +153,11 @@ namespace SolsaTec.Badge.Plugins.Eo2suite {
           return;
         }
 
-        if (!_eo2suiteMainWindowHandles.Contains(hWnd)) {
-          var added = _eo2suiteMainWindowHandles.Add(hWnd);
+        bool added;
+        lock (_spinLock) {
+          added = _eo2suiteMainWindowHandles.Add(hWnd);
+        }
+        if (added) {
           if (Logger.IsDebugEnabled) {
             Logger.Debug($"[{Name}]Add to _eo2suiteMainWindowHandles: {hWnd}");
           }
@@ -168,22 +171,33 @@ namespace SolsaTec.Badge.Plugins.Eo2suite {
         };
         // Only documents the pipe service confirms as in use are added. An existing file path that
         // is not in use gets no badge and is retried on the next event.
-        if (!string.IsNullOrEmpty(deltaAny.CurrentActiveDocument) && !_watchedDocuments.Contains(deltaAny.CurrentActiveDocument)) {
+        bool alreadyWatched;
+        lock (_spinLock) {
+          alreadyWatched = _watchedDocuments.Contains(deltaAny.CurrentActiveDocument);
+        }
+        if (!string.IsNullOrEmpty(deltaAny.CurrentActiveDocument) && !alreadyWatched) {
           var isInUse = await Eo2suiteCommandPipeClient.Instance.FileIsInUse(activeFile);
           if (isInUse) {
             var eo2suiteDocument = new Eo2suiteDocumentInterop(activeFile, hWnd);
             deltaAny.AddedDocuments.Add(eo2suiteDocument);
-            _watchedDocuments.Add(deltaAny.CurrentActiveDocument);
+            lock (_spinLock) {
+              _watchedDocuments.Add(deltaAny.CurrentActiveDocument);
+            }
           }
         }
         // 移除已经关闭的文件：检查故意漏过 Eo2suite 激活状态的文档
-        var watchedDocuments = _watchedDocuments.ToArray();
+        string[] watchedDocuments;
+        lock (_spinLock) {
+          watchedDocuments = _watchedDocuments.ToArray();
+        }
         foreach (var watchedDocument in watchedDocuments) {
           if (watchedDocument == deltaAny.CurrentActiveDocument) continue;
           var isInUse = await Eo2suiteCommandPipeClient.Instance.FileIsInUse(watchedDocument);
           if (!isInUse) {
             deltaAny.RemovedDocuments.Add(watchedDocument);
-            _watchedDocuments.Remove(watchedDocument);
+            lock (_spinLock) {
+              _watchedDocuments.Remove(watchedDocument);
+            }
           }
         }
 
@@ -257,7 +271,9 @@ namespace SolsaTec.Badge.Plugins.Eo2suite {
 
       try {
         // Known handles match at once, so class-name and process lookups run only for new windows.
-        if (_eo2suiteMainWindowHandles.Contains(hwnd)) return true;
+        lock (_spinLock) {
+          if (_eo2suiteMainWindowHandles.Contains(hwnd)) return true;
+        }
         var className = WindowInterop.GetWindowClassName(hwnd);
         if (!_eo2suiteMainWindowClassName.Equals(className, StringComparison.OrdinalIgnoreCase)) return false;
 
@@ -325,12 +341,17 @@ namespace SolsaTec.Badge.Plugins.Eo2suite {
       // All cached handles and documents are dropped together. The PID is reset to 0 so the next
       // window re-runs TrackWindow, and each watched document gets a close notification before the
       // set is cleared.
-      _eo2suiteMainWindowHandles.Clear();
-      Interlocked.Exchange(ref _eo2suiteProcessId, 0);
+      lock (_spinLock) {
+        _eo2suiteMainWindowHandles.Clear();
+        Interlocked.Exchange(ref _eo2suiteProcessId, 0);
+      }
       OnWindowIsActiveChanged(false);
 
       // 获取当前监视的 Eo2suite 文档列表
-      var documentsToRemove = _watchedDocuments.ToArray();
+      string[] documentsToRemove;
+      lock (_spinLock) {
+        documentsToRemove = _watchedDocuments.ToArray();
+      }
 
       foreach (var documentPath in documentsToRemove) {
         // 清空徽章缓存，发送清空图标请求
@@ -338,7 +359,9 @@ namespace SolsaTec.Badge.Plugins.Eo2suite {
       }
 
       // 清空监视文档列表
-      _watchedDocuments.Clear();
+      lock (_spinLock) {
+        _watchedDocuments.Clear();
+      }
     }
 
     /// <summary>
@@ -368,8 +391,10 @@ namespace SolsaTec.Badge.Plugins.Eo2suite {
       }
 
       var hWnd = NativeMethods.GetAncestor(mainWindowHandle, NativeMethods.AncestorFlags.Root);
-      if (!_eo2suiteMainWindowHandles.Contains(hWnd)) {
-        return;
+      lock (_spinLock) {
+        if (!_eo2suiteMainWindowHandles.Contains(hWnd)) {
+          return;
+        }
       }
 
       // Despite its name, isMinimized is true only when the window state could be read and is not
