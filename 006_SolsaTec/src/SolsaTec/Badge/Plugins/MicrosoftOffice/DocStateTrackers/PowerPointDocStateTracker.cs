@@ -89,6 +89,7 @@ namespace SolsaTec.Badge.Plugins.MicrosoftOffice.DocStateTrackers
                 // both happen on the dispatcher thread.
                 OfficeHelper.Dispatcher.InvokeFunc(
                     () => FilePath = Presentation.FullName);
+                return true;
             }
             catch (Exception exception)
             {
