@@ -17,7 +17,7 @@ namespace SolsaTec.Badge.Plugins.MicrosoftOffice.Helpers
         /// Child window classes searched as a path, not alternatives: an EXCEL7 pane is looked for
         /// inside the first EXCEL6 child of the main window.
         /// </summary>
-        private static readonly string[] DocumentWindowClasses = {"EXCEL7", "EXCEL6"};
+        private static readonly string[] DocumentWindowClasses = {"EXCEL6", "EXCEL7"};
 
         public static IEnumerable<DocumentWindow> GetDocumentWindows()
         {
