@@ -164,7 +164,7 @@ namespace SolsaTec.Badge.Plugins
         {
             private readonly Func<IEnumerable<T>, T> merge;
             private readonly ConcurrentDictionary<string, T> values = new ConcurrentDictionary<string, T>();
-            private readonly ConcurrentDictionary<(string, int), EventHandler<T>> handlers = new ConcurrentDictionary<(string, int), EventHandler<T>>();
+            private readonly ConcurrentDictionary<(string, EventHandler<T>), EventHandler<T>> handlers = new ConcurrentDictionary<(string, EventHandler<T>), EventHandler<T>>();
 
             public HandlerCache(Func<IEnumerable<T>, T> merge)
             {
@@ -175,10 +175,10 @@ namespace SolsaTec.Badge.Plugins
             {
                 lock (handlers)
                 {
-                    // Keyed by plugin type name and the handler's hash code, so adding and later
+                    // Keyed by plugin type name and the handler itself, so adding and later
                     // removing the same handler resolves to the same wrapper delegate and the
                     // removal actually detaches it.
-                    var cacheKey = (key, handler.GetHashCode());
+                    var cacheKey = (key, handler);
                     if (!handlers.ContainsKey(cacheKey))
                     {
                         handlers[cacheKey] = (sender, value) =>
