@@ -31,9 +31,11 @@ namespace SolsaTec.Badge.UICore.Controls
 
             // Moving horizontally can flip the popup across the target, so the pointer side is
             // rechecked.
-            DependencyPropertyDescriptor
-                .FromProperty(HorizontalOffsetProperty, typeof(Popup))
-                .AddValueChanged(this, (sender, args) => UpdateDecoratorVisibility());
+            var horizontalOffsetDescriptor =
+                DependencyPropertyDescriptor.FromProperty(HorizontalOffsetProperty, typeof(Popup));
+            EventHandler horizontalOffsetChanged = (sender, args) => UpdateDecoratorVisibility();
+            Opened += (sender, e) => horizontalOffsetDescriptor.AddValueChanged(this, horizontalOffsetChanged);
+            Closed += (sender, e) => horizontalOffsetDescriptor.RemoveValueChanged(this, horizontalOffsetChanged);
 
             // While open there is no animation; each close restores Fade for the next opening.
             Opened += (sender, e) => this.PopupAnimation = PopupAnimation.None;
