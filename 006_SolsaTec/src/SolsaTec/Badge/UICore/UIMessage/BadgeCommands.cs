@@ -114,8 +114,12 @@ namespace SolsaTec.Badge.UICore.UIMessage {
                     // 不支持 Office 在线编辑的情况下,关闭该文档
                     message.DocumentInterop?.Close();
 
-                    if (message.RenleniaFile != null) {
-                        await GrpcBadgeNamedPipeClient.Instance.ShowDownloadFileDialogAsync(message.RenleniaFile);
+                    try {
+                        if (message.RenleniaFile != null) {
+                            await GrpcBadgeNamedPipeClient.Instance.ShowDownloadFileDialogAsync(message.RenleniaFile);
+                        }
+                    } catch (Exception e) {
+                        BadgeCommands.Log.Warn("Failed to show the download file dialog", e);
                     }
 
                     message.DocumentInterop?.Reopen();
