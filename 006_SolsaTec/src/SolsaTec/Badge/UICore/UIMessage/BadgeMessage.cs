@@ -86,7 +86,7 @@ namespace SolsaTec.Badge.UICore.UIMessage {
 
     private static BadgeMessage FromXml(XElement xmlConfigElement) {
       var triggerConditionConfig = xmlConfigElement.Element("TriggerConditionConfig");
-      var triggerConditions = new TriggerConditions {
+      var triggerConditions = triggerConditionConfig == null ? null : new TriggerConditions {
           IsEditor = GetAttribute<bool?>(triggerConditionConfig, "IsEditor"),
           LockedStatus = GetAttribute<LockedStatus?>(triggerConditionConfig, "LockedStatus"),
           CanOnlineEdit = GetAttribute<bool?>(triggerConditionConfig, "CanOnlineEdit"),
