@@ -24,7 +24,7 @@ namespace SolsaTec.Wpf.BlinkingTrayIcon.Models
         {
             try
             {
-                var timestamp = DateTimeUtils.UtcTimeToUnixEpochSeconds(DateTime.Now);
+                var timestamp = DateTimeUtils.UtcTimeToUnixEpochSeconds(DateTime.UtcNow);
                 var signature = GetSignature(timestamp);
                 var result = await _httpClient.GetStringAsync(string.Format(QueueTaskStatusUrlFormat, uid) + $"?echo={Echo}&timestamp={timestamp}&signature={signature}");
                 if (Log.IsDebugEnabled)
