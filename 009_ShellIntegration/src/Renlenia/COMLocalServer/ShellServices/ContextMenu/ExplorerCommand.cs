@@ -576,9 +576,9 @@ namespace Renlenia.COMLocalServer.ShellServices.ContextMenu
                             if (isDir)
                             {
                                 var state = CloudFileService.GetFileOfflineAvailabilityStatusProp(unitaryItemPath);
-                                // When a folder has no availability value, freeUpSpaceItem keeps
-                                // whatever state an earlier call on this instance left, which is
-                                // enabled at construction.
+                                // When a folder has no availability value, freeUpSpaceItem stays
+                                // enabled.
+                                freeUpSpaceItem.State = EXPCMDSTATE.ECS_ENABLED;
                                 if (state.HasValue)
                                 {
                                     // A fully or partly virtual folder already has content online
