@@ -89,7 +89,7 @@ namespace ShellIntegration
                         m.Position = 0;
                         // An empty reply means no thumbnail; the Bitmap is built while the
                         // MemoryStream is still open.
-                        return m.Length <= 0 ? null : new Bitmap(m);
+                        return m.Length <= 0 ? null : CopyBitmap(m);
                     }
                 }
                 return GetBitmapThroughADS(longPath);
@@ -107,7 +107,15 @@ namespace ShellIntegration
             // ReadThumbnailStream may return null, which the null-conditional check handles.
             using (var s = ReadThumbnailStream(fullPath))
             {
-                return s?.Length > 0 ? new Bitmap(s) : null;
+                return s?.Length > 0 ? CopyBitmap(s) : null;
+            }
+        }
+
+        private static Bitmap CopyBitmap(Stream source)
+        {
+            using (var decoded = new Bitmap(source))
+            {
+                return new Bitmap(decoded);
             }
         }
 
