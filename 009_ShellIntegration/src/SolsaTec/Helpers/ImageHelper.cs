@@ -250,11 +250,13 @@ namespace SolsaTec.Helpers
                 };
 
                 //NOTE：mem stream is inexpensive
-                using (var iMemStm = new MemoryStream())
+                // Image.FromStream needs the stream to stay open for the lifetime of the image.
+                var iMemStm = new MemoryStream();
                 {
                     using (var iFileStm = File.OpenRead(originalFile))
                     {
                         var result = MagicImageProcessor.ProcessImage(iFileStm, iMemStm, settings);
+                        iMemStm.Position = 0;
 
                         return Image.FromStream(iMemStm);
                     }
