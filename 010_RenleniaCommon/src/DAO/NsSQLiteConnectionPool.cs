@@ -74,7 +74,10 @@ namespace Renlenia.Common.DAO
         {
             lock (this.lockObj)
             {
-                this.available.Push(conn);
+                if (this.inUse.Contains(conn))
+                {
+                    this.available.Push(conn);
+                }
             }
         }
 
