@@ -272,7 +272,7 @@ namespace Renlenia.LibCurl.Common
             public static CURLcode PauseHandle(
                 CurlEasyHandle handle)
             {
-                return curl_easy_pause(handle, PauseFlags.Cont);
+                return curl_easy_pause(handle, PauseFlags.All);
             }
 
             /// <summary>
