@@ -70,7 +70,7 @@ namespace Renlenia.NamespaceExt
             {
                 if (string.IsNullOrEmpty(_type))
                 {
-                    // The type is computed once from the extension and kept, even across a rename.
+                    // The type is computed from the extension and kept until a rename.
                     _type = Utils.GetFileTypeFromExtension(FullPath);
                 }
                 return _type;
@@ -82,7 +82,7 @@ namespace Renlenia.NamespaceExt
             {
                 if (_isAvailableOffline == null)
                 {
-                    // Cached on first read and never reset, so the value does not change when the
+                    // Cached on first read and reset only on rename, so the value does not change when the
                     // file is hydrated or dehydrated while this item exists.
                     _isAvailableOffline = !EvroTorPlaceholder.IsPlaceholder(FullPath);
                 }
@@ -96,9 +96,9 @@ namespace Renlenia.NamespaceExt
             {
                 if (_fileInfo == null)
                 {
-                    // The FileInfo is created once and never refreshed, so Exists, Length and the
-                    // timestamps can be stale after the file changes on disk. After a rename it
-                    // still describes the old path.
+                    // The FileInfo is created once and refreshed only on rename, so Exists, Length and the
+                    // timestamps can be stale after the file changes on disk. A rename discards it
+                    // so it describes the new path.
                     _fileInfo = new FileInfo(FullPath);
                 }
                 return _fileInfo;
@@ -170,7 +170,10 @@ namespace Renlenia.NamespaceExt
                                         thumbnailStream.CopyTo(ms);
                                         if (ms.Length > 0)
                                         {
-                                            e.Thumbnail = new Bitmap(ms);
+                                            using (var image = new Bitmap(ms))
+                                            {
+                                                e.Thumbnail = new Bitmap(image);
+                                            }
                                             return;
                                         }
                                     }
@@ -185,7 +188,10 @@ namespace Renlenia.NamespaceExt
                                 {
                                     if (thumbnailStream.Length > 0)
                                     {
-                                        e.Thumbnail = new Bitmap(thumbnailStream);
+                                        using (var image = new Bitmap(thumbnailStream))
+                                        {
+                                            e.Thumbnail = new Bitmap(image);
+                                        }
                                     }
                                 }
                             }
@@ -492,6 +498,9 @@ namespace Renlenia.NamespaceExt
                 // keeps its old path and the rename reports failure.
                 File.Move(FullPath, newFilePath);
                 FullPath = newFilePath;
+                _fileInfo = null;
+                _type = null;
+                _isAvailableOffline = null;
                 NotifyUpdated();
                 return true;
             }
