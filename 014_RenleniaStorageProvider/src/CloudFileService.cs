@@ -201,8 +201,9 @@ namespace Renlenia.StorageProvider
                 {
                     logger.Debug($"[path]{fullPath} [updateFlag]{updateFlag}");
                 }
-                // An 8-byte zero buffer is allocated and passed to the update call, and it is
-                // freed in the finally block. The updated USN returned by the call is not used.
+                // An 8-byte zero buffer is allocated and freed in the finally block. No identity is
+                // passed to the update call, so the stored identity is kept. The updated USN
+                // returned by the call is not used.
                 var usn = BitConverter.GetBytes(0L);
                 var usnLength = Marshal.SizeOf(typeof(byte)) * usn.Length;
                 var usnPtr = Marshal.AllocHGlobal(usnLength);
@@ -215,8 +216,8 @@ namespace Renlenia.StorageProvider
                     var result = CfApi.CfUpdatePlaceholder(
                         handle.GetWin32Handle(),
                         ref fsMetaData,
-                        usnPtr,
-                        (UInt32)usnLength,
+                        IntPtr.Zero,
+                        0,
                         null, 0, updateFlag,
                         ref updatedUsn,
                         0);
