@@ -38,7 +38,8 @@ namespace Renlenia.StorageProvider
             /// The application must call CfExecute() to transfer the data. If the CfExecute() call ignores a
             /// range within the FETCH_DATA request, then ReadFile will trigger another hydration request to
             /// query the data in the remaining ranges.
-            for ( ; offset < length;)
+            var end = offset + length;
+            for ( ; offset < end;)
             {
                 // Each call asks for at most one buffer of data starting at the current offset.
                 // The loop stops early when a call returns nothing, so it cannot spin forever on
