@@ -619,7 +619,7 @@ namespace Renlenia.StorageProvider
         /// {Password Must Change}
         /// The user password must be changed before logging on the first time.
         ///
-        public const int STATUS_PASSWORD_MUST_CHANGE = unchecked((int)0xC0000244);
+        public const int STATUS_PASSWORD_MUST_CHANGE = unchecked((int)0xC0000224);
 
         ///
         /// MessageId: STATUS_UNSUCCESSFUL
