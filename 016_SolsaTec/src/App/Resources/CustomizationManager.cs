@@ -145,8 +145,14 @@ namespace App.Resources
             }
             else
             {
-                // Image.FromFile keeps the file locked while the image is alive.
-                r = new WeakReference(Image.FromFile(path));
+                // The file is copied into memory so it is not kept locked while the image is alive.
+                MemoryStream ms = new MemoryStream();
+                using (FileStream s = File.OpenRead(path))
+                {
+                    s.CopyTo(ms);
+                }
+                ms.Position = 0;
+                r = new WeakReference(Image.FromStream(ms));
             }
             return r;
         }
@@ -196,7 +202,7 @@ namespace App.Resources
                 }
                 success = true;
             }
-            catch (IOException e)
+            catch (Exception e)
             {
                 logger.Warn("Ignored eception when extracting customization"
                     + " resource zip", e);
