@@ -28,6 +28,8 @@ namespace App.Resources
             dict.Add(".dot", DIFF_DOC);
             dict.Add(".dotm", DIFF_DOC);
 
+            dict.Add(".docx", DIFF_DOC);
+
             dict.Add(".wps", DIFF_DOC);
 
             dict.Add(".xls", DIFF_XLS);
