@@ -55,6 +55,10 @@ namespace App.Resources
 		public List<DownstreamEvent> Export()
 		{
 			List<DownstreamEvent> list = new List<DownstreamEvent>();
+			if (this.commands.Count == 0)
+			{
+				return list;
+			}
 			DownstreamEvent downstreamEvent = new DownstreamEvent(this.commands[0]);
 			if (this.commands.Count > 1)
 			{
