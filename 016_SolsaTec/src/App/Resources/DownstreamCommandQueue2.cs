@@ -62,7 +62,7 @@ namespace App.Resources
             node = items.Last;
             while (node != null)
             {
-                if (sizeKey >= node.Value.Size)
+                if (sizeKey >= (node.Value.Deleted ? long.MaxValue : node.Value.Size))
                 {
                     var newNode = items.AddAfter(node, c);
                     int sliceLength = SyncSession.GetInstance().TrackUploadPath(c.RenleniaPath);
