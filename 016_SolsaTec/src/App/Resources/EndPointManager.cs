@@ -28,6 +28,7 @@ namespace App.Resources
         /// </summary>
         private volatile ServerEndpoints selectedPair;
         private readonly List<ServerEndpoints> endPoints = new List<ServerEndpoints>();
+        private volatile int selectionVersion;
 
         private EndPointManager()
         {
@@ -153,6 +154,7 @@ namespace App.Resources
                     this.endPoints.Clear();
                 }
                 
+                this.selectionVersion++;
                 this.SelectedPair = pair;
             }
         }
@@ -165,6 +167,7 @@ namespace App.Resources
                     this.endPoints.Clear();
                 }
                 
+                this.selectionVersion++;
                 this.SelectedPair = this.DefaultPair;
             }
         }
@@ -172,6 +175,17 @@ namespace App.Resources
         public void ClearSavedData()
         {
             IOUtils.DeleteFileQuietly(UserDataPathHelper.ETP_SERVER_DATA_FILE);
+        }
+
+        private void ApplyProbeResult(ServerEndpoints pair, int version)
+        {
+            lock (this)
+            {
+                if (version == this.selectionVersion)
+                {
+                    this.SelectedPair = pair;
+                }
+            }
         }
 
         public bool IsForeignHost
@@ -201,7 +215,7 @@ namespace App.Resources
 
         public void SetUseHttps(bool useHttps)
         {
-            Preconditions.CheckArgument(this.IsForeignHost, "Not telvenex endpoint!");
+            Preconditions.CheckArgument(!this.IsForeignHost, "Not telvenex endpoint!");
             var current = this.SelectedPair;
             var scheme = useHttps ? ServerEndpoints.HttpsPrefix : ServerEndpoints.HttpPrefix;
             
@@ -218,12 +232,13 @@ namespace App.Resources
 
         internal void StartLatencyProbe()
         {
+            var version = this.selectionVersion;
             var pairs = this.EndPointsSnapshot;
             if (pairs.Count == 0) {
                 return;
             }
 
-            var probe = new LatencyProbe(pairs);
+            var probe = new LatencyProbe(pairs) { startVersion = version };
             probe.StartProbing();
         }
 
@@ -233,6 +248,7 @@ namespace App.Resources
             private const int RoundCount = 5;
             private Thread probeThread;
             private readonly List<ServerEndpoints> endPoints;
+            internal int startVersion;
 
             public LatencyProbe(List<ServerEndpoints> endPoints)
             {
@@ -288,7 +304,7 @@ namespace App.Resources
                 Preconditions.CheckArgument(true);
 
                 var totals = new Dictionary<EpServerInfo, long>();
-                foreach (var item in this.endPoints)
+                foreach (var item in new List<ServerEndpoints>(this.endPoints))
                 {
                     var hostName = item.AppServer.HostName;
                     try
@@ -306,12 +322,18 @@ namespace App.Resources
                         {
                             Log.Debug("Endpoint " + hostName + " resolve host name failed, and will exclude it", e);
                         }
-                        return;
+                        this.endPoints.Remove(item);
+                        continue;
                     }
 
                     // Totals are keyed by comet server, so pairs sharing a comet server share one
                     // total, and each of them adds to it every round.
                     totals[item.CometServer] = 0L;
+                }
+
+                if (this.endPoints.Count == 0)
+                {
+                    return;
                 }
 
                 var random = new Random();
@@ -377,7 +399,7 @@ namespace App.Resources
 
                     if (canonicalHost != null)
                     {
-                        if (item.AppServer.Equals(canonicalHost))
+                        if (canonicalHost.Equals(item.AppServer.HostName))
                         {
                             canonicalAverage = average;
                         }
@@ -389,7 +411,7 @@ namespace App.Resources
                 }
                 if (canonicalHost != null)
                 {
-                    if (!best.AppServer.Equals(canonicalHost))
+                    if (!canonicalHost.Equals(best.AppServer.HostName))
                     {
                         // The canonical host is kept unless it is over 30% slower than the
                         // fastest. With a best average of 200 ms, the switch happens only when
@@ -399,7 +421,7 @@ namespace App.Resources
                             Log.DebugFormat("The best site is changed to {0}, endpoint domain {1} is much slower", best, canonicalAverage);
                             // This goes through the singleton setter, so the switch is logged and
                             // published through the volatile field to other threads.
-                            EndPointManager.Instance.SelectedPair = best;
+                            EndPointManager.Instance.ApplyProbeResult(best, this.startVersion);
                         }
                         else
                         {
@@ -409,13 +431,13 @@ namespace App.Resources
                     else
                     {
                         Log.DebugFormat("{0} endpoint domain is the best", best);
-                        EndPointManager.Instance.SelectedPair = best;
+                        EndPointManager.Instance.ApplyProbeResult(best, this.startVersion);
                     }
                 }
                 else
                 {
                     Log.DebugFormat("Cannonical server address resolve failed, so use {0}", best);
-                    EndPointManager.Instance.SelectedPair = best;
+                    EndPointManager.Instance.ApplyProbeResult(best, this.startVersion);
                 }
             }
         }
