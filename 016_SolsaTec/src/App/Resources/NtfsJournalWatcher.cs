@@ -278,7 +278,7 @@ namespace App.Resources
                 if (c.Status == System.ServiceProcess.ServiceControllerStatus.Stopped)
                 {
                     c.Start();
-                    c.WaitForStatus(System.ServiceProcess.ServiceControllerStatus.Running);
+                    c.WaitForStatus(System.ServiceProcess.ServiceControllerStatus.Running, TimeSpan.FromSeconds(30));
                 }
             }
             catch (Exception exception)
