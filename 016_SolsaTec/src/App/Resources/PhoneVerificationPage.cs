@@ -153,10 +153,11 @@ namespace App.Resources
             }
 
             // This is always Register. SendPin is only set by sendButton_Click. If the worker is
-            // still busy, the request is dropped and not queued, but the buttons are still
-            // disabled and CONNECTING is still shown.
+            // still busy, the request is dropped and not queued, and the buttons and status text
+            // are left as they are.
+            if (backgroundWorker.IsBusy) return;
             taskType = SignupStep.Register;
-            if (!backgroundWorker.IsBusy) backgroundWorker.RunWorkerAsync();
+            backgroundWorker.RunWorkerAsync();
             SetWizardButtonsEnabled(WizardButtons.None);
             setForeColorAndText(LocalizedResources.CONNECTING);
         }
@@ -344,11 +345,12 @@ namespace App.Resources
 
         private void sendButton_Click(object sender, EventArgs e)
         {
+            if (backgroundWorker.IsBusy) return;
             clearTextLabel();
             sendButton.Enabled = false;
             sendButton.BackColor = SystemColors.ControlDark;
             taskType = SignupStep.SendPin;
-            if (!backgroundWorker.IsBusy) backgroundWorker.RunWorkerAsync();
+            backgroundWorker.RunWorkerAsync();
         }
 
         private void termLabel_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
