@@ -213,7 +213,7 @@ namespace App.Resources
                     {
                         // The executable path is quoted because the install directory may contain
                         // spaces.
-                        var args = new string[] { "deleteapp", Resources.cmdargv_AddRenleniaPrivateNetwork_FirewallScript, client, Resources.cmdargv_AddRenleniaPrivateNetwork_rule, str1 ?? "", "\"" + str3 + "\"" };
+                        var args = new string[] { "addapp", Resources.cmdargv_AddRenleniaPrivateNetwork_FirewallScript, client, Resources.cmdargv_AddRenleniaPrivateNetwork_rule, str1 ?? "", "\"" + str3 + "\"" };
                         var res = ProcessUtils.StartProcessFromMaintenanceServiceWithUacFallback(client, args, str4, null);
                     }
                 }
