@@ -180,15 +180,15 @@ namespace App.Resources
 				if (first.SrcPath.Sandbox.ID == second.SrcPath.Sandbox.ID)
 				{
 					// Event ids are only compared within one sandbox; across sandboxes the
-					// timestamp decides, then the path. The long difference is narrowed to int, so
-					// gaps beyond int range can change sign.
-					num = first.EventId - second.EventId;
+					// timestamp decides, then the path. Only the sign of the long comparison is
+					// returned.
+					num = first.EventId.CompareTo(second.EventId);
 					if (num != 0L)
 					{
 						return (int)num;
 					}
 				}
-				num = first.Timestamp - second.Timestamp;
+				num = first.Timestamp.CompareTo(second.Timestamp);
 				if (num != 0L)
 				{
 					return (int)num;
