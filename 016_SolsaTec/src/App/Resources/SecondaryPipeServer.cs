@@ -94,7 +94,8 @@ namespace App.Resources
         private static readonly ILog Log = 
             LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
 
-        private int retryCount;
+        [ThreadStatic]
+        private static int retryCount;
 
         private const int MaxRetryCount = 3;
 
@@ -178,6 +179,10 @@ namespace App.Resources
 
         private void SendFileStream(Stream clientStream, string content, bool isRetry)
         {
+            if (!isRetry)
+            {
+                retryCount = 0;
+            }
             if (isRetry)
             {
                 Log.Debug(string.Format("Retry {0} times to get download stream for {1} ", retryCount, content));
