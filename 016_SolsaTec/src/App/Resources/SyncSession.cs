@@ -39,12 +39,12 @@ namespace App.Resources
       .GetLogger(typeof (SyncSession));
 
     /// <summary>
-    /// Lazy with default mode is thread-safe, so concurrent GetInstance calls build one session; a
-    /// constructor exception is cached and rethrown on later accesses.
+    /// Lazy in publication-only mode is thread-safe and publishes a single session; a constructor
+    /// exception is not cached, so a later access tries again.
     /// </summary>
     private static readonly Lazy<SyncSession> instance =
       new Lazy<SyncSession>(
-        () => new SyncSession());
+        () => new SyncSession(), LazyThreadSafetyMode.PublicationOnly);
 
     /// <summary>
     /// Lets callers check for an existing session without triggering the constructor and its
