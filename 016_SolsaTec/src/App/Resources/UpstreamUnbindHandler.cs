@@ -185,6 +185,8 @@ namespace App.Resources {
             try {
                 Pri.LongPath.File.Delete(localAbsPath);
                 LOG.Info("Removed " + localAbsPath);
+            } catch (UnauthorizedAccessException uaex) {
+                LOG.Warn(string.Format("no permission to delete: {0}", nsPath), uaex);
             } catch (IOException ioex) {
                 LOG.Warn("无法删除文件, 可能正在被占用", ioex);
             }
