@@ -27,7 +27,11 @@ namespace App.Resources {
 
         private void Run() {
             while (true) {
-                DoUpload();
+                try {
+                    DoUpload();
+                } catch (Exception e) {
+                    mLog.Error("unexpected error in upload pass", e);
+                }
                 Thread.Sleep(1000);
             }
         }
