@@ -5,6 +5,7 @@ using SolsaTec.OutlookAddIn;
 using Pri.LongPath;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using App.Resources;
 
 namespace PstBackupTool {
@@ -65,7 +66,7 @@ namespace PstBackupTool {
     }
 
     /// <summary>
-    /// Chunks are joined in the order the Chunks dictionary enumerates them, and each is fetched at
+    /// Chunks are joined in ascending Order, and each is fetched at
     /// the version recorded for its Order.
     /// </summary>
     public static void Restore(PstMetadata pstMetadata, string targetLocalPath) {
@@ -79,7 +80,7 @@ namespace PstBackupTool {
 
       try {
         Dictionary<int, long> chunkVersions = pstMetadata.ChunksVersions;
-        foreach (PstChunkMetaData chunkMetaData in pstMetadata.Chunks.Values) {
+        foreach (PstChunkMetaData chunkMetaData in pstMetadata.Chunks.Values.OrderBy(c => c.Order)) {
           long version = 0;
           long fileSize = chunkMetaData.FileSize;
           try {
