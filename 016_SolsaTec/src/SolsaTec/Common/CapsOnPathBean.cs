@@ -46,8 +46,12 @@ namespace SolsaTec.Common
         /// <summary>
         /// Json.NET calls this hook by name, so the legacy permission is never written back.
         /// </summary>
-        public bool ShouldSerializepermission(){
+        public bool ShouldSerializePermission(){
             return false;
+        }
+
+        public bool ShouldSerializepermission(){
+            return ShouldSerializePermission();
         }
     }
 }
