@@ -215,6 +215,10 @@ namespace SolsaTec.Common {
         }
       } catch (IOException e) {
         log.Info("unzip custom resources package failed", e);
+      } catch (UnauthorizedAccessException e) {
+        log.Info("unzip custom resources package failed", e);
+      } catch (ZipException e) {
+        log.Info("unzip custom resources package failed", e);
       }
       return success;
     }
