@@ -52,8 +52,9 @@ namespace SolsaTec.Common
         public FileVersionObjectInfo(long version, string op, string editorNick, string editorAccount, long mtime, long size, string altPath)
         {
             this.version = version;
-            // The raw op field is not assigned here, so serializing an instance built by this
-            // constructor writes op as null.
+            // The raw op field is kept so that serializing an instance built by this
+            // constructor writes op back out.
+            this.op = op;
             this.opType = GetOpType(op);
             this.editorNick = editorNick;
             this.editorAccount = editorAccount;
