@@ -74,9 +74,9 @@ namespace SolsaTec.Common {
             // true bypasses the proxy for local addresses.
             WebProxy ret = new WebProxy(address + ":" + port, true);
             // Credentials are set only when both UserName and Password are non-empty; a null in
-            // either throws here.
-            if (UserName.Length > 0) {
-                if (Password.Length > 0) {
+            // either is treated as empty.
+            if (!string.IsNullOrEmpty(UserName)) {
+                if (!string.IsNullOrEmpty(Password)) {
                     ret.Credentials = new NetworkCredential(UserName, Password);
                 }
             }
