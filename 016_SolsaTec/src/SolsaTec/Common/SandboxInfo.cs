@@ -357,9 +357,8 @@ namespace SolsaTec.Common {
 
         public override string ToString()
         {
-            // PathPerms either throws on null or returns a value, so the "null" branch is never
-            // taken here.
-            string pathPermsJson = PathPerms != null ? JsonUtils.SerializeObject(PathPerms) : "null";
+            // Reads the field directly, so a null pathPerms is printed as "null".
+            string pathPermsJson = pathPerms != null ? JsonUtils.SerializeObject(pathPerms) : "null";
             return  "[channelId: " + channelId + ", " +
                     string.Format("desc: {0}, isDefault: {1}, isOwner: {2}, lanSyncCipher: {3}, ", desc, isDefault, isOwner, lanSyncCipher) +
                     string.Format("magic: {0}, name: {1}, owner: {2}, ownerNick: {3}, ", magic, name, owner, ownerNick) +
