@@ -99,8 +99,8 @@ namespace SolsaTec.Connection
             Preconditions.CheckNotNull(address);
 
             Uri uri = null;
-            // Rejects anything Uri cannot read as a host name before a scheme is added.
-            if (Uri.CheckHostName(address) == UriHostNameType.Unknown)
+            // Rejects anything whose host part Uri cannot read as a host name before a scheme is added.
+            if (Uri.CheckHostName(StripPort(address)) == UriHostNameType.Unknown)
             {
                 return null;
             }
@@ -131,6 +131,16 @@ namespace SolsaTec.Connection
             }
 
             return new EndPoint(new EpServerInfo(uri.Authority, uri.Scheme + Uri.SchemeDelimiter), uri.GetLeftPart(UriPartial.Path));
+        }
+
+        private static string StripPort(string address)
+        {
+            int ci = address.LastIndexOf(':');
+            if (ci > 0 && address.IndexOf(':') == ci)
+            {
+                return address.Substring(0, ci);
+            }
+            return address;
         }
 
         public string ToJson()
@@ -412,6 +422,18 @@ namespace SolsaTec.Connection
                 RenleniaRequestHelper.PingCometServer(server);
             }
 
+            private static void SwitchTo(EndPoint ep)
+            {
+                EndPointMgr mgr = EndPointMgr.Instance;
+                lock (mgr)
+                {
+                    if (mgr.AltEps.Count > 0)
+                    {
+                        mgr.AccessedEp = ep;
+                    }
+                }
+            }
+
             /// <summary>
             /// Averages ping times over five rounds and switches to the fastest server.
             /// </summary>
@@ -532,7 +554,7 @@ namespace SolsaTec.Connection
                         if (defaultHostName != null)
                         {
                             EpServerInfo srr = ep.AppServer;
-                            if (srr.Equals(defaultHostName))
+                            if (srr.HostName.Equals(defaultHostName))
                             {
                                 latencyDefault = latency;
                             }
@@ -546,14 +568,14 @@ namespace SolsaTec.Connection
                     if (defaultHostName != null)// if default == null  why bother historyendpoint
                     {
 
-                        if (!minEp.AppServer.Equals(defaultHostName))
+                        if (!minEp.AppServer.HostName.Equals(defaultHostName))
                         {
                             //set it if current default latency has degrade 30%
                             if (latencyDefault > minLatency * 1.3)
                             {
                                 log.DebugFormat("The host with minimum latency is {0}, the latency to default server is {1}",
                                     minEp, latencyDefault);
-                                EndPointMgr.Instance.AccessedEp = minEp;
+                                SwitchTo(minEp);
                                 return;
                             }
                             else
@@ -566,7 +588,7 @@ namespace SolsaTec.Connection
                     }
                     log.DebugFormat("The host with minimum latency is {0}",
                         minEp);
-                    EndPointMgr.Instance.AccessedEp = minEp;
+                    SwitchTo(minEp);
                 }
             }
         }
