@@ -79,7 +79,7 @@ namespace SolsaTec.Context
                 {
                     return;
                 }
-                stopWatch.Reset();
+                stopWatch.Restart();
                 // The lambda reads lastFilePath when the balloon is clicked, so it opens the
                 // newest downloaded path at that moment.
                 openFileOnClick = (sender, e) =>
