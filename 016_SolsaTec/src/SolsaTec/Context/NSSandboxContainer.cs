@@ -105,24 +105,25 @@ namespace SolsaTec.Context {
         /// <returns>null if no sandbox is matched</returns>
         public NSSandboxContext Get(string absPath) {
             // find the proper context by LocalAbsPath
+            NSSandboxContext closest = null;
             foreach (NSSandboxContext context in ContextOrderByLocalPath) {
                 // Snapshots are sorted ascending by lowercased path, so the loop can stop at the
                 // first sandbox whose path sorts after absPath.
                 NSSandbox curr = context.Name;
                 string path = curr.LocalAbsPath;
                 if (DirectoryUtils.IsDescendant(path, absPath, true)) {
-                    return context;
+                    closest = context;
                 }
                 // The ContextOrderByLocalPath guarantee that localAbsPath will be
                 // encountered in ascending order. If we find absPath smaller than path,
-                // then no sandbox context will match, and an iterating on the order
+                // then no later sandbox context will match, and an iterating on the order
                 // collection is needless then is wont be needed.
                 if (absPath.ToLowerInvariant().CompareTo(
                         path.ToLowerInvariant()) < 0) {
-                    return null;
+                    return closest;
                 }
             }
-            return null;
+            return closest;
         }
 
         public NSSandboxContext GetOrThrow(string absPath) {
