@@ -163,8 +163,8 @@ namespace SolsaTec.ContextMenuHandle.FileHistory
                 l_source.Text += Path.GetFileName(fileSavePath);
                 l_target.Text += Path.GetDirectoryName(fileSavePath);
             }
-            // Clears stale files at both the temp path and the target. If either delete fails, the
-            // download never starts.
+            // Clears stale files at the temp path and, except for SaveAndOpen, the target. If either
+            // delete fails, the download never starts.
             if (!PreCandidatePaths())
             {
                 Close();
@@ -244,9 +244,11 @@ namespace SolsaTec.ContextMenuHandle.FileHistory
                         logger.Error("下载失败", re);
                         DialogResult dialogResult = MessageBox.Show(re.DetailMsg, LocalizedResources.DOWNLOAD_FAILURED,
                             MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                        // After showing the server's detail message, the error is rethrown on the
-                        // UI thread rather than closing the form.
-                        throw re;
+                        // After showing the server's detail message, the partial temp file is
+                        // removed and the form closes.
+                        IOUtils.DeleteFileQuietly(tempFileSavePath);
+                        Close();
+                        return;
                     }
                 }
                 else if (e.Error is RemoteException)
@@ -284,9 +286,10 @@ namespace SolsaTec.ContextMenuHandle.FileHistory
             {
                 SetLOcalFileLastModifiedTime(this.tempFileSavePath, this.exAttr);
                 // The download goes to a temp path first, so the target only appears once the
-                // transfer has finished. The modified time is set before the move, so it carries
+                // transfer has finished. The modified time is set before the copy, so it carries
                 // over.
-                LongPathFile.Move(this.tempFileSavePath, this.fileSavePath);
+                LongPathFile.Copy(this.tempFileSavePath, this.fileSavePath, true);
+                IOUtils.DeleteFileQuietly(this.tempFileSavePath);
                 ShellHelper.NotifyShellItemChange(this.nsPath.GetParent());
             }
             catch (Exception ex)
@@ -496,7 +499,7 @@ namespace SolsaTec.ContextMenuHandle.FileHistory
             }
             try
             {
-                if (LongPathFile.Exists(this.fileSavePath))
+                if (this.action != ActionType.SaveAndOpen && LongPathFile.Exists(this.fileSavePath))
                 {
                     LongPathFile.Delete(this.fileSavePath);
                 }
