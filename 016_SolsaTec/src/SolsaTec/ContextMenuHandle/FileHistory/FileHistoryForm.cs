@@ -165,6 +165,10 @@ namespace SolsaTec.ContextMenuHandle.FileHistory
                 {
                     accountArg = StringUtils.GetFriendlyAccoutName(vo.EditorAccount, vo.EditorNickname);
                 }
+                else
+                {
+                    accountArg = vo.EditorAccount;
+                }
                 ListViewItem item = new ListViewItem(new string[] { vo.Operation,
                             accountArg,
                             DateTimeUtils.UnixEpochMillisToLocalTime(vo.Time).ToString(),
