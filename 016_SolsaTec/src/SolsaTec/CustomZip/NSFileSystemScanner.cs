@@ -123,10 +123,14 @@ namespace SolsaTec.CustomZip
                 }
             }
 
-            // Folders are still scanned after a stop requested during the file loop; RecursiveScan
-            // only checks the flag after the directory event.
+            // Folders are skipped once a stop has been requested during the file loop or an
+            // earlier folder.
             foreach (string folder in _folderPaths)
             {
+                if (!_continueRunning)
+                {
+                    break;
+                }
                 RecursiveScan(folder);
             }
             // Recursively scans END 
@@ -176,8 +180,12 @@ namespace SolsaTec.CustomZip
                         catch (Exception e)
                         {
                             // A failure on one file is reported and the loop moves on to the next
-                            // file; with no handler the exception propagates.
+                            // file unless the handler asks to stop; with no handler the exception propagates.
                             if (!OnFileFailure(file, e)) { throw; }
+                            if (!_continueRunning)
+                            {
+                                break;
+                            }
                         }
                     }
                 }
