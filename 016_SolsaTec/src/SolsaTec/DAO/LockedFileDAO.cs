@@ -82,13 +82,14 @@ namespace SolsaTec.DAO
             }
             return delegate (SQLiteCommand cmd)
             {
-                // Inserting and then deleting a dummy row with id 1 leaves the table as it was; a
-                // database error from either statement surfaces to the caller.
-                cmd.CommandText = "INSERT OR IGNORE INTO locked_files " +
-                "(id, sandbox_id, file_path, data) VALUES (1, 1, '', '')";
-                cmd.ExecuteNonQuery();
-
-                cmd.CommandText = @"DELETE FROM locked_files WHERE id = 1";
+                // Creating the table only when it is missing leaves existing rows as they were; a
+                // database error surfaces to the caller.
+                cmd.CommandText = $@"CREATE TABLE IF NOT EXISTS {TABLE} (" +
+                    $@"{COL_ID} INTEGER PRIMARY KEY AUTOINCREMENT, " +
+                    $@"{COL_SANDBOX_ID} INTEGER NOT NULL, " +
+                    $@"{COL_FILE_PATH} TEXT NOT NULL, " +
+                    $@"{COL_DATA} TEXT NOT NULL, " +
+                    $@"UNIQUE ({COL_SANDBOX_ID}, {COL_FILE_PATH}));";
                 cmd.ExecuteNonQuery();
                 return null;   
             };
