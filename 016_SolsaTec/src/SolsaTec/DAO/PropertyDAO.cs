@@ -45,12 +45,15 @@ namespace SolsaTec.DAO
         {
             if (logger.IsDebugEnabled)
             {
-                logger.Debug("Dropping table " + tableName);
+                logger.Debug("Creating table " + tableName);
             }
 
             return (c) =>
             {
-                c.CommandText = "DROP TABLE [" + tableName + "]";
+                c.CommandText = "CREATE TABLE IF NOT EXISTS [" + tableName + "] (" +
+                    "[" + ColumnId + "] INTEGER PRIMARY KEY AUTOINCREMENT, " +
+                    "[" + ColumnKey + "] TEXT NOT NULL UNIQUE, " +
+                    "[" + ColumnValue + "] TEXT)";
                 int ret = c.ExecuteNonQuery();
                 return null;
             };
