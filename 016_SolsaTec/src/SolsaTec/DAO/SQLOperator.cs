@@ -192,10 +192,17 @@ namespace SolsaTec.DAO
             {
                 // The open connection is closed first so the file can be recreated. The next
                 // request opens a new connection.
-                CloseThreadLocalConn();
-                DirectoryUtils.PrepareEnvironmentForCreatingFile(dataBaseFilePath);
-                SQLiteConnection.CreateFile(this.dataBaseFilePath);
-                future.Set(null);
+                try
+                {
+                    CloseThreadLocalConn();
+                    DirectoryUtils.PrepareEnvironmentForCreatingFile(dataBaseFilePath);
+                    SQLiteConnection.CreateFile(this.dataBaseFilePath);
+                    future.Set(null);
+                }
+                catch (System.Exception ex)
+                {
+                    future.SetException(ex);
+                }
             });
 
             if (log.IsDebugEnabled)
@@ -211,12 +218,19 @@ namespace SolsaTec.DAO
             DBFuture<Object> future = new DBFuture<Object>();
             AddTaskToQ(delegate()
             {
-                CloseThreadLocalConn();
-                if (File.Exists(this.dataBaseFilePath))
+                try
                 {
-                    File.Delete(this.dataBaseFilePath);
+                    CloseThreadLocalConn();
+                    if (File.Exists(this.dataBaseFilePath))
+                    {
+                        File.Delete(this.dataBaseFilePath);
+                    }
+                    future.Set(null);
                 }
-                future.Set(null);
+                catch (System.Exception ex)
+                {
+                    future.SetException(ex);
+                }
             });
 
             future.Get();
