@@ -50,9 +50,7 @@ namespace SolsaTec.DAO
         {
             // With isRoot the statement has no WHERE clause, so every row in the table is deleted.
             return "DELETE FROM " + TABLE_NAME + (isRoot ? "" :
-              " WHERE file_id = (SELECT id from (SELECT id FROM files WHERE directory_id = ("
-                + "SELECT id FROM files WHERE path = " + PARAMETER_FILE_PATH
-                + ") COLLATE NOCASE) as a)");
+              " WHERE " + COLUMN_FILE_PATH + " = " + PARAMETER_FILE_PATH);
         }
 
         private static SqlOperation<object> CreateTableOperation()
