@@ -52,9 +52,14 @@ namespace SolsaTec.Disk
                 {
                     if (InvokeRequired)
                     {
-                        // When the callback runs off the UI thread, it posts the open-main-form
-                        // handler rather than the dialog.
-                        BeginInvoke(new ExternalInterfaceServer.Action(externalinterfaceServer_OpenMainFormEvent));
+                        // When the callback runs off the UI thread, it posts the dialog onto the
+                        // control's thread.
+                        BeginInvoke(new Action(() =>
+                        {
+                            FileUploadDialog uploadDialog = new FileUploadDialog(new ExternalUploadController(tempDir), node as DirectoryRenleniaNode);
+                            uploadDialog.StartPosition = FormStartPosition.CenterScreen;
+                            uploadDialog.ShowDialog();
+                        }));
                         return;
                     }
                     FileUploadDialog dialog = new FileUploadDialog(new ExternalUploadController(tempDir), node as DirectoryRenleniaNode);
