@@ -737,8 +737,8 @@ namespace SolsaTec.Exe.Downstream
             tmpFileIsGood = false;
             try
             {
-                // The peer's reported hash and size decide whether the file is accepted. The local
-                // hash check only decides whether a signature is built.
+                // The peer's reported hash and size decide which branch is taken. For an identical
+                // file, the local hash check must also pass before the file is accepted.
                 if (command.IsIdenticalFile(res.Sha256HashBase64, res.Size))
                 {
                     result.isLocalFileOK = true;
@@ -753,7 +753,8 @@ namespace SolsaTec.Exe.Downstream
                         }
                         else
                         {
-                            log.Info("The file sent by the peer is not the same as the original file, do not build signature from it");
+                            log.Info("The file sent by the peer is not the same as the original file, do not use it");
+                            return new CopyResult();
                         }
                     }
                     catch (IOException e)
