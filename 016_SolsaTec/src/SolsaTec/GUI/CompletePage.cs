@@ -64,8 +64,6 @@ namespace SolsaTec.GUI {
             this.Name = "completePage";
             m_userGivenSyncFolderPath = CustomizationManager.Instance.Bean.DoNotSyncToLocal;
 
-            m_userGivenSyncFolderPath = true;
-
             this.WizardFinishWithoutHelp += CButtonClose_Click;
             this.WizardFinishAndViewHelp += CButtonFinish_Click;
         }
