@@ -46,7 +46,7 @@ namespace SolsaTec.GUI.ConflictProcess
             int dirConflictsCount = conflictDirDict.Keys.Count;
             this.label.Text = string.Format(LocalizedResources.HOW_TO_HANDLE_CONFLICTS_SELECTED, fileConflictsCount, dirConflictsCount);
             backgroundWorker = new BackgroundWorker();
-            // Cancellation is enabled on the worker, but the work loop never checks for it.
+            // Cancellation is enabled on the worker; the work loops check for it between conflict groups.
             backgroundWorker.WorkerSupportsCancellation = true;
             backgroundWorker.DoWork += this.BackgroundWorkerDoWork;
             backgroundWorker.RunWorkerCompleted += this.BackgroundWorkerOnRunWorkerCompleted;
@@ -57,6 +57,17 @@ namespace SolsaTec.GUI.ConflictProcess
             // The dialog may already be disposed when the work finishes, and setting DialogResult
             // or calling Close on it then would throw.
             if (IsDisposed)
+            {
+                return;
+            }
+            if (e.Error != null)
+            {
+                logger.Error(e.Error.Message, e.Error);
+                DialogResult = DialogResult.Abort;
+                Close();
+                return;
+            }
+            if (e.Cancelled)
             {
                 return;
             }
@@ -78,6 +89,11 @@ namespace SolsaTec.GUI.ConflictProcess
             {
                 KeepCopiedFile();
             }
+            if (backgroundWorker.CancellationPending)
+            {
+                e.Cancel = true;
+                return;
+            }
             if (mergeDirectories)
             {
                 MergeDirectories();
@@ -86,6 +102,7 @@ namespace SolsaTec.GUI.ConflictProcess
             {
                 MergeDirectoriesWithZip();
             }
+            e.Cancel = backgroundWorker.CancellationPending;
         }
 
         private void rbKeepNewest_CheckedChanged(object sender, EventArgs e)
@@ -132,6 +149,10 @@ namespace SolsaTec.GUI.ConflictProcess
 
         private void btnCancel_Click(object sender, EventArgs e)
         {
+            if (backgroundWorker.IsBusy)
+            {
+                backgroundWorker.CancelAsync();
+            }
             Close();
         }
 
@@ -146,6 +167,8 @@ namespace SolsaTec.GUI.ConflictProcess
             // whole group is settled in a single pass.
             foreach (var srcFilePath in conflictFileDict.Keys)
             {
+                if (backgroundWorker.CancellationPending)
+                    return;
                 bool hasError = false;
                 // 临时保存
                 var conflictEntry = conflictFileDict[srcFilePath];
@@ -183,6 +206,8 @@ namespace SolsaTec.GUI.ConflictProcess
         {
             foreach (var srcFilePath in conflictFileDict.Keys)
             {
+                if (backgroundWorker.CancellationPending)
+                    return;
                 foreach (var filePath in conflictFileDict[srcFilePath].ConflictFiles)
                 {
                     var conflictFileName = Path.GetFileNameWithoutExtension(filePath);
@@ -214,6 +239,8 @@ namespace SolsaTec.GUI.ConflictProcess
             // folder is left untouched.
             foreach (var entry in conflictDirDict.Values)
             {
+                if (backgroundWorker.CancellationPending)
+                    return;
                 ConflictsProcessor.RemoveDirsToRecycleBin(entry.ConflictDirs);
             }
         }
@@ -230,6 +257,8 @@ namespace SolsaTec.GUI.ConflictProcess
             // 对每个目录
             foreach (var srcDirPair in conflictDirDict)
             {
+                if (backgroundWorker.CancellationPending)
+                    return;
                 var srcDir = srcDirPair.Key;
                 var conflictDirs = srcDirPair.Value.ConflictDirs;
 
