@@ -55,6 +55,12 @@ namespace SolsaTec.GUI.ConflictProcess
                 // The form can already be disposed if it was closed while the worker ran, for
                 // example by Cancel or the link. Setting DialogResult on it then would fail.
                 if (this.IsDisposed) return;
+                if (e.Error != null)
+                {
+                    log.Error(e.Error);
+                    MessageBox.Show(this, e.Error.Message);
+                    return;
+                }
                 this.DialogResult = DialogResult.OK;
                 this.Close();
             };
