@@ -72,6 +72,8 @@ namespace SolsaTec.GUI {
                         if(selectedNode == null || ((GroupNode)selectedNode.Tag).Group.groupId == 0) {
                             this.Close();
                         }
+                        otherGroupsTreeView.Enabled = true;
+                        selectedNode = null;
                         return;
                     }
                     //查看者无权限
@@ -90,6 +92,8 @@ namespace SolsaTec.GUI {
                     }
                     MessageBox.Show(LocalizedResources.FAILED_TO_CONNECT_TO_SERVER);
                     feedback_info_tb.Text = LocalizedResources.FAILED_TO_CONNECT_TO_SERVER;
+                    otherGroupsTreeView.Enabled = true;
+                    selectedNode = null;
                     return;
                 }
                 logger.Error("发生未关联的错误", e.Error);
@@ -197,7 +201,7 @@ namespace SolsaTec.GUI {
 
         /// <summary>
         /// Children load lazily: the first expand of an unloaded group starts one fetch for its
-        /// groupId. The tree is disabled until UpdateGroupNode enables it again, which keeps a
+        /// groupId. The tree is disabled until the result or a handled error enables it again, which keeps a
         /// second expand from reaching the busy worker or replacing selectedNode.
         /// </summary>
         void treeView_BeforeExpand(object sender, TreeViewCancelEventArgs e) {
@@ -211,7 +215,7 @@ namespace SolsaTec.GUI {
             node.TreeView.Enabled = false;
             int groupId = tag.Group.groupId;
             // selectedNode records which node the pending result belongs to. UpdateGroupNode
-            // clears it, and the RunWorkerCompleted error paths read it.
+            // clears it, and the RunWorkerCompleted error paths read and clear it.
             selectedNode = node;
             treeNodeWorker.RunWorkerAsync(groupId);
         }
