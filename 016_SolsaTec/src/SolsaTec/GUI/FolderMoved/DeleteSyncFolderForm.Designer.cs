@@ -56,14 +56,14 @@ namespace SolsaTec.GUI.FolderMoved {
             resources.ApplyResources(this.mCancel, "mCancel");
             this.mCancel.Name = "mCancel";
             this.mCancel.UseVisualStyleBackColor = true;
-            this.mCancel.Click += new System.EventHandler(this.RemoveFolderClicked);
+            this.mCancel.Click += new System.EventHandler(this.CancelClicked);
             // 
             // mDelete
             // 
             resources.ApplyResources(this.mDelete, "mDelete");
             this.mDelete.Name = "mDelete";
             this.mDelete.UseVisualStyleBackColor = true;
-            this.mDelete.Click += new System.EventHandler(this.CancelClicked);
+            this.mDelete.Click += new System.EventHandler(this.RemoveFolderClicked);
             // 
             // DeleteSyncFolderForm
             // 
