@@ -351,7 +351,7 @@ namespace SolsaTec.GUI.FolderMoved
             {
                 log.Warn("Failed to merge sync folder", e.Error);
             }
-            if (e.Result != null)
+            if (e.Error == null && e.Result != null)
             {
                 this.sandboxInfo = e.Result as SandboxInfo;
             }
