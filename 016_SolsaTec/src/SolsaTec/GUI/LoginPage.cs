@@ -89,6 +89,7 @@ namespace SolsaTec.GUI {
       // runs this handler again, and this flag lets that second pass through without cancelling,
       // so the wizard really moves on.
       if (this.handleForNextPage) {
+        this.handleForNextPage = false;
         return;
       }
 
