@@ -149,7 +149,7 @@ namespace SolsaTec.GUI.MainFormControl
 			if (e.Error != null)
 			{
 				Log.Error("Failed to get recent events", e.Error);
-				leftPanel.Controls.Clear();
+				ClearItems();
 				Label errorLabel = new Label
 				{
 					Text = LocalizedResources.FAILED_TO_GET_RECENT_EVENTS + Environment.NewLine + e.Error.Message,
@@ -189,9 +189,19 @@ namespace SolsaTec.GUI.MainFormControl
 			}
 			return items;
 		}
+		private void ClearItems()
+		{
+			Control[] oldControls = new Control[leftPanel.Controls.Count];
+			leftPanel.Controls.CopyTo(oldControls, 0);
+			leftPanel.Controls.Clear();
+			foreach (Control oldControl in oldControls)
+			{
+				oldControl.Dispose();
+			}
+		}
 		private void ShowItems(Control[] items)
 		{
-			leftPanel.Controls.Clear();
+			ClearItems();
 			leftPanel.SuspendLayout();
 			if (items.Length == 0)
 			{
