@@ -88,7 +88,7 @@ namespace SolsaTec.GUI.MainFormControl
       lastQuery = taskInfo.Query;
 
       // New data has arrived
-      if (!taskInfo.Query.Equals(this.query))
+      if (!taskInfo.Query.Equals(this.query) || (this.isGetAll && !taskInfo.IsGetAll))
       {
         taskInfo = new SearchTaskInfo();
         taskInfo.Query = this.query;
@@ -306,9 +306,9 @@ namespace SolsaTec.GUI.MainFormControl
 
       tmpResult.Sort((RenleniaObjectDAO.SearchResult x, RenleniaObjectDAO.SearchResult y) =>
       {
-        // Newest first by Time. The difference is cast to int, so very large gaps can change sign.
+        // Newest first by Time. Only the sign of the difference is used.
         long diff = y.Time - x.Time;
-        if (diff != 0) return (int)diff;
+        if (diff != 0) return diff > 0 ? 1 : -1;
         else return y.NsPath.CompareTo(x.NsPath);
       });
 
