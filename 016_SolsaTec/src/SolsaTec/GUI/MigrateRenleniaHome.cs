@@ -15,6 +15,7 @@ namespace SolsaTec.GUI
     class MigrateRenleniaHome : System.ComponentModel.BackgroundWorker
     {
         private static ILog log = LogManager.GetLogger(typeof(SyncFolderMngForm));
+        private String migrationTarget;
         public MigrateRenleniaHome()
         {
             DoWork += new System.ComponentModel.DoWorkEventHandler(MigrateRenleniaHome_DoWork);
@@ -47,6 +48,7 @@ namespace SolsaTec.GUI
                 }
                 // Files are copied, not moved, and the database is updated only after the copy
                 // finishes; the old folder is left in place.
+                migrationTarget = Path.GetFullPath(newHome).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
                 MigrateRenleniaObject(oldHome, newHome);
 
                 NSSandboxDAO.MigrateHome(sandbox, newHome);
@@ -85,6 +87,8 @@ namespace SolsaTec.GUI
                     String[] dirs = Directory.GetDirectories(oldPath);
                     foreach (String dir in dirs)
                     {
+                        if (migrationTarget != null && String.Equals(Path.GetFullPath(dir).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar), migrationTarget, StringComparison.OrdinalIgnoreCase))
+                            continue;
                         String d = Path.GetFileName(dir);
                         MigrateRenleniaObject(dir, Path.Combine(newPath, d));
                     }
