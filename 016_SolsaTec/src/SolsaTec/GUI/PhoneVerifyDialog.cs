@@ -215,13 +215,18 @@ namespace SolsaTec.GUI
 
         private void getPasscodeBtn_Click(object sender, EventArgs e)
         {
+            // A click while the worker is busy is ignored, so mMode keeps matching the running
+            // request.
+            if (mWorker.IsBusy)
+            {
+                return;
+            }
+
             mErrorInfo.Text = string.Empty;
             mGetPasscodeBtn.Enabled = false;
             mGetPasscodeBtn.BackColor = System.Drawing.SystemColors.ControlDark;
 
             mMode = VerifyStep.SendCode;                           // now we are in passcode request mode
-            // A click while the worker is busy still changes mMode and disables the button but
-            // starts no request; the completion handler then acts on the new mode.
             if (!mWorker.IsBusy)
             {
                 mWorker.RunWorkerAsync();
@@ -230,6 +235,11 @@ namespace SolsaTec.GUI
 
         private void verifyPhoneBtn_Click(object sender, EventArgs e)
         {
+            if (mWorker.IsBusy)
+            {
+                return;
+            }
+
             mErrorInfo.Text = string.Empty;
             mVerifyPhoneBtn.Enabled = false;
             mVerifyPhoneBtn.BackColor = System.Drawing.SystemColors.ControlDark;
@@ -347,12 +357,9 @@ namespace SolsaTec.GUI
             // If the name is not in the map, TryGetValue sets mCountryCode to null.
             StringUtils.CountryCodeMap.TryGetValue(selected, out mCountryCode);
 
-            // Recomputed so a country change after typing the number is reflected in the value
-            // sent to the server.
-            if (IsPhoneNumValid(mPhoneNumInput.Text))
-            {
-                mValidPhoneNumWithCC = mCountryCode + StringUtils.ExtractDigitsFromString(mPhoneNumInput.Text);
-            }
+            // Rechecked as on a text edit, so a country change after typing the number is reflected
+            // in the value sent to the server and in the send button.
+            phoneNumInput_TextChanged(sender, e);
         }
 
         private void PhoneVerifyDialog_FormClosing(
