@@ -201,12 +201,17 @@ namespace SolsaTec.GUI
             {
                 HandleDownloadDirs(_downloadDirs);
             }
+            e.Cancel = _eventsHandlingWorker.CancellationPending;
         }
 
         private void HandleDownloadDirs(IEnumerable<string> dirs)
         {
             foreach (var item in dirs)
             {
+                if (_eventsHandlingWorker.CancellationPending)
+                {
+                    return;
+                }
                 // Reparse-point folders are not entered. A real folder is pinned first when
                 // pinning, then walked recursively, subfolders before files.
                 if (Directory.Exists(item))
@@ -229,6 +234,10 @@ namespace SolsaTec.GUI
         {
             foreach (var item in files)
             {
+                if (_eventsHandlingWorker.CancellationPending)
+                {
+                    return;
+                }
                 if (File.Exists(item))
                 {
                     if (EvroTorPlaceholder.IsPlaceholder(item))
@@ -315,10 +324,11 @@ namespace SolsaTec.GUI
 
         private void EventsHandlingWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            // The scan is cancelled only by closing the form, which has already raised
+            // DownloadFinished.
             if (e.Cancelled)
             {
                 logger.Info("Get file count has been cancelled.");
-                FinishForm(false);
                 return;
             }
 
@@ -347,6 +357,11 @@ namespace SolsaTec.GUI
             // put the current command back on this same queue before restarting the worker.
             while (_eventsQueue.TryDequeue(out _currentDownstreamObjectCommand))
             {
+                if (_downloadWorker.CancellationPending)
+                {
+                    e.Cancel = true;
+                    return;
+                }
                 if (_currentDownstreamObjectCommand != null)
                 {
                     //下载一个文件之前清零，否则取消下载之后进度条不再更新
@@ -396,6 +411,11 @@ namespace SolsaTec.GUI
                         _downloadedFilesCount++;
                         continue;
                     }
+                    if (_downloadWorker.CancellationPending)
+                    {
+                        e.Cancel = true;
+                        return;
+                    }
 
                     // The peer that produced the event is preferred. Otherwise the most up-to-date
                     // synced peer for this event id is used, and that may also be null.
@@ -410,6 +430,11 @@ namespace SolsaTec.GUI
                     {
                         _downloadedFilesCount++;
                         continue;
+                    }
+                    if (_downloadWorker.CancellationPending)
+                    {
+                        e.Cancel = true;
+                        return;
                     }
 
                     if (TryDownloadFileFromServer(_currentDownstreamObjectCommand, e))
@@ -673,15 +698,16 @@ namespace SolsaTec.GUI
 
             // The file is moved into place only once the cache holds exactly the full size. If the
             // copy was cancelled midway, the partial cache stays on disk for a later range resume.
-            if (new FileInfo(cachePath).Length == command.Size)
+            bool completed = new FileInfo(cachePath).Length == command.Size;
+            if (completed)
             {
                 FinishDownload(cachePath, command.RenleniaPath);
             }
             doWorkEventArgs.Cancel = _downloadWorker.CancellationPending;
 
-            // A cancelled transfer reports false, so the loop falls through to the next queued
-            // item, and the worker ends as cancelled.
-            return !doWorkEventArgs.Cancel;
+            // A cancelled or incomplete transfer reports false. On cancellation the loop stops
+            // and the worker ends as cancelled.
+            return completed && !doWorkEventArgs.Cancel;
         }
 
         private void CopyStreamWithProgressReported(Stream inputStream, Stream outputStream, long remoteFileSize)
