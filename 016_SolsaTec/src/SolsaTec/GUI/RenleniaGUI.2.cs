@@ -269,6 +269,7 @@ namespace SolsaTec.GUI
             // startup still finishes.
             backgroundWorker.RunWorkerCompleted += delegate (object sender, RunWorkerCompletedEventArgs e)
             {
+                progressDialog.CloseDialog();
                 if (e.Error != null)
                 {
                     logger.Warn(e.Error.Message, e.Error);
