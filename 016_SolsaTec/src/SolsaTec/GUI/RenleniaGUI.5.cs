@@ -453,9 +453,14 @@ namespace SolsaTec.GUI {
             {
                 var md = UpgradeMeetsProblemDialog.Instance;
                 // The dialog is a shared instance, so it is restored and given the new target
-                // before each modal show.
+                // before it is shown modally or, if already open, brought to front.
                 md.WindowState = FormWindowState.Normal;
                 md.TargetFile = targetFile;
+                if (md.Visible)
+                {
+                    ForceTopAndStealFocus(md);
+                    return;
+                }
                 md.ShowDialog(this);
             })));
         }
