@@ -78,6 +78,7 @@ namespace SolsaTec.GUI
             // handler lets navigation proceed without re-checking.
             if (alreadyVerifyEmail)
             {
+                alreadyVerifyEmail = false;
                 return;
             }
 
