@@ -130,6 +130,7 @@ namespace SolsaTec.GUI {
                     return;
                 }
             }
+            AdjustInterface(DisplayState.Scanning);
             mScanWorker = new BackgroundWorker();
             mScanWorker.DoWork += new DoWorkEventHandler(DoWork_CheckSyncFolder);
             mScanWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(CheckSyncFolderCompleted);
