@@ -445,7 +445,15 @@ namespace SolsaTec.GUI {
                     break;
 
                 case WizardStep.Error:
-                    throw new FatalException("unused code");
+                    this.stateLabel.Text = LocalizedResources.CONFIG_ERROR;
+                    this.stateLabel.ForeColor = Color.Red;
+                    this.stateLabel.Visible = true;
+                    this.cancelBtn.Visible = false;
+                    this.nextSetupBtn.Visible = true;
+                    this.nextSetupBtn.Enabled = true;
+                    this.nextSetupBtn.Text = LocalizedResources.FINISH;
+                    this.nextSetupBtn.Select();
+                    break;
 
                 default:
                     throw new FatalException("unknown wizard step "
