@@ -126,12 +126,13 @@ namespace SolsaTec.GUI
             notifier.ShowNotifier(rcWorkArea);
             currentNotifier = notifier;
             // Closing a window hands the slot straight to the next queued message. currentNotifier
-            // is cleared only once the queue is empty, so ShowNotify keeps queueing until then.
+            // is cleared on every close and set again by the next window shown, if any.
             currentNotifier.FormClosed += delegate(object sender, FormClosedEventArgs e)
             {
                 if (this.queue.Count > 0)
                 {
                     NotifyMsg nextMsg = this.queue.Dequeue();
+                    currentNotifier = null;
                     // If the next message is an auto-start prompt, it is shown and the chain stops
                     // there. Later queued messages wait until another ShowNotify call or another
                     // close.
