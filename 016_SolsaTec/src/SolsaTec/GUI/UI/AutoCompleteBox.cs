@@ -212,7 +212,7 @@ namespace SolsaTec.GUI.UI
                     break;
                 case Keys.Up:
                     // Up from the first item returns focus to the parent instead of wrapping.
-                    if (SelectedIndex == 0)
+                    if (SelectedIndex <= 0)
                     {
                         parent.Focus();
                     }
@@ -261,7 +261,10 @@ namespace SolsaTec.GUI.UI
             switch (key)
             {
                 case Keys.Down:
-                    this.SelectedIndex = 0;
+                    if (Items.Count > 0)
+                    {
+                        this.SelectedIndex = 0;
+                    }
                     this.Focus();
                     break;
                 case Keys.Escape:
