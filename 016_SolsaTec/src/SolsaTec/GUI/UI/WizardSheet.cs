@@ -241,6 +241,14 @@ namespace SolsaTec.GUI.UI
             CancelEventArgs e = new CancelEventArgs();
             page.OnSetActive(e);
 
+            // A veto while the intro is current leaves the intro on screen.
+            if (e.Cancel && activePage == null)
+            {
+                pnlIntro.Show();
+                pnlPage.Hide();
+                controlPanel.Hide();
+            }
+
             if (!e.Cancel)
             {
                 page.Visible = true;
