@@ -128,6 +128,7 @@ namespace SolsaTec.GUI {
         private void OnVisibleChanged(object sender, EventArgs e) {
             if (Visible == true) {
                 TreeNodeCollection nodeCollection = mTreeView.Nodes;
+                nodeCollection.Clear();
                 // The default sync folder is added first, before the sort, so it stays at the top
                 // whatever its name.
                 List <SandboxInfo> sandboxList = SandboxCache.Instance.Sandboxes;
@@ -154,6 +155,7 @@ namespace SolsaTec.GUI {
                 ShowSelector();
                 mInputFolderTextBox.Text = "";
                 mTreeView.SelectedNode = null;
+                mSelectedNodeData = null;
             }
         }
 
