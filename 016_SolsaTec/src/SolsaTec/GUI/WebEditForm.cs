@@ -156,6 +156,9 @@ namespace SolsaTec.GUI {
                 RenleniaGUI.Instance.AsyncShowBalloonMsg(ToolTipIcon.Info, LocalizedResources.ONLINE_EDIT,
                     LocalizedResources.OPENING_FILE + "「" + fileName,
                     (o, e) => {
+                        if (IsDisposed) {
+                            return;
+                        }
                         Show();
                         WindowState = FormWindowState.Normal;
                     });
@@ -478,8 +481,8 @@ namespace SolsaTec.GUI {
 
         /// <summary>
         /// Known server and IO errors become a message, and any other error is rethrown. Choosing
-        /// Retry always restarts the upload path through OpenOrThenCreateAndDownloadTempFile,
-        /// whichever step failed.
+        /// Retry restarts the upload path through OpenOrThenCreateAndDownloadTempFile after an
+        /// upload failure, and otherwise reruns the step that failed.
         /// </summary>
         private void HandleException(Exception cause) {
             log.Warn("编辑在线文件过程中出现错误", cause);
@@ -521,7 +524,11 @@ namespace SolsaTec.GUI {
                              MessageBoxButtons.RetryCancel,
                              MessageBoxIcon.Question)
                          == DialogResult.Retry) {
-                OpenOrThenCreateAndDownloadTempFile();
+                if (mode == WebEditStep.Upload) {
+                    OpenOrThenCreateAndDownloadTempFile();
+                } else {
+                    this.worker.RunWorkerAsync();
+                }
             } else {
                 var errCode = MessageBox.Show(
                                               message,
