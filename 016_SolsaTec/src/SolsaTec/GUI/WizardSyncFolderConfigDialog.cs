@@ -14,6 +14,7 @@ namespace SolsaTec.GUI {
         private ListViewItem SelectedItem { get; set; }
         private readonly List<NSSandbox> syncedSandbox;
         private readonly List<SandboxInfo> sandboxInfoList;
+        private CheckBox headerCheckBox;
 
         public WizardSyncFolderConfigDialog(List<SandboxInfo> infoList)
             : this(infoList, null) {
@@ -270,7 +271,11 @@ namespace SolsaTec.GUI {
             // Column 0 gets a select-all checkbox drawn over its header; other columns are drawn
             // by default.
             if (e.ColumnIndex == 0) {
-                var headerCheckBox = new CheckBox();
+                if (headerCheckBox == null) {
+                    headerCheckBox = new CheckBox();
+                    // Clicking the header checkbox checks or unchecks every row at once.
+                    headerCheckBox.Click += OnHeaderCheckBoxClick;
+                }
                 Visible = true;
 
                 syncSettingsListView.SuspendLayout();
@@ -286,14 +291,14 @@ namespace SolsaTec.GUI {
                 headerCheckBox.Size = new System.Drawing.Size(headerCheckBox.GetPreferredSize(new Size(e.Bounds.Width - 1, e.Bounds.Height)).Width + 1, e.Bounds.Height);
                 headerCheckBox.Location = new System.Drawing.Point(3, 0);
 
-                syncSettingsListView.Controls.Add(headerCheckBox);
+                if (!syncSettingsListView.Controls.Contains(headerCheckBox)) {
+                    syncSettingsListView.Controls.Add(headerCheckBox);
+                }
                 headerCheckBox.Show();
                 headerCheckBox.BringToFront();
 
                 e.DrawText(TextFormatFlags.VerticalCenter);
 
-                // Clicking the header checkbox checks or unchecks every row at once.
-                headerCheckBox.Click += OnHeaderCheckBoxClick;
                 syncSettingsListView.ResumeLayout(true);
             } else {
                 e.DrawDefault = true;
