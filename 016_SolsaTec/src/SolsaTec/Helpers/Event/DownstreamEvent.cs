@@ -42,11 +42,11 @@ namespace SolsaTec.Event
             IsDir = cmd.ObjectType == ObjectType.DIRECTORY;
             Count = 1;
 
-            // Directory events add nothing to the directory or file totals and have size 0. A file
+            // A directory event counts as one directory and has size 0. A file
             // event counts as one file with its own size.
             if (IsDir)
             {
-                DirCount = 0;
+                DirCount = 1;
                 Size = 0;
             }
             else
