@@ -188,11 +188,6 @@ namespace SolsaTec.Helpers.Event
                 {
                     Preconditions.CheckState(curHandler is DeleteEventHandler);
                     //curHandler is DeleteEventHandler
-                    if (!curHandler.HandleEvent(curCmd))
-                    {
-                        outputs.AddRange(curHandler.Export());
-                        curHandler = null;
-                    }
                     // Buffered commands are replayed in order, and the handler is switched
                     // whenever one refuses a command.
                     foreach (var command in dirMoveCommands)
