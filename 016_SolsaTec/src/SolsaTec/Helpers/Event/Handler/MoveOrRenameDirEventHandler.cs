@@ -50,7 +50,12 @@ namespace SolsaTec.Helpers.Event.Handler
                     handler = (curCmd.Deleted ? ((IEventHandler)delHandler) : ((IEventHandler)addHandler));
                 }
             }
-            return handler.HandleEvent(curCmd);
+            result = handler.HandleEvent(curCmd);
+            if (result)
+            {
+                commands.Add(curCmd);
+            }
+            return result;
         }
         public static bool IsDirDelete(ServerAppCommand cmd)
         {
