@@ -249,7 +249,8 @@ namespace SolsaTec.Helpers
             var success = false;
             try
             {
-                target = new Bitmap(dimensionWidth, dimensionHeight, source.PixelFormat);
+                target = new Bitmap(dimensionWidth, dimensionHeight,
+                    (source.PixelFormat & PixelFormat.Indexed) != 0 ? PixelFormat.Format24bppRgb : source.PixelFormat);
                 using (var g = Graphics.FromImage(target))
                 {
                     g.SmoothingMode = SmoothingMode.HighQuality;
