@@ -138,7 +138,7 @@ namespace SolsaTec.Helpers
         {
             Preconditions.CheckArgument(!string.IsNullOrEmpty(localFilePath));
             Preconditions.CheckArgument(Path.IsPathRooted(localFilePath), "传入路径必须为绝对路径：{0}", localFilePath);
-            // RemoveIfExists returns true once deletion has been attempted, whatever the result of
+            // RemoveIfExists checks afterwards whether the stream is gone to report the result of
             // DeleteAds.
             var success = NTFSUtils.DeleteAds(localFilePath, PIN_STREAM_NAME);
         }
@@ -152,7 +152,7 @@ namespace SolsaTec.Helpers
             if (IsPinAdsExists(absPath))
             {
                 RemoveExistingPinAds(absPath);
-                return true;
+                return !IsPinAdsExists(absPath);
             }
             return false;
         }
