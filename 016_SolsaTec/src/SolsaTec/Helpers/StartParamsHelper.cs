@@ -186,7 +186,7 @@ namespace SolsaTec.Helpers
             });
             os.Add("upload-files=", v =>
             {
-                paramMap.Add(ParamName.CUSTOM_URL, v);
+                paramMap.Add(ParamName.UPLOAD_FILES, v);
             });
             os.Parse(args);
             return new StartParameters(paramMap);
