@@ -48,11 +48,15 @@ namespace SolsaTec.LANSync
                 return null;
             }
 
-            // The string is read as base64 of the raw address bytes, which is not the text form
-            // written above, so a value written here does not read back unless the other side
-            // sends base64.
-            return new IPAddress(Convert.FromBase64String((string)
-                        reader.Value));
+            // The string is read as dotted or colon text, as written above; base64 of the raw
+            // address bytes is still accepted when the other side sends it.
+            string text = (string)reader.Value;
+            IPAddress parsed;
+            if (IPAddress.TryParse(text, out parsed))
+            {
+                return parsed;
+            }
+            return new IPAddress(Convert.FromBase64String(text));
         }
 
         /// <summary>

@@ -33,7 +33,7 @@ namespace SolsaTec.LANSync
         public string MachienName { get; }
 
         /// <summary>
-        /// Both IPs go through IpAddressConverter, which writes text but reads base64.
+        /// Both IPs go through IpAddressConverter, which writes text and reads text or base64.
         /// </summary>
         [JsonConverter(typeof(IpAddressConverter))]
         [JsonProperty("publicIP")]
