@@ -119,11 +119,13 @@ namespace SolsaTec.LANSync.Server
                         }
 
                         TransmitFile tf = new TransmitFile(nsObj, tempFilePath);
-                        // If another thread added a snapshot for the same object first, TryAdd
-                        // returns false and the finally block deletes this temp path even though a
-                        // stream over it is returned.
-                        transmitHold = NsObjToTransmitFileMap.TryAdd(nsObj, tf);
-                        return new LANSyncTransmitFileStream(tf);
+                        // If another thread added a snapshot for the same object first, that shared
+                        // snapshot is served instead and the finally block deletes this temp path.
+                        TransmitFile shared = NsObjToTransmitFileMap.GetOrAdd(nsObj, tf);
+                        transmitHold = shared == tf;
+                        if (!transmitHold)
+                            shared.IncrRefCount();
+                        return new LANSyncTransmitFileStream(shared);
                     }
                 }
             }
