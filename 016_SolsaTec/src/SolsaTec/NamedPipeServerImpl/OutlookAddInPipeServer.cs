@@ -203,7 +203,7 @@ namespace SolsaTec.NamedPipeServerImpl
                 }
 
                 return NamedPipeFrame.NewEmptyFrame(magicNumber,
-                    (byte)NamedPipeResponseType.WELL_FORMED_GOOD);
+                    (byte)NamedPipeResponseType.RENLENIA_NOT_RUNNING);
             }
         }
 
