@@ -124,7 +124,7 @@ namespace SolsaTec.WebEdit
                         continue;
                     }
                     var info = JsonUtils.DeserializeObject<WebEditFileInfo>(json);
-                    if (!info.IsValid())
+                    if (info == null || !info.IsValid())
                     {
                         Log.InfoFormat(SolsaTec.Resources.SolsaTec_WebEditFiles_BuildWebEditFilesFromExistingDirectories_ManifestIsSomethingElese, childDir.FullName);
                         childDir.Delete(true);
@@ -133,6 +133,10 @@ namespace SolsaTec.WebEdit
                     webEditFileInfos.Add(info);
                 }
                 catch (System.IO.IOException ex)
+                {
+                    Log.Debug(ex);
+                }
+                catch (JsonException ex)
                 {
                     Log.Debug(ex);
                 }
