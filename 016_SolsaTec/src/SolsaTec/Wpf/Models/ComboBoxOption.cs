@@ -55,8 +55,7 @@ namespace SolsaTec.Wpf.Models
         {
             unchecked
             {
-                return ((DisplayValue != null ? DisplayValue.GetHashCode() : 0) * 397) ^
-                       EqualityComparer<T>.Default.GetHashCode(Value);
+                return EqualityComparer<T>.Default.GetHashCode(Value);
             }
         }
 
