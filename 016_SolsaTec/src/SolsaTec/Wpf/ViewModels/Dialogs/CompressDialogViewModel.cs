@@ -79,6 +79,7 @@ namespace SolsaTec.Wpf.ViewModels.Dialogs
         private string _zipFilepath;
         private CancellationTokenSource _cancelSource;
         private bool _compressComplete;
+        private DateTime _compressStartTimeUtc;
 
         /// <summary>
         /// Set only in OnClosing, and true only when the user confirmed the cancel.
@@ -183,6 +184,7 @@ namespace SolsaTec.Wpf.ViewModels.Dialogs
             {
                 // This token stops the task only if it is cancelled before the task starts; once
                 // running, cancellation works through the token passed to Save.
+                _compressStartTimeUtc = DateTime.UtcNow;
                 await Task.Run(CompressInternal, _cancelSource.Token);
                 _compressComplete = true;
             }
@@ -208,15 +210,16 @@ namespace SolsaTec.Wpf.ViewModels.Dialogs
             this.CloseWindow();
         }
 
-        private static void DeleteTemporaryFile(string filename)
+        private void DeleteTemporaryFile(string filename)
         {
             string directory = Path.GetDirectoryName(filename);
             if (Directory.Exists(directory))
             {
                 // Only the archive's own directory is searched, not subfolders, and only the first
-                // file whose name starts with "." and ends with ".db" is deleted.
+                // file whose name starts with "." and ends with ".db", created since this compress
+                // started, is deleted.
                 var fileInfo = new DirectoryInfo(directory).GetFiles().FirstOrDefault(x => 
-                    x.Name.StartsWith(".") && x.Name.EndsWith(".db"));
+                    x.Name.StartsWith(".") && x.Name.EndsWith(".db") && x.CreationTimeUtc >= _compressStartTimeUtc);
                 if (fileInfo != null)
                 {
                     IOUtils.DeleteFileQuietly(fileInfo.FullName);
