@@ -70,7 +70,7 @@ public class NewSyncFolderCollection : BindableBase
         // dialog was open are ignored.
         var latestSndIds =
             new HashSet<long>(MainForm.Instance.SandboxInfos.Select(c => c.SandboxId));
-        var newest = SandboxInfos.Where(c => latestSndIds.Contains(c.Source.SandboxId))
+        var newest = SandboxInfos.Where(c => c.IsSelected && latestSndIds.Contains(c.Source.SandboxId))
                                  .ToList();
         newest.ForEach(c => c.Apply());
         // Open handlers are notified only after the locations are set, and only for folders that
