@@ -365,8 +365,8 @@ namespace SolsaTec.Wpf.ViewModels.Dialogs.ShareLink
                     _publishedObjectInfo.Groups = groups;
                 }
                 // ExpiredTime is local, so it goes local to UTC to epoch millis. When expiry is
-                // off it holds the local form of epoch zero, which converts back to 0 millis.
-                _publishedObjectInfo.ExpireMillsSinceEpoch = DateTimeUtils.UtcTimeToUnixEpochMillis(ExpiredTime.ToUniversalTime());
+                // off, 0 millis is sent.
+                _publishedObjectInfo.ExpireMillsSinceEpoch = HasExpiredTime ? DateTimeUtils.UtcTimeToUnixEpochMillis(ExpiredTime.ToUniversalTime()) : 0;
                 _publishedObjectInfo.EnableUpload = EnableUpload;
                 _publishedObjectInfo.DownloadDisabled = DownloadDisabled;
                 _publishedObjectInfo.ACL = Acl;
