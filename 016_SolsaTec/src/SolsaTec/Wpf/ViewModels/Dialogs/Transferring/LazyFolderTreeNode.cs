@@ -64,7 +64,13 @@ namespace SolsaTec.Wpf.ViewModels.Dialogs.Transferring
                 // reload if children are empty
                 if (NeedToReload())
                 {
-                    Reload();
+                    Reload().ContinueWith(t =>
+                    {
+                        if (t.IsFaulted)
+                        {
+                            ErrorChildren(t.Exception.GetBaseException().Message);
+                        }
+                    }, TaskScheduler.FromCurrentSynchronizationContext());
                 }
             }
         }
