@@ -60,10 +60,10 @@ namespace SolsaTec.Wpf.ViewModels
                     catch (Exception e)
                     {
                         Logger.Warn("List files from favorite folder fail", e);
-                        // On failure both lists are emptied instead of showing stale entries; when
-                        // they are one instance, clearing twice is harmless.
-                        _favoritedFileCollectionBackup.Clear();
-                        FavoritedFileCollection.Clear();
+                        // On failure both lists become one new empty instance instead of showing
+                        // stale entries.
+                        _favoritedFileCollectionBackup = FavoritedFileCollection =
+                            new ObservableCollection<FavoritedFileItem>();
                     }
                 }), null);
             OpenCommand =
@@ -78,6 +78,7 @@ namespace SolsaTec.Wpf.ViewModels
                     File.Delete(v.LocalPath);
                     Logger.Info("Favorited file deleted: " + v.LocalPath);
                     FavoritedFileCollection.Remove(v);
+                    _favoritedFileCollectionBackup.Remove(v);
                 },
                 v => File.Exists(v.LocalPath)
             );
