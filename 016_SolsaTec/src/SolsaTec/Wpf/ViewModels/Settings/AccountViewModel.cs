@@ -75,9 +75,9 @@ namespace SolsaTec.Wpf.ViewModels.Settings
                 // recomputed from the current clock on every read.
                 var timespan = TimeSpan.FromMilliseconds((UserMetering?.RateResetLeftMills).NonNullOrDefault());
                 var dateTime = DateTime.Now.Add(timespan);
-                // Braces and digits are not date specifiers, so "{0}", "{1}" and "{2}" stay
-                // literally in the returned text.
-                return dateTime.ToString("yyyy{0} M{1} d{2}");
+                // The current culture's long date pattern supplies the localized year, month and
+                // day parts.
+                return dateTime.ToString("D");
             }
         }
 
@@ -142,7 +142,7 @@ namespace SolsaTec.Wpf.ViewModels.Settings
             }
 
             var dateTime = DateTime.Now.Add(countdownTime);
-            return dateTime.ToString("yyyy{0} M{1} d{2}");
+            return dateTime.ToString("D");
         }
 
         #endregion
