@@ -148,10 +148,12 @@ namespace Downstream
 				logger.Debug(string.Format(StringPool.GetString(81402), path));
 			}
 			// The auth token is added to the request, so this call needs a logged-in session.
-			HttpWebResponseShim httpWebResponseShim = RenleniaNetManager.SendHttpRequest(RenleniaRequest.MakeGetOfficeEditLinkRequest(path, GetAuthToken()), null);
+			var request = RenleniaRequest.MakeGetOfficeEditLinkRequest(path, GetAuthToken());
+			HttpWebResponseShim httpWebResponseShim = RenleniaNetManager.SendHttpRequest(request, null);
 			try {
-				// The status code is not confirmed here before the body is parsed, unlike the
+				// The status code is confirmed here before the body is parsed, like the
 				// login and sign-up calls in this class.
+				RenleniaNetManager.ConfirmStatusCode(HttpStatusCode.OK, httpWebResponseShim.StatusCode, request);
 				LinkUrlResponse linkUrlResponse = RenleniaNetManager.RetrieveJsonObjectFromResponse<LinkUrlResponse>(httpWebResponseShim);
 				EpServerInfo epServerInfo = ProxyEndpoints.Instance.Settings.EpServer;
 				return epServerInfo.ProtoScheme + epServerInfo.HostName + linkUrlResponse.Url;
