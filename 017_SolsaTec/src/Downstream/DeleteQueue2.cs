@@ -68,7 +68,7 @@ namespace Downstream
                     param.operation = StringPool.GetString(82380);
                     // Each directory yields two params: a deletion of the old path, pushed to the
                     // front of the list, and a creation at the new path, added below.
-                    directories.AddFirst(param);
+                    var deletion = param;
                     param = new WriteMetaDataParams();
 
                     if (obj.NsPath.Equals(src))
@@ -94,6 +94,7 @@ namespace Downstream
                     param.objectType = StringPool.GetString(82582);
                     param.operation = StringPool.GetString(82286);
                     files.Add(param);
+                    directories.AddFirst(deletion);
                     added.Add(obj.NsPath);
                 }
                 else
