@@ -54,7 +54,7 @@ namespace Downstream
                 _logger.Debug(Strings.PROCESSING_COMMAND_WITH_FROM + cmd.RenleniaPath);
             }
 
-            var objectCommands = new Dictionary<RenleniaPath, DownstreamObjectCommand>();
+            var objectCommands = new Dictionary<RenleniaPath, DownstreamObjectCommand>(RenleniaPathComparer.Instance);
             // Paths that occur more than once under the path comparer; the first command for a
             // path is kept in objectCommands and later ones only mark the path here.
             var duplicateCommands = new HashSet<RenleniaPath>(RenleniaPathComparer.Instance);
