@@ -45,7 +45,8 @@ namespace Downstream
                     {
                         RenleniaPath variantPath = variant.ToRenleniaPath(sandbox);
                         DirCaseVariant[] otherVariants = objectInDB.DirCaseVariants
-                            .Where(v => !v.Path.Equals(variant.Path, StringComparison.Ordinal))
+                            .Where(v => !v.Path.Equals(variant.Path, StringComparison.Ordinal)
+                                && !v.Path.Equals(command.RenleniaPath.ToRenleniaPath(), StringComparison.Ordinal))
                             .ToArray();
                         RenleniaObject.Builder builder = RenleniaObject.Builder.DirectoryBuilder(variantPath, variant.Version);
 
