@@ -180,11 +180,18 @@ namespace Downstream {
             lock (_syncRoot) {
                 try {
                     Dictionary<string, string> linksByTarget = new Dictionary<string, string>();
+                    List<string> unmatchedLinks = new List<string>();
                     foreach (string linkFile in Directory.EnumerateFiles(UserDataPathHelper.RENLENIA_MIRROR_DIR, "*.lnk", SearchOption.TopDirectoryOnly)) {
-                        // Two links that resolve to the same target make Add throw; the catch
-                        // below then skips the whole pass, so no links are matched, refreshed or
-                        // deleted.
-                        linksByTarget.Add(Renlenia.Common.Helpers.ShellLinkHelper.GetShellLinkTarget(linkFile), linkFile);
+                        // A link with no resolvable target, or a second link to the same target,
+                        // is kept out of the table, so the rest of the pass still runs, and is
+                        // deleted with the stale links below.
+                        string target = Renlenia.Common.Helpers.ShellLinkHelper.GetShellLinkTarget(linkFile);
+                        if (target != null && !linksByTarget.ContainsKey(target)) {
+                            linksByTarget.Add(target, linkFile);
+                        }
+                        else {
+                            unmatchedLinks.Add(linkFile);
+                        }
                     }
 
                     foreach (NSSandboxContext context in SandboxRegistry.SandboxRegistry.Instance.SandboxContexts) {
@@ -212,6 +219,9 @@ namespace Downstream {
                     // Links still in the table point at no known non-placeholder folder, so they
                     // are stale.
                     foreach (var danglingLink in linksByTarget.Values) {
+                        IOUtils.DeleteFileQuietly(danglingLink);
+                    }
+                    foreach (var danglingLink in unmatchedLinks) {
                         IOUtils.DeleteFileQuietly(danglingLink);
                     }
                 }
