@@ -205,22 +205,30 @@ namespace Downstream
 
         private void OnCreated(object sender, System.IO.FileSystemEventArgs e)
         {
-            var path = e.FullPath;
-            var exists = IOUtils.Exists(path);
-            if (!exists)
+            // Handlers run on watcher threads, so exceptions are logged here instead of escaping.
+            try
             {
-                return;
-            }
-            var isDirectory = Pri.LongPath.File.GetAttributes(path).HasFlag(System.IO.FileAttributes.Directory);
-            if (!isDirectory)
-            {
-                var isLink = Pri.LongPath.Path.GetExtension(path).Equals(StringPool.GetString(37935), StringComparison.OrdinalIgnoreCase);
-                if (isLink)
+                var path = e.FullPath;
+                var exists = IOUtils.Exists(path);
+                if (!exists)
                 {
                     return;
                 }
+                var isDirectory = Pri.LongPath.File.GetAttributes(path).HasFlag(System.IO.FileAttributes.Directory);
+                if (!isDirectory)
+                {
+                    var isLink = Pri.LongPath.Path.GetExtension(path).Equals(StringPool.GetString(37935), StringComparison.OrdinalIgnoreCase);
+                    if (isLink)
+                    {
+                        return;
+                    }
+                }
+                ExcludeIfOutsideSandbox(path, isDirectory);
             }
-            ExcludeIfOutsideSandbox(path, isDirectory);
+            catch (Exception ex)
+            {
+                Log.Warn(StringPool.GetString(162119), ex);
+            }
         }
 
         private void ExcludeIfOutsideSandbox(string path, bool isDirectory)
