@@ -131,14 +131,19 @@ namespace Downstream {
                 return new WeakReference(null);
             }
             WeakReference weakReference;
-            // Icons are read through a stream that is disposed after construction; other files go
-            // through Image.FromFile, which keeps the file open for the image's lifetime.
+            // Icons are read through a stream that is disposed after construction; other files are
+            // copied into memory first, so no file stays open for the image's lifetime.
             if (MagicalPath.GetExtension(imagePath).ToLower().Equals(StringPool.GetString(161262))) {
                 using (var fileStream = MagicalFile.OpenRead(imagePath)) {
                     weakReference = new WeakReference(new Icon(fileStream));
                 }
             } else {
-                weakReference = new WeakReference(Image.FromFile(imagePath));
+                var memoryStream = new MemoryStream();
+                using (var fileStream = MagicalFile.OpenRead(imagePath)) {
+                    fileStream.CopyTo(memoryStream);
+                }
+                memoryStream.Position = 0;
+                weakReference = new WeakReference(Image.FromStream(memoryStream));
             }
             return weakReference;
         }
@@ -165,8 +170,8 @@ namespace Downstream {
 
         /// <summary>
         /// Deletes the existing package before extracting, so a failed extraction leaves the
-        /// directory partial or empty. Only IOException is caught; other exceptions escape on the
-        /// pool thread. The loaded Bean and cache are not refreshed here.
+        /// directory partial or empty. Exceptions are logged and reported as failure. The loaded
+        /// Bean and cache are not refreshed here.
         /// </summary>
         private bool SetupCustomization(string customizationZipPath) {
             bool succ = false;
@@ -183,7 +188,7 @@ namespace Downstream {
                     new FastZip().ExtractZip(stream, targetPath, FastZip.Overwrite.Always, null, null, null, true, true);
                 }
                 succ = true;
-            } catch (IOException ex) {
+            } catch (Exception ex) {
                 LOGGER.Warn(StringPool.GetString(213057), ex);
             }
 
