@@ -73,6 +73,7 @@ namespace Downstream
                         // dropped and their roots fall back to scanning.
                         if (DirectoryUtils.IsOnNTFSPartition(tracker.Volume))
                         {
+                            tracker.StopWatcher();
                             PurifyTracker(tracker);
                         }
                         else
@@ -139,6 +140,7 @@ namespace Downstream
                 foreach (char volume in removeList)
                 {
                     VolumeState removedTracker = trackers[volume];
+                    removedTracker.StopWatcher();
                     ReadyToScanPathList.AddRange(removedTracker.RootPaths);
                     trackers.Remove(volume);
                 }
