@@ -57,7 +57,8 @@ namespace Downstream
         private const byte CodeUploadImmediately = (byte) 0x48;
         private const byte CodeNotifyFileBeingOpened = (byte) 0x49;
 
-        private int retryCount;
+        [ThreadStatic]
+        private static int retryCount;
 
         private const int PipeInstanceCount = 3;
         private const int RetryDelayMs = 3000;
@@ -162,6 +163,10 @@ namespace Downstream
 
         private void OpenFileAsync(Stream output, String request, bool isRetry)
         {
+            if (!isRetry)
+            {
+                retryCount = 0;
+            }
             if (isRetry)
             {
                 if (Log.IsDebugEnabled)
@@ -197,9 +202,8 @@ namespace Downstream
             catch (ServerException e)
             {
                 // Only a 503 from the server is retried, and only while retryCount is under 3; any
-                // other ServerException, or a fourth 503, is just logged. retryCount is an
-                // instance field that is never reset here, so the three retries are shared by
-                // every request this server answers.
+                // other ServerException, or a fourth 503, is just logged. retryCount is per
+                // thread and reset at each new request.
                 if (e.StatusCode == HttpStatusCode.ServiceUnavailable && retryCount < 3)
                 {
                     retryCount++;
@@ -575,8 +579,15 @@ namespace Downstream
         /// </summary>
         private static async void AddFolderToCleanup(string requestBody)
         {
-            var path = JsonUtils.DeserializeObject<DataTransferModel>(requestBody).FullPath;
-            await PlaceholderCleanupManager.Instance.AddNewFolderToCleanup(path);
+            try
+            {
+                var path = JsonUtils.DeserializeObject<DataTransferModel>(requestBody).FullPath;
+                await PlaceholderCleanupManager.Instance.AddNewFolderToCleanup(path);
+            }
+            catch (Exception e)
+            {
+                Log.Warn("Could not add folder to cleanup: " + requestBody, e);
+            }
         }
 
         /// <summary>
