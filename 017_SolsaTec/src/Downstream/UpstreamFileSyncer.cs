@@ -202,7 +202,7 @@ namespace Downstream {
                     flag2 = true;
                 }
                 finally {
-                    if (!flag2) {
+                    if (!flag2 && !currentObject.IsSigFileValid) {
 						IOUtils.DeleteFileQuietly(sigFileInfo.Path);
                     }
                 }
