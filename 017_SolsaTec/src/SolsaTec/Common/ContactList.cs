@@ -126,11 +126,13 @@ namespace SolsaTec.Common
         /// <summary>
         /// Builds the stored list as new emails first, then previous entries, capped at
         /// MAX_LOCAL_CONTACTS (50). Example: 48 old plus 5 new keeps the 5 new and the first 45
-        /// old. Only storage is written; localSaved stays unchanged until LoadLocalSavedContacts
-        /// runs again.
+        /// old. Storage is written and localSaved is updated to the same list.
         /// </summary>
         public void SaveNewContactsToLocal(ICollection<string> emails)
         {
+            if (this.localSaved == null) {
+                this.LoadLocalSavedContacts ();
+            }
             // 为了保持已经保存联系人的相对新鲜度, 排到队列的头部.
             Dictionary<string, object> oldSet = new Dictionary<string, object> ();
             if (this.localSaved != null) {
@@ -162,6 +164,7 @@ namespace SolsaTec.Common
                 }
             }
             PropertyDAO.Save (RenleniaDb.Instance, StringPool.GetString(38779), StringPool.GetString(212473), JsonUtils.SerializeObject (newLocalSaved));
+            this.localSaved = newLocalSaved.ConvertAll (account => new Contact ("", account));
         }
 
         /// <summary>
