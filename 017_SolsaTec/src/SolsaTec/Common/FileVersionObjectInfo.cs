@@ -51,6 +51,7 @@ namespace SolsaTec.Common
             long size, string altPath)
         {
             this.version = version;
+            this.op = op;
             opType = GetOpType(op);
             this.editorNick = editorNick;
             this.editorAccount = editorAccount;
