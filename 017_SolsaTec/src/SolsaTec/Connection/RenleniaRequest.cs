@@ -820,7 +820,7 @@ namespace SolsaTec.Connection
         public static RenleniaRequest MakeBatchGetMetaDataRequest(NSSandbox sandbox, List<RenleniaPath> paths, string xSessionHeader)
         {
             var _params = GetSandboxIdParamsMap(sandbox);
-            var request = CreateRenleniaRequest(GET_META_DATA_API, _params);
+            var request = CreateRenleniaRequest(BATCH_GET_META_DATA_API, _params);
             request.method = RenleniaRequest.METHOD_POST;
             request.contentType = RenleniaRequest.CONTENT_TYPE_OCTET_STREAM;
             var builder = new StringBuilder();
