@@ -72,10 +72,11 @@ namespace SolsaTec.Context {
                     var newEvents = new DownstreamEventsResponse(events.Sequence, events.Sandbox);
                     foreach (var cmd1 in events.Commands)
                     {
-                        if (downstreamSequence.Process(cmd1) != null)
+                        var processed = (DownstreamObjectCommand)downstreamSequence.Process(cmd1);
+                        if (processed != null)
                         {
-                            // Keeps the original command, not the value the chain returned.
-                            newEvents.AddCommand(cmd1);
+                            // Keeps the value the chain returned, not the original command.
+                            newEvents.AddCommand(processed);
                         }
                     }
                     EnqueueIncoming(newEvents);
