@@ -46,7 +46,7 @@ namespace SolsaTec.Context
             var physicalMemoryKb = Math.Max(1, limitBytes / 1024 / 1024);
             var cacheConfig = new NameValueCollection
             {
-                {"PhysicalMemoryLimitPercentage", string.Format("{0}", physicalMemoryKb)}
+                {"CacheMemoryLimitMegabytes", string.Format("{0}", physicalMemoryKb)}
             };
             _memoryCache = new MemoryCache(name, cacheConfig);
         }
