@@ -110,6 +110,7 @@ namespace SolsaTec.Context
                 log.Info($"http server is listening on {listenPrefix}");
                 this.httpListener.Prefixes.Add(listenPrefix);
                 this.httpListener.Start();
+                IsHttpListenerClosed = false;
             }
             catch (ObjectDisposedException ex)
             {
