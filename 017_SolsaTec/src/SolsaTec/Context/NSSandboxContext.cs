@@ -411,14 +411,16 @@ namespace SolsaTec.Context {
             get {
                 // This throws when remote wipe is off, so callers must check
                 // WipeDataWhenLostAccess first.
-                Preconditions.CheckState(WipeDataWhenLostAccess, "WipeDataWhenLostAccess is turned off, why query the key?");
-                //should not throw, state synced periodically.
-                if (remoteWipeKey == null) throw new ApplicationException("No remote wipe key is not set.");
-                // A copy is returned so that callers cannot change the stored key. This read does
-                // not take configLock.
-                byte[] cloned = new byte[remoteWipeKey.Length];
-                Array.Copy(remoteWipeKey, 0, cloned, 0, remoteWipeKey.Length);
-                return cloned;
+                lock (configLock) {
+                    Preconditions.CheckState(WipeDataWhenLostAccess, "WipeDataWhenLostAccess is turned off, why query the key?");
+                    //should not throw, state synced periodically.
+                    if (remoteWipeKey == null) throw new ApplicationException("No remote wipe key is not set.");
+                    // A copy is returned so that callers cannot change the stored key. This read
+                    // takes configLock.
+                    byte[] cloned = new byte[remoteWipeKey.Length];
+                    Array.Copy(remoteWipeKey, 0, cloned, 0, remoteWipeKey.Length);
+                    return cloned;
+                }
             }
         }
 
