@@ -20,10 +20,10 @@ namespace SolsaTec.Context
         public override string ToString()
         {
             return
-                string.Format("Path: '{' N1 '}']']n", RenleniaPath)
-                + string.Format("Type: '{' N1 '}']']n",
+                string.Format("Path: {0}\n", RenleniaPath)
+                + string.Format("Type: {0}\n",
                     Type)
-                + string.Format("Destination:'{' N1 '}']']n", Destination);
+                + string.Format("Destination:{0}\n", Destination);
         }
 
         public override UpstreamCommand CloneWithNewDest(UpstreamCommandDestination dest)
