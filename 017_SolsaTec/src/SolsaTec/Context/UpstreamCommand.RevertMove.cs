@@ -115,7 +115,7 @@ namespace SolsaTec.Context
         public override string ToString()
         {
             return string.Format(
-                "Source Path: '{' N1 '}', Destination Path: '{' N2 '}'']n", SrcPath, DestPath);
+                "Source Path: '{0}', Destination Path: '{1}'\n", SrcPath, DestPath);
         }
 
         /// <inheritdoc />
