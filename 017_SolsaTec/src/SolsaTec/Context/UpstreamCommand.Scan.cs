@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
+using System.Runtime.Serialization;
 using System.Text;
 
 using JetBrains.Annotations;
@@ -99,7 +100,13 @@ namespace SolsaTec.Context
             return beans.Select(bean => new CapsOnPath(sandbox, bean)).ToList();
         }
 
-        private readonly object _syncRoot = new object();
+        [NonSerialized] private object _syncRoot = new object();
+
+        [OnDeserialized]
+        private void OnDeserializedRestoreSyncRoot(StreamingContext context)
+        {
+            this._syncRoot = new object();
+        }
 
         private UpstreamScanCommand(
             [NotNull] RenleniaPath path,
@@ -157,17 +164,17 @@ namespace SolsaTec.Context
             foreach (var caps in this._permsWhenLastScan)
             {
                 sb.Append(caps)
-                 .Append("']']n");
+                 .Append("\n");
             }
 
-            sb.Append("']']n");
+            sb.Append("\n");
 
             #endregion
 
-            return string.Format("Caps on on '{''N1''}' objects: ']']n", this.RenleniaPath)
-                   + string.Format("Command type: '{ { 'N1' } }']']n", Type)
-                   + string.Format("Command destination:{ { 'N1' } }']']n", Destination)
-                   + string.Format("Caps at Last Scan:{ { 'N1' } }']']n", sb);
+            return string.Format("Caps on on '{0}' objects: \n", this.RenleniaPath)
+                   + string.Format("Command type: '{0}'\n", Type)
+                   + string.Format("Command destination:{0}\n", Destination)
+                   + string.Format("Caps at Last Scan:{0}\n", sb);
         }
 
         /// <summary>
