@@ -132,9 +132,11 @@ namespace SolsaTec.DAO
             if (LOG.IsDebugEnabled) LOG.Debug($"addFileOp(): sandboxId={sandboxId}, nsPath={nsPath}");
             return (SQLiteCommand command) =>
             {
-                command.CommandText = GetInsertOperationString();
+                command.CommandText = GetRemoveOperationString(false);
                 command.Parameters.AddWithValue("@" + COLUMN_SANDBOX_ID, sandboxId);
                 var filePathParam = command.Parameters.AddWithValue("@" + COLUMN_FILE_PATH, nsPath);
+                command.ExecuteNonQuery();
+                command.CommandText = GetInsertOperationString();
                 var data = JsonUtils.SerializeObject(lockInfo);
                 var dataParam = command.Parameters.AddWithValue("@" + COLUMN_DATA, data);
                 return command.ExecuteNonQuery() == 1;
@@ -223,8 +225,8 @@ namespace SolsaTec.DAO
         /// <param name="result">LockInfo object containing the reference info</param>
         public static void AddFile(RenleniaPath nsPath, LockInfo result)
         {
-            // The insert does not check for an existing record, so adding the same path twice
-            // leaves two rows.
+            // Any existing record for the same path is removed before the insert, so adding the
+            // same path twice leaves one row.
             bool ret = RenleniaDb.Instance.ExecuteSQLNonQuery(AddFileOp(nsPath.Sandbox.ID,
                                                                         nsPath.ToRenleniaPath(),
                                                                         result));
