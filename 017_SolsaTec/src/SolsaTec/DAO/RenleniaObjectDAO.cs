@@ -1109,7 +1109,7 @@ namespace SolsaTec.DAO {
             var name = dataReader.GetString(1);
             var isDir = dataReader.GetBoolean(2);
             // The mtime is not read for directories; their Time is always 0.
-            var time = isDir ? 0 : dataReader.GetInt64(3);
+            var time = isDir ? 0 : (dataReader.IsDBNull(3) ? -1 : dataReader.GetInt64(3));
             var searchResult = new SearchResult {
                 NsPath = RenleniaPath.FromRenleniaPath(sandbox, dirPath, name),
                 IsDir = isDir,
@@ -1335,6 +1335,17 @@ namespace SolsaTec.DAO {
         }), false);
     }
 
+    private static bool ColumnExists(SQLiteCommand operatorCommand, string tableName, string columnName) {
+      operatorCommand.CommandText = "PRAGMA table_info(" + tableName + ")";
+      using (SQLiteDataReader dataReader = operatorCommand.ExecuteReader()) {
+        var nameColumn = dataReader.GetOrdinal("name");
+        while (dataReader.Read()) {
+          if (dataReader.GetString(nameColumn).Equals(columnName)) return true;
+        }
+      }
+      return false;
+    }
+
     private static void UpdateToV17() {
       Log.Info("Upgrading to v17...");
       RenleniaDb.Instance.ExecuteSQLNonQuery(new SqlOperation<object>(
@@ -1343,14 +1354,21 @@ namespace SolsaTec.DAO {
             string objectTableName = NSSandboxDAO.GetObjectTableName(sandbox);
             // The index name matches the one CreateObjectTableOp uses. Tables created by
             // CreateObjectTableOp after this step already have these columns.
-            operatorCommand.CommandText = "ALTER TABLE " + objectTableName + " ADD COLUMN " + COLUMN_UNPOPULATED + " INTEGER DEFAULT NULL";
-            var rowsAffected = operatorCommand.ExecuteNonQuery();
-            operatorCommand.CommandText = "CREATE INDEX " + objectTableName + "_unpopulated_index ON " + objectTableName + " (" + COLUMN_UNPOPULATED + ")";
+            var rowsAffected = 0;
+            if (!ColumnExists(operatorCommand, objectTableName, COLUMN_UNPOPULATED)) {
+              operatorCommand.CommandText = "ALTER TABLE " + objectTableName + " ADD COLUMN " + COLUMN_UNPOPULATED + " INTEGER DEFAULT NULL";
+              rowsAffected = operatorCommand.ExecuteNonQuery();
+            }
+            operatorCommand.CommandText = "CREATE INDEX IF NOT EXISTS " + objectTableName + "_unpopulated_index ON " + objectTableName + " (" + COLUMN_UNPOPULATED + ")";
             rowsAffected = operatorCommand.ExecuteNonQuery();
-            operatorCommand.CommandText = "ALTER TABLE " + objectTableName + " ADD COLUMN " + COLUMN_IMAGE + " INTEGER NOT NULL DEFAULT 0";
-            rowsAffected = operatorCommand.ExecuteNonQuery();
-            operatorCommand.CommandText = "ALTER TABLE " + objectTableName + " ADD COLUMN " + COLUMN_TBLID + " TEXT";
-            rowsAffected = operatorCommand.ExecuteNonQuery();
+            if (!ColumnExists(operatorCommand, objectTableName, COLUMN_IMAGE)) {
+              operatorCommand.CommandText = "ALTER TABLE " + objectTableName + " ADD COLUMN " + COLUMN_IMAGE + " INTEGER NOT NULL DEFAULT 0";
+              rowsAffected = operatorCommand.ExecuteNonQuery();
+            }
+            if (!ColumnExists(operatorCommand, objectTableName, COLUMN_TBLID)) {
+              operatorCommand.CommandText = "ALTER TABLE " + objectTableName + " ADD COLUMN " + COLUMN_TBLID + " TEXT";
+              rowsAffected = operatorCommand.ExecuteNonQuery();
+            }
           }
           PropertyDAO.SaveOp(PropertyDAO.PROPERTY_KEY_INTERNAL, PropertyDAO.PROPERTY_NAME_SCHEMA_VERSION, 17).Invoke(operatorCommand);
           return null;
@@ -1363,8 +1381,10 @@ namespace SolsaTec.DAO {
         operatorCommand => {
           foreach (var sandbox in NSSandboxDAO.CreateReadAllSandboxesOp().Invoke(operatorCommand)) {
             string objectTableName = NSSandboxDAO.GetObjectTableName(sandbox);
-            operatorCommand.CommandText = "ALTER TABLE " + objectTableName + " ADD COLUMN " + COLUMN_CASE_VARIANTS + " TEXT";
-            var rowsAffected = operatorCommand.ExecuteNonQuery();
+            if (!ColumnExists(operatorCommand, objectTableName, COLUMN_CASE_VARIANTS)) {
+              operatorCommand.CommandText = "ALTER TABLE " + objectTableName + " ADD COLUMN " + COLUMN_CASE_VARIANTS + " TEXT";
+              var rowsAffected = operatorCommand.ExecuteNonQuery();
+            }
           }
           // Stores LATEST_SCHEMA_VERSION, which equals 18 only while this remains the last step.
           PropertyDAO.SaveOp(PropertyDAO.PROPERTY_KEY_INTERNAL, PropertyDAO.PROPERTY_NAME_SCHEMA_VERSION, LATEST_SCHEMA_VERSION).Invoke(operatorCommand);
