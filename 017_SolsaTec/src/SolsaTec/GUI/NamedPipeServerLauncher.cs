@@ -168,13 +168,20 @@ namespace SolsaTec.GUI
 
         private async void _newShareByParam(object requester, string renleniaPath)
         {
-            var path = RenleniaPath.FromRenleniaPath(ApplicationContext.Current.CurrentSandbox, renleniaPath);
-            var createShortcutBean = await Task.Run(() =>
+            try
             {
-                var bean = ApiEndpoints.CreateShortcut(path.Sandbox.Identifier, path.ToRenleniaPath());
-                return bean;
-            });
-            _uiCallbackWrapper.AsyncShowGetShareLinkDialog(createShortcutBean);
+                var path = RenleniaPath.FromRenleniaPath(ApplicationContext.Current.CurrentSandbox, renleniaPath);
+                var createShortcutBean = await Task.Run(() =>
+                {
+                    var bean = ApiEndpoints.CreateShortcut(path.Sandbox.Identifier, path.ToRenleniaPath());
+                    return bean;
+                });
+                _uiCallbackWrapper.AsyncShowGetShareLinkDialog(createShortcutBean);
+            }
+            catch (Exception ex)
+            {
+                logger.Warn($"_newShareByParam failed: {renleniaPath}", ex);
+            }
         }
 
         #endregion ServerMaintainer
