@@ -344,7 +344,7 @@ namespace SolsaTec.GUI
                 {
                     // ParseExact uses the current culture for a purely numeric format with fixed
                     // separators; a stored string in another format throws FormatException, which
-                    // this catch does not handle.
+                    // is handled below.
                     value = DateTime.ParseExact(stringValue.Value, NextShowTimeFormat,
                         CultureInfo.CurrentCulture,
                         DateTimeStyles.None);
@@ -355,6 +355,13 @@ namespace SolsaTec.GUI
                 return false;
             }
             catch (SQLiteException e)
+            {
+                value = DateTime.Now;
+                Log.Warn("[Notification] Exception encountered while reading " +
+                         propertyName, e);
+                return false;
+            }
+            catch (FormatException e)
             {
                 value = DateTime.Now;
                 Log.Warn("[Notification] Exception encountered while reading " +
