@@ -167,7 +167,7 @@ namespace SolsaTec.GUI
                 {
                     var sharePath = paras["path"];
                     var shareId = paras["shareId"];
-                    OpenPlainTextOfSharePath(sharePath, shareId);
+                    OpenPlainTextOfSharePath(shareId, sharePath);
                     break;
                 }
 
