@@ -43,6 +43,7 @@ namespace SolsaTec.GUI
     {
         private static readonly ILog LOG = LogManager.GetLogger(typeof(UploadFiles));
         private readonly List<UploadFileInfo> _files;
+        private bool _loaded;
 
         private UploadFiles()
         {
@@ -51,12 +52,14 @@ namespace SolsaTec.GUI
             {
                 json = PropertyDAO.GetString(RenleniaDb.Instance, "general",
                     "upload_files");
+                _loaded = true;
             }
             catch (SQLiteException ex)
             {
                 var innerException = ex.InnerException as SQLiteException;
                 // Only a can't-open error carried as the inner exception is tolerated: json stays
-                // null and the list starts empty. Any other error escapes the static constructor
+                // null and the list starts empty until the stored list is read again before the
+                // next change. Any other error escapes the static constructor
                 // as a TypeInitializationException.
                 if (innerException != null && innerException.ResultCode == SQLiteErrorCode.CantOpen) //可能是备份程序打开了文件
                 {
@@ -92,11 +95,21 @@ namespace SolsaTec.GUI
             {
                 // Removing first keeps one entry per source path, compared case-insensitively; a
                 // re-added path moves to the end.
+                EnsureLoaded();
                 RemoveInternal(info.SrcAbsPath);
                 _files.Add(info);
                 // Saving inside the lock keeps the stored JSON in step with the list.
                 Save();
             }
+        }
+
+        private void EnsureLoaded()
+        {
+            if (_loaded) return;
+            var json = PropertyDAO.GetString(RenleniaDb.Instance, "general", "upload_files");
+            if (!string.IsNullOrEmpty(json))
+                _files.AddRange(JsonUtils.DeserializeObject<List<UploadFileInfo>>(json));
+            _loaded = true;
         }
 
         private void Save()
@@ -121,6 +134,7 @@ namespace SolsaTec.GUI
         {
             lock (this)
             {
+                EnsureLoaded();
                 RemoveInternal(srcPath);
                 Save();
             }
