@@ -120,14 +120,14 @@ namespace SolsaTec.Helpers
             {
                 DirectoryInfo dir = Directory.CreateDirectory(commLocalAppDir);
             }
-            if (!File.Exists(localAnpDir))
+            if (!Directory.Exists(localAnpDir))
             {
                 //复制文件过去
                 //原路径
                 var currentIconDir = Path.Combine(currentVersionInstallPath, Icons);
-                if (File.Exists(currentIconDir))
+                if (Directory.Exists(currentIconDir))
                 {
-                    File.Copy(currentIconDir, localAnpDir);
+                    IOUtils.RecursiveDirectoryCopy(currentIconDir, localAnpDir, (srcFile, dstFile) => false);
                     LOG.Info("复制到" + currentIconDir + "已完成");
                 }
                 else
@@ -155,7 +155,7 @@ namespace SolsaTec.Helpers
         /// </summary>
         public static bool CheckRenleniaServices()
         {
-            var maintenanceServicePath = Path.Combine(MaintenanceServicePath, MaintenanceService);
+            var maintenanceServicePath = MaintenanceServicePath;
             var retCode = false;
             // Each entry pairs a service name with the executable it needs. The loop stops at the
             // first service with any problem, because a single repair run covers all of them.
