@@ -381,10 +381,22 @@ namespace SolsaTec.Helpers
         {
             // The folder is built and marked under temp, then moved into place, so root never
             // appears without its ADS mark. The move fails if root already exists.
-            var tmp = Path.Combine(PATH_APP_TEMP, Path.GetRandomFileName());
+            var tmpParent = string.Equals(Path.GetPathRoot(Path.GetFullPath(PATH_APP_TEMP)),
+                Path.GetPathRoot(Path.GetFullPath(root)), StringComparison.OrdinalIgnoreCase)
+                ? PATH_APP_TEMP
+                : Path.GetDirectoryName(Path.GetFullPath(root));
+            var tmp = Path.Combine(tmpParent, Path.GetRandomFileName());
             DirectoryInfo tmpDir = Directory.CreateDirectory(tmp);
             NTFSUtils.WriteAdsString(tmp, MirrorHelper.MARK_ADS_NAME, MirrorHelper.MARK_ADS_CONTENT_DEH, false);
-            Directory.Move(tmp, root);
+            try
+            {
+                Directory.Move(tmp, root);
+            }
+            catch
+            {
+                IOUtils.DeleteDirectoryQuietly(tmpDir);
+                throw;
+            }
         }
 
         /// <summary>
@@ -421,7 +433,7 @@ namespace SolsaTec.Helpers
                         }
                     }
 
-                    // All table queries share the one open connection from several threads;
+                    // Each table query opens its own connection, as one connection is not safe across threads;
                     // results go into a ConcurrentBag because List is not safe for concurrent Add.
                     // A failure on one table is logged and skips only that table.
                     Parallel.ForEach(tableCodes, new ParallelOptions()
@@ -430,8 +442,10 @@ namespace SolsaTec.Helpers
                         try
                         {
                             SandboxEntry sndInfo = new SandboxEntry();
-                            using (SQLiteCommand command = new SQLiteCommand(connection))
+                            using (var tableConnection = new SQLiteConnection(connection.ConnectionString))
+                            using (SQLiteCommand command = new SQLiteCommand(tableConnection))
                             {
+                                tableConnection.Open();
                                 command.CommandText =
                                     StringPool.GetString(74231) + tableCode + StringPool.GetString(102069);
                                 using (SQLiteDataReader reader = command.ExecuteReader())
@@ -568,7 +582,9 @@ namespace SolsaTec.Helpers
             });
 
             var mirrorDir = user.MirrorDir;
-            foreach (var mirrorFile in Directory.EnumerateFiles(mirrorDir, StringPool.GetString(38685), SearchOption.TopDirectoryOnly))
+            foreach (var mirrorFile in Directory.Exists(mirrorDir)
+                         ? Directory.EnumerateFiles(mirrorDir, StringPool.GetString(38685), SearchOption.TopDirectoryOnly)
+                         : new string[0])
             {
                 IOUtils.DeleteFileQuietly(mirrorFile);
             }
