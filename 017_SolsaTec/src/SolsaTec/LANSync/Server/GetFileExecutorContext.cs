@@ -130,11 +130,15 @@ namespace SolsaTec.LANSync.Server
                                 Log.Debug(string.Format(StringPool.GetString(63157), nsObj.NsPath));
                             }
                             var transmitFile = new TransmitFile(nsObj, snapshotFilePath);
-                            // If another thread added this object first, TryAdd returns false and
-                            // the finally block deletes the snapshot, while the returned stream
-                            // still points to that path.
-                            request = NsObjToTransmitFileMap.TryAdd(nsObj, transmitFile);
-                            return new LANSyncTransmitFileStream(transmitFile);
+                            // If another thread added this object first, its entry is shared and
+                            // the finally block deletes this snapshot.
+                            var shared = NsObjToTransmitFileMap.GetOrAdd(nsObj, transmitFile);
+                            request = ReferenceEquals(shared, transmitFile);
+                            if (!request)
+                            {
+                                shared.IncrRefCount();
+                            }
+                            return new LANSyncTransmitFileStream(shared);
                         }
                         else
                         {
