@@ -427,15 +427,15 @@ namespace SolsaTec.NamedPipeServerImpl
                 response = new GrpcBadgeReply { Result = true };
                 while (!context.CancellationToken.IsCancellationRequested)
                 {
-                    // WriteAsync throws once the badge side has gone away. That exception is the
-                    // path that reaches DeInitializeBadge, because leaving the loop through
-                    // cancellation skips it.
+                    // WriteAsync throws once the badge side has gone away. That exception and
+                    // leaving the loop through cancellation both reach DeInitializeBadge.
                     await responseStream.WriteAsync(response);
                     // The delay uses no cancellation token, so a cancelled call can still take up
                     // to five seconds to leave the loop.
                     await Task.Delay(KEEP_ALIVE_TIMEOUT);
                 }
                 response = null;
+                NamedPipeClient.GrpcBadgeNamedPipeClient.Instance.DeInitializeBadge();
             }
             catch (Exception e)
             {
