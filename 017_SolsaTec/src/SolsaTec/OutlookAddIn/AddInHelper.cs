@@ -249,7 +249,7 @@ namespace SolsaTec.OutlookAddIn
                 return false;
             }
 
-            string registryValue = "file:///" + newBinDir + "/" + ADD_IN_UPDATER_NAME;
+            string registryValue = "file:///" + newBinDir + "/MileBexManifest.xml";
             LOG.Info("Set the add-in updating registry path as: " + registryValue);
             // Same key as ADD_IN_MANIFEST_REG_PATH. Registry.SetValue creates the key if it is
             // absent.
