@@ -90,7 +90,7 @@ namespace SolsaTec.WebEdit {
           // Entries failing IsValid() lose their whole folder rather than staying in the list.
           WebEditFileInfo fileInfo = JsonUtils.DeserializeObject<WebEditFileInfo>(
               manifest);
-          if (!fileInfo.IsValid()) {
+          if (fileInfo == null || !fileInfo.IsValid()) {
             logger.InfoFormat(
                 "Remove invalid webedit dir, dir name is {0}",
                 dir.FullName);
@@ -101,6 +101,8 @@ namespace SolsaTec.WebEdit {
 
           files.Add(fileInfo);
         } catch (IOException e) {
+          logger.Debug(e);
+        } catch (JsonException e) {
           logger.Debug(e);
         }
       }
