@@ -48,9 +48,9 @@ namespace SolsaTec.Wpf.Infrastructure {
                 _isLocked = value;
 
                 if (!value) {
-                    // Every queued callback runs. The first one re-locks, so the later ones find
-                    // it locked and queue again.
-                    _onUnlock?.Invoke();
+                    // Only the first queued callback runs. It re-locks, and its own unlock then
+                    // runs the next one.
+                    (_onUnlock?.GetInvocationList()[0] as Action)?.Invoke();
                 }
             }
         }
