@@ -40,7 +40,14 @@ namespace Downstream
         {
             while (true)
             {
-                PollQueueOnce();
+                try
+                {
+                    PollQueueOnce();
+                }
+                catch (Exception e)
+                {
+                    _logger.Error("unexpected error in upload pass", e);
+                }
                 Thread.Sleep(1000);
             }
         }
