@@ -91,13 +91,13 @@ namespace SolsaTec.Context
 
         public override string ToString()
         {
-            return string.Format("Path: '{{'N1'}}']']n", RenleniaPath)
-                   + string.Format("Type: '{{'N1'}}']']n", Type)
-                   + string.Format("Destination:'{''N1''}']']n",
+            return string.Format("Path: {0}\n", RenleniaPath)
+                   + string.Format("Type: {0}\n", Type)
+                   + string.Format("Destination:{0}\n",
                        Destination)
-                   + string.Format("Unbind whole sandbox:'{''N1''}']']n",
+                   + string.Format("Unbind whole sandbox:{0}\n",
                        UnbindWholeSandbox)
-                   + string.Format("ForceUnbind:'{''N1''}']']n",
+                   + string.Format("ForceUnbind:{0}\n",
                        ForceUnbind);
         }
 
