@@ -183,7 +183,7 @@ namespace App.Resources
                 case Keys.Up:
                 {
                     // Up from the first entry returns focus to the host, leaving the list open.
-                    if (SelectedIndex == 0)
+                    if (SelectedIndex <= 0)
                     {
                         _parentControl.Focus();
                     }
@@ -234,7 +234,10 @@ namespace App.Resources
             {
                 // Focusing the list after highlighting the first entry lets the next arrow key
                 // continue from there.
-                SelectedIndex = 0;
+                if (Items.Count > 0)
+                {
+                    SelectedIndex = 0;
+                }
                 Focus();
             }
             else if (key == Keys.Escape)
