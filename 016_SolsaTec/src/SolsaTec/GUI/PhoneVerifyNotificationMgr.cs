@@ -300,7 +300,7 @@ namespace SolsaTec.GUI
             {
                 var timeStr = PropertyDAO.Get(RenleniaDb.Instance, Resources.Notification, key);
                 // A missing or empty value counts as no date; a malformed one makes ParseExact
-                // throw FormatException, which is not caught here.
+                // throw FormatException, handled below like a missing date.
                 if (!string.IsNullOrEmpty(timeStr?.Value))
                 {
                     // The format is culture-neutral digits, so the current culture matters only
@@ -314,6 +314,12 @@ namespace SolsaTec.GUI
                 return false;
             }
             catch (SQLiteException e)
+            {
+                date = DateTime.Now;
+                logger.Warn("Failed to load last popup time for " + key, e);
+                return false;
+            }
+            catch (FormatException e)
             {
                 date = DateTime.Now;
                 logger.Warn("Failed to load last popup time for " + key, e);
