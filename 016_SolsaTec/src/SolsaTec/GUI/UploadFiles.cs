@@ -23,14 +23,17 @@ namespace SolsaTec.GUI {
 
         private List<UploadFileInfo> list;
 
+        private bool loaded;
+
         /// <summary>
-        /// A settings database that cannot be opened leaves the queue empty; any other SQLite
-        /// failure is rethrown.
+        /// A settings database that cannot be opened leaves the queue empty until the stored list
+        /// is read again before the next change; any other SQLite failure is rethrown.
         /// </summary>
         private UploadFiles() {
             string json = null;
             try {
                 json = PropertyDAO.GetString(RenleniaDb.Instance, StringTable.DecodeString(41862), StringTable.DecodeString(109512), null);
+                loaded = true;
             } catch (SQLiteException e) {
                 var inner = e.InnerException as SQLiteException;
                 if (inner != null && inner.ResultCode == SQLiteErrorCode.CantOpen) {
@@ -63,6 +66,7 @@ namespace SolsaTec.GUI {
             lock(this) {
                 // Keeps at most one entry per source path, compared without case, so re-adding a
                 // file replaces its earlier entry.
+                EnsureLoaded();
                 RemoveInner(info.srcPath);
                 this.list.Add(info);
                 Save();
@@ -89,9 +93,21 @@ namespace SolsaTec.GUI {
 
         public void Remove(string srcPath) {
             lock(this) {
+                EnsureLoaded();
                 RemoveInner(srcPath);
                 Save();
             }
+        }
+
+        private void EnsureLoaded() {
+            if (loaded) {
+                return;
+            }
+            var json = PropertyDAO.GetString(RenleniaDb.Instance, StringTable.DecodeString(41862), StringTable.DecodeString(109512), null);
+            if (!string.IsNullOrEmpty(json)) {
+                this.list.AddRange(SyvoNor.Utils.JsonUtils.DeserializeObject<List<UploadFileInfo>>(json));
+            }
+            loaded = true;
         }
     }
 }
