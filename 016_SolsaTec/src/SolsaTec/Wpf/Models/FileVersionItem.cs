@@ -29,8 +29,8 @@ namespace SolsaTec.Wpf.Models
         public DateTime ModifiedTime => modifiedTime;
 
         /// <summary>
-        /// Returns null when the editor is someone else and has no nickname. The account match is
-        /// exact and case-sensitive.
+        /// Another editor without a nickname is shown by account. The account match is exact and
+        /// case-sensitive.
         /// </summary>
         static string ResolveEditor(FileVersionObjectInfo v)
         {
@@ -42,6 +42,10 @@ namespace SolsaTec.Wpf.Models
             else if (v.HasNickname)
             {
                 editor = StringUtils.GetFriendlyAccoutName(v.EditorAccount, v.EditorNickname);
+            }
+            else
+            {
+                editor = v.EditorAccount;
             }
             return editor;
         }
