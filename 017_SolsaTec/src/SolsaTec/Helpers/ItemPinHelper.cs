@@ -289,9 +289,9 @@ namespace SolsaTec.Helpers
 		{
 			if (IsPinAdsExists(absPath))
 			{
-				// The delete result is not checked; success is assumed once the marker was seen.
+				// Success is reported only when the marker is gone after the delete.
 				DeleteAdsStream(absPath);
-				return true;
+				return !IsPinAdsExists(absPath);
 			}
 
 			return false;
