@@ -73,5 +73,21 @@ namespace Client.Tests.Core
             Assert.Empty(LockedFileDAO.GetAllFile(second));
             Assert.Single(LockedFileDAO.GetAllFile(first));
         }
+
+        [Fact]
+        public void RelockingAFileKeepsOnlyTheNewerLock()
+        {
+            // FileLockTable.PutLockInfo stores a lock that replaces an earlier one of the same file.
+            var sandbox = Sandbox(4);
+            var path = RenleniaPath.FromRenleniaPath(sandbox, "/docs/plan.xlsx");
+
+            LockedFileDAO.AddFile(path, new LockInfo("alice@example.invalid", "Alice", 1700000000L, "PC-1", 5));
+            LockedFileDAO.AddFile(path, new LockInfo("bob@example.invalid", "Bob", 1700000100L, "PC-2", 6));
+
+            var stored = LockedFileDAO.GetAllFile(sandbox);
+            Assert.Single(stored);
+            Assert.Equal("bob@example.invalid", stored["/docs/plan.xlsx"].UserName);
+            Assert.Equal(6, LockedFileDAO.GetFile(path).OpOrderStamp);
+        }
     }
 }
