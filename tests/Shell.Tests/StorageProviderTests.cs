@@ -69,6 +69,17 @@ namespace Shell.Tests
         }
 
         [Fact]
+        public void MetadataUpdateKeepsThePlaceholderId()
+        {
+            var path = Path.Combine(root, "notes.txt");
+            CloudFileService.Create(path, false, DateTime.Now, DateTime.Now, 3, 77, true);
+
+            CloudFileService.UpdatePlaceholderInfo(path, new CF_FS_METADATA());
+
+            Assert.Equal(77, CloudFileService.GetPlaceholderFileId(path));
+        }
+
+        [Fact]
         public void PinStateRecursesAndSkipsWhenUnchanged()
         {
             var folder = Path.Combine(root, "folder");
