@@ -46,6 +46,38 @@ namespace Wpf.Tests
             }
         }
 
+        [Fact]
+        public async Task SignedTimestampIsUnixSecondsOfNow()
+        {
+            using (var listener = new HttpListener())
+            {
+                listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+                listener.Start();
+                var api = new ServerApi();
+
+                // A zone away from UTC, so local and UTC times differ.
+                var zone = Environment.GetEnvironmentVariable("TZ");
+                Environment.SetEnvironmentVariable("TZ", "Asia/Shanghai");
+                TimeZoneInfo.ClearCachedData();
+                var before = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+                HttpListenerRequest request;
+                try
+                {
+                    var answered = Answer(listener, 200, "{\"Status\":\"HasOne\"}");
+                    await api.QueueTaskStatusAsync("u42");
+                    request = await answered;
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable("TZ", zone);
+                    TimeZoneInfo.ClearCachedData();
+                }
+                var after = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+
+                Assert.InRange(long.Parse(request.QueryString["timestamp"]), before, after);
+            }
+        }
+
         private static async Task<HttpListenerRequest> Answer(HttpListener listener, int status, string body)
         {
             var context = await listener.GetContextAsync();
