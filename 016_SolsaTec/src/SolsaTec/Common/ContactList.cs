@@ -94,11 +94,15 @@ namespace SolsaTec.Common
         }
 
         /// <summary>
-        /// New emails come first, then the old saved ones, capped at 50 in total. Saving does not
-        /// refresh localSaved.
+        /// New emails come first, then the old saved ones, capped at 50 in total. localSaved is
+        /// updated to the saved list.
         /// </summary>
         public void SaveNewContactsToLocal(ICollection<String> emails)
         {
+            if (this.localSaved == null)
+            {
+                this.LoadLocalSavedContacts();
+            }
             var newSaveList = new List<String>((this.localSaved == null) ? 0 : this.localSaved.Count + emails.Count);
             var accountSet = new Dictionary<String, Object>();
             if (this.localSaved != null)
@@ -132,6 +136,7 @@ namespace SolsaTec.Common
             }
             PropertyDAO.Save(RenleniaDb.Instance, PropertyTable.LAST_ACTIVE_ACCOUNT, StringTable.DecodeString(185412),
                             JsonUtils.SerializeObject(newSaveList));
+            this.localSaved = newSaveList.ConvertAll(account => new Contact("", account));
         }
 
         private static void InjectContactsFromList(List<Contact> sourceList, String pattern, int maxNum, List<Contact> result, Dictionary<String, Object> addedAcountSet)
