@@ -310,6 +310,11 @@ namespace Downstream
                 Pri.LongPath.File.Delete(absolutePath);
                 Log.Info(StringPool.GetString(138890) + absolutePath);
             }
+            catch (UnauthorizedAccessException accessException)
+            {
+                Log.Warn(string.Format(StringPool.GetString(138439),
+                    path), accessException);
+            }
             catch (System.IO.IOException ioException)
             {
                 Log.Warn(StringPool.GetString(138538),
