@@ -201,36 +201,24 @@ namespace Renlenia.StorageProvider
                 {
                     logger.Debug($"[path]{fullPath} [updateFlag]{updateFlag}");
                 }
-                // An 8-byte zero buffer is allocated and freed in the finally block. No identity is
-                // passed to the update call, so the stored identity is kept. The updated USN
-                // returned by the call is not used.
-                var usn = BitConverter.GetBytes(0L);
-                var usnLength = Marshal.SizeOf(typeof(byte)) * usn.Length;
-                var usnPtr = Marshal.AllocHGlobal(usnLength);
-                try
+                // No identity is passed to the update call, so the stored identity is kept. The
+                // updated USN returned by the call is not used.
+                long updatedUsn = 0;
+                // The metadata is passed by reference and applied together with updateFlag.
+                // The default, MarkInSync, marks the item as in sync after the update.
+                var result = CfApi.CfUpdatePlaceholder(
+                    handle.GetWin32Handle(),
+                    ref fsMetaData,
+                    IntPtr.Zero,
+                    0,
+                    null, 0, updateFlag,
+                    ref updatedUsn,
+                    0);
+                if (result != 0)
                 {
-                    Marshal.Copy(usn, 0, usnPtr, usn.Length);
-                    long updatedUsn = 0;
-                    // The metadata is passed by reference and applied together with updateFlag.
-                    // The default, MarkInSync, marks the item as in sync after the update.
-                    var result = CfApi.CfUpdatePlaceholder(
-                        handle.GetWin32Handle(),
-                        ref fsMetaData,
-                        IntPtr.Zero,
-                        0,
-                        null, 0, updateFlag,
-                        ref updatedUsn,
-                        0);
-                    if (result != 0)
-                    {
-                        var msg = $"更新占位符元数据失败: {HResultUtils.GetErrorMessageFromHResult(result)}";
-                        logger.Warn(msg);
-                        throw new IOException(msg);
-                    }
-                }
-                finally
-                {
-                    Marshal.FreeHGlobal(usnPtr);
+                    var msg = $"更新占位符元数据失败: {HResultUtils.GetErrorMessageFromHResult(result)}";
+                    logger.Warn(msg);
+                    throw new IOException(msg);
                 }
             });
         }

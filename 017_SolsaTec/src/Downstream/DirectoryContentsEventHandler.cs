@@ -76,9 +76,12 @@ namespace Downstream
         public List<DownstreamEvent> Export()
         {
             var events = new List<DownstreamEvent>();
+            if (_commands.Count == 0)
+            {
+                return events;
+            }
             
-            // Throws if no command was ever handled; the first command carries the whole group and
-            // later ones only add to its counts.
+            // The first command carries the whole group and later ones only add to its counts.
             var firstEvent = new DownstreamEvent(_commands[0]);
             if (_commands.Count > 1)
             {

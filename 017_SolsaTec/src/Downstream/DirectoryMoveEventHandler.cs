@@ -18,7 +18,6 @@ namespace Downstream
         private bool _allowMultiDirMv;
         private readonly CommandGrouper _moveFile = new CommandGrouper(true);
         private readonly DirectoryContentsEventHandler _moveDir = new DirectoryContentsEventHandler(true);
-        private bool _moveDirHasCommands;
 
         public DirectoryMoveEventHandler()
         {
@@ -68,10 +67,6 @@ namespace Downstream
                 // Only accepted commands move the id chain forward, so a refused command leaves
                 // the next expected id unchanged.
                 _previous = curCmd;
-                if (handler == _moveDir)
-                {
-                    _moveDirHasCommands = true;
-                }
             }
 
             return b;
@@ -94,7 +89,7 @@ namespace Downstream
         public List<DownstreamEvent> Export()
         {
             var events = new List<DownstreamEvent>();
-            var e1 = _moveDirHasCommands ? _moveDir.Export() : new List<DownstreamEvent>();
+            var e1 = _moveDir.Export();
             var e2 = _moveFile.Export();
             // The halves merge only when both heads are directories; otherwise both lists are
             // returned unchanged.

@@ -180,17 +180,15 @@ namespace Downstream {
             lock (_syncRoot) {
                 try {
                     Dictionary<string, string> linksByTarget = new Dictionary<string, string>();
-                    List<string> unmatchedLinks = new List<string>();
                     foreach (string linkFile in Directory.EnumerateFiles(UserDataPathHelper.RENLENIA_MIRROR_DIR, "*.lnk", SearchOption.TopDirectoryOnly)) {
                         // A link with no resolvable target, or a second link to the same target,
-                        // is kept out of the table, so the rest of the pass still runs, and is
-                        // deleted with the stale links below.
+                        // is deleted as stale at once, so the rest of the pass still runs.
                         string target = Renlenia.Common.Helpers.ShellLinkHelper.GetShellLinkTarget(linkFile);
                         if (target != null && !linksByTarget.ContainsKey(target)) {
                             linksByTarget.Add(target, linkFile);
                         }
                         else {
-                            unmatchedLinks.Add(linkFile);
+                            IOUtils.DeleteFileQuietly(linkFile);
                         }
                     }
 
@@ -219,9 +217,6 @@ namespace Downstream {
                     // Links still in the table point at no known non-placeholder folder, so they
                     // are stale.
                     foreach (var danglingLink in linksByTarget.Values) {
-                        IOUtils.DeleteFileQuietly(danglingLink);
-                    }
-                    foreach (var danglingLink in unmatchedLinks) {
                         IOUtils.DeleteFileQuietly(danglingLink);
                     }
                 }

@@ -1,6 +1,5 @@
 using Google.Protobuf;
 using Grpc.Core;
-using System;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -55,8 +54,7 @@ namespace App.Wiring
             // rather than faulting a task.
             var payload = MessageSerializer.Serialize(ProtoMarshaller, message);
             // The returned task completes when the send does, so send failures reach the caller.
-            Func<Task> send = async () => await Stream.GetConnection().SendMessageAsync(payload);
-            return send();
+            return Stream.GetConnection().SendMessageAsync(payload);
         }
     }
 }

@@ -49,9 +49,5 @@ namespace SolsaTec.Common
         public bool ShouldSerializePermission(){
             return false;
         }
-
-        public bool ShouldSerializepermission(){
-            return ShouldSerializePermission();
-        }
     }
 }

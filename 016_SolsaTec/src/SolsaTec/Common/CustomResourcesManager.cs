@@ -213,11 +213,7 @@ namespace SolsaTec.Common {
         using (var fs = File.Open(filePath, FileMode.Open, FileAccess.Read)) {
           success = UnZip(fs, DirectoryUtils.RENLENIA_CUSTOMIZATIOM_DIR);
         }
-      } catch (IOException e) {
-        log.Info("unzip custom resources package failed", e);
-      } catch (UnauthorizedAccessException e) {
-        log.Info("unzip custom resources package failed", e);
-      } catch (ZipException e) {
+      } catch (Exception e) when (e is IOException || e is UnauthorizedAccessException || e is ZipException) {
         log.Info("unzip custom resources package failed", e);
       }
       return success;
