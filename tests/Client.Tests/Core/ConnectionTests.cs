@@ -1,8 +1,11 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Text;
 using App.Resources;
 using Downstream;
 using Newtonsoft.Json.Linq;
+using SolsaTec.Common;
 using SolsaTec.Connection;
 using Xunit;
 
@@ -10,7 +13,8 @@ namespace Client.Tests.Core
 {
     /// <summary>
     /// Sign-in as the sign-in dialog does it (AccountApi.Login: RenleniaRequest.MakeLoginRequest sent by
-    /// RenleniaNetManager, the reply parsed), against a local HTTP server the client's endpoint points at.
+    /// RenleniaNetManager, the reply parsed), against a local HTTP server the client's endpoint points at;
+    /// the requests sync builds and the choice of the server's scheme.
     /// </summary>
     [Collection(ClientState.Name)]
     public class ConnectionTests : IDisposable
@@ -73,6 +77,44 @@ namespace Client.Tests.Core
 
                 Assert.Equal(RequestException.ERROR_CODE_ILLEGAL_ARGUMENT, e.ErrorCode);
                 Assert.Equal("bad user name", e.DetailMsg);
+            }
+        }
+
+        [Fact]
+        public void PathListGoesToTheBatchCall()
+        {
+            // ApiEndpoints.GetBatchMetaData (sync) asks for several files with one newline-separated list.
+            var sandbox = new NSSandbox(12, 77, Path.Combine(TestHome.Root, "sync12"));
+            var paths = new List<RenleniaPath>
+            {
+                RenleniaPath.FromRenleniaPath(sandbox, "/a.txt"),
+                RenleniaPath.FromRenleniaPath(sandbox, "/b.txt"),
+            };
+
+            var request = RenleniaRequest.MakeBatchGetMetaDataRequest(sandbox, paths, "header");
+
+            Assert.Equal("/cmd/batchGetMetaDataV2", new Uri(request.URL).AbsolutePath);
+        }
+
+        [Fact]
+        public void OfficialSiteSwitchesToHttps()
+        {
+            // The 016 endpoint choice (EndPointManager).
+            var previousPair = EndPointManager.Instance.SelectedPair;
+            try
+            {
+                var host = new EpServerInfo("www.telvenex.com", ServerEndpoints.HttpPrefix);
+                EndPointManager.Instance.SelectPair(new ServerEndpoints(host, host, "http://www.telvenex.com/"));
+
+                EndPointManager.Instance.SetUseHttps(true);
+
+                Assert.Equal(ServerEndpoints.HttpsPrefix, EndPointManager.Instance.AppServer.ProtoScheme);
+                Assert.Equal(ServerEndpoints.HttpsPrefix, EndPointManager.Instance.CometServer.ProtoScheme);
+                Assert.Equal("www.telvenex.com", EndPointManager.Instance.AppServer.HostName);
+            }
+            finally
+            {
+                EndPointManager.Instance.SelectPair(previousPair);
             }
         }
     }

@@ -1,12 +1,17 @@
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Reflection;
 using System.Text;
 using App.Resources;
 using Client.Tests.Engine;
 using Downstream;
+using Renlenia.Common.Models.Outlook;
 using SolsaTec.Common;
 using SolsaTec.Context;
+using SolsaTec.NamedPipeServerImpl;
+using SyvoNor.NamedPipe;
+using SyvoNor.Utils;
 using Xunit;
 
 namespace Client.Tests.Services
@@ -14,7 +19,8 @@ namespace Client.Tests.Services
     /// <summary>
     /// The Explorer dialogs' server jobs (ContextMenuHandle: PubLinkACLSettingDialog / PubByLinkWindow,
     /// FileHistoryForm / FileDownloadForm) through AccountApi, for the signed-in client against the server
-    /// stand-in; the file is stored on the server as another device would.
+    /// stand-in; the file is stored on the server as another device would. The Outlook add-in asks for
+    /// share links through OutlookAddInPipeServer (started by RenleniaGUI).
     /// </summary>
     [Collection(Client.Tests.Core.ClientState.Name)]
     public class ShareAndHistoryTests
@@ -62,6 +68,23 @@ namespace Client.Tests.Services
             {
                 Assert.Equal("first", reader.ReadToEnd());
             }
+        }
+    
+
+        /// <summary>A link the server cannot give (no such file) is answered as a failure, not as done.</summary>
+        [Fact]
+        public void FailedShareLinkForTheOutlookAddInIsNotReportedAsDone()
+        {
+            const byte getSandboxPublicLink = 41;
+            var sandbox = client.Context.Name;
+            var body = Encoding.UTF8.GetBytes(JsonUtils.SerializeObject(new NsItemRequest(sandbox.ID, sandbox.Magic, "/not-on-the-server.txt")));
+            var request = NamedPipeFrame.NewFrameWithBody(NamedPipeFrame.REQUEST, getSandboxPublicLink, body);
+
+            var response = (NamedPipeFrame)typeof(OutlookAddInPipeServer)
+                .GetMethod("ProcessRequest", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(new OutlookAddInPipeServer(), new object[] { request });
+
+            Assert.Equal((byte)NamedPipeResponseType.RENLENIA_NOT_RUNNING, response.Code);
         }
     }
 }

@@ -12,7 +12,8 @@ using Xunit;
 namespace Client.Tests.Wpf
 {
     /// <summary>
-    /// The WPF layer's plain logic (008): versioned component updates and observed property paths.
+    /// The WPF layer's plain logic (008): versioned component updates, the lock that serializes update
+    /// tasks (UpgradeThread) and observed property paths.
     /// </summary>
     public class WpfInfrastructureTests
     {
@@ -75,6 +76,23 @@ namespace Client.Tests.Wpf
             // Count on the first child; the swap (the path's own handler runs before this one); Count on
             // the new child. The old child is let go.
             Assert.Equal(new[] { "Summary", "Summary", "Child", "Summary" }, raised);
+        }
+    
+
+        [Fact]
+        public void CallsQueuedOnTheUpdateLockRunOnceEachInOrder()
+        {
+            var locker = new AsyncLocker();
+            var runs = new List<string>();
+
+            locker.IsLocked = true;
+            locker.Await(() => runs.Add("a"));
+            locker.Await(() => runs.Add("b"));
+            locker.Await(() => runs.Add("c"));
+            locker.IsLocked = false;
+
+            Assert.Equal(new[] { "a", "b", "c" }, runs);
+            Assert.False(locker.IsLocked);
         }
     }
 }

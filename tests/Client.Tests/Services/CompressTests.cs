@@ -10,7 +10,7 @@ namespace Client.Tests.Services
     /// Compress: NSZip walks a folder with NSFileSystemScanner; a failure handler that answers "stop"
     /// ends the walk.
     /// </summary>
-    public class CompressMendTests
+    public class CompressTests
     {
         [Fact]
         public void StopAfterAFileFailureEndsTheZip()
