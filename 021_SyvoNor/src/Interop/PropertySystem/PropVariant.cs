@@ -43,6 +43,9 @@ namespace SyvoNor.Interop.PropertySystem
         [DllImport("kernel32.dll", EntryPoint = "RtlMoveMemory")]
         private static extern void RtlMoveMemory(IntPtr dest, IntPtr source, int length);
 
+        [DllImport("ole32.dll", EntryPoint = "PropVariantClear")]
+        private static extern int PropVariantClear([In, Out] PropVariant propVar);
+
         /// <summary>
         /// Initializes a new instance of the <see cref="PropVariant"/> class.
         /// A PropVariant created with no arguments is valid and must be initialized by
@@ -345,7 +348,7 @@ namespace SyvoNor.Interop.PropertySystem
                         return _int64Value;
 
                     case PropertyType.VT_CY:
-                        return _decVal;
+                        return decimal.FromOACurrency(_int64Value);
 
                     case PropertyType.VT_DATE:
                         return DateTime.FromOADate(_doubleValue);
@@ -454,6 +457,18 @@ namespace SyvoNor.Interop.PropertySystem
                 return;
             }
 
+            if (valueArray is DateTime[] dateValues)
+            {
+                // Dates are stored as 8-byte file times, matching the single-value mapping.
+                var fileTimes = new long[dateValues.Length];
+
+                for (var i = 0; i < dateValues.Length; i++)
+                    fileTimes[i] = ToFileTime(dateValues[i]);
+
+                Init(fileTimes, typeof(long), PropertyType.VT_FILETIME);
+                return;
+            }
+
             var elementType = valueArray.GetType().GetElementType();
             Init(valueArray, elementType, ToVarType(elementType));
         }
@@ -503,7 +518,15 @@ namespace SyvoNor.Interop.PropertySystem
             {
                 // Take our managed array, and copy its values to the unmanaged storage,
                 // so both share the same values (pointers).
-                RtlMoveMemory(unmanagedStorage, Marshal.UnsafeAddrOfPinnedArrayElement(valueArray, 0), elementSize);
+                var handle = GCHandle.Alloc(valueArray, GCHandleType.Pinned);
+                try
+                {
+                    RtlMoveMemory(unmanagedStorage, handle.AddrOfPinnedObject(), elementSize);
+                }
+                finally
+                {
+                    handle.Free();
+                }
             }
         }
 
@@ -688,6 +711,10 @@ namespace SyvoNor.Interop.PropertySystem
         /// </summary>
         public void Dispose()
         {
+            // PropVariantClear is in ole32, which only Windows has; elsewhere the call would throw
+            // from the finalizer.
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                PropVariantClear(this);
             GC.SuppressFinalize(this);
         }
 
@@ -707,8 +734,6 @@ namespace SyvoNor.Interop.PropertySystem
                 case PropertyType.VT_I4:
                 case PropertyType.VT_I8:
                 case PropertyType.VT_INT:
-                case PropertyType.VT_CY:
-                case PropertyType.VT_DATE:
                 case PropertyType.VT_FILETIME:
                 case PropertyType.VT_UI1:
                 case PropertyType.VT_UI2:
@@ -727,12 +752,42 @@ namespace SyvoNor.Interop.PropertySystem
                             // VT_I4 vector of 3 reads 12 bytes, and a VT_CLSID vector of 2 reads
                             // 32.
                             var bufferSize = _ca.Size * Marshal.SizeOf(returnType);
-                            RtlMoveMemory(Marshal.UnsafeAddrOfPinnedArrayElement(array, 0), _ca.DataPointer, bufferSize);
+                            var handle = GCHandle.Alloc(array, GCHandleType.Pinned);
+                            try
+                            {
+                                RtlMoveMemory(handle.AddrOfPinnedObject(), _ca.DataPointer, bufferSize);
+                            }
+                            finally
+                            {
+                                handle.Free();
+                            }
                             
 
                             outArray = array;
                             return true;
                     }
+
+                case PropertyType.VT_CY:
+                case PropertyType.VT_DATE:
+                {
+                        // Currency is a scaled 8-byte integer and a date an 8-byte OLE double.
+                        var rawValues = new long[_ca.Size];
+                        var rawHandle = GCHandle.Alloc(rawValues, GCHandleType.Pinned);
+                        try
+                        {
+                            RtlMoveMemory(rawHandle.AddrOfPinnedObject(), _ca.DataPointer, rawValues.Length * sizeof(long));
+                        }
+                        finally
+                        {
+                            rawHandle.Free();
+                        }
+
+                        outArray = vt == PropertyType.VT_CY
+                            ? (object)rawValues.Select(c => decimal.FromOACurrency(c)).ToArray()
+                            : rawValues.Select(d => DateTime.FromOADate(BitConverter.Int64BitsToDouble(d))).ToArray();
+
+                        return true;
+                }
 
                 case PropertyType.VT_LPSTR:
                 case PropertyType.VT_LPWSTR:
