@@ -540,10 +540,10 @@ public static class CloudFileUtils
                 // called.
                 var tag = findData.dwReserved0;
                 var cloudFileType = (tag & IO_REPARSE_TAG_CLOUD_MASK) >> 12; // & 0xf000
-                // Because the masked and shifted value is always between 0 and 15, this branch is
-                // taken for every readable reparse point. The caller has already required the
-                // ReparsePoint attribute before this point.
-                if (0 <= cloudFileType && cloudFileType <= 15)
+                // The branch is taken only when the tag, with bits 12-15 cleared, equals the base
+                // cloud tag. The caller has already required the ReparsePoint attribute before
+                // this point.
+                if (0 <= cloudFileType && cloudFileType <= 15 && ((uint)tag & ~IO_REPARSE_TAG_CLOUD_MASK) == IO_REPARSE_TAG_CLOUD)
                 {
                     return true;
                 }
