@@ -275,8 +275,15 @@ internal class ClientWatchdog
         };
         this.BuildArguments(process.StartInfo);
         ClientWatchdog.Log.Info((object) (StringTable.GetString(1648) + path1 + StringTable.GetString(1711)));
-        process.Start();
-        process.WaitForExit();
+        try
+        {
+            process.Start();
+            process.WaitForExit();
+        }
+        catch (Exception ex)
+        {
+            ClientWatchdog.Log.Error((object) ("Could not start client: " + path1), ex);
+        }
     }
 
     private string GetClientDirectory()
