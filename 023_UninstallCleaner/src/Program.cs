@@ -92,8 +92,11 @@ namespace UninstallCleaner
         {
             try
             {
-                var processes = Process.GetProcessesByName(processName).FirstOrDefault();
-                processes?.Kill();
+                var processes = Process.GetProcessesByName(processName);
+                foreach (var process in processes)
+                {
+                    process.Kill();
+                }
                 return true;
             }
             catch (Exception e)
@@ -173,10 +176,13 @@ namespace UninstallCleaner
                                     {
                                         using (var appRegistryKey = registryKey.OpenSubKey(shellNameSpace))
                                         {
-                                            var customerActivator = appRegistryKey.GetValue("CustomActivator");
+                                            var customerActivator = appRegistryKey.GetValue("CustomActivator")?.ToString();
 
-                                            Registry.Users.DeleteSubKeyTree(string.Format("{0}\\SOFTWARE\\Classes\\CLSID\\{1}", subKeyName, customerActivator), false);
-                                            Registry.Users.DeleteSubKeyTree(string.Format("{0}\\SOFTWARE\\Classes\\AppID\\{1}", subKeyName, customerActivator), false);
+                                            if (!string.IsNullOrEmpty(customerActivator))
+                                            {
+                                                Registry.Users.DeleteSubKeyTree(string.Format("{0}\\SOFTWARE\\Classes\\CLSID\\{1}", subKeyName, customerActivator), false);
+                                                Registry.Users.DeleteSubKeyTree(string.Format("{0}\\SOFTWARE\\Classes\\AppID\\{1}", subKeyName, customerActivator), false);
+                                            }
 
                                             var iconUri = appRegistryKey.GetValue("IconUri", string.Empty).ToString();
                                             if (!string.IsNullOrEmpty(iconUri))
