@@ -813,7 +813,15 @@ namespace SyvoNor.Interop.PropertySystem
                         // as true.
                         var shortValues = new short[_ca.Size];
                         var bufferSize = _ca.Size * Marshal.SizeOf(typeof(short));
-                        RtlMoveMemory(Marshal.UnsafeAddrOfPinnedArrayElement(shortValues, 0), _ca.DataPointer, bufferSize);
+                        var handle = GCHandle.Alloc(shortValues, GCHandleType.Pinned);
+                        try
+                        {
+                            RtlMoveMemory(handle.AddrOfPinnedObject(), _ca.DataPointer, bufferSize);
+                        }
+                        finally
+                        {
+                            handle.Free();
+                        }
 
                         var boolValues = new bool[shortValues.Length];
 
