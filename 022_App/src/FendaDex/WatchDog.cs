@@ -23,6 +23,8 @@ namespace FendaDex {
 
         private readonly Thread watchDogThread;
 
+        private static readonly ILog log = LogManager.GetLogger(typeof(WatchDog));
+
         private String migratePath;
 
         private String ignorePath;
@@ -141,12 +143,17 @@ namespace FendaDex {
                         String exePath = Path.Combine(dirString, CLIENT_PROCESS_NAME);
                         p.StartInfo.FileName = exePath;
                         this.ConfigStartInfo(p.StartInfo);
-                        p.Start();
-                        /* 
-                         * Sleep for some time to ensure the event of killing has been 
-                         * handled at the client.
-                         */
-                        p.WaitForExit();
+                        try {
+                            p.Start();
+                            /* 
+                             * Sleep for some time to ensure the event of killing has been 
+                             * handled at the client.
+                             */
+                            p.WaitForExit();
+                        }
+                        catch (Exception e) {
+                            log.Error("Could not start client: " + exePath, e);
+                        }
                         // WaitForExit blocks until the started process ends, so only one client is
                         // started per loop; the extra 5 seconds come before the event is checked
                         // again.
