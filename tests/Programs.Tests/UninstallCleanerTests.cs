@@ -9,8 +9,8 @@ using Xunit;
 namespace Programs.Tests
 {
     // The uninstall cleaner (023), run from its Main. Its data step works on the signed-in accounts
-    // of a private XDG_CONFIG_HOME. Its kill step stops the first process of each fixed name; under
-    // Mono other Mono programs are named "mono-sgen", so only the test's own "SolsaTec" is hit.
+    // of a private XDG_CONFIG_HOME. Its kill step stops every process of each fixed name; under
+    // Mono other Mono programs are named "mono-sgen", so only the test's own "SolsaTec" copies are hit.
     public class UninstallCleanerTests
     {
         [Fact]
@@ -49,9 +49,11 @@ namespace Programs.Tests
             Process.Start("chmod", "+x " + client).WaitForExit();
 
             using (var running = Process.Start(client, "60"))
+            using (var second = Process.Start(client, "60"))
             {
                 Assembly.Load("UninstallCleaner").EntryPoint.Invoke(null, new object[] { new string[0] });
                 Assert.True(running.WaitForExit(5000));
+                Assert.True(second.WaitForExit(5000));
             }
 
             Assert.False(Directory.Exists(dbDir));
