@@ -67,7 +67,7 @@ namespace SyvoNor.NamedPipe
         /// <summary>
         /// A per instance constructor. The object is used to wait the client connect asy
         /// </summary>
-        /// <param name="pipeName"> The name of the pipe should not contain a prefix or the computer name</param>
+        /// <param name="pipeName"> The local pipe name with its \\.\pipe\ prefix, as every server passes it (CreateNamedPipe takes it as is)</param>
         public AbstractNamedPipeServer(string pipeName) : this(pipeName, 1)
         {
         }
