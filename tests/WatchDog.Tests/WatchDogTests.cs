@@ -1,5 +1,7 @@
 using System;
 using System.Diagnostics;
+using System.IO;
+using System.Linq;
 using System.Reflection;
 using App.Resources;
 using Downstream;
@@ -96,6 +98,29 @@ namespace WatchDog.Tests
             watchDog.MigratePath = @"C:\My Files\";
             watchDog.SwitchAccount = "a\"b c";
             Assert.Equal("--restart=0 \"--migrate=C:\\My Files\\\\\" \"--switch-account=a\\\"b c\"", NextStartArguments(watchDog));
+        }
+
+        /// <summary>
+        /// FendaDex started from a folder without SolsaTec.exe: each failed start is one more quick
+        /// stop, so the watchdog lives on (and ends after the tenth, 45 s later) instead of dying.
+        /// </summary>
+        [Fact]
+        public void ClientThatCannotStartDoesNotEndTheWatchdog()
+        {
+            var dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
+            var here = Path.GetDirectoryName(typeof(FendaDex.WatchDog).Assembly.Location);
+            foreach (var file in Directory.GetFiles(here, "*.dll").Append(Path.Combine(here, "FendaDex.exe")))
+                File.Copy(file, Path.Combine(dir, Path.GetFileName(file)));
+            var start = new ProcessStartInfo("mono", "FendaDex.exe") { WorkingDirectory = dir, UseShellExecute = false };
+            // Its own pipe path, away from the pipe server of the other tests.
+            start.EnvironmentVariables["TMPDIR"] = dir;
+            using (var watchdog = Process.Start(start))
+            {
+                bool ended = watchdog.WaitForExit(3000);
+                if (!ended) watchdog.Kill();
+                Directory.Delete(dir, true);
+                Assert.False(ended);
+            }
         }
 
         [Fact]
