@@ -138,12 +138,7 @@ namespace Downstream {
                     weakReference = new WeakReference(new Icon(fileStream));
                 }
             } else {
-                var memoryStream = new MemoryStream();
-                using (var fileStream = MagicalFile.OpenRead(imagePath)) {
-                    fileStream.CopyTo(memoryStream);
-                }
-                memoryStream.Position = 0;
-                weakReference = new WeakReference(Image.FromStream(memoryStream));
+                weakReference = new WeakReference(Image.FromStream(new MemoryStream(MagicalFile.ReadAllBytes(imagePath))));
             }
             return weakReference;
         }

@@ -69,7 +69,6 @@ namespace Client.Tests.Services
                 Assert.Equal("first", reader.ReadToEnd());
             }
         }
-    
 
         /// <summary>A link the server cannot give (no such file) is answered as a failure, not as done.</summary>
         [Fact]

@@ -77,7 +77,6 @@ namespace Client.Tests.Wpf
             // the new child. The old child is let go.
             Assert.Equal(new[] { "Summary", "Summary", "Child", "Summary" }, raised);
         }
-    
 
         [Fact]
         public void CallsQueuedOnTheUpdateLockRunOnceEachInOrder()

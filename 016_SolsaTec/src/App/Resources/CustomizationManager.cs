@@ -146,13 +146,7 @@ namespace App.Resources
             else
             {
                 // The file is copied into memory so it is not kept locked while the image is alive.
-                MemoryStream ms = new MemoryStream();
-                using (FileStream s = File.OpenRead(path))
-                {
-                    s.CopyTo(ms);
-                }
-                ms.Position = 0;
-                r = new WeakReference(Image.FromStream(ms));
+                r = new WeakReference(Image.FromStream(new MemoryStream(File.ReadAllBytes(path))));
             }
             return r;
         }

@@ -50,21 +50,20 @@ namespace SolsaTec.Disk
             resyncForShell(RenleniaPathHelper.AsDirectoryPath(path), SyncPolicy.OnlyUpchannel,
                 delegate()
                 {
+                    Action showDialog = () =>
+                    {
+                        FileUploadDialog dialog = new FileUploadDialog(new ExternalUploadController(tempDir), node as DirectoryRenleniaNode);
+                        dialog.StartPosition = FormStartPosition.CenterScreen;
+                        dialog.ShowDialog();
+                    };
                     if (InvokeRequired)
                     {
                         // When the callback runs off the UI thread, it posts the dialog onto the
                         // control's thread.
-                        BeginInvoke(new Action(() =>
-                        {
-                            FileUploadDialog uploadDialog = new FileUploadDialog(new ExternalUploadController(tempDir), node as DirectoryRenleniaNode);
-                            uploadDialog.StartPosition = FormStartPosition.CenterScreen;
-                            uploadDialog.ShowDialog();
-                        }));
+                        BeginInvoke(showDialog);
                         return;
                     }
-                    FileUploadDialog dialog = new FileUploadDialog(new ExternalUploadController(tempDir), node as DirectoryRenleniaNode);
-                    dialog.StartPosition = FormStartPosition.CenterScreen;
-                    dialog.ShowDialog();
+                    showDialog();
                 });
         }
     }

@@ -227,10 +227,7 @@ namespace SolsaTec.GUI
             mGetPasscodeBtn.BackColor = System.Drawing.SystemColors.ControlDark;
 
             mMode = VerifyStep.SendCode;                           // now we are in passcode request mode
-            if (!mWorker.IsBusy)
-            {
-                mWorker.RunWorkerAsync();
-            }
+            mWorker.RunWorkerAsync();
         }
 
         private void verifyPhoneBtn_Click(object sender, EventArgs e)
@@ -245,10 +242,7 @@ namespace SolsaTec.GUI
             mVerifyPhoneBtn.BackColor = System.Drawing.SystemColors.ControlDark;
 
             mMode = VerifyStep.VerifyCode;                           // now we are verification mode
-            if (!mWorker.IsBusy)
-            {
-                mWorker.RunWorkerAsync();
-            }
+            mWorker.RunWorkerAsync();
         }
 
         private void errorInfoLink_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)

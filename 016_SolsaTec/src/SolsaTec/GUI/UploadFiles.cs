@@ -30,10 +30,10 @@ namespace SolsaTec.GUI {
         /// is read again before the next change; any other SQLite failure is rethrown.
         /// </summary>
         private UploadFiles() {
-            string json = null;
+            this.list = new List<UploadFileInfo>();
             try {
-                json = PropertyDAO.GetString(RenleniaDb.Instance, StringTable.DecodeString(41862), StringTable.DecodeString(109512), null);
-                loaded = true;
+                // A stored JSON list fills the empty default.
+                EnsureLoaded();
             } catch (SQLiteException e) {
                 var inner = e.InnerException as SQLiteException;
                 if (inner != null && inner.ResultCode == SQLiteErrorCode.CantOpen) {
@@ -42,12 +42,6 @@ namespace SolsaTec.GUI {
                 else {
                     throw;
                 }
-            }
-            if (string.IsNullOrEmpty(json)) {
-                this.list = new List<UploadFileInfo>();
-            } else {
-                // A stored JSON list replaces the empty default.
-                this.list = SyvoNor.Utils.JsonUtils.DeserializeObject<List<UploadFileInfo>>(json);
             }
         }
 

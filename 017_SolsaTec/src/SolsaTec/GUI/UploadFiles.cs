@@ -47,12 +47,10 @@ namespace SolsaTec.GUI
 
         private UploadFiles()
         {
-            string json = null;
+            _files = new List<UploadFileInfo>();
             try
             {
-                json = PropertyDAO.GetString(RenleniaDb.Instance, "general",
-                    "upload_files");
-                _loaded = true;
+                EnsureLoaded();
             }
             catch (SQLiteException ex)
             {
@@ -70,10 +68,6 @@ namespace SolsaTec.GUI
                     throw;
                 }
             }
-
-            _files = string.IsNullOrEmpty(json)
-                ? new List<UploadFileInfo>()
-                : JsonUtils.DeserializeObject<List<UploadFileInfo>>(json);
         }
 
         public List<UploadFileInfo> All

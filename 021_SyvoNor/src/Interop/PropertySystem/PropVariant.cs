@@ -518,15 +518,23 @@ namespace SyvoNor.Interop.PropertySystem
             {
                 // Take our managed array, and copy its values to the unmanaged storage,
                 // so both share the same values (pointers).
-                var handle = GCHandle.Alloc(valueArray, GCHandleType.Pinned);
-                try
-                {
-                    RtlMoveMemory(unmanagedStorage, handle.AddrOfPinnedObject(), elementSize);
-                }
-                finally
-                {
-                    handle.Free();
-                }
+                WithPinned(valueArray, address => RtlMoveMemory(unmanagedStorage, address, elementSize));
+            }
+        }
+
+        /// <summary>
+        /// Runs a native copy while the managed array is pinned, so the GC cannot move it meanwhile.
+        /// </summary>
+        private static void WithPinned(Array array, Action<IntPtr> copy)
+        {
+            var handle = GCHandle.Alloc(array, GCHandleType.Pinned);
+            try
+            {
+                copy(handle.AddrOfPinnedObject());
+            }
+            finally
+            {
+                handle.Free();
             }
         }
 
@@ -752,15 +760,7 @@ namespace SyvoNor.Interop.PropertySystem
                             // VT_I4 vector of 3 reads 12 bytes, and a VT_CLSID vector of 2 reads
                             // 32.
                             var bufferSize = _ca.Size * Marshal.SizeOf(returnType);
-                            var handle = GCHandle.Alloc(array, GCHandleType.Pinned);
-                            try
-                            {
-                                RtlMoveMemory(handle.AddrOfPinnedObject(), _ca.DataPointer, bufferSize);
-                            }
-                            finally
-                            {
-                                handle.Free();
-                            }
+                            WithPinned(array, address => RtlMoveMemory(address, _ca.DataPointer, bufferSize));
                             
 
                             outArray = array;
@@ -772,15 +772,7 @@ namespace SyvoNor.Interop.PropertySystem
                 {
                         // Currency is a scaled 8-byte integer and a date an 8-byte OLE double.
                         var rawValues = new long[_ca.Size];
-                        var rawHandle = GCHandle.Alloc(rawValues, GCHandleType.Pinned);
-                        try
-                        {
-                            RtlMoveMemory(rawHandle.AddrOfPinnedObject(), _ca.DataPointer, rawValues.Length * sizeof(long));
-                        }
-                        finally
-                        {
-                            rawHandle.Free();
-                        }
+                        Marshal.Copy(_ca.DataPointer, rawValues, 0, rawValues.Length);
 
                         outArray = vt == PropertyType.VT_CY
                             ? (object)rawValues.Select(c => decimal.FromOACurrency(c)).ToArray()
@@ -813,15 +805,7 @@ namespace SyvoNor.Interop.PropertySystem
                         // as true.
                         var shortValues = new short[_ca.Size];
                         var bufferSize = _ca.Size * Marshal.SizeOf(typeof(short));
-                        var handle = GCHandle.Alloc(shortValues, GCHandleType.Pinned);
-                        try
-                        {
-                            RtlMoveMemory(handle.AddrOfPinnedObject(), _ca.DataPointer, bufferSize);
-                        }
-                        finally
-                        {
-                            handle.Free();
-                        }
+                        WithPinned(shortValues, address => RtlMoveMemory(address, _ca.DataPointer, bufferSize));
 
                         var boolValues = new bool[shortValues.Length];
 
