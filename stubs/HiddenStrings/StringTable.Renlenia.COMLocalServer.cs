@@ -1,6 +1,6 @@
 // Stand-in for the hidden-string accessor of Renlenia.COMLocalServer. The obfuscator's table is not in the source:
 // each string is returned as a placeholder made from its number alone. No table is read and nothing
-// is decoded (PLAN.md section 4).
+// is decoded.
 internal static class StringTable
 {
     internal static string GetString(int n)
