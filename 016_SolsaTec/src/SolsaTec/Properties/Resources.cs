@@ -1,6 +1,6 @@
 // The client's default resources (SolsaTec.Properties.Resources). The .resx and images are not in
 // the source: the strings are embedded from Resources.resx, each value its own key, and every image
-// and icon is one blank placeholder (PLAN.md section 5).
+// and icon is one blank placeholder.
 using System.Drawing;
 using System.Globalization;
 using System.Reflection;
