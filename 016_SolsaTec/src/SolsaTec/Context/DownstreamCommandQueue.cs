@@ -239,9 +239,9 @@ namespace SolsaTec.Context
 			{
 				pendingCommands.CopyCommandsTo(list);
 				orderedCommands.CopyItemsTo(list);
-				List<DownstreamObjectCommand> list2 = new List<DownstreamObjectCommand>();
-				fileCommands.CopyItemsTo(list2);
-				using (List<DownstreamObjectCommand>.Enumerator enumerator = list2.GetEnumerator())
+				List<DownstreamObjectCommand> fileCommandList = new List<DownstreamObjectCommand>();
+				fileCommands.CopyItemsTo(fileCommandList);
+				using (List<DownstreamObjectCommand>.Enumerator enumerator = fileCommandList.GetEnumerator())
 				{
 					while (enumerator.MoveNext())
 					{
@@ -250,11 +250,11 @@ namespace SolsaTec.Context
 					}
 				}
 			}
-			using (List<DownstreamCommand>.Enumerator enumerator2 = list.GetEnumerator())
+			using (List<DownstreamCommand>.Enumerator commandEnumerator = list.GetEnumerator())
 			{
-				while (enumerator2.MoveNext())
+				while (commandEnumerator.MoveNext())
 				{
-					DownstreamCommand downstreamCommand = enumerator2.Current;
+					DownstreamCommand downstreamCommand = commandEnumerator.Current;
 					if (downstreamCommand is DownstreamBindSandboxCommand && ((DownstreamBindSandboxCommand)downstreamCommand).SanboxInfo.ToIdentifier().Equals(sndId))
 					{
 						return true;

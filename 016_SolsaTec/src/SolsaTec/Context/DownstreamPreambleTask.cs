@@ -85,10 +85,10 @@ namespace SolsaTec.Context
 							// Filtered commands are used only for shortcut creation. The whole
 							// unfiltered response is still queued, so its event id checkpoint
 							// still moves forward.
-							DownstreamObjectCommand downstreamObjectCommand2 = (DownstreamObjectCommand)CommandFilters.Process(downstreamObjectCommand);
-							if (downstreamObjectCommand2 != null)
+							DownstreamObjectCommand objectCommand = (DownstreamObjectCommand)CommandFilters.Process(downstreamObjectCommand);
+							if (objectCommand != null)
 							{
-								SyncShortcutCreator.TryCreate(downstreamObjectCommand2);
+								SyncShortcutCreator.TryCreate(objectCommand);
 							}
 						}
 					}
@@ -103,10 +103,10 @@ namespace SolsaTec.Context
 				// it.
 				if (downstreamCommand != null)
 				{
-					DownstreamObjectCommand downstreamObjectCommand2 = downstreamCommand as DownstreamObjectCommand;
-					if (downstreamObjectCommand2 != null)
+					DownstreamObjectCommand objectCommand = downstreamCommand as DownstreamObjectCommand;
+					if (objectCommand != null)
 					{
-						SyncShortcutCreator.TryCreate(downstreamObjectCommand2);
+						SyncShortcutCreator.TryCreate(objectCommand);
 					}
 					EnqueueCommand(downstreamCommand);
 				}

@@ -329,19 +329,19 @@ namespace SolsaTec.DAO
 		public override bool Equals(Object obj)
 		{
 			bool eq = false;
-			RenleniaObject obj2;
+			RenleniaObject other;
 			if (obj is RenleniaObject) {
-				obj2 = (RenleniaObject)obj;
+				other = (RenleniaObject)obj;
 
-				if (!(obj2.CreateTime == CreateTime)) {
+				if (!(other.CreateTime == CreateTime)) {
 					return eq;
 				}
 
-				if (obj2.Dir.Equals(Dir) && obj2.ModifiedTime == ModifiedTime && obj2.path.Equals(this.path)
-				       && obj2.Size == Size && obj2.Version == Version) {
+				if (other.Dir.Equals(Dir) && other.ModifiedTime == ModifiedTime && other.path.Equals(this.path)
+				       && other.Size == Size && other.Version == Version) {
 
-					if ((obj2.SHA256HashBase64 == null && sha256HashBase64 == null) ||
-					    (obj2.SHA256HashBase64.Equals(SHA256HashBase64)))
+					if ((other.SHA256HashBase64 == null && sha256HashBase64 == null) ||
+					    (other.SHA256HashBase64.Equals(SHA256HashBase64)))
 						eq = true;
 				}
 			}

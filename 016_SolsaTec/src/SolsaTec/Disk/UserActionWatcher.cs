@@ -44,7 +44,7 @@ namespace SolsaTec.Disk
 
          var innerFSWatcher = new FileSystemWatcher(root);
          var outterFSWatcher = new FileSystemWatcher(root);
-         var outterFSWatcher2 = new FileSystemWatcher(outterDir, innerName);
+         var parentFSWatcher = new FileSystemWatcher(outterDir, innerName);
 
          innerFSWatcher.IncludeSubdirectories = true;
          // A larger buffer makes overflow less likely during bursts of changes; an overflow loses
@@ -54,7 +54,7 @@ namespace SolsaTec.Disk
          outterFSWatcher.InternalBufferSize = 16 * 1024;
          // Only the root's own entry in its parent is of interest, not the parent's other
          // children.
-         outterFSWatcher2.IncludeSubdirectories = false;
+         parentFSWatcher.IncludeSubdirectories = false;
 
          innerFSWatcher.NotifyFilter = NotifyFilters.FileName | NotifyFilters.LastWrite;
          innerFSWatcher.Created += FileChanged;
@@ -69,14 +69,14 @@ namespace SolsaTec.Disk
          outterFSWatcher.Renamed += DirectoryRenamed;
          outterFSWatcher.Error += OnError;
 
-         outterFSWatcher2.Deleted += DirectoryChanged;
-         outterFSWatcher2.Renamed += DirectoryRenamed;
-         outterFSWatcher2.Error += OnError2;
+         parentFSWatcher.Deleted += DirectoryChanged;
+         parentFSWatcher.Renamed += DirectoryRenamed;
+         parentFSWatcher.Error += OnError2;
 
          innerFSWatcher.EnableRaisingEvents = true;
          outterFSWatcher.EnableRaisingEvents = true;
-         outterFSWatcher2.EnableRaisingEvents = true;
-         _fsWatcherDictionary.Add(root, new RootWatchers(innerFSWatcher, outterFSWatcher, outterFSWatcher2));
+         parentFSWatcher.EnableRaisingEvents = true;
+         _fsWatcherDictionary.Add(root, new RootWatchers(innerFSWatcher, outterFSWatcher, parentFSWatcher));
          return true;
       }
 

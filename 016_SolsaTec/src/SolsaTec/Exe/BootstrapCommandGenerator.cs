@@ -57,16 +57,16 @@ namespace SolsaTec.Exe
             Preconditions.CheckArgument(parent.Dir);
             RenleniaPath path = parent.Path;
             LinkedListNode<RenleniaObject> next;
-            for (LinkedListNode<RenleniaObject> obj = list.First; obj != null; obj = next)
+            for (LinkedListNode<RenleniaObject> node = list.First; node != null; node = next)
             {
-                RenleniaObject value = obj.Value;
+                RenleniaObject value = node.Value;
                 // Next is read before any removal, because removing the node detaches it from the
                 // list.
-                next = obj.Next;
+                next = node.Next;
                 if (path.IsAncestorOf(value.Path))
                 {
                     cmds.Add(value.Path, this.GetDeleteCommand(value));
-                    list.Remove(obj);
+                    list.Remove(node);
                 }
             }
         }
@@ -83,21 +83,21 @@ namespace SolsaTec.Exe
             {
                 return;
             }
-            Dictionary<RenleniaPath, RenleniaObject> renleniaPaths = new Dictionary<RenleniaPath, RenleniaObject>();
+            Dictionary<RenleniaPath, RenleniaObject> localByPath = new Dictionary<RenleniaPath, RenleniaObject>();
             foreach (RenleniaObject deletedObject in deletedObjects)
             {
-                renleniaPaths.Add(deletedObject.Path, deletedObject);
+                localByPath.Add(deletedObject.Path, deletedObject);
             }
-            Dictionary<RenleniaPath, DownstreamObjectCommand> renleniaPaths1 = new Dictionary<RenleniaPath, DownstreamObjectCommand>();
+            Dictionary<RenleniaPath, DownstreamObjectCommand> commandsByPath = new Dictionary<RenleniaPath, DownstreamObjectCommand>();
             LinkedList<RenleniaObject> renleniaObjects = new LinkedList<RenleniaObject>(deletedObjects);
-            List<RenleniaPath> renleniaPaths2 = new List<RenleniaPath>();
+            List<RenleniaPath> pathsToQuery = new List<RenleniaPath>();
             // Each pass collects one batch of paths to query; descendants of a directory taken in
             // this pass wait for a later pass, by which time a deleted parent may have removed
             // them.
             while (renleniaObjects.Count != 0)
             {
-                renleniaPaths2.Clear();
-                RenleniaPath renleniaPath1 = null;
+                pathsToQuery.Clear();
+                RenleniaPath lastDir = null;
                 LinkedListNode<RenleniaObject> first = renleniaObjects.First;
                 while (first != null)
                 {
@@ -105,7 +105,7 @@ namespace SolsaTec.Exe
                     RenleniaPath path = value.Path;
                     // Skipping descendants only works if the list has each directory before its
                     // contents, the order in which the local index supplies them.
-                    if (renleniaPath1 != null && renleniaPath1.IsAncestorOf(path))
+                    if (lastDir != null && lastDir.IsAncestorOf(path))
                     {
                         first = first.Next;
                     }
@@ -117,25 +117,25 @@ namespace SolsaTec.Exe
                         // sent to the server; the rest get no command and are rolled back below.
                         if (SandboxACL.IsPermissionReadable(sandboxContext.GetPathPerm(path)) || sandboxContext.IsAcestorOfReadablePath(path))
                         {
-                            renleniaPaths2.Add(path);
+                            pathsToQuery.Add(path);
                         }
                         if (value.Dir)
                         {
-                            renleniaPath1 = path;
+                            lastDir = path;
                         }
                         first = next;
                     }
                 }
-                foreach (DownstreamObjectCommand downstreamObjectCommand in RenleniaRequestHelper.BatchGetObjectMetaData(sandboxContext.Name, renleniaPaths2))
+                foreach (DownstreamObjectCommand downstreamObjectCommand in RenleniaRequestHelper.BatchGetObjectMetaData(sandboxContext.Name, pathsToQuery))
                 {
                     renleniaPath = downstreamObjectCommand.RenleniaPath;
-                    renleniaPaths1.Add(renleniaPath, downstreamObjectCommand);
+                    commandsByPath.Add(renleniaPath, downstreamObjectCommand);
                     // The indexer throws if the server answers for a path that was not asked
                     // about.
-                    item = renleniaPaths[renleniaPath];
+                    item = localByPath[renleniaPath];
                     if (item.Dir && this.IsCommandSupercedeLocalObject(item, downstreamObjectCommand) && downstreamObjectCommand.Deleted)
                     {
-                        this.AddDelCmdOfSubObj(renleniaObjects, renleniaPaths1, item);
+                        this.AddDelCmdOfSubObj(renleniaObjects, commandsByPath, item);
                     }
                 }
             }
@@ -144,7 +144,7 @@ namespace SolsaTec.Exe
             for (int i = deletedObjects.Count - 1; i >= 0; i--)
             {
                 RenleniaObject renleniaObject = deletedObjects[i];
-                renleniaPaths1.TryGetValue(renleniaObject.Path, out var downstreamObjectCommand);
+                commandsByPath.TryGetValue(renleniaObject.Path, out var downstreamObjectCommand);
                 // A missing command also lands here, since a null command never supersedes.
                 if (!this.IsCommandSupercedeLocalObject(renleniaObject, downstreamObjectCommand))
                 {
@@ -351,8 +351,8 @@ namespace SolsaTec.Exe
                 size = exAttr.OrigSize;
                 localNSExAttribute = new LocalNSExAttribute(command.Size, command.SHA256HashBase64);
             }
-            RenleniaObject renleniaObject1 = RenleniaObject.Builder.FileBuilder(command.RenleniaPath, dateTime.Ticks, dateTime.Ticks, size, command.Version, sHA256HashBase64).LocalExAttr(localNSExAttribute).Build();
-            RenleniaRequestHelper.ReplaceDBRecord(localObject, renleniaObject1);
+            RenleniaObject rollbackRecord = RenleniaObject.Builder.FileBuilder(command.RenleniaPath, dateTime.Ticks, dateTime.Ticks, size, command.Version, sHA256HashBase64).LocalExAttr(localNSExAttribute).Build();
+            RenleniaRequestHelper.ReplaceDBRecord(localObject, rollbackRecord);
         }
     }
 }

@@ -200,7 +200,7 @@ namespace SolsaTec.Helpers
         /// exactly. For example, a width of 4000 with a target of 1600 goes 4000 → 2000 → 1600, in
         /// two iterations.
         /// </summary>
-        private static Bitmap ScaleBitmap(Bitmap source, int dimensionSize, int dimensionSize2)
+        private static Bitmap ScaleBitmap(Bitmap source, int dimensionWidth, int dimensionHeight)
         {
             var outcount = 0;
             var width = source.Width;
@@ -212,15 +212,15 @@ namespace SolsaTec.Helpers
                 do
                 {
                     outcount++;
-                    if (width > dimensionSize)
+                    if (width > dimensionWidth)
                     {
                         // Math.Max stops each halving at the target, so the loop always reaches
                         // the exact target and then ends.
-                        width = Math.Max(width / 2, dimensionSize);
+                        width = Math.Max(width / 2, dimensionWidth);
                     }
-                    if (height > dimensionSize2)
+                    if (height > dimensionHeight)
                     {
-                        height = Math.Max(height / 2, dimensionSize2);
+                        height = Math.Max(height / 2, dimensionHeight);
                     }
                     scaled = ScaleBitmapBilinearInterpolation(prev, width, height);
                     // Intermediate bitmaps are disposed as soon as the next step exists. The
@@ -230,7 +230,7 @@ namespace SolsaTec.Helpers
                         prev.Dispose();
                     }
                     prev = scaled;
-                } while (width != dimensionSize || height != dimensionSize2);
+                } while (width != dimensionWidth || height != dimensionHeight);
                 // The result is cleared from scaled so the finally block does not dispose it. On
                 // an exception, the finally block disposes the partial result.
                 scaled = null;

@@ -48,7 +48,7 @@ namespace SolsaTec.NamedPipeServerImpl
             }
 
             // Parse parameters and call related event handlers.
-            string param0 = request.Body == null ? null : Encoding.UTF8.GetString(request.Body);
+            string bodyText = request.Body == null ? null : Encoding.UTF8.GetString(request.Body);
             byte magicNumber = request.MagicNumber;
             switch (request.Code)
             {
@@ -57,17 +57,17 @@ namespace SolsaTec.NamedPipeServerImpl
                 case OUTLOOK_DIRECTORY:
                     return OnGetOutlookDirectory(magicNumber);
                 case SET_OUTLOOK_MAIL:
-                    return OnSetOutlookMail(magicNumber, param0);
+                    return OnSetOutlookMail(magicNumber, bodyText);
                 case FIND_RENLENIA_FILE_WITH_ATTACHMENT_NAME:
-                    return OnFindRenleniaFileWithAttachName(magicNumber, param0);
+                    return OnFindRenleniaFileWithAttachName(magicNumber, bodyText);
                 case PROGRESS:
-                    return OnProgress(magicNumber, param0);
+                    return OnProgress(magicNumber, bodyText);
                 case SANDBOX_LIST:
                     return OnGetSandboxList(magicNumber);
                 case NAME_LIST:
-                    return OnNameList(magicNumber, param0);
+                    return OnNameList(magicNumber, bodyText);
                 case GET_SANDBOX_PUBLIC_LINK:
-                    return OnGetShareLink(magicNumber, param0);
+                    return OnGetShareLink(magicNumber, bodyText);
                 case VERSION:
                     return OnGetClientVersion(magicNumber);
                 default:

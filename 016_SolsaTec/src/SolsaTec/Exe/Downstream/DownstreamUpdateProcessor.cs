@@ -1141,17 +1141,17 @@ namespace SolsaTec.Exe.Downstream
             // Create all the directories
             for (int i = directoriesToBeCreated.Count - 1; i >= 0; i--)
             {
-                RenleniaPath path2 = directoriesToBeCreated[i];
+                RenleniaPath dirToCreate = directoriesToBeCreated[i];
 
                 // Doule-check the direcotry existance, but if the directory is created(very rare)
                 // we should not delete the disk item because the record we have in db is merely
                 // "virtual" item, which usually has no mtime and could have different size
-                if (!Directory.Exists(path2.ToAbsolutePath()))
+                if (!Directory.Exists(dirToCreate.ToAbsolutePath()))
                 {
                     // A file could be sitting where a directory is needed, so it is cleared first.
                     // Null is passed because the DB record cannot be trusted for this path.
-                    TryToDeleteOrRenameDiskItem(null, path2);
-                    TryCreateDirectory(path2);
+                    TryToDeleteOrRenameDiskItem(null, dirToCreate);
+                    TryCreateDirectory(dirToCreate);
 
                     // This may lower the collision rates
                     Thread.Sleep(50);
