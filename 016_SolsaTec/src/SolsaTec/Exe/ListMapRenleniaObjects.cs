@@ -31,13 +31,13 @@ namespace SolsaTec.Exe
         /// </summary>
         internal List<RenleniaObject> GetAllObjects()
         {
-            List<RenleniaObject> path = new List<RenleniaObject>();
-            foreach (RenleniaObject all in allObjects)
+            List<RenleniaObject> remaining = new List<RenleniaObject>();
+            foreach (RenleniaObject obj in allObjects)
             {
-                if (dict.ContainsKey(all.Path))
-                    path.Add(all);
+                if (dict.ContainsKey(obj.Path))
+                    remaining.Add(obj);
             }
-            return path;
+            return remaining;
         }
 
         /// <summary>
