@@ -536,7 +536,7 @@ namespace SolsaTec.Connection
                         latencyMap[ep.CometSubServer] = elapsed;
                     }
                     //sleep 30s to 60s
-                    System.Threading.Thread.Sleep((int)(30000 + rd.Next(30000)));
+                    System.Threading.Thread.Sleep(30000 + rd.Next(30000));
                 }
                 {
                     System.Int64 minLatency = System.Int64.MaxValue;

@@ -253,7 +253,7 @@ namespace SolsaTec.Exe
         {
             // One version above the local record, so the delete supersedes it under
             // IsCommandSupercedeLocalObject.
-            return (new DownstreamObjectCommand.Builder(o.Path, (o.Dir ? ObjectType.DIRECTORY : ObjectType.FILE), o.Version + (long)1, true, RuntimeContext.GetContext().MachineName, null)).Build();
+            return (new DownstreamObjectCommand.Builder(o.Path, (o.Dir ? ObjectType.DIRECTORY : ObjectType.FILE), o.Version + 1L, true, RuntimeContext.GetContext().MachineName, null)).Build();
         }
 
         /// <summary>
@@ -308,8 +308,7 @@ namespace SolsaTec.Exe
             EventDAO.ClearEventsOfSandbox(sandbox.ID);
             // Replays up to 500 events before the latest; for example, latest 1200 polls from 700,
             // and latest 300 polls from 0.
-            long num = (latestEventId < (long)500 ? 0L : latestEventId - (long)500);
-            RenleniaRequestHelper.PollAndSaveEvents(sandbox, num);
+            RenleniaRequestHelper.PollAndSaveEvents(sandbox, latestEventId < 500 ? 0L : latestEventId - 500);
         }
 
         /// <summary>

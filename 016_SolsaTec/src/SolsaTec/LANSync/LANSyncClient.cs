@@ -49,7 +49,7 @@ namespace SolsaTec.LANSync
                 return (int)40E3;
             }
 
-            return (int)1 * 60 * 1000; // 1min
+            return 1 * 60 * 1000; // 1min
         }
 
         private static ILog log = LogManager.GetLogger(

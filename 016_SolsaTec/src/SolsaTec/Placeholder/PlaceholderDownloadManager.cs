@@ -105,7 +105,7 @@ namespace SolsaTec.Placeholder
         public void RemoveItemFromMap(string path)
         {
             PlaceholderDownloadForm form;
-            bool flag = this.items.TryRemove(path, out form);
+            this.items.TryRemove(path, out form);
         }
     }
 }

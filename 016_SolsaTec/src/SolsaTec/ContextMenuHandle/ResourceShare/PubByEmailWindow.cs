@@ -267,7 +267,7 @@ namespace SolsaTec.ContextMenuHandle.ResourceShare {
             request.Path = this.path;
 
             if (String.IsNullOrEmpty(tb_recipient.Text)) {
-                System.Windows.Forms.DialogResult result1 = System.Windows.Forms.MessageBox.Show(LocalizedResources.DID_NOT_SPECIFIE_RECIPIENT, LocalizedResources.RENLENIA, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                System.Windows.Forms.MessageBox.Show(LocalizedResources.DID_NOT_SPECIFIE_RECIPIENT, LocalizedResources.RENLENIA, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 return;
             }
 
@@ -342,7 +342,7 @@ namespace SolsaTec.ContextMenuHandle.ResourceShare {
                 string addresses = string.Join(LocalizedResources.COMMA, illegalAddress.ToArray());
                 // The group-specific message is used if any invalid entry was a group, even when
                 // bad addresses are mixed in.
-                DialogResult result1 = System.Windows.Forms.MessageBox.Show(String.Format(illegalGroup ? LocalizedResources.INVALID_GROUP_NAME_PLEASE_SELECT_FROM_CONTACTS : LocalizedResources.INPUT_IS_MAILFORMED, addresses), LocalizedResources.TIPS_TITLE, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                System.Windows.Forms.MessageBox.Show(String.Format(illegalGroup ? LocalizedResources.INVALID_GROUP_NAME_PLEASE_SELECT_FROM_CONTACTS : LocalizedResources.INPUT_IS_MAILFORMED, addresses), LocalizedResources.TIPS_TITLE, MessageBoxButtons.OK, MessageBoxIcon.Warning);
 
                 StringBuilder text = new StringBuilder();
                 foreach (KeyValuePair<string, int> group in groups) {
@@ -362,7 +362,7 @@ namespace SolsaTec.ContextMenuHandle.ResourceShare {
             // The note is checked only after the recipients pass. 2000 characters is accepted and
             // 2001 is rejected.
             if (tb_note.Text.Length > MAX_CONTENT_SIZE) {
-                DialogResult result1 = System.Windows.Forms.MessageBox.Show(LocalizedResources.EMAIL_BODY_TOO_LONG, LocalizedResources.RENLENIA, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                System.Windows.Forms.MessageBox.Show(LocalizedResources.EMAIL_BODY_TOO_LONG, LocalizedResources.RENLENIA, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 return;
             }
             request.Body = tb_note.Text;
@@ -412,7 +412,7 @@ namespace SolsaTec.ContextMenuHandle.ResourceShare {
                 // fall back to the connection-failure text.
                 message = message ?? LocalizedResources.FAILED_TO_CONNECT_TO_SERVER;
                 // error dialog
-                DialogResult result1 = System.Windows.Forms.MessageBox.Show(message, LocalizedResources.RENLENIA, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                System.Windows.Forms.MessageBox.Show(message, LocalizedResources.RENLENIA, MessageBoxButtons.OK, MessageBoxIcon.Error);
             } else {
                 // The window closes first. The success dialog is then shown unless the stored flag
                 // under that key is set.

@@ -74,7 +74,7 @@ namespace SolsaTec.NamedPipeClient.NTFSWatcher
             // For example, a body of 27 bytes leaves 10 bytes, which is 5 characters.
             byte[] data = reader.ReadBytes(bodyLength - 17);
             // Only the byte value 1 means directory, and every other value is read as a file.
-            return new NTFSFileEventResponse(journalId, usn, isDir == (byte)1 ? true : false, System.Text.Encoding.Unicode.GetString(data));
+            return new NTFSFileEventResponse(journalId, usn, isDir == 1, System.Text.Encoding.Unicode.GetString(data));
         }
 
         public override string ToString()
