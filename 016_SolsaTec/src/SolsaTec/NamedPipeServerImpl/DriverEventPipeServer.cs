@@ -55,7 +55,7 @@ namespace SolsaTec.NamedPipeServerImpl
                     throw new System.ArgumentException(String.Format("Obtained unknown code: 0x{0:X}", request.Code));
             }
 
-            return NamedPipeFrame.NewEmptyFrame(request.MagicNumber, 0xE1);
+            return NamedPipeFrame.NewEmptyFrame(request.MagicNumber, NamedPipeFrame.RESPONSE_SUCCESS);
         }
 
         /// <summary>

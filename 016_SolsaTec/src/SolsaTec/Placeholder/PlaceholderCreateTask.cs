@@ -47,7 +47,7 @@ namespace SolsaTec.Placeholder
             var strPath = path.ToAbsolutePath();
             // Matches the roughly 32767-character limit of extended-length Windows paths, with
             // some margin.
-            if (strPath.Length > 32000) // Path length limit
+            if (strPath.Length > RenleniaPath.MAX_LONG_PATH_LENGTH) // Path length limit
             {
                 TAG.Warn("Path to create placeholder(" +
                          strPath + ") is longer than 32000 bytes, skip it!");
