@@ -425,14 +425,14 @@ namespace SolsaTec.Context {
             }
         }
 
-        public void AddToDownstreamByteCounter(long var) {
+        public void AddToDownstreamByteCounter(long bytes) {
             // Atomic. Metering works out progress from differences in these totals, so the totals
             // should only grow.
-            Interlocked.Add(ref downstreamByteCounter, var);
+            Interlocked.Add(ref downstreamByteCounter, bytes);
         }
 
-        public void AddToUpstreamByteCounter(long var) {
-            Interlocked.Add(ref upstreamByteCounter, var);
+        public void AddToUpstreamByteCounter(long bytes) {
+            Interlocked.Add(ref upstreamByteCounter, bytes);
         }
 
         public bool IsPictureAutoCompress {
