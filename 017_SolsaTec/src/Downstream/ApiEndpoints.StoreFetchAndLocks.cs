@@ -28,14 +28,7 @@ namespace Downstream
 		{
 			if (logger.IsDebugEnabled)
 			{
-				ILog ilog = logger;
-				string text = StringPool.GetString(84186);
-				long num = objectSize;
-				string text2 = num.ToString();
-				string text3 = StringPool.GetString(84255);
-				SandboxIdentifier sandboxIdentifier = sandbox;
-				object obj = ((sandboxIdentifier != null) ? ((object)sandboxIdentifier).ToString() : null);
-				ilog.Debug((object)(text + text2 + text3 + obj));
+				logger.Debug(StringPool.GetString(84186) + objectSize.ToString() + StringPool.GetString(84255) + ((sandbox != null) ? sandbox.ToString() : null));
 			}
 			RenleniaRequest request = RenleniaRequest.MakeStoreMMediaObjectRequest(sandbox, stream, objectSize, contentType, GetSessionContext());
 			return SendStoreRequest(request);
@@ -45,20 +38,15 @@ namespace Downstream
 		{
 			if (logger.IsDebugEnabled)
 			{
-				ILog ilog = logger;
-				string[] obj = new string[6]
+				logger.Debug(string.Concat(new string[]
 				{
 					StringPool.GetString(84284),
 					objectSize.ToString(),
 					StringPool.GetString(84339),
 					bodyLength.ToString(),
 					StringPool.GetString(84255),
-					null
-				};
-				SandboxIdentifier sandboxIdentifier = sandbox;
-				object obj2 = ((sandboxIdentifier != null) ? ((object)sandboxIdentifier).ToString() : null);
-				obj[5] = (string)obj2;
-				ilog.Debug((object)string.Concat(obj));
+					(sandbox != null) ? sandbox.ToString() : null
+				}));
 			}
 			RenleniaRequest request = RenleniaRequest.MakeStoreFullObjectRequest(sandbox, stream, compression, objectSize, bodyLength, checksum, GetSessionContext());
 			return SendStoreRequest(request);
@@ -68,7 +56,7 @@ namespace Downstream
 		{
 			if (logger.IsDebugEnabled)
 			{
-				logger.Debug((object)string.Format(StringPool.GetString(84374), path, baseVersion, objectSize, bodyLength));
+				logger.Debug(string.Format(StringPool.GetString(84374), path, baseVersion, objectSize, bodyLength));
 			}
 			RenleniaRequest request = RenleniaRequest.MakeStoreDeltaObjectRequest(path, baseVersion, stream, compression, objectSize, bodyLength, checksum, GetSessionContext());
 			return SendStoreRequest(request);
@@ -82,13 +70,7 @@ namespace Downstream
 		{
 			if (logger.IsDebugEnabled)
 			{
-				ILog ilog = logger;
-				string text = StringPool.GetString(84544);
-				long num = bodyLength;
-				string text2 = num.ToString();
-				string text3 = StringPool.GetString(84611);
-				string text4 = blockId;
-				ilog.Debug((object)(text + text2 + text3 + text4));
+				logger.Debug(StringPool.GetString(84544) + bodyLength.ToString() + StringPool.GetString(84611) + blockId);
 			}
 			RenleniaNetManager.SendNoResponseEntityRequest(RenleniaRequest.MakeStoreBlockRequest(blockId, stream, compression, bodyLength, GetSessionContext()));
 		}
@@ -100,12 +82,7 @@ namespace Downstream
 		{
 			if (logger.IsDebugEnabled)
 			{
-				ILog ilog = logger;
-				string text = StringPool.GetString(84666);
-				string text2 = blockList;
-				string text3 = StringPool.GetString(84725);
-				string text4 = objectId;
-				ilog.Debug((object)(text + text2 + text3 + text4));
+				logger.Debug(StringPool.GetString(84666) + blockList + StringPool.GetString(84725) + objectId);
 			}
 			RenleniaNetManager.SendNoResponseEntityRequest(RenleniaRequest.MakeStoreBlockListRequest(objectId, blockList, GetSessionContext()));
 		}
@@ -149,7 +126,7 @@ namespace Downstream
 		{
 			if (logger.IsDebugEnabled)
 			{
-				logger.Debug((object)string.Format(StringPool.GetString(84784), path, isDirectory, version));
+				logger.Debug(string.Format(StringPool.GetString(84784), path, isDirectory, version));
 			}
 			// The version sent is one past the version passed in, so writing metadata for version
 			// 4 sends 5.
@@ -178,35 +155,24 @@ namespace Downstream
 		{
 			if (logger.IsDebugEnabled)
 			{
-				ILog ilog = logger;
-				string[] obj = new string[8]
+				logger.Debug(string.Concat(new string[]
 				{
 					StringPool.GetString(84893),
-					null,
-					null,
-					null,
-					null,
-					null,
-					null,
-					null
-				};
-				RenleniaPath renleniaPath = path;
-				string text = ((renleniaPath != null) ? ((object)renleniaPath).ToString() : null);
-				obj[1] = text;
-				obj[2] = StringPool.GetString(84954);
-				obj[3] = version.ToString();
-				obj[4] = StringPool.GetString(84983);
-				obj[5] = objectSize.ToString();
-				obj[6] = StringPool.GetString(85012);
-				obj[7] = acceptsEncodedContent.ToString();
-				ilog.Debug((object)string.Concat(obj));
+					(path != null) ? path.ToString() : null,
+					StringPool.GetString(84954),
+					version.ToString(),
+					StringPool.GetString(84983),
+					objectSize.ToString(),
+					StringPool.GetString(85012),
+					acceptsEncodedContent.ToString()
+				}));
 			}
 			RenleniaRequest renleniaRequest = RenleniaRequest.MakeGetObjectRequest(path, objectSize, version, acceptsEncodedContent, range, fromHistory, GetSessionContext());
 			HttpWebResponseShim httpWebResponseShim = RenleniaNetManager.SendHttpRequest(renleniaRequest);
 			// Set only once the stream has been built and handed back; until then the finally
 			// block disposes the response so a failed status check or content-type check does not
 			// leak the connection.
-			bool flag = false;
+			bool streamReturned = false;
 			try
 			{
 				string contentType = httpWebResponseShim.ContentType;
@@ -230,22 +196,22 @@ namespace Downstream
 					acceptsEncodedContent = false;
 				}
 				RenleniaNetManager.ConfirmStatusCode(HttpStatusCode.OK, httpWebResponseShim.StatusCode, renleniaRequest);
-				bool flag2 = IsGzipEncoded(httpWebResponseShim);
+				bool isGzipEncoded = IsGzipEncoded(httpWebResponseShim);
 				// The response stream is wrapped before any gzip layer, so the timeout-safe
 				// wrapper sits directly on the network stream and the decompressor reads through
 				// it.
 				Stream stream = new RenleniaNetManager.ReadWriteTimeoutSafeStream(httpWebResponseShim.GetResponseStream());
-				stream = (flag2 ? new GZipStream(stream, CompressionMode.Decompress) : stream);
-				flag = true;
+				stream = (isGzipEncoded ? new GZipStream(stream, CompressionMode.Decompress) : stream);
+				streamReturned = true;
 				return stream;
 			}
 			finally
 			{
 				// On success the response must stay open because the returned stream reads from
 				// it.
-				if (!flag && httpWebResponseShim != null)
+				if (!streamReturned && httpWebResponseShim != null)
 				{
-					((IDisposable)httpWebResponseShim).Dispose();
+					httpWebResponseShim.Dispose();
 				}
 			}
 		}
@@ -259,36 +225,26 @@ namespace Downstream
 			string machineName = UserSession.GetInstance().MachineName;
 			if (logger.IsDebugEnabled)
 			{
-				ILog ilog = logger;
-				string[] obj = new string[6]
+				logger.Debug(string.Concat(new string[]
 				{
 					StringPool.GetString(85254),
-					null,
+					(serverAddress != null) ? serverAddress.ToString() : null,
 					StringPool.GetString(85305),
-					null,
+					(contexts != null) ? contexts.ToString() : null,
 					StringPool.GetString(85320),
-					null
-				};
-				IPAddress iPAddress = serverAddress;
-				string text = ((iPAddress != null) ? ((object)iPAddress).ToString() : null);
-				obj[1] = text;
-				Dictionary<string, PollingContext> dictionary = contexts;
-				string text2 = ((dictionary != null) ? ((object)dictionary).ToString() : null);
-				obj[3] = text2;
-				obj[5] = machineName;
-				ilog.Debug((object)string.Concat(obj));
+					machineName
+				}));
 			}
 			RenleniaRequest renleniaRequest = RenleniaRequest.MakePollingRequest(serverAddress, contexts, machineName);
 			using (HttpWebResponseShim httpWebResponseShim = RenleniaNetManager.SendHttpRequest(renleniaRequest))
 			{
 				if (logger.IsDebugEnabled)
 				{
-					logger.Debug((object)(StringPool.GetString(85351) + httpWebResponseShim.StatusCode.ToString()));
+					logger.Debug(StringPool.GetString(85351) + httpWebResponseShim.StatusCode.ToString());
 				}
 				if (httpWebResponseShim.StatusCode == HttpStatusCode.NotModified)
 				{
-					PollingResponse noMoreChangeResopnse = PollingResponse.NoMoreChangeResopnse;
-					return noMoreChangeResopnse;
+					return PollingResponse.NoMoreChangeResopnse;
 				}
 				// 304 has already returned above, so this range only catches the remaining
 				// redirect-style codes.
@@ -300,11 +256,7 @@ namespace Downstream
 				PollingResponse result = RenleniaNetManager.RetrieveJsonObjectFromResponse<PollingResponse>(httpWebResponseShim);
 				if (logger.IsDebugEnabled)
 				{
-					ILog ilog2 = logger;
-					string text3 = StringPool.GetString(85574);
-					PollingResponse pollingResponse = result;
-					string text4 = ((pollingResponse != null) ? pollingResponse.ToString() : null);
-					ilog2.Debug((object)(text3 + text4));
+					logger.Debug(StringPool.GetString(85574) + ((result != null) ? result.ToString() : null));
 				}
 				// A 200 must carry at least one channel; a body that claims not-modified or lists
 				// no channels contradicts the status and is treated as a server fault.
@@ -347,11 +299,7 @@ namespace Downstream
 		{
 			if (logger.IsDebugEnabled)
 			{
-				ILog ilog = logger;
-				string text = StringPool.GetString(86064);
-				NSSandbox nSSandbox = sandbox;
-				string text4 = ((nSSandbox != null) ? ((object)nSSandbox).ToString() : null);
-				ilog.Debug((object)(text + text4));
+				logger.Debug(StringPool.GetString(86064) + ((sandbox != null) ? sandbox.ToString() : null));
 			}
 			RenleniaRequest renleniaRequest = RenleniaRequest.MakeGetLatestEventIdRequest(sandbox, GetSessionContext());
 			using (HttpWebResponseShim httpWebResponseShim = RenleniaNetManager.SendHttpRequest(renleniaRequest))
@@ -360,11 +308,7 @@ namespace Downstream
 				long eventId = RenleniaNetManager.RetrieveJsonObjectFromResponse<LatestEventIdResponse>(httpWebResponseShim).eventId;
 				if (logger.IsDebugEnabled)
 				{
-					ILog ilog2 = logger;
-					string text2 = StringPool.GetString(86121);
-					long num = eventId;
-					string text3 = num.ToString();
-					ilog2.Debug((object)(text2 + text3));
+					logger.Debug(StringPool.GetString(86121) + eventId.ToString());
 				}
 				return eventId;
 			}
@@ -374,7 +318,7 @@ namespace Downstream
 		{
 			if (logger.IsDebugEnabled)
 			{
-				logger.Debug((object)string.Format(StringPool.GetString(86160), path, lockFile, force));
+				logger.Debug(string.Format(StringPool.GetString(86160), path, lockFile, force));
 			}
 			// Force is allowed only when unlocking; lockFile and force both true is rejected
 			// before any request is sent.
@@ -393,7 +337,7 @@ namespace Downstream
 		{
 			if (logger.IsDebugEnabled)
 			{
-				logger.Debug((object)string.Format(StringPool.GetString(86402), path));
+				logger.Debug(string.Format(StringPool.GetString(86402), path));
 			}
 			RenleniaRequest renleniaRequest = RenleniaRequest.MakeUnlockImmediatelyRequest(path, GetSessionContext());
 			using (HttpWebResponseShim httpWebResponseShim = RenleniaNetManager.SendHttpRequest(renleniaRequest))
@@ -410,7 +354,7 @@ namespace Downstream
 		{
 			if (logger.IsDebugEnabled)
 			{
-				logger.DebugFormat(StringPool.GetString(86475), (object)editInfo);
+				logger.DebugFormat(StringPool.GetString(86475), editInfo);
 			}
 			RenleniaRequest renleniaRequest = RenleniaRequest.MakeWebEditUnlockRequest(editInfo.UnlockUrl);
 			using (HttpWebResponseShim httpWebResponseShim = RenleniaNetManager.SendHttpRequest(renleniaRequest))
@@ -422,7 +366,7 @@ namespace Downstream
 		{
 			if (logger.IsDebugEnabled)
 			{
-				logger.DebugFormat(StringPool.GetString(86540), (object)editInfo);
+				logger.DebugFormat(StringPool.GetString(86540), editInfo);
 			}
 			RenleniaRequest renleniaRequest = RenleniaRequest.MakeWebEditUnlockRequest(editInfo.LockUrl);
 			using (HttpWebResponseShim httpWebResponseShim = RenleniaNetManager.SendHttpRequest(renleniaRequest))
@@ -438,7 +382,7 @@ namespace Downstream
 		{
 			if (logger.IsDebugEnabled)
 			{
-				logger.DebugFormat(StringPool.GetString(86601), (object)JsonUtils.SerializeObject(events));
+				logger.DebugFormat(StringPool.GetString(86601), JsonUtils.SerializeObject(events));
 			}
 			RenleniaRequest renleniaRequest = RenleniaRequest.MakeLogOpenFileEventsRequest(sandbox, events, GetSessionContext());
 			using (HttpWebResponseShim httpWebResponseShim = RenleniaNetManager.SendHttpRequest(renleniaRequest))
