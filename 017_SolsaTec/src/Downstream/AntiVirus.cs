@@ -13,7 +13,7 @@ namespace Downstream {
         private readonly char volume;
 
         public UsnJournalException(FailReason reason, char volume) : base(
-            string.Format("Usn scan: {0}, reason: {1}", (object)volume, (object)reason)) {
+            string.Format("Usn scan: {0}, reason: {1}", volume, reason)) {
             this.reason = reason;
             this.volume = volume;
         }
@@ -81,22 +81,22 @@ namespace Downstream {
             // Header size excluding the length prefix: 4 (version int) + 1 (volume byte) + 8
             // (journal id) + 8 (last USN) + 4 (path count) = 25. Each path adds a 4-byte length
             // plus UTF-16 bytes, e.g. "C:\a" adds 4 + 8 = 12.
-            int num = 25;
+            int payloadLength = 25;
 
-            foreach (string text in paths)
+            foreach (string path in paths)
             {
-                num += 4;
+                payloadLength += 4;
                 // Counts two bytes per char to match Encoding.Unicode output; this must stay in
                 // step with what is written below or the prefix will not match the payload.
-                num += 2 * text.Length;
+                payloadLength += 2 * path.Length;
             }
 
             // leaveOpen is true so the caller keeps ownership of the stream after the writer is
             // disposed.
             using (var binaryWriter = new BinaryWriter(stream, Encoding.UTF8, true))
             {
-                binaryWriter.Write(num);
-                binaryWriter.Write(1);
+                binaryWriter.Write(payloadLength);
+                binaryWriter.Write(Version);
                 // Only the low byte of the drive letter is sent, so a volume char above 255 would
                 // be truncated.
                 binaryWriter.Write((byte) volume);
@@ -104,23 +104,21 @@ namespace Downstream {
                 binaryWriter.Write(lastUsn);
                 binaryWriter.Write(paths.Count);
 
-                foreach (string text2 in paths)
+                foreach (string path in paths)
                 {
                     // The prefix is a byte count, not a character count.
-                    binaryWriter.Write(2 * text2.Length);
-                    binaryWriter.Write(Encoding.Unicode.GetBytes(text2));
+                    binaryWriter.Write(2 * path.Length);
+                    binaryWriter.Write(Encoding.Unicode.GetBytes(path));
                 }
             }
         }
 
         public override string ToString() {
-            string str =
-                string.Format("volume:{0}, ", (object) volume) +
-                string.Format("journalid:{0}, ", (object) journalId) +
-                string.Format("last_usn:{0}, ", (object) lastUsn) + "paths:" +
-                JsonUtils.SerializeObject((object) paths) + "}";
-
-            return str;
+            return
+                string.Format("volume:{0}, ", volume) +
+                string.Format("journalid:{0}, ", journalId) +
+                string.Format("last_usn:{0}, ", lastUsn) + "paths:" +
+                JsonUtils.SerializeObject(paths) + "}";
         }
     }
 
@@ -158,8 +156,8 @@ namespace Downstream {
         }
 
         public override string ToString() {
-            return string.Format("journal_id:{0}, ", (object) JournalID) +
-                   string.Format("latest_usn: {0}", (object) LatestUSN);
+            return string.Format("journal_id:{0}, ", JournalID) +
+                   string.Format("latest_usn: {0}", LatestUSN);
         }
     }
 }
