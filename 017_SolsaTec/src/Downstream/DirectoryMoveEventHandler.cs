@@ -61,15 +61,15 @@ namespace Downstream
                 handler = _moveDir;
             }
 
-            var b = handler.HandleEvent(curCmd);
-            if (b)
+            var accepted = handler.HandleEvent(curCmd);
+            if (accepted)
             {
                 // Only accepted commands move the id chain forward, so a refused command leaves
                 // the next expected id unchanged.
                 _previous = curCmd;
             }
 
-            return b;
+            return accepted;
         }
 
         public static bool IsDirectoryCreated(ServerAppCommand c)

@@ -88,7 +88,7 @@ namespace Downstream
                         // listing.
                         if (latestEventId - savedEventId > 20_000)
                         {
-                            Log.Info((object)(latestEventId - savedEventId + " seconds has passed since the last downloading event. event id will be invalid."));
+                            Log.Info(latestEventId - savedEventId + " seconds has passed since the last downloading event. event id will be invalid.");
                             pollingEnabled = false;
                             PropertyDAO.Delete(RenleniaDb.Instance, tableName, "was_pooling_event_stream_enabled");
                             continue;
@@ -105,7 +105,7 @@ namespace Downstream
                     // stale id. Any other request error propagates.
                     if ("FILESTORE_EVENTS_NOT_AVAILABLE".Equals(ex.ErrorCode))
                     {
-                        Log.Info((object)"event is not available anymore. resync all.", (Exception)ex);
+                        Log.Info("event is not available anymore. resync all.", ex);
                         pollingEnabled = false;
                         PropertyDAO.Delete(RenleniaDb.Instance, tableName, "was_pooling_event_stream_enabled");
                     }
@@ -132,7 +132,7 @@ namespace Downstream
         {
             List<DownstreamObjectCommand> result = new List<DownstreamObjectCommand>();
             command.ListingPath = command.RenleniaPath;
-            result.AddRange((IEnumerable<DownstreamObjectCommand>)VisitAllDescendants(context, command, command.RenleniaPath));
+            result.AddRange(VisitAllDescendants(context, command, command.RenleniaPath));
             return result;
         }
 
@@ -144,13 +144,7 @@ namespace Downstream
         {
             if (Log.IsDebugEnabled)
             {
-                log4net.ILog logger = Log;
-                string prefix = "visitAllDescendants: ";
-
-                RenleniaPath path = rootPath;
-
-                string pathText = (path != null ? path.ToString() : null);
-                logger.Debug((object)(prefix + pathText));
+                Log.Debug("visitAllDescendants: " + (rootPath != null ? rootPath.ToString() : null));
             }
             List<DownstreamObjectCommand> result = new List<DownstreamObjectCommand>();
             // The listing stops and returns an empty result when HasReadAccess is true for the
@@ -177,14 +171,14 @@ namespace Downstream
             // This counts directories listed so far, including the root. Under FIRST_SYNC_LEVEL, a
             // subfolder found after the threshold count of listings is marked on demand instead of
             // being descended.
-            int num = 0;
+            int listedDirCount = 0;
             while (renleniaPaths.Count > 0)
             {
                 RenleniaPath renleniaPath = renleniaPaths.Dequeue();
                 // ListingPath tracks the folder currently being listed.
                 command.ListingPath = renleniaPath;
                 List<DownstreamObjectCommand> downstreamObjectCommands = ListDirectoryWithRetry(renleniaPath);
-                num++;
+                listedDirCount++;
                 foreach (DownstreamObjectCommand downstreamObjectCommand in downstreamObjectCommands)
                 {
                     result.Add(downstreamObjectCommand);
@@ -194,35 +188,35 @@ namespace Downstream
                         // path. Other folders are still returned as commands but are not listed.
                         if (context.IsAncestorOfReadablePath(downstreamObjectCommand.RenleniaPath, true))
                         {
-                            string str = downstreamObjectCommand.RenleniaPath.ToAbsolutePath();
+                            string absolutePath = downstreamObjectCommand.RenleniaPath.ToAbsolutePath();
                             if (CloudFileUtils.IsCloudFileEnabled)
                             {
-                                if (CloudFileUtils.IsOnDemandPopulationDir(str))
+                                if (CloudFileUtils.IsOnDemandPopulationDir(absolutePath))
                                 {
                                     // A folder already marked for on-demand population is returned
                                     // but not descended.
                                     continue;
                                 }
-                                bool flag2 = false;
+                                bool populateOnDemand = false;
                                 switch (CloudFileUtils.OnDemandPopulationPolicy)
                                 {
                                     case SyvoNor.OnDemandPopulationPolicy.CONTINUOUS:
-                                        flag2 = true;
+                                        populateOnDemand = true;
                                         break;
                                     case SyvoNor.OnDemandPopulationPolicy.FIRST_SYNC_LEVEL:
-                                        flag2 = num >= CloudFileUtils.OnDemandPopulationConvertThreshold;
+                                        populateOnDemand = listedDirCount >= CloudFileUtils.OnDemandPopulationConvertThreshold;
                                         break;
                                     case SyvoNor.OnDemandPopulationPolicy.MANUAL:
-                                        flag2 = false;
+                                        populateOnDemand = false;
                                         break;
                                 }
                                 // A folder is marked on demand only if it does not yet exist
                                 // locally. Existing folders are always descended so their contents
                                 // stay in sync.
-                                if (context.IsPlaceholder && CloudFileUtils.IsOnDemandPopulationEnabled & flag2 && !Directory.Exists(str))
+                                if (context.IsPlaceholder && CloudFileUtils.IsOnDemandPopulationEnabled & populateOnDemand && !Directory.Exists(absolutePath))
                                 {
                                     downstreamObjectCommand.PopulateOnDemand = true;
-                                    Log.Info((object)("Object marked as on-demand: " + str));
+                                    Log.Info("Object marked as on-demand: " + absolutePath);
                                     continue;
                                 }
                             }
@@ -261,7 +255,7 @@ namespace Downstream
                 {
                     if (Log.IsInfoEnabled)
                     {
-                        Log.Info((object)"Failed to visit descendant", (Exception)ex);
+                        Log.Info("Failed to visit descendant", ex);
                     }
                     connectionRetryTimer = WaitForRetry(connectionRetryTimer);
                     continue;

@@ -30,7 +30,7 @@ namespace Downstream
         {
             NSSandbox sandbox = command.RenleniaPath.Sandbox;
             NSSandboxContext context = SandboxRegistry.SandboxRegistry.Instance.GetContext(sandbox);
-            Log.Info((object)string.Format("unbinding sandbox {0}.", (object)sandbox));
+            Log.Info(string.Format("unbinding sandbox {0}.", sandbox));
             if (MirrorHelper.IsMirrorSandbox(sandbox) || command.DoNotTranslateToMirror)
             {
                 SandboxManager.UnbindSandbox(context, journalWatchCoordinator);

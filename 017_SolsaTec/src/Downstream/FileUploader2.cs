@@ -25,18 +25,18 @@ namespace Downstream
 		/// </summary>
 		protected void CommitFileObject(RenleniaObject.Builder builder, string sigFilePath, long sigFileCrc32, FileStream fileStream)
 		{
-			bool flag = false;
+			bool committed = false;
 			SignatureEntry signature = null;
 			try
 			{
 				signature = CreateSignature(sigFilePath, sigFileCrc32, fileStream, builder.NsPath);
 				builder.SigFilePath(signature.Path).SigFileCRC32(signature.Size);
 				ApiEndpoints.SaveObject(builder.Build());
-				flag = true;
+				committed = true;
 			}
 			finally
 			{
-				if (!flag && signature != null)
+				if (!committed && signature != null)
 				{
 					SyvoNor.Utils.IOUtils.DeleteFileQuietly(signature.Path);
 				}
@@ -49,8 +49,8 @@ namespace Downstream
 		/// </summary>
 		protected UpdateMetaDataResult CreateRemoteFile(ContentDigest localDigest, RenleniaPath path, UploadPlan plan, FileFingerprint fingerprint)
 		{
-			long num = SyvoNor.Utils.DateTimeUtils.UtcTicksToUnixEpochSeconds(fingerprint.LastWriteTimeUTCTicks);
-			num = ((num < 0) ? 0 : num);
+			long mtimeSeconds = SyvoNor.Utils.DateTimeUtils.UtcTicksToUnixEpochSeconds(fingerprint.LastWriteTimeUTCTicks);
+			mtimeSeconds = ((mtimeSeconds < 0) ? 0 : mtimeSeconds);
 			CreateFileParam uploadParam = default(CreateFileParam);
 			ContentDigest digest = localDigest;
 			// When the server stored a different digest, that digest describes the remote content,
@@ -58,12 +58,12 @@ namespace Downstream
 			// for both.
 			if (plan.ServerDigest != null)
 			{
-				uploadParam.exAttr = new ExAttribute(localDigest.Length, localDigest.HashBase64, num);
+				uploadParam.exAttr = new ExAttribute(localDigest.Length, localDigest.HashBase64, mtimeSeconds);
 				digest = plan.ServerDigest;
 			}
 			else
 			{
-				uploadParam.exAttr = new ExAttribute(num);
+				uploadParam.exAttr = new ExAttribute(mtimeSeconds);
 			}
 			uploadParam.size = digest.Length;
 			uploadParam.hashBase64 = digest.HashBase64;
@@ -98,7 +98,7 @@ namespace Downstream
 				ContentDigest digest = digestBuilder.Digest;
 				if (Log.IsDebugEnabled)
 				{
-					Log.Debug((object)("boolToString(isLocalFileReadable): True, localFileHashBase64:" + digest.HashBase64));
+					Log.Debug("boolToString(isLocalFileReadable): True, localFileHashBase64:" + digest.HashBase64);
 				}
 				// Empty files skip the dedup lookup and always take the normal upload path. The
 				// history records 0 transferred bytes for a server-side copy.
@@ -116,20 +116,16 @@ namespace Downstream
 					}
 					if (Log.IsDebugEnabled)
 					{
-						ILog log = Log;
-						RenleniaPath renleniaPath = path;
-						string value2 = ((renleniaPath != null) ? renleniaPath.ToString() : null);
-						string value3 = value2 + "sending " + ((!plan.Compressible) ? "fullObject" : " blockList") + " for file:";
-						log.Debug((object)value3);
+						Log.Debug(((path != null) ? path.ToString() : null) + "sending " + ((!plan.Compressible) ? "fullObject" : " blockList") + " for file:");
 					}
 					UpdateMetaDataResult updateMetaDataResult = CreateRemoteFile(digest, path, plan, fingerprint);
 					string absolutePath = path.ToAbsolutePath();
-					bool flag = MirrorHelper.IsPathInMirror(absolutePath);
-					bool flag2 = EvroTorPlaceholder.IsPlaceholder(absolutePath);
-					bool flag3 = ItemPinHelper.IsDataPinned(path);
+					bool inMirror = MirrorHelper.IsPathInMirror(absolutePath);
+					bool isPlaceholder = EvroTorPlaceholder.IsPlaceholder(absolutePath);
+					bool isPinned = ItemPinHelper.IsDataPinned(path);
 					// Cache space is used only for mirrored paths that are neither placeholders
 					// nor pinned.
-					bool useCacheSpace = flag && !flag2 && !flag3;
+					bool useCacheSpace = inMirror && !isPlaceholder && !isPinned;
 					RenleniaObject.Builder builder = RenleniaObject.Builder.FileBuilder(updateMetaDataResult.path, fingerprint, updateMetaDataResult.version, digest.HashBase64).UseCacheSpace(useCacheSpace);
 					// When the server digest differs, no signature is built and the server digest
 					// is kept as LocalExAttr.
@@ -137,7 +133,7 @@ namespace Downstream
 					{
 						if (Log.IsDebugEnabled)
 						{
-							Log.Debug((object)"setting local_exAttr");
+							Log.Debug("setting local_exAttr");
 						}
 						ContentDigest serverDigest = plan.ServerDigest;
 						builder.LocalExAttr(new LocalNSExAttribute(serverDigest.Length, serverDigest.HashBase64));
@@ -184,15 +180,11 @@ namespace Downstream
 				// error code is rethrown.
 				if (ex.ErrorCode.Equals("E_LOCKED"))
 				{
-					ILog log = Log;
-					string value = "Someone else locked this file:" + path;
-					log.Warn((object)value, (Exception)ex);
+					Log.Warn("Someone else locked this file:" + path, ex);
 				}
 				else if (ex.ErrorCode.Equals("E_NOT_LOCKED"))
 				{
-					ILog log2 = Log;
-					string value2 = "It's NOT locked by us. " + path;
-					log2.Warn((object)value2, (Exception)ex);
+					Log.Warn("It's NOT locked by us. " + path, ex);
 				}
 				else
 				{
@@ -200,9 +192,7 @@ namespace Downstream
 					{
 						throw;
 					}
-					ILog log3 = Log;
-					string value3 = "File not existed. No need to lock it. " + path;
-					log3.Warn((object)value3, (Exception)ex);
+					Log.Warn("File not existed. No need to lock it. " + path, ex);
 				}
 				return false;
 			}
@@ -210,10 +200,10 @@ namespace Downstream
 
 		private bool TryMoveByFileRefNum(RenleniaPath path, FileStream fileStream, FileFingerprint fingerprint)
 		{
-			long num;
-			if (SyvoNor.Utils.NTFSUtils.TryGetFileReferenceNumber(path.ToAbsolutePath(), out num))
+			long fileRefNum;
+			if (SyvoNor.Utils.NTFSUtils.TryGetFileReferenceNumber(path.ToAbsolutePath(), out fileRefNum))
 			{
-				RenleniaObject objectByFileRefNum = RenleniaObjectDAO.GetObjectByFileRefNum(path.Sandbox, num);
+				RenleniaObject objectByFileRefNum = RenleniaObjectDAO.GetObjectByFileRefNum(path.Sandbox, fileRefNum);
 				if (objectByFileRefNum != null && CanMoveFrom(objectByFileRefNum.NsPath))
 				{
 					// ClearSigInfo drops the old signature path so the clone never points at the
@@ -251,7 +241,7 @@ namespace Downstream
 			{
 				return TryMoveByFileRefNum(path, fileStream, fingerprint);
 			}
-			bool flag = ItemPinHelper.IsDataPinned(path);
+			bool isPinned = ItemPinHelper.IsDataPinned(path);
 			// First pass: renaming takes the source away from its old path, so it needs read-write
 			// access and CanMoveFrom, which also requires that no local file exists at the source
 			// path.
@@ -261,15 +251,15 @@ namespace Downstream
 				{
 					if (Log.IsDebugEnabled)
 					{
-						Log.Debug((object)string.Format("It seems we can we copied from existing file({0}) to new file({1}) on server", item.NsPath, path));
+						Log.Debug(string.Format("It seems we can we copied from existing file({0}) to new file({1}) on server", item.NsPath, path));
 					}
 					try
 					{
 						UpdateMetaDataResult updateMetaDataResult = ApiEndpoints.RenameObject(path, item);
 						string absolutePath = updateMetaDataResult.path.ToAbsolutePath();
-						bool flag2 = MirrorHelper.IsPathInMirror(absolutePath);
-						bool flag3 = EvroTorPlaceholder.IsPlaceholder(absolutePath);
-						bool useCacheSpace = flag2 && !flag3 && !flag;
+						bool inMirror = MirrorHelper.IsPathInMirror(absolutePath);
+						bool isPlaceholder = EvroTorPlaceholder.IsPlaceholder(absolutePath);
+						bool useCacheSpace = inMirror && !isPlaceholder && !isPinned;
 						RenleniaObject.Builder builder = RenleniaObject.Builder.FileBuilder(updateMetaDataResult.path, fingerprint, updateMetaDataResult.version, item.SHA256HashBase64).LocalExAttr(item.LocalExAttr).IsImage(item.IsImage).ThumbnailId(item.ThumbnailId)
 							.UseCacheSpace(useCacheSpace);
 						// The signature is rebuilt from the source's signature only when the
@@ -299,44 +289,44 @@ namespace Downstream
 				}
 			}
 			// Second pass: only read access is needed, so the server is asked to copy the object
-			// to the new path (item2.Version pins the source revision) and the source is left in
+			// to the new path (item.Version pins the source revision) and the source is left in
 			// place.
-			foreach (RenleniaObject item2 in sameRenleniaObjects)
+			foreach (RenleniaObject item in sameRenleniaObjects)
 			{
-				if (SandboxACL.HasReadCap(nSSandboxContext.GetPathCaps(item2.NsPath)))
+				if (SandboxACL.HasReadCap(nSSandboxContext.GetPathCaps(item.NsPath)))
 				{
 					if (Log.IsDebugEnabled)
 					{
-						Log.Debug((object)string.Format("It seems we can we copied from existing file({0}) to new file({1}) on server(2)", item2.NsPath, path));
+						Log.Debug(string.Format("It seems we can we copied from existing file({0}) to new file({1}) on server(2)", item.NsPath, path));
 					}
 					try
 					{
-						UpdateMetaDataResult updateMetaDataResult2 = ApiEndpoints.MoveObject(path, item2.NsPath, item2.Version);
-						string absolutePath2 = updateMetaDataResult2.path.ToAbsolutePath();
-						bool flag4 = MirrorHelper.IsPathInMirror(absolutePath2);
-						bool flag5 = EvroTorPlaceholder.IsPlaceholder(absolutePath2);
-						bool useCacheSpace2 = flag4 && !flag5 && !flag;
-						RenleniaObject.Builder builder2 = RenleniaObject.Builder.FileBuilder(updateMetaDataResult2.path, fingerprint, updateMetaDataResult2.version, item2.SHA256HashBase64).LocalExAttr(item2.LocalExAttr).IsImage(item2.IsImage).ThumbnailId(item2.ThumbnailId)
-							.UseCacheSpace(useCacheSpace2);
-						if (!item2.IsServerObjectDiffernt)
+						UpdateMetaDataResult updateMetaDataResult = ApiEndpoints.MoveObject(path, item.NsPath, item.Version);
+						string absolutePath = updateMetaDataResult.path.ToAbsolutePath();
+						bool inMirror = MirrorHelper.IsPathInMirror(absolutePath);
+						bool isPlaceholder = EvroTorPlaceholder.IsPlaceholder(absolutePath);
+						bool useCacheSpace = inMirror && !isPlaceholder && !isPinned;
+						RenleniaObject.Builder builder = RenleniaObject.Builder.FileBuilder(updateMetaDataResult.path, fingerprint, updateMetaDataResult.version, item.SHA256HashBase64).LocalExAttr(item.LocalExAttr).IsImage(item.IsImage).ThumbnailId(item.ThumbnailId)
+							.UseCacheSpace(useCacheSpace);
+						if (!item.IsServerObjectDiffernt)
 						{
-							CommitFileObject(builder2, item2.SigFileAbsolutePath, item2.SigFileCRC32, fileStream);
+							CommitFileObject(builder, item.SigFileAbsolutePath, item.SigFileCRC32, fileStream);
 						}
 						else
 						{
-							ApiEndpoints.SaveObject(builder2.Build());
+							ApiEndpoints.SaveObject(builder.Build());
 						}
 						return true;
 					}
-					catch (RequestException ex2)
+					catch (RequestException ex)
 					{
-						if (!"E_BAD_PARAM".Equals(ex2.ErrorCode))
+						if (!"E_BAD_PARAM".Equals(ex.ErrorCode))
 						{
 							throw;
 						}
 						if (Log.IsDebugEnabled)
 						{
-							Log.DebugFormat("Failed copy now due to error:{0}, dest:{1}, src:{2}", ex2, item2.NsPath, path);
+							Log.DebugFormat("Failed copy now due to error:{0}, dest:{1}, src:{2}", ex, item.NsPath, path);
 						}
 					}
 				}

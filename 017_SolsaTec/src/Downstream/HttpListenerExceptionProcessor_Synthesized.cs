@@ -87,21 +87,21 @@ namespace Downstream
 
 			}
 
-			using Dictionary<EventCursor.CursorKey, EventCursor>.ValueCollection.Enumerator enumerator2 = cursors.Values.GetEnumerator();
+			using Dictionary<EventCursor.CursorKey, EventCursor>.ValueCollection.Enumerator cursorEnumerator = cursors.Values.GetEnumerator();
 
-			while (enumerator2.MoveNext())
+			while (cursorEnumerator.MoveNext())
 
 			{
 
-				EventCursor current2 = enumerator2.Current;
+				EventCursor cursor = cursorEnumerator.Current;
 
-				current2.Process();
+				cursor.Process();
 
-				result.AddRange(current2.Export());
+				result.AddRange(cursor.Export());
 
 				// After each batch every cursor is exported and reset, so grouping never spans two
 				// batches.
-				current2.Reset();
+				cursor.Reset();
 
 			}
 
@@ -304,7 +304,7 @@ namespace Downstream
 
 			{
 
-				long num = 0L;
+				long difference = 0L;
 
 				if (left.SrcPath.Sandbox.ID == right.SrcPath.Sandbox.ID)
 
@@ -313,25 +313,25 @@ namespace Downstream
 					// Within one sandbox events order by EventId, so events sharing a timestamp
 					// still keep server order; across sandboxes only Timestamp and then SrcPath
 					// decide.
-					num = left.EventId - right.EventId;
+					difference = left.EventId - right.EventId;
 
-					if (num != 0L)
+					if (difference != 0L)
 
 					{
 
-						return Math.Sign(num);
+						return Math.Sign(difference);
 
 					}
 
 				}
 
-				num = left.Timestamp - right.Timestamp;
+				difference = left.Timestamp - right.Timestamp;
 
-				if (num != 0L)
+				if (difference != 0L)
 
 				{
 
-					return Math.Sign(num);
+					return Math.Sign(difference);
 
 				}
 
@@ -354,30 +354,30 @@ namespace Downstream
 
 		{
 
-			Dictionary<SolsaTec.Common.RenleniaPath, object> dictionary = new Dictionary<SolsaTec.Common.RenleniaPath, object>();
+			Dictionary<SolsaTec.Common.RenleniaPath, object> movedPaths = new Dictionary<SolsaTec.Common.RenleniaPath, object>();
 
-			int num = 0;
+			int index = 0;
 
-			while (num < events.Count)
+			while (index < events.Count)
 
 			{
 
-				SolsaTec.Event.DownstreamEvent downstreamEvent = events[num];
+				SolsaTec.Event.DownstreamEvent downstreamEvent = events[index];
 
 				if (downstreamEvent.Type != SolsaTec.Common.OperationType.Move && !IsMoveXip(downstreamEvent.Type))
 
 				{
 
-					num++;
+					index++;
 
 				}
 
-				else if (dictionary.ContainsKey(downstreamEvent.SrcPath))
+				else if (movedPaths.ContainsKey(downstreamEvent.SrcPath))
 
 				{
 
-					// No increment here: RemoveAt shifts the next element into index num.
-					events.RemoveAt(num);
+					// No increment here: RemoveAt shifts the next element into the same index.
+					events.RemoveAt(index);
 
 				}
 
@@ -385,13 +385,13 @@ namespace Downstream
 
 				{
 
-					dictionary.Add(downstreamEvent.SrcPath, null);
+					movedPaths.Add(downstreamEvent.SrcPath, null);
 
 					if (IsMoveXip(downstreamEvent.Type))
 
 					{
 
-						events.RemoveAt(num);
+						events.RemoveAt(index);
 
 					}
 
@@ -399,7 +399,7 @@ namespace Downstream
 
 					{
 
-						num++;
+						index++;
 
 					}
 
@@ -539,17 +539,17 @@ namespace Downstream
 
 			List<SolsaTec.Event.DownstreamEvent> list = new List<SolsaTec.Event.DownstreamEvent>();
 
-			int num = commands.Count - 1;
+			int index = commands.Count - 1;
 
-			while (num >= 0)
+			while (index >= 0)
 
 			{
 
-				if (commands[num].ObjectType == SolsaTec.Common.ObjectType.DIRECTORY)
+				if (commands[index].ObjectType == SolsaTec.Common.ObjectType.DIRECTORY)
 
 				{
 
-					ExportDirectory(ref num, out var directoryEvent);
+					ExportDirectory(ref index, out var directoryEvent);
 
 					list.Add(directoryEvent);
 
@@ -559,9 +559,9 @@ namespace Downstream
 
 				{
 
-					list.Add(new SolsaTec.Event.DownstreamEvent(commands[num]));
+					list.Add(new SolsaTec.Event.DownstreamEvent(commands[index]));
 
-					num--;
+					index--;
 
 				}
 

@@ -22,50 +22,50 @@ namespace Downstream
             Preconditions.CheckArgument(command is UpstreamRevertMoveCommand, StringPool.GetString(136254));
             UpstreamRevertMoveCommand upstreamRevertMoveCommand = (UpstreamRevertMoveCommand)command;
             RenleniaPath path = upstreamRevertMoveCommand.SrcPath;
-            RenleniaPath path2 = upstreamRevertMoveCommand.DestPath;
-            string path3 = path.ToAbsolutePath();
-            var dstAbsolutePath = path2.ToAbsolutePath();
+            RenleniaPath destPath = upstreamRevertMoveCommand.DestPath;
+            string srcAbsolutePath = path.ToAbsolutePath();
+            var dstAbsolutePath = destPath.ToAbsolutePath();
             // The move back is skipped when the destination is already occupied or the source
             // folder no longer exists.
             if (File.Exists(dstAbsolutePath) || Directory.Exists(dstAbsolutePath))
             {
                 if (Log.IsDebugEnabled)
                 {
-                    Log.Debug(string.Format(StringPool.GetString(136295), path2, path));
+                    Log.Debug(string.Format(StringPool.GetString(136295), destPath, path));
                 }
             }
-            else if (!Directory.Exists(path3))
+            else if (!Directory.Exists(srcAbsolutePath))
             {
                 if (Log.IsDebugEnabled)
                 {
-                    Log.Debug(string.Format(StringPool.GetString(136431), path2, path));
+                    Log.Debug(string.Format(StringPool.GetString(136431), destPath, path));
                 }
             }
             else
             {
                 // The root can never be a move target, since it has no parent.
-                Preconditions.CheckState(!path2.IsRoot, StringPool.GetString(136573));
+                Preconditions.CheckState(!destPath.IsRoot, StringPool.GetString(136573));
                 try
                 {
                     // If the parent directory cannot be created, the revert is abandoned with a
                     // warning and no exception is thrown.
-                    EnsureParentDirectory(path2);
+                    EnsureParentDirectory(destPath);
                 }
                 catch (Exception ex)
                 {
-                    Log.Warn(string.Format(StringPool.GetString(136616), path2, path, path2), ex);
+                    Log.Warn(string.Format(StringPool.GetString(136616), destPath, path, destPath), ex);
                     return;
                 }
 
                 // A failed move is only logged, so the command is never retried from here.
                 try
                 {
-                    IOUtils.MoveDirectory(path3, dstAbsolutePath);
-                    Log.Info(string.Format(StringPool.GetString(136800), path2, path));
+                    IOUtils.MoveDirectory(srcAbsolutePath, dstAbsolutePath);
+                    Log.Info(string.Format(StringPool.GetString(136800), destPath, path));
                 }
-                catch (Exception ex2)
+                catch (Exception ex)
                 {
-                    Log.Warn(string.Format(StringPool.GetString(136879), path2, path), ex2);
+                    Log.Warn(string.Format(StringPool.GetString(136879), destPath, path), ex);
                 }
             }
         }

@@ -45,10 +45,10 @@ namespace Downstream
 
 		public ServerEndpoint(EpServerInfo primary, EpServerInfo secondary, string basePath)
 		{
-			string text = Preconditions.CheckNotNull(basePath, StringPool.GetString(202639));
+			Preconditions.CheckNotNull(basePath, StringPool.GetString(202639));
 			Preconditions.CheckArgument(basePath.EndsWith(StringPool.GetString(48275)), basePath + StringPool.GetString(202672));
 			Preconditions.CheckNotNull(primary.HostName);
-			string text2 = Preconditions.CheckNotNull(primary.ProtoScheme);
+			Preconditions.CheckNotNull(primary.ProtoScheme);
 			this.primary = primary;
 			this.secondary = secondary;
 			this.basePath = basePath;
@@ -63,7 +63,7 @@ namespace Downstream
 			this.primary = new EpServerInfo(primaryHostName, primaryScheme);
 			// The secondary host is optional, and default(EpServerInfo) stands for "no backup".
 			this.secondary = ((secondaryHostName != null) ? new EpServerInfo(secondaryHostName, secondaryScheme) : default(EpServerInfo));
-			string text = Preconditions.CheckNotNull(basePath, StringPool.GetString(202639));
+			Preconditions.CheckNotNull(basePath, StringPool.GetString(202639));
 			Preconditions.CheckArgument(basePath.EndsWith(StringPool.GetString(48275)), basePath + StringPool.GetString(202672));
 			this.basePath = basePath;
 		}
@@ -74,7 +74,7 @@ namespace Downstream
 		/// </summary>
 		public static ServerEndpoint FromUrl(string url)
 		{
-			string text = Preconditions.CheckNotNull(url);
+			Preconditions.CheckNotNull(url);
 			Uri uri = null;
 			// The check runs on the raw input before a scheme is added, so input that already
 			// carries a scheme or a path is rejected here.
@@ -148,11 +148,11 @@ namespace Downstream
 
 		public override int GetHashCode()
 		{
-			int num = 31;
-			int num2 = 23;
+			int seed = 31;
+			int multiplier = 23;
 			// With the seed 31 and multiplier 23, fields combine in order, so swapping primary and
 			// secondary changes the hash.
-			return ((num * num2 + Primary.GetHashCode()) * num2 + Secondary.GetHashCode()) * num2 + BasePath.GetHashCode();
+			return ((seed * multiplier + Primary.GetHashCode()) * multiplier + Secondary.GetHashCode()) * multiplier + BasePath.GetHashCode();
 		}
 	}
 }

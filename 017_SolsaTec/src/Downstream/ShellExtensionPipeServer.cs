@@ -398,8 +398,7 @@ namespace Downstream
                     // A path under a mirror link is resolved again as the linked sandbox's local
                     // root. The recursion ends because a sandbox root resolves through a sandbox
                     // context rather than another link.
-                    var req2 = NamedPipeFrame.NewFrameWithBody(req.MagicNumber, req.Code, Encoding.Unicode.GetBytes(sbox.LocalAbsPath));
-                    return ResolvePathStatusFrame(req2);
+                    return ResolvePathStatusFrame(NamedPipeFrame.NewFrameWithBody(req.MagicNumber, req.Code, Encoding.Unicode.GetBytes(sbox.LocalAbsPath)));
                 }
             }
 

@@ -125,60 +125,59 @@ namespace Downstream
 
         private NamedPipeFrame GetSyncStatus(NamedPipeFrame request)
         {
-            string text;
+            string body;
             // A null or empty body gives an empty string, which later yields status 165.
             if (request.Body == null || request.Body.Length == 0)
             {
-                text = string.Empty;
+                body = string.Empty;
             }
             else
             {
-                text = StringUtils.UTF8BytesToString(request.Body);
+                body = StringUtils.UTF8BytesToString(request.Body);
             }
 
-            string text2 = text;
-            string str = UserSession.GetCurrent().UserName ??
+            string userName = UserSession.GetCurrent().UserName ??
                         StringPool.GetString(53430);
             // The caller must end its body with the URL-safe Base64 of the current user name. A
             // mismatch means it belongs to another session, so it gets 165, the same as an empty
             // body.
-            string text3 = StringUtils.BytesToURLSafeBase64String(System.Text.Encoding.UTF8.GetBytes(str));
-            byte b;
+            string userNameSuffix = StringUtils.BytesToURLSafeBase64String(System.Text.Encoding.UTF8.GetBytes(userName));
+            byte status;
             // Order sets precedence. Paused wins over error or offline, and any error state wins
             // over syncing. 162 covers both "session not ready" and "syncing".
-            if (string.IsNullOrEmpty(text2))
+            if (string.IsNullOrEmpty(body))
             {
-                b = 165;
+                status = 165;
             }
-            else if (!text2.EndsWith(text3))
+            else if (!body.EndsWith(userNameSuffix))
             {
-                b = 165;
+                status = 165;
             }
             else if (!UserSession.IsInited)
             {
-                b = 162;
+                status = 162;
             }
             else if (UserSession.GetCurrent().IsPaused)
             {
-                b = 163;
+                status = 163;
             }
             else if (UserSession.GetCurrent().IsError ||
                      UserSession.GetCurrent().IsTrafficRateExhausted ||
                      UserSession.GetCurrent().IsAuthFailed ||
                      !RenleniaNetManager.IsOnline)
             {
-                b = 164;
+                status = 164;
             }
             else if (UserSession.GetCurrent().IsSyncing)
             {
-                b = 162;
+                status = 162;
             }
             else
             {
-                b = 161;
+                status = 161;
             }
 
-            return NamedPipeFrame.NewEmptyFrame(request.MagicNumber, b);
+            return NamedPipeFrame.NewEmptyFrame(request.MagicNumber, status);
         }
 
         private NamedPipeFrame GetUserType(NamedPipeFrame request)
@@ -255,9 +254,9 @@ namespace Downstream
 
                 namedPipeFrame = NamedPipeFrame.NewEmptyFrame(request.MagicNumber, this.cachedStatus.Value);
             }
-            catch (Exception ex2)
+            catch (Exception ex)
             {
-                Log.Warn(StringPool.GetString(53526), ex2);
+                Log.Warn(StringPool.GetString(53526), ex);
                 return NamedPipeFrame.NewEmptyFrame(request.MagicNumber, 226);
             }
 

@@ -128,23 +128,23 @@ internal class UpstreamCommandProcessor
 		default:
 		{
 			CheckSandbox(command.RenleniaPath);
-			string text = command.RenleniaPath.ToAbsolutePath();
-			bool flag;
-			if (Pri.LongPath.File.Exists(text))
+			string absolutePath = command.RenleniaPath.ToAbsolutePath();
+			bool handled;
+			if (Pri.LongPath.File.Exists(absolutePath))
 			{
-				flag = HandleExistingFile(command);
+				handled = HandleExistingFile(command);
 			}
-			else if (Pri.LongPath.Directory.Exists(text))
+			else if (Pri.LongPath.Directory.Exists(absolutePath))
 			{
-				flag = HandleExistingDirectory(command);
+				handled = HandleExistingDirectory(command);
 			}
 			else
 			{
-				flag = HandleMissingPath(command);
+				handled = HandleMissingPath(command);
 			}
 			// A false result means the command was handed on to the delete queue or did nothing.
 			// In that case the lock stays until the work really completes.
-			if (flag)
+			if (handled)
 			{
 				UnlockIfLockedHere(command.RenleniaPath);
 			}
@@ -212,13 +212,11 @@ internal class UpstreamCommandProcessor
 			RenleniaObject current = enumerator.Current;
 			if (current.Dir)
 			{
-				UpstreamFolderChangeCommand value = new UpstreamFolderChangeCommand(current.NsPath, UpstreamCommandDestination.DeleteQueue);
-				nSSandboxContext.UpstreamQ.Enqueue(value);
+				nSSandboxContext.UpstreamQ.Enqueue(new UpstreamFolderChangeCommand(current.NsPath, UpstreamCommandDestination.DeleteQueue));
 			}
 			else
 			{
-				UpstreamFileChangeCommand value2 = new UpstreamFileChangeCommand(current.NsPath, UpstreamCommandDestination.DeleteQueue);
-				nSSandboxContext.UpstreamQ.Enqueue(value2);
+				nSSandboxContext.UpstreamQ.Enqueue(new UpstreamFileChangeCommand(current.NsPath, UpstreamCommandDestination.DeleteQueue));
 			}
 		}
 	}
@@ -265,43 +263,43 @@ internal class UpstreamCommandProcessor
 
 	/// <summary>
 	/// Uploads the file from a temporary snapshot, never from the live file. The finally block
-	/// removes the snapshot on every exit, and does nothing while text2 is still null.
+	/// removes the snapshot on every exit, and does nothing while snapshotPath is still null.
 	/// </summary>
 	private bool HandleExistingFile(UpstreamCommand command)
 	{
-		string text = command.RenleniaPath.ToAbsolutePath();
-		string text2 = null;
+		string absolutePath = command.RenleniaPath.ToAbsolutePath();
+		string snapshotPath = null;
 		try
 		{
-			FileFingerprint fileFingerprint = new FileFingerprint(text);
+			FileFingerprint fileFingerprint = new FileFingerprint(absolutePath);
 			if (command.Type != UpstreamCommandType.FileChange)
 			{
 				return false;
 			}
 			UpstreamFileChangeCommand upstreamFileChangeCommand = (UpstreamFileChangeCommand)command;
-			RenleniaObject object2 = RenleniaObjectDAO.GetObject(command.RenleniaPath);
+			RenleniaObject existingObject = RenleniaObjectDAO.GetObject(command.RenleniaPath);
 			// The content is unchanged, so only lock state is reconciled. An open file that was
 			// not refused by the server throws, so the command is retried until the file is
 			// closed.
-			if (object2 != null && object2.IsSameWithOnDiskFile())
+			if (existingObject != null && existingObject.IsSameWithOnDiskFile())
 			{
-				if (MirrorHelper.IsPathInMirror(text) || CloudFileUtils.IsCloudFileEnabled)
+				if (MirrorHelper.IsPathInMirror(absolutePath) || CloudFileUtils.IsCloudFileEnabled)
 				{
-					fileSyncer.HandleUpstream(command, object2, fileFingerprint);
+					fileSyncer.HandleUpstream(command, existingObject, fileFingerprint);
 				}
 				else if (Log.IsDebugEnabled)
 				{
 					Log.Debug(StringPool.GetString(124156) + command.RenleniaPath?.ToString() + StringPool.GetString(124167));
 				}
-				if (CanAutoLock(object2.NsPath))
+				if (CanAutoLock(existingObject.NsPath))
 				{
 					// Skipped covers both a successful lock and an existing lock.
-					if (RenleniaPathHelper.IsFileInUse(object2.NsPath) && TryLock(object2) != LockOutcome.Conflicted)
+					if (RenleniaPathHelper.IsFileInUse(existingObject.NsPath) && TryLock(existingObject) != LockOutcome.Conflicted)
 					{
 						throw new IOException(StringPool.GetString(124242));
 					}
 				}
-				else if (IsLockedByThisMachine(object2.NsPath) && RenleniaPathHelper.IsFileInUse(object2.NsPath))
+				else if (IsLockedByThisMachine(existingObject.NsPath) && RenleniaPathHelper.IsFileInUse(existingObject.NsPath))
 				{
 					throw new IOException(StringPool.GetString(124242));
 				}
@@ -309,24 +307,24 @@ internal class UpstreamCommandProcessor
 			}
 			EnsureWritable(command);
 			EnsureNotLockedByOthers(command.RenleniaPath);
-			if (EvroTorPlaceholder.IsPlaceholder(text))
+			if (EvroTorPlaceholder.IsPlaceholder(absolutePath))
 			{
 				fileChangeHandler.HandleUpstreamCommand(command);
 				return true;
 			}
-			if (EvroTorShortcut.IsShortcut(text))
+			if (EvroTorShortcut.IsShortcut(absolutePath))
 			{
 				shortcutSynchronizer.ProcessFileChange(command);
 				return true;
 			}
 			// Set when a file locked by another program is uploaded anyway. The command still
 			// throws at the end so it is retried once the file is free.
-			bool flag = false;
+			bool uploadedWhileLocked = false;
 			try
 			{
 				// An exclusive open fails if any other process has the file open. Nothing is read;
 				// the open only tests this.
-				using (Pri.LongPath.File.Open(text, FileMode.Open, FileAccess.Read, FileShare.None))
+				using (Pri.LongPath.File.Open(absolutePath, FileMode.Open, FileAccess.Read, FileShare.None))
 				{
 				}
 			}
@@ -338,7 +336,7 @@ internal class UpstreamCommandProcessor
 				}
 				// If the server refuses the auto-lock because someone else holds it, the command
 				// is dropped as complete.
-				if (SolsaTec.Disk.EditableFilesList.IsEditableFile(command.RenleniaPath) && TryLock(object2) == LockOutcome.Conflicted)
+				if (SolsaTec.Disk.EditableFilesList.IsEditableFile(command.RenleniaPath) && TryLock(existingObject) == LockOutcome.Conflicted)
 				{
 					return true;
 				}
@@ -354,28 +352,28 @@ internal class UpstreamCommandProcessor
 				{
 					throw new IOException(StringPool.GetString(124398), ex);
 				}
-				flag = true;
+				uploadedWhileLocked = true;
 				// The recorded write time is moved back one second, for example from 5,000,000,000
 				// to 4,990,000,000 ticks. The uploaded copy is then stamped as older than the file
 				// on disk.
 				fileFingerprint = new FileFingerprint(fileFingerprint.CreateTimeUTCTicks, fileFingerprint.LastWriteTimeUTCTicks - ticks, fileFingerprint.Size);
 			}
-			text2 = UserDataPathHelper.GetNewTempFileName(fileFingerprint.Size);
-			OplockUtils.SnapshotFileByOpLock(text, text2);
-			if (object2 == null)
+			snapshotPath = UserDataPathHelper.GetNewTempFileName(fileFingerprint.Size);
+			OplockUtils.SnapshotFileByOpLock(absolutePath, snapshotPath);
+			if (existingObject == null)
 			{
-				newFileUploader.UploadFile(command.RenleniaPath, text2, fileFingerprint);
+				newFileUploader.UploadFile(command.RenleniaPath, snapshotPath, fileFingerprint);
 			}
 			else
 			{
 				// A file on disk where a folder is recorded must go through the delete queue. The
 				// folder record is removed before the file is uploaded as new.
-				if (object2.Dir)
+				if (existingObject.Dir)
 				{
 					if (EnsureInDeleteQueue(command))
 					{
-						deleteHandler.ProcessObjectCommand(command, object2);
-						newFileUploader.UploadFile(command.RenleniaPath, text2, fileFingerprint);
+						deleteHandler.ProcessObjectCommand(command, existingObject);
+						newFileUploader.UploadFile(command.RenleniaPath, snapshotPath, fileFingerprint);
 					}
 					else
 					{
@@ -384,14 +382,14 @@ internal class UpstreamCommandProcessor
 				}
 				else
 				{
-					fileUploader.UploadFile(text2, fileFingerprint, object2);
+					fileUploader.UploadFile(snapshotPath, fileFingerprint, existingObject);
 				}
 				if (Log.IsDebugEnabled)
 				{
-					Log.Debug(StringPool.GetString(124626) + text);
+					Log.Debug(StringPool.GetString(124626) + absolutePath);
 				}
 			}
-			if (flag)
+			if (uploadedWhileLocked)
 			{
 				throw new IOException(StringPool.GetString(124723));
 			}
@@ -399,7 +397,7 @@ internal class UpstreamCommandProcessor
 		}
 		finally
 		{
-			IOUtils.DeleteFileQuietly(text2);
+			IOUtils.DeleteFileQuietly(snapshotPath);
 		}
 	}
 

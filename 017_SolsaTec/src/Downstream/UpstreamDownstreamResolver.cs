@@ -22,7 +22,7 @@ namespace Downstream
     private readonly Dictionary<RenleniaPath, RenleniaObject> _objectsByPath;
     internal ObjectCache(List<RenleniaObject> objects)
     {
-      this._objects = new List<RenleniaObject>((IEnumerable<RenleniaObject>) objects);
+      this._objects = new List<RenleniaObject>(objects);
       this._objectsByPath = new Dictionary<RenleniaPath, RenleniaObject>(RenleniaPathComparer.Instance);
       foreach (RenleniaObject renleniaObject in objects)
       {
@@ -30,7 +30,7 @@ namespace Downstream
         if (!this._objectsByPath.ContainsKey(renleniaObject.NsPath))
           this._objectsByPath.Add(renleniaObject.NsPath, renleniaObject);
         else
-          throw new FatalException(string.Format("two same renlenia path: {0}, {1}", (object) renleniaObject, (object) this._objectsByPath[renleniaObject.NsPath]));
+          throw new FatalException(string.Format("two same renlenia path: {0}, {1}", renleniaObject, this._objectsByPath[renleniaObject.NsPath]));
       }
     }
 
@@ -52,12 +52,12 @@ namespace Downstream
       RenleniaObject renleniaObject;
       if (this._objectsByPath.TryGetValue(path, out renleniaObject))
         return renleniaObject;
-      return (RenleniaObject) null;
+      return null;
     }
 
     internal void Remove(RenleniaObject renleniaObject)
     {
-      bool flag = this._objectsByPath.Remove(renleniaObject.NsPath);
+      this._objectsByPath.Remove(renleniaObject.NsPath);
     }
   }
 
@@ -74,7 +74,7 @@ namespace Downstream
       this._watchCoordinator = watchCoordinator;
       List<RenleniaObject> subRenleniaObjects = RenleniaObjectDAO.GetSubRenleniaObjects(RenleniaPath.GetRoot(response.Sandbox));
       if (DownstreamSynchronizer._log.IsDebugEnabled)
-        DownstreamSynchronizer._log.Debug((object) string.Format("{0} objects in local DB", (object) (subRenleniaObjects?.Count ?? 0)));
+        DownstreamSynchronizer._log.Debug(string.Format("{0} objects in local DB", subRenleniaObjects?.Count ?? 0));
       this._objectCache = new ObjectCache(subRenleniaObjects);
     }
 
@@ -90,7 +90,7 @@ namespace Downstream
       Preconditions.CheckNotNull<RenleniaObject>(local);
       if (command == null)
         return false;
-      Preconditions.CheckArgument(local.NsPath.ToRenleniaPath().Equals(command.RenleniaPath.ToRenleniaPath()), "relicate: path not equals, {0} != {0}", (object) local.NsPath, (object) command.RenleniaPath);
+      Preconditions.CheckArgument(local.NsPath.ToRenleniaPath().Equals(command.RenleniaPath.ToRenleniaPath()), "relicate: path not equals, {0} != {0}", local.NsPath, command.RenleniaPath);
       // Versions are compared before content: any newer server version wins, any older one loses.
       // Only equal versions fall through to the type and content checks.
       if (command.Version > local.Version)
@@ -122,7 +122,6 @@ namespace Downstream
       Preconditions.CheckArgument(!DownstreamSynchronizer.VerifyReplication(local, command));
       if (command == null || command.Deleted)
       {
-        bool dir = local.Dir;
         ApiEndpoints.ReplicateDeletion(local);
       }
       else
@@ -146,12 +145,12 @@ namespace Downstream
               size = exAttr.OrigSize;
               localExAttr = new LocalNSExAttribute(command.Size, command.SHA256HashBase64);
             }
-            RenleniaObject renleniaObject1 = RenleniaObject.Builder.FileBuilder(command.RenleniaPath, dateTime.Ticks, dateTime.Ticks, size, command.Version, hash).LocalExAttr(localExAttr).Build();
-            ApiEndpoints.ReplicateMetadata(local, renleniaObject1);
+            RenleniaObject replicatedObject = RenleniaObject.Builder.FileBuilder(command.RenleniaPath, dateTime.Ticks, dateTime.Ticks, size, command.Version, hash).LocalExAttr(localExAttr).Build();
+            ApiEndpoints.ReplicateMetadata(local, replicatedObject);
             break;
           case ObjectType.DIRECTORY:
-            RenleniaObject.Builder builder2 = RenleniaObject.Builder.DirectoryBuilder(command.RenleniaPath, command.Version);
-            ApiEndpoints.ReplicateMetadata(local, builder2.Build());
+            RenleniaObject.Builder builder = RenleniaObject.Builder.DirectoryBuilder(command.RenleniaPath, command.Version);
+            ApiEndpoints.ReplicateMetadata(local, builder.Build());
             break;
           default:
             throw new ArgumentException("Unknown ObjectType" + command.ObjectType.ToString());
@@ -163,29 +162,29 @@ namespace Downstream
     {
       if (objectsNotUpdated.Count == 0)
         return;
-      Dictionary<RenleniaPath, RenleniaObject> dictionary = new Dictionary<RenleniaPath, RenleniaObject>(RenleniaPathComparer.Instance);
+      Dictionary<RenleniaPath, RenleniaObject> objectsByPath = new Dictionary<RenleniaPath, RenleniaObject>(RenleniaPathComparer.Instance);
       foreach (RenleniaObject renleniaObject in objectsNotUpdated)
-        dictionary.Add(renleniaObject.NsPath, renleniaObject);
-      Dictionary<RenleniaPath, DownstreamObjectCommand> dictionary1 = new Dictionary<RenleniaPath, DownstreamObjectCommand>(RenleniaPathComparer.Instance);
-      LinkedList<RenleniaObject> linkedList = new LinkedList<RenleniaObject>((IEnumerable<RenleniaObject>) objectsNotUpdated);
+        objectsByPath.Add(renleniaObject.NsPath, renleniaObject);
+      Dictionary<RenleniaPath, DownstreamObjectCommand> commandsByPath = new Dictionary<RenleniaPath, DownstreamObjectCommand>(RenleniaPathComparer.Instance);
+      LinkedList<RenleniaObject> linkedList = new LinkedList<RenleniaObject>(objectsNotUpdated);
       // Each pass takes every object not under a directory already taken in this pass, asks the
       // server for their metadata in one batch, then repeats for what is left. Descendants of a
       // directory the server reports deleted are pulled from the list and given local delete
       // commands, so they are never queried.
       for (List<RenleniaPath> renleniaPathList = new List<RenleniaPath>(); linkedList.Count != 0; renleniaPathList.Clear())
       {
-        RenleniaPath renleniaPath = (RenleniaPath) null;
+        RenleniaPath takenDirectory = null;
         LinkedListNode<RenleniaObject> linkedListNode = linkedList.First;
         while (linkedListNode != null)
         {
           RenleniaObject renleniaObject = linkedListNode.Value;
           RenleniaPath nsPath = renleniaObject.NsPath;
-          if (renleniaPath != null)
+          if (takenDirectory != null)
           {
             // Skipping descendants of a taken directory relies on the list placing a directory
             // before its descendants; a skipped object stays in the list for a later pass unless
             // its directory turns out deleted.
-            if (renleniaPath.IsAncestorOf(nsPath))
+            if (takenDirectory.IsAncestorOf(nsPath))
             {
               linkedListNode = linkedListNode.Next;
               continue;
@@ -198,22 +197,22 @@ namespace Downstream
           if (ctx.IsAncestorOfReadablePath(nsPath, true))
             renleniaPathList.Add(nsPath);
           if (renleniaObject.Dir)
-            renleniaPath = nsPath;
+            takenDirectory = nsPath;
           linkedListNode = next;
         }
         foreach (DownstreamObjectCommand downstreamObjectCommand in ApiEndpoints.GetBatchMetaData(ctx.Name, renleniaPathList))
         {
-          RenleniaPath renleniaPath1 = downstreamObjectCommand.RenleniaPath;
+          RenleniaPath commandPath = downstreamObjectCommand.RenleniaPath;
           // Add throws on a duplicate path, so the server must return each requested path at most
           // once, and a path already given a delete command by MakeDeletedCommands must not come
           // back.
-          dictionary1.Add(renleniaPath1, downstreamObjectCommand);
+          commandsByPath.Add(commandPath, downstreamObjectCommand);
           // The indexer throws if the server returns a path that was not in objectsNotUpdated.
-          RenleniaObject lhs = dictionary[renleniaPath1];
+          RenleniaObject lhs = objectsByPath[commandPath];
           // A directory the server reports as deleted at the same or a higher version is treated
           // as deleting its whole local subtree.
           if (lhs.Dir && DownstreamSynchronizer.VerifyReplication(lhs, downstreamObjectCommand) && downstreamObjectCommand.Deleted)
-            DownstreamSynchronizer.MakeDeletedCommands(ctx, linkedList, dictionary1, lhs);
+            DownstreamSynchronizer.MakeDeletedCommands(ctx, linkedList, commandsByPath, lhs);
         }
       }
       // Walks the list backwards, so entries that come later in the path-ordered list are handled
@@ -222,19 +221,19 @@ namespace Downstream
       {
         RenleniaObject renleniaObject = objectsNotUpdated[index];
         DownstreamObjectCommand dd;
-        dictionary1.TryGetValue(renleniaObject.NsPath, out dd);
+        commandsByPath.TryGetValue(renleniaObject.NsPath, out dd);
         // Without read permission the object is left alone unless a deleted command exists for it.
         // A missing command counts as a mismatch and becomes a local deletion.
         if (SandboxACL.HasReadCap(ctx.GetPathCaps(renleniaObject.NsPath)) && !DownstreamSynchronizer.VerifyReplication(renleniaObject, dd))
         {
           if (DownstreamSynchronizer._log.IsWarnEnabled)
-            DownstreamSynchronizer._log.WarnFormat("object {0} != dd {1}", (object) renleniaObject, (object) dd);
+            DownstreamSynchronizer._log.WarnFormat("object {0} != dd {1}", renleniaObject, dd);
           DownstreamSynchronizer.HandleModifiedObject(renleniaObject, dd);
         }
         else if (dd != null && dd.Deleted)
         {
           if (DownstreamSynchronizer._log.IsDebugEnabled)
-            DownstreamSynchronizer._log.Debug((object) ("replicate " + dd?.ToString()));
+            DownstreamSynchronizer._log.Debug("replicate " + dd?.ToString());
           new DownstreamPreambleTask(ctx, (DownstreamCommand) dd).Run();
         }
       }
@@ -272,8 +271,7 @@ namespace Downstream
       
       // Version one above the local version, so VerifyReplication on this command sees a newer
       // server version.
-      DownstreamObjectCommand downstreamObjectCommand = new DownstreamObjectCommand.Builder(renleniaPath, objectType, local.Version + 1L, true, UserSession.GetCurrent().MachineName, aux).Build();
-      return downstreamObjectCommand;
+      return new DownstreamObjectCommand.Builder(renleniaPath, objectType, local.Version + 1L, true, UserSession.GetCurrent().MachineName, aux).Build();
     }
 
     private void RefetchDownstreamEvents(NSSandbox sandbox, long sequence)
@@ -310,13 +308,13 @@ namespace Downstream
           if (local.Version + 1L < downstreamObjectCommand.Version && local.Dir && downstreamObjectCommand.ObjectType == ObjectType.FILE)
           {
             if (DownstreamSynchronizer._log.IsDebugEnabled)
-              DownstreamSynchronizer._log.DebugFormat("LOCAL_FILE_COLLISION_DETECTED\t{0}", (object) downstreamObjectCommand.RenleniaPath);
+              DownstreamSynchronizer._log.DebugFormat("LOCAL_FILE_COLLISION_DETECTED\t{0}", downstreamObjectCommand.RenleniaPath);
             downstreamObjectCommandList.Add(downstreamObjectCommand);
           }
           else if (!DownstreamSynchronizer.VerifyReplication(local, downstreamObjectCommand))
           {
             if (DownstreamSynchronizer._log.IsWarnEnabled)
-              DownstreamSynchronizer._log.WarnFormat("object {0} != dd {1}", (object) local, (object) downstreamObjectCommand);
+              DownstreamSynchronizer._log.WarnFormat("object {0} != dd {1}", local, downstreamObjectCommand);
             DownstreamSynchronizer.HandleModifiedObject(local, downstreamObjectCommand);
           }
           else
@@ -329,24 +327,24 @@ namespace Downstream
       }
       List<RenleniaObject> renleniaObjectList = this._objectCache.GetRegisteredObjects();
       if (DownstreamSynchronizer._log.IsDebugEnabled)
-        DownstreamSynchronizer._log.DebugFormat("treeObjectsNotUpdated.Count={0}", (object) renleniaObjectList.Count);
+        DownstreamSynchronizer._log.DebugFormat("treeObjectsNotUpdated.Count={0}", renleniaObjectList.Count);
       DownstreamSynchronizer.ResolveObjectsNotUpdated(ctx, renleniaObjectList);
       foreach (DownstreamObjectCommand downstreamObjectCommand in downstreamObjectCommandList)
       {
         DownstreamObjectCommand x = downstreamObjectCommand;
-        DownstreamSynchronizer._log.DebugFormat("process deprecating file {0} that has a deleted version on the other side", (object) x);
+        DownstreamSynchronizer._log.DebugFormat("process deprecating file {0} that has a deleted version on the other side", x);
         new DownstreamPreambleTask(ctx, (DownstreamCommand) x).Run();
       }
       // Checkpointing the sequence before restarting upstream scanning and refetching events lets
       // later downstream processing continue from this snapshot.
       ctx.DownstreamQ.CheckPointEventId(this._response.Sequence);
-      bool flag = this._watchCoordinator.ShouldWatchPath(ctx.Name.LocalAbsPath);
+      bool shouldWatchRoot = this._watchCoordinator.ShouldWatchPath(ctx.Name.LocalAbsPath);
       // When the watcher must re-watch the sandbox root, the saved upstream checkpoint is dropped
       // and a full root scan is queued instead of resuming from the checkpoint.
-      if (flag)
+      if (shouldWatchRoot)
       {
-        DownstreamSynchronizer._log.DebugFormat("Local path {0} is missing, remove cpc.", (object) ctx.Name);
-        UpstreamCommand command = (UpstreamCommand) new UpstreamScanCommand(RenleniaPath.GetRoot(ctx.Name), UpstreamCommandDestination.ExecutionQueueTail);
+        DownstreamSynchronizer._log.DebugFormat("Local path {0} is missing, remove cpc.", ctx.Name);
+        UpstreamCommand command = new UpstreamScanCommand(RenleniaPath.GetRoot(ctx.Name), UpstreamCommandDestination.ExecutionQueueTail);
         ctx.UpstreamQ.Enqueue(command);
         ctx.DeleteSavedUpstreamCheckPoint();
       }
@@ -358,7 +356,7 @@ namespace Downstream
         ctx.UpstreamQ.Enqueue(checkPoint);
       }
       this.RefetchDownstreamEvents(ctx.Name, this._response.Sequence);
-      SandboxManager.UpdateSandboxAcl(ctx, !flag, false);
+      SandboxManager.UpdateSandboxAcl(ctx, !shouldWatchRoot, false);
       this._watchCoordinator.EnableWatch(ctx);
     }
   }
@@ -386,12 +384,12 @@ namespace Downstream
       NSSandbox sandbox = this._response.Sandbox;
       NSSandboxContext ctx = SandboxRegistry.SandboxRegistry.Instance.GetSandboxContext(sandbox);
       new DownstreamPreambleTask(ctx, this._response).Run();
-      bool flag = this._watchCoordinator.ShouldWatchPath(sandbox.LocalAbsPath);
-      if (flag)
+      bool shouldWatchRoot = this._watchCoordinator.ShouldWatchPath(sandbox.LocalAbsPath);
+      if (shouldWatchRoot)
       {
         if (DownstreamEventSynchronizer._log.IsDebugEnabled)
-          DownstreamEventSynchronizer._log.Debug((object) string.Format("Local path {0} is missing, remove cpc.", (object) ctx.Name));
-        UpstreamCommand command = (UpstreamCommand) new UpstreamScanCommand(RenleniaPath.GetRoot(sandbox), UpstreamCommandDestination.ExecutionQueueTail);
+          DownstreamEventSynchronizer._log.Debug(string.Format("Local path {0} is missing, remove cpc.", ctx.Name));
+        UpstreamCommand command = new UpstreamScanCommand(RenleniaPath.GetRoot(sandbox), UpstreamCommandDestination.ExecutionQueueTail);
         ctx.UpstreamQ.Enqueue(command);
         ctx.DeleteSavedUpstreamCheckPoint();
       }
@@ -401,7 +399,7 @@ namespace Downstream
         Preconditions.CheckState(checkPoint.IsValid, "the upstream check point is not valid");
         ctx.UpstreamQ.Enqueue(checkPoint);
       }
-      SandboxManager.UpdateSandboxAcl(ctx, !flag, true);
+      SandboxManager.UpdateSandboxAcl(ctx, !shouldWatchRoot, true);
       this._watchCoordinator.EnableWatch(ctx);
     }
   }

@@ -45,15 +45,13 @@ namespace Downstream
             size = localObject.LocalExAttr?.ServerSize ??
                     localObject.Size;
 
-            string text;
-            text = localObject.LocalExAttr?.ServerSHA256HashBase64;
-            if (text == null)
+            string sha256Hash;
+            sha256Hash = localObject.LocalExAttr?.ServerSHA256HashBase64;
+            if (sha256Hash == null)
             {
-                text = localObject.SHA256HashBase64;
+                sha256Hash = localObject.SHA256HashBase64;
             }
 
-            string sha256Hash;
-            sha256Hash = text;
             return RenleniaObject.Builder
                 .FileBuilder(metaData.path, fileFingerprint.LastWriteTimeUTCTicks,
                     fileFingerprint.CreateTimeUTCTicks, size, metaData.version,
@@ -85,11 +83,11 @@ namespace Downstream
         private void RewritePlaceholder(RenleniaPath nsPath, RenleniaObject nsObject)
         {
             Preconditions.CheckArgument(nsObject.NsPath.Equals(nsPath), StringPool.GetString(134288), new object[2] { nsPath, nsObject.NsPath });
-            var text = nsPath.ToAbsolutePath();
+            var absolutePath = nsPath.ToAbsolutePath();
             var evroTorPlaceholder = new EvroTorPlaceholder(RewriteToPlaceholderTask.GenerateDownstreamObjCmdFromNsObj(nsObject));
             if (CloudFileUtils.IsCloudFileEnabled)
             {
-                FileInfo fileInfo = new FileInfo(text);
+                FileInfo fileInfo = new FileInfo(absolutePath);
                 CF_FS_METADATA cF_FS_METADATA = new CF_FS_METADATA
                 {
                     FileSize = evroTorPlaceholder.OriginalFileSize,
@@ -104,10 +102,10 @@ namespace Downstream
                 };
                 // The file size is taken from the placeholder, not from disk, so the cloud file
                 // reports the server size even if local content differs.
-                CloudFileService.UpdatePlaceholderInfo(text, cF_FS_METADATA, CF_UPDATE_FLAGS.CF_UPDATE_FLAG_MARK_IN_SYNC);
+                CloudFileService.UpdatePlaceholderInfo(absolutePath, cF_FS_METADATA, CF_UPDATE_FLAGS.CF_UPDATE_FLAG_MARK_IN_SYNC);
             }
 
-            bool result = evroTorPlaceholder.Write(text, true);
+            evroTorPlaceholder.Write(absolutePath, true);
         }
 
         /// <summary>
@@ -209,11 +207,11 @@ namespace Downstream
 
             Preconditions.CheckArgument(command.Type == UpstreamCommandType.FileChange, StringPool.GetString(134548));
             Preconditions.CheckArgument(EvroTorPlaceholder.IsPlaceholder(nsPath.ToAbsolutePath()), StringPool.GetString(134591), new object[1] { nsPath });
-            string text = nsPath.ToAbsolutePath();
+            string absolutePath = nsPath.ToAbsolutePath();
             EvroTorPlaceholder evroTorPlaceholder;
             try
             {
-                evroTorPlaceholder = EvroTorPlaceholder.Read(text);
+                evroTorPlaceholder = EvroTorPlaceholder.Read(absolutePath);
             }
             catch (PlaceholderDataCorruptedException)
             {
@@ -225,28 +223,28 @@ namespace Downstream
 
             if (evroTorPlaceholder == null)
             {
-                Log.Warn(StringPool.GetString(134800) + text + StringPool.GetString(134861));
-                IOUtils.DeleteFileQuietly(text);
+                Log.Warn(StringPool.GetString(134800) + absolutePath + StringPool.GetString(134861));
+                IOUtils.DeleteFileQuietly(absolutePath);
                 return;
             }
 
-            var text2 = evroTorPlaceholder.SandboxId.ID;
-            NSSandboxContext nSSandboxContext = SandboxRegistry.SandboxRegistry.Instance.GetContextById(text2);
+            var sandboxId = evroTorPlaceholder.SandboxId.ID;
+            NSSandboxContext nSSandboxContext = SandboxRegistry.SandboxRegistry.Instance.GetContextById(sandboxId);
             // A placeholder from a sandbox no longer registered has no server target, so it is
             // removed locally.
             if (nSSandboxContext == null)
             {
-                Log.Warn(string.Format(StringPool.GetString(134982), text2, nsPath));
-                IOUtils.DeleteFileQuietly(text);
+                Log.Warn(string.Format(StringPool.GetString(134982), sandboxId, nsPath));
+                IOUtils.DeleteFileQuietly(absolutePath);
                 return;
             }
 
             DownstreamObjectCommand downstreamFileChangeCommand = evroTorPlaceholder.ToCommand(nSSandboxContext.Name);
-            RenleniaPath renleniaPath2 = downstreamFileChangeCommand.RenleniaPath;
+            RenleniaPath sourcePath = downstreamFileChangeCommand.RenleniaPath;
             RenleniaObject @object = RenleniaObjectDAO.GetObject(nsPath);
             // If the placeholder still points at its own path, no database object may exist there.
             // Such a case is expected to be caught by the identical-file check.
-            if (renleniaPath2.Equals(nsPath))
+            if (sourcePath.Equals(nsPath))
             {
                 Preconditions.CheckState(@object == null, StringPool.GetString(135093), new object[1] { nsPath });
             }
@@ -266,10 +264,10 @@ namespace Downstream
 
             // Without read rights on the source path the content cannot be fetched, so the
             // placeholder is dropped.
-            if (!Renlenia.Common.SandboxACL.HasReadCap(nSSandboxContext.GetPathCaps(renleniaPath2)))
+            if (!Renlenia.Common.SandboxACL.HasReadCap(nSSandboxContext.GetPathCaps(sourcePath)))
             {
                 Log.Warn(string.Format(StringPool.GetString(135367), nSSandboxContext.Name, nsPath));
-                IOUtils.DeleteFileQuietly(text);
+                IOUtils.DeleteFileQuietly(absolutePath);
                 return;
             }
 
@@ -283,12 +281,12 @@ namespace Downstream
                 }
 
                 ItemLocker.EnsureDirectoryExists(nsPath, true);
-                RenleniaObject object2 = RenleniaObjectDAO.GetObject(renleniaPath2);
+                RenleniaObject sourceObject = RenleniaObjectDAO.GetObject(sourcePath);
                 // A directory source is treated as absent, so the server file is restored or
                 // copied from the command instead.
-                if (object2 != null && !object2.Dir)
+                if (sourceObject != null && !sourceObject.Dir)
                 {
-                    UpdateFromExistingObject(nsPath, object2);
+                    UpdateFromExistingObject(nsPath, sourceObject);
                 }
                 else
                 {
@@ -301,7 +299,7 @@ namespace Downstream
                 // being rethrown as is.
                 if (StringPool.GetString(121146).Equals(ex.ErrorCode))
                 {
-                    throw new System.IO.IOException(string.Format(StringPool.GetString(135454), renleniaPath2, nsPath));
+                    throw new System.IO.IOException(string.Format(StringPool.GetString(135454), sourcePath, nsPath));
                 }
 
                 // For these error codes the local file is reset to the known object, or deleted if
@@ -318,7 +316,7 @@ namespace Downstream
                     else
                     {
                         Log.Warn(string.Format(StringPool.GetString(135939), nsPath));
-                        IOUtils.DeleteFileQuietly(text);
+                        IOUtils.DeleteFileQuietly(absolutePath);
                     }
                 }
 

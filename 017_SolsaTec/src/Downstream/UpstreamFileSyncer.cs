@@ -119,13 +119,13 @@ namespace Downstream {
                 if (Logger.IsDebugEnabled) {
                     Logger.Debug(string.Format(StringPool.GetString(133390), currentObject.NsPath));
                 }
-                RenleniaObject obj = RenleniaObject.Builder.FileBuilder(currentObject, fingerprint).UseCacheSpace(false).ClearSigInfo().Build();
-                ApiEndpoints.UpdateObject(renleniaObject, obj);
+                RenleniaObject updatedObject = RenleniaObject.Builder.FileBuilder(currentObject, fingerprint).UseCacheSpace(false).ClearSigInfo().Build();
+                ApiEndpoints.UpdateObject(renleniaObject, updatedObject);
             }
         }
         private void HandlePinnedFile(UpstreamCommand command, RenleniaObject currentObject, FileFingerprint fingerprint) {
 			RenleniaPath RenleniaPath = command.RenleniaPath;
-			string text = RenleniaPath.ToAbsolutePath();
+			string absolutePath = RenleniaPath.ToAbsolutePath();
 			bool isPinned = ItemPinHelper.IsDataPinned(RenleniaPath);
 			// If a valid signature exists but the cache-space flag contradicts the pin state, the
 			// record is left unchanged.
@@ -141,7 +141,7 @@ namespace Downstream {
                 }
                 // By default the record is rewritten only when the stored flag must flip, that is
                 // when isPinned equals UseCacheSpace.
-                bool flag = isPinned == currentObject.UseCacheSpace;
+                bool shouldUpdate = isPinned == currentObject.UseCacheSpace;
 				SignatureEntry sigFileInfo = SignatureEntry.CreateEmpty();
 				if (currentObject.IsSigFileValid)
                 {
@@ -149,7 +149,7 @@ namespace Downstream {
                 }
                 else
 				{
-					Pri.LongPath.FileInfo fileInfo = new Pri.LongPath.FileInfo(text);
+					Pri.LongPath.FileInfo fileInfo = new Pri.LongPath.FileInfo(absolutePath);
 					// A signature is tried only for files whose local size equals the server size
 					// and exceeds 65536 bytes.
 					if (fileInfo.Length == currentObject.ServerSize)
@@ -157,7 +157,7 @@ namespace Downstream {
 						if (fileInfo.Length > SignatureThresholdBytes) {
                             var tempFilePath = "";
                             try {
-								using (var stream = RenleniaFile.Open(text, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+								using (var stream = RenleniaFile.Open(absolutePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
 								{
 									// The hash and signature work on a snapshot, so writes to the
 									// live file during hashing do not affect them; the snapshot is
@@ -177,7 +177,7 @@ namespace Downstream {
 
                                 // After a hash run without an IOException the record is updated,
                                 // even if no signature was built.
-                                flag = true;
+                                shouldUpdate = true;
                             }
                             catch (IOException e) {
                                 Logger.Warn(string.Format(StringPool.GetString(133726), RenleniaPath), e);
@@ -188,21 +188,21 @@ namespace Downstream {
                         }
                     }
                 }
-                // An IOException leaves flag as computed from the pin state, possibly skipping the
+                // An IOException leaves shouldUpdate as computed from the pin state, possibly skipping the
                 // update.
-                if (!flag) {
+                if (!shouldUpdate) {
                     return;
                 }
-                var renleniaObject2 = RenleniaObject.Builder.FileBuilder(currentObject, fingerprint).UseCacheSpace(!isPinned).SigFileCRC32(sigFileInfo.Size).SigFilePath(sigFileInfo.Path).Build();
-                var flag2 = false;
+                var updatedObject = RenleniaObject.Builder.FileBuilder(currentObject, fingerprint).UseCacheSpace(!isPinned).SigFileCRC32(sigFileInfo.Size).SigFilePath(sigFileInfo.Path).Build();
+                var updated = false;
                 // If the update throws, the new signature file is deleted so no signature is left
                 // that the record does not refer to.
                 try {
-                    ApiEndpoints.UpdateObject(currentObject, renleniaObject2);
-                    flag2 = true;
+                    ApiEndpoints.UpdateObject(currentObject, updatedObject);
+                    updated = true;
                 }
                 finally {
-                    if (!flag2 && !currentObject.IsSigFileValid) {
+                    if (!updated && !currentObject.IsSigFileValid) {
 						IOUtils.DeleteFileQuietly(sigFileInfo.Path);
                     }
                 }

@@ -125,7 +125,7 @@ namespace Downstream
 							}
 							else
 							{
-								bool flag;
+								bool hasMore;
 								do
 								{
 									// Two fixed names are skipped, along with reparse points that
@@ -175,9 +175,9 @@ namespace Downstream
 											}
 										}
 									}
-									flag = Kernel32.FindNextFile(safeFindFilesHandle, out findData);
+									hasMore = Kernel32.FindNextFile(safeFindFilesHandle, out findData);
 								}
-								while (flag);
+								while (hasMore);
 								// This must be read right after FindNextFile returns false, before
 								// any other native call can overwrite the last error.
 								int lastWin32Error = Marshal.GetLastWin32Error();
@@ -192,9 +192,9 @@ namespace Downstream
 						}
 					}
 				}
-				catch (System.IO.IOException ex2)
+				catch (System.IO.IOException ex)
 				{
-					Log.Warn(StringPool.GetString(137449), ex2);
+					Log.Warn(StringPool.GetString(137449), ex);
 				}
 			}
 		}
