@@ -87,18 +87,18 @@ namespace SolsaTec.Common
 			/// </summary>
 			private void Diverges(PatriciaTrie<T>.KeySplit results, T value)
 			{
-				PatriciaTrie<T>.TrieNode item = new PatriciaTrie<T>.TrieNode(results.ThisRest, this.Value);
-				item.Children.AddRange(this.Children);
-				PatriciaTrie<T>.TrieNode item2 = new PatriciaTrie<T>.TrieNode(results.OtherRest, value);
+				PatriciaTrie<T>.TrieNode oldTail = new PatriciaTrie<T>.TrieNode(results.ThisRest, this.Value);
+				oldTail.Children.AddRange(this.Children);
+				PatriciaTrie<T>.TrieNode newTail = new PatriciaTrie<T>.TrieNode(results.OtherRest, value);
 				this.Key = results.CommonHead.ToString();
 				this.Value = default(T);
 				this.Children.Clear();
-				this.Children.Add(item);
+				this.Children.Add(oldTail);
 				// The list holds one child whose first char differs from OtherRest[0], so the
-				// search misses and returns the bitwise complement of the insertion point; -(num +
-				// 1) turns it back into an index that keeps the order.
-				int num = this.Children.BinarySearch(PatriciaTrie<T>.SelectKeyFirstChar, results.OtherRest[0], PatriciaTrie<T>.KeyCharComparer);
-				this.Children.Insert(-1 * (num + 1), item2);
+				// search misses and returns the bitwise complement of the insertion point;
+				// -(searchResult + 1) turns it back into an index that keeps the order.
+				int searchResult = this.Children.BinarySearch(PatriciaTrie<T>.SelectKeyFirstChar, results.OtherRest[0], PatriciaTrie<T>.KeyCharComparer);
+				this.Children.Insert(-1 * (searchResult + 1), newTail);
 			}
 
 			internal void TrimChildren()

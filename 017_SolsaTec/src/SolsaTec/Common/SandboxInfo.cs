@@ -247,9 +247,9 @@ namespace SolsaTec.Common
 			}
 			else
 			{
-				byte[] array = new byte[info.lanSyncCipher.Length];
-				info.lanSyncCipher.CopyTo(array, 0);
-				this.lanSyncCipher = array;
+				byte[] cipherCopy = new byte[info.lanSyncCipher.Length];
+				info.lanSyncCipher.CopyTo(cipherCopy, 0);
+				this.lanSyncCipher = cipherCopy;
 			}
 			this.channelId = info.channelId;
 			this.sandboxId = info.sandboxId;
@@ -361,7 +361,7 @@ namespace SolsaTec.Common
 		public override string ToString()
 		{
 			// lanSyncCipher is formatted by its type name, not its bytes.
-			string text = ((this.PathPerms != null) ? JsonUtils.SerializeObject(this.PathPerms) : "");
+			string pathPermsJson = ((this.PathPerms != null) ? JsonUtils.SerializeObject(this.PathPerms) : "");
 			return string.Concat(new string[]
 			{
 				"channelId=",
@@ -384,7 +384,7 @@ namespace SolsaTec.Common
 				string.Format("sandboxId={0}\nsyncState={1}\n", this.sandboxId, this.SyncState),
 				string.Format("sandbox={0}\nusedSpace={1}\n", this.sandbox, this.usedSpace),
 				"pathPerms=",
-				text
+				pathPermsJson
 			});
 		}
 

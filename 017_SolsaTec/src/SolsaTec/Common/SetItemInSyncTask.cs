@@ -34,21 +34,21 @@ namespace SolsaTec.Common
 				}
 				else if (Downstream.SandboxRegistry.SandboxRegistry.Instance.FindContextById(this._nsPath.Sandbox.ID) != null)
 				{
-					string text = this._nsPath.ToAbsolutePath();
-					if (IOUtils.Exists(text))
+					string absolutePath = this._nsPath.ToAbsolutePath();
+					if (IOUtils.Exists(absolutePath))
 					{
-						bool flag;
+						bool inSync;
 						// Items that are already cloud files only get the in-sync flag; others are
 						// converted to placeholders and marked in sync in the same call.
-						if (CloudFileUtils.IsCloudFileItem(text))
+						if (CloudFileUtils.IsCloudFileItem(absolutePath))
 						{
-							flag = CloudFileService.TrySetInSyncState(text, true, false);
+							inSync = CloudFileService.TrySetInSyncState(absolutePath, true, false);
 						}
 						else
 						{
-							flag = CloudFileService.TryConvertToPlaceholder(this._nsPath.ToAbsolutePath(), 0L, CF_CONVERT_FLAGS.CF_CONVERT_FLAG_MARK_IN_SYNC);
+							inSync = CloudFileService.TryConvertToPlaceholder(this._nsPath.ToAbsolutePath(), 0L, CF_CONVERT_FLAGS.CF_CONVERT_FLAG_MARK_IN_SYNC);
 						}
-						if (flag)
+						if (inSync)
 						{
 							RenleniaPath renleniaPath = this._nsPath;
 							// Refreshes the item and then each parent, stopping at the first

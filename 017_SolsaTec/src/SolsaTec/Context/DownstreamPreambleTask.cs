@@ -70,9 +70,9 @@ namespace SolsaTec.Context {
                     // The response is rebuilt with the same sequence and sandbox, so the
                     // checkpoint still advances even when every command is filtered out.
                     var newEvents = new DownstreamEventsResponse(events.Sequence, events.Sandbox);
-                    foreach (var cmd1 in events.Commands)
+                    foreach (var eventCommand in events.Commands)
                     {
-                        var processed = (DownstreamObjectCommand)downstreamSequence.Process(cmd1);
+                        var processed = (DownstreamObjectCommand)downstreamSequence.Process(eventCommand);
                         if (processed != null)
                         {
                             // Keeps the value the chain returned, not the original command.
@@ -87,9 +87,9 @@ namespace SolsaTec.Context {
             }
         }
 
-        private void EnqueueIncoming(DownstreamCommand cmd1)
+        private void EnqueueIncoming(DownstreamCommand incoming)
         {
-            sndContext.DownstreamQ.Enqueue(cmd1);
+            sndContext.DownstreamQ.Enqueue(incoming);
         }
 
         private void EnqueueIncoming(DownstreamEventsResponse cmds)

@@ -42,7 +42,7 @@ namespace SolsaTec.Context
       List<UpstreamCommand> commandsInQueue,
       ImmutableNTFSJournalInfo journalInfo)
     {
-      SyvoNor.Utils.Preconditions.CheckNotNull((object) commandsInQueue);
+      SyvoNor.Utils.Preconditions.CheckNotNull(commandsInQueue);
       SyvoNor.Utils.Preconditions.CheckNotNull<ImmutableNTFSJournalInfo>(journalInfo);
       // A full capture needs a valid journal position; only the empty form may carry an invalid
       // one.
@@ -70,7 +70,7 @@ namespace SolsaTec.Context
 
     public string ToJson()
     {
-      return JsonUtils.SerializeObject((object) UpstreamCheckPoint.Bean.FromUpstreamCheckPoint(this));
+      return JsonUtils.SerializeObject(UpstreamCheckPoint.Bean.FromUpstreamCheckPoint(this));
     }
 
     /// <summary>The checkpoint saved for the sandbox (the older restart code's call).</summary>
@@ -99,10 +99,10 @@ namespace SolsaTec.Context
 
     public override bool Equals(object? obj)
     {
-      if (!(obj is UpstreamCheckPoint upstreamCheckPoint) || !this.JournalInfo.Equals((object) upstreamCheckPoint.JournalInfo) || this.CaptureAll != upstreamCheckPoint.CaptureAll)
+      if (!(obj is UpstreamCheckPoint upstreamCheckPoint) || !this.JournalInfo.Equals(upstreamCheckPoint.JournalInfo) || this.CaptureAll != upstreamCheckPoint.CaptureAll)
         return false;
       // Command order matters: the same commands in a different order are not equal.
-      return ((IEnumerable<UpstreamCommand>) this.CommandsInQueue).SequenceEqual<UpstreamCommand>((IEnumerable<UpstreamCommand>) upstreamCheckPoint.CommandsInQueue);
+      return this.CommandsInQueue.SequenceEqual<UpstreamCommand>(upstreamCheckPoint.CommandsInQueue);
     }
 
     public override int GetHashCode()
@@ -111,7 +111,7 @@ namespace SolsaTec.Context
       hashCode = hashCode * -1521134295 + this.JournalInfo.GetHashCode();
       hashCode = hashCode * -1521134295 + this.CaptureAll.GetHashCode();
       // Order-dependent hash to match the sequence comparison in Equals.
-      using (IEnumerator<UpstreamCommand> enumerator = ((IEnumerable<UpstreamCommand>) this.CommandsInQueue).GetEnumerator())
+      using (IEnumerator<UpstreamCommand> enumerator = this.CommandsInQueue.GetEnumerator())
       {
         while (enumerator.MoveNext())
         {
@@ -124,7 +124,7 @@ namespace SolsaTec.Context
 
     public override string ToString()
     {
-      return string.Format(StringPool.GetString(198894), (object) this.CaptureAll, (object) this.JournalInfo, (object) this.CommandsInQueue.Count);
+      return string.Format(StringPool.GetString(198894), this.CaptureAll, this.JournalInfo, this.CommandsInQueue.Count);
     }
 
     [JsonObject(MemberSerialization.OptOut)]
@@ -252,17 +252,17 @@ namespace SolsaTec.Context
       public static UpstreamCheckPoint.Bean FromUpstreamCheckPoint(
         UpstreamCheckPoint o)
       {
-        bool flag = o.CaptureAll;
+        bool captureAll = o.CaptureAll;
         List<UpstreamCommand> list = o.CommandsInQueue.ToList<UpstreamCommand>();
         List<UpstreamCheckPoint.CommandBean> commandsInQueue = list.ConvertAll<UpstreamCheckPoint.CommandBean>(UpstreamCheckPoint.CommandBean.FromUpstreamCommand);
-        return new UpstreamCheckPoint.Bean(flag, commandsInQueue, o.JournalInfo.JournalID, o.JournalInfo.LatestUSN);
+        return new UpstreamCheckPoint.Bean(captureAll, commandsInQueue, o.JournalInfo.JournalID, o.JournalInfo.LatestUSN);
       }
 
       public UpstreamCheckPoint ToUpstreamCheckPoint(NSSandbox sandbox)
       {
         if (!this.captureAll)
           return new UpstreamCheckPoint();
-        SyvoNor.Utils.Preconditions.CheckNotNull((object) this.commandsInQueue);
+        SyvoNor.Utils.Preconditions.CheckNotNull(this.commandsInQueue);
         List<UpstreamCommand> list = this.commandsInQueue.ConvertAll<UpstreamCommand>(o => o.ToUpstreamCommand(sandbox));
         ImmutableNTFSJournalInfo journalInfo = new ImmutableNTFSJournalInfo(this.journalId, this.latestUSN);
         return new UpstreamCheckPoint(list, journalInfo);

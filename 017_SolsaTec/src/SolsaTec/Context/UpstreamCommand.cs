@@ -53,7 +53,7 @@ namespace SolsaTec.Context
         if (hash == null)
         {
           int digestLength = 16;
-          ReadOnlySpan<byte> input = IOUtils.Serialize((object) this);
+          ReadOnlySpan<byte> input = IOUtils.Serialize(this);
           // 16-byte BLAKE2s digest of the serialized command.
           hash = this.customHashCode = Blake2s.ComputeHash(digestLength, input);
         }
@@ -78,29 +78,29 @@ namespace SolsaTec.Context
     public override int GetHashCode()
     {
       int hashCode = 1;
-      int num1 = 0;
-      int num2;
+      int typeHash = 0;
+      int destinationHash;
       // Each type and destination maps to a distinct constant so that commands differing only in
       // those fields hash differently; unknown values throw, not collide.
       switch (this.Type)
       {
         case UpstreamCommandType.Scan:
-          num1 = 1231;
+          typeHash = 1231;
           break;
         case UpstreamCommandType.FileChange:
-          num1 = 1237;
+          typeHash = 1237;
           break;
         case UpstreamCommandType.FolderChange:
-          num1 = 1249;
+          typeHash = 1249;
           break;
         case UpstreamCommandType.Unbind:
-          num1 = 1259;
+          typeHash = 1259;
           break;
         case UpstreamCommandType.RevertMove:
-          num1 = 1277;
+          typeHash = 1277;
           break;
         case UpstreamCommandType.RevertDelete:
-          num1 = 1279;
+          typeHash = 1279;
           break;
         default:
           throw new FatalException(StringPool.GetString(199149) + this.Type.ToString());
@@ -108,47 +108,46 @@ namespace SolsaTec.Context
       switch (this.Destination)
       {
         case UpstreamCommandDestination.PendingQueueHead:
-          num2 = 2957;
+          destinationHash = 2957;
           break;
         case UpstreamCommandDestination.PendingQueueTail:
-          num2 = 2969;
+          destinationHash = 2969;
           break;
         case UpstreamCommandDestination.ExecutionQueueHead:
-          num2 = 2953;
+          destinationHash = 2953;
           break;
         case UpstreamCommandDestination.ExecutionQueueTail:
-          num2 = 2963;
+          destinationHash = 2963;
           break;
         case UpstreamCommandDestination.DeleteQueue:
-          num2 = 2939;
+          destinationHash = 2939;
           break;
         default:
           throw new FatalException(StringPool.GetString(199208) + this.Destination.ToString());
       }
       // Combines type, destination and path, the same three fields compared by Equals, so equal
       // commands always share a hash code.
-      int num3 = 31 * hashCode + num1;
-      int num4 = 31 * num3 + num2;
-      int num5 = 31 * num4 + this.RenleniaPath.GetHashCode();
-      return num5;
+      int withType = 31 * hashCode + typeHash;
+      int withDestination = 31 * withType + destinationHash;
+      return 31 * withDestination + this.RenleniaPath.GetHashCode();
     }
 
     public override bool Equals(object? obj)
     {
-      bool flag = false;
+      bool equal = false;
       if (obj is UpstreamCommand)
       {
         UpstreamCommand upstreamCommand = (UpstreamCommand) obj;
         // The auxiliary path and opaque fields are not compared; two commands with equal path,
         // type and destination are equal even if those differ.
-        flag = this.RenleniaPath.Equals((object) upstreamCommand.RenleniaPath) && this.Type == upstreamCommand.Type && this.Destination == upstreamCommand.Destination;
+        equal = this.RenleniaPath.Equals(upstreamCommand.RenleniaPath) && this.Type == upstreamCommand.Type && this.Destination == upstreamCommand.Destination;
       }
-      return flag;
+      return equal;
     }
 
     public override string ToString()
     {
-      return string.Format(StringPool.GetString(199225), (object) this.RenleniaPath) + string.Format(StringPool.GetString(199302), (object) this.Type) + string.Format(StringPool.GetString(199329), (object) this.Destination);
+      return string.Format(StringPool.GetString(199225), this.RenleniaPath) + string.Format(StringPool.GetString(199302), this.Type) + string.Format(StringPool.GetString(199329), this.Destination);
     }
   }
 }

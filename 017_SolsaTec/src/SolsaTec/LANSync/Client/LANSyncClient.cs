@@ -147,9 +147,9 @@ namespace SolsaTec.LANSync.Client
                 // then throttled by SpeedLimit.
                 var decryptStream = new NSCryptoStream(receiveStream, CipherUtils.CreateAES128Transform(sandboxContext.LANSyncAES128Key, aes128IV, false), NSCryptoStreamMode.Read);
                 var fileBodyStream = new LANSyncSpeedCheckStream(ApiEndpoints.WrapStream(decryptStream, false), SpeedLimit);
-                var result2 = new GetFileResult(fileBodyStream, sinkHeaderPart.Hash, sinkHeaderPart.Size);
+                var fileResult = new GetFileResult(fileBodyStream, sinkHeaderPart.Hash, sinkHeaderPart.Size);
                 copyOver = true;
-                return result2;
+                return fileResult;
             }
             finally
             {                   

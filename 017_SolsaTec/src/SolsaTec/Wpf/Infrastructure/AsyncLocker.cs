@@ -24,8 +24,8 @@ namespace SolsaTec.Wpf.Infrastructure {
                 Action assumed;
                 do {
                     assumed = onUnlocked;
-                    var value2 = (Action)Delegate.Combine(assumed, value);
-                    onUnlocked = System.Threading.Interlocked.CompareExchange(ref _onUnlock, value2, assumed);
+                    var combined = (Action)Delegate.Combine(assumed, value);
+                    onUnlocked = System.Threading.Interlocked.CompareExchange(ref _onUnlock, combined, assumed);
                 } while ((object)onUnlocked != assumed);
             }
             remove {
@@ -33,8 +33,8 @@ namespace SolsaTec.Wpf.Infrastructure {
                 Action assumed;
                 do {
                     assumed = onUnlocked;
-                    var value2 = (Action)Delegate.Remove(assumed, value);
-                    onUnlocked = System.Threading.Interlocked.CompareExchange(ref _onUnlock, value2, assumed);
+                    var remaining = (Action)Delegate.Remove(assumed, value);
+                    onUnlocked = System.Threading.Interlocked.CompareExchange(ref _onUnlock, remaining, assumed);
                 } while ((object)onUnlocked != assumed);
             }
         }
