@@ -86,7 +86,7 @@ namespace Downstream
                         // key is deleted, so the loop restarts with a full listing. For example,
                         // saved 100 and latest 20,101 gives a gap of 20,001, which forces the full
                         // listing.
-                        if (latestEventId - savedEventId > 20_000)
+                        if (latestEventId - savedEventId > EventIdGapLimit)
                         {
                             Log.Info(latestEventId - savedEventId + " seconds has passed since the last downloading event. event id will be invalid.");
                             pollingEnabled = false;

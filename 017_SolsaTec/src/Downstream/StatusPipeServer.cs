@@ -242,7 +242,7 @@ namespace Downstream
                     {
                         this.cachedStatus = new byte?(179);
                     }
-                    else if (UserSession.GetCurrent().FileTransferHistory.TotalDownloadedByte > 1073741824L)
+                    else if (UserSession.GetCurrent().FileTransferHistory.TotalDownloadedByte > OneGigabyte)
                     {
                         this.cachedStatus = new byte?(180);
                     }
