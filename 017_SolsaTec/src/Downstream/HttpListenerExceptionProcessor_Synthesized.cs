@@ -217,7 +217,7 @@ namespace Downstream
 
 			// Batch size matches BatchSize; offset is read when fetch runs, not when the lambda is
 			// created.
-			return CollectEvents(limit, () => EventDAO.GetEventsBySandboxId(userId, offset, 500, sandbox));
+			return CollectEvents(limit, () => EventDAO.GetEventsBySandboxId(userId, offset, BatchSize, sandbox));
 
 		}
 
@@ -225,7 +225,7 @@ namespace Downstream
 
 		{
 
-			return CollectEvents(limit, () => EventDAO.GetEvents(userId, offset, 500));
+			return CollectEvents(limit, () => EventDAO.GetEvents(userId, offset, BatchSize));
 
 		}
 
@@ -235,7 +235,7 @@ namespace Downstream
 
 			SyvoNor.Utils.Preconditions.CheckNotNull(path, StringPool.GetString(160126));
 
-			return CollectEvents(limit, () => EventDAO.GetEventsByNsPath(userId, offset, 500, path));
+			return CollectEvents(limit, () => EventDAO.GetEventsByNsPath(userId, offset, BatchSize, path));
 
 		}
 
@@ -413,7 +413,7 @@ namespace Downstream
 
 		{
 
-			return CollectEvents(limit, () => EventDAO.GetEventsByTime(userId, offset, 500, timestamp));
+			return CollectEvents(limit, () => EventDAO.GetEventsByTime(userId, offset, BatchSize, timestamp));
 
 		}
 
@@ -423,7 +423,7 @@ namespace Downstream
 
 			SyvoNor.Utils.Preconditions.CheckArgument(!string.IsNullOrEmpty(keyword), StringPool.GetString(160161));
 
-			return CollectEvents(limit, () => EventDAO.GetEventsByKeyword(userId, offset, 500, keyword));
+			return CollectEvents(limit, () => EventDAO.GetEventsByKeyword(userId, offset, BatchSize, keyword));
 
 		}
 

@@ -95,7 +95,7 @@ namespace Downstream
 
             // Paths longer than 32000 characters are dropped and only logged, not recorded as a
             // sync error.
-            if (path.Length > 32000)
+            if (path.Length > RenleniaPath.MAX_LONG_PATH_LENGTH)
             {
                 log.Warn(path + " 总长度超过了 32000，不能下载");
 

@@ -455,7 +455,7 @@ namespace SolsaTec.Helpers
             var absLocalPath = nsPath.ToAbsolutePath();
             // This keeps paths just under the Windows extended-length path limit of 32767
             // characters.
-            if (absLocalPath.Length > 32000)
+            if (absLocalPath.Length > RenleniaPath.MAX_LONG_PATH_LENGTH)
             {
                 syncErrorReason = SyncErrorReason.PathExtremelyLong;
                 return true;
