@@ -53,7 +53,7 @@ namespace Downstream
 namespace SolsaTec.NamedPipeServerImpl
 {
     /// <summary>The pipe servers' reply texts, by name (no text table ships with the code: each value is its key).</summary>
-    internal static class L
+    internal static class PipeServerStrings
     {
         public const string USER_REQUEST_INVALID = "USER_REQUEST_INVALID";
         public const string USER_REQUEST_UNSUPPORTED = "USER_REQUEST_UNSUPPORTED";

@@ -42,7 +42,7 @@ namespace SolsaTec.NamedPipeServerImpl
 		protected override NamedPipeFrame ProcessRequest(NamedPipeFrame request)
 		{
 			if (!request.IsValid()) {
-				throw new ArgumentException(L.USER_REQUEST_INVALID);
+				throw new ArgumentException(PipeServerStrings.USER_REQUEST_INVALID);
 			}
 
 			var messageBody = request.Body;
@@ -113,7 +113,7 @@ namespace SolsaTec.NamedPipeServerImpl
 					bool success = WebUrlHelper.OpenWorkspace();
 					return NamedPipeFrame.NewEmptyFrame(request.MagicNumber, success ? NamedPipeFrame.RESPONSE_SUCCESS : NamedPipeFrame.RESPONSE_ERROR);
 				default:
-					throw new ArgumentException(L.USER_REQUEST_UNSUPPORTED);
+					throw new ArgumentException(PipeServerStrings.USER_REQUEST_UNSUPPORTED);
 			}
 		}
 
