@@ -140,19 +140,7 @@ namespace Downstream
         {
             if (logger.IsDebugEnabled)
             {
-                ILog log = logger;
-                string prefix = StringPool.GetString(82919);
-                RenleniaPath loggedPath = path;
-                string pathText;
-                if (path == null)
-                {
-                    pathText = null;
-                }
-                else
-                {
-                    pathText = loggedPath.ToString();
-                }
-                log.Debug(prefix + pathText);
+                logger.Debug(StringPool.GetString(82919) + ((path != null) ? path.ToString() : null));
             }
             // Writes the metadata of the object at path using the given operation and object type,
             // with the optional extended attributes. The new version is taken from the server's
@@ -260,30 +248,7 @@ namespace Downstream
             SyvoNor.Utils.Preconditions.CheckArgument(!newPath.IsRoot, StringPool.GetString(83456), Array.Empty<object>());
             if (logger.IsDebugEnabled)
             {
-                ILog log = logger;
-                string prefix = StringPool.GetString(83515);
-                RenleniaPath loggedPath = newPath;
-                string pathText;
-                if (newPath == null)
-                {
-                    pathText = null;
-                }
-                else
-                {
-                    pathText = loggedPath.ToString();
-                }
-                string separator = StringPool.GetString(83588);
-                RenleniaObject loggedObject = original;
-                string objectText;
-                if (original == null)
-                {
-                    objectText = null;
-                }
-                else
-                {
-                    objectText = loggedObject.ToString();
-                }
-                log.Debug(prefix + pathText + separator + objectText);
+                logger.Debug(StringPool.GetString(83515) + ((newPath != null) ? newPath.ToString() : null) + StringPool.GetString(83588) + ((original != null) ? original.ToString() : null));
             }
             EnsureDifferentPaths(original.NsPath, newPath);
             // The operation code depends on whether the item stays in the same folder. A plain
@@ -329,10 +294,10 @@ namespace Downstream
             // field matches the finished value, or when a request or status check throws.
             for (; ; )
             {
-                using (HttpWebResponseShim httpWebResponseShim2 = RenleniaNetManager.SendHttpRequest(renleniaRequest, null))
+                using (HttpWebResponseShim progressResponse = RenleniaNetManager.SendHttpRequest(renleniaRequest, null))
                 {
-                    RenleniaNetManager.ConfirmStatusCode(HttpStatusCode.OK, httpWebResponseShim2.StatusCode, renleniaRequest);
-                    if (RenleniaNetManager.RetrieveJsonObjectFromResponse<Dictionary<string, string>>(httpWebResponseShim2)[StringPool.GetString(83722)].Equals(StringPool.GetString(83733)))
+                    RenleniaNetManager.ConfirmStatusCode(HttpStatusCode.OK, progressResponse.StatusCode, renleniaRequest);
+                    if (RenleniaNetManager.RetrieveJsonObjectFromResponse<Dictionary<string, string>>(progressResponse)[StringPool.GetString(83722)].Equals(StringPool.GetString(83733)))
                     {
                         break;
                     }

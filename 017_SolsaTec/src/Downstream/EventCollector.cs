@@ -483,9 +483,9 @@ namespace Downstream
 
 			{
 
-				SolsaTec.Common.RenleniaPath renleniaPath2 = FindCommonAncestor(commonParent, curCmd.RenleniaPath);
+				SolsaTec.Common.RenleniaPath commonAncestor = FindCommonAncestor(commonParent, curCmd.RenleniaPath);
 
-				if (renleniaPath2 == null)
+				if (commonAncestor == null)
 
 				{
 
@@ -495,7 +495,7 @@ namespace Downstream
 
 				commands.Add(curCmd);
 
-				commonParent = renleniaPath2;
+				commonParent = commonAncestor;
 
 				return true;
 

@@ -80,9 +80,9 @@ namespace Downstream
 
                 // FileShare.ReadWrite lets the snapshot be taken while other processes hold the
                 // file open for writing.
-                using (FileStream source0 = File.Open(renleniaPath.ToAbsolutePath(), FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                using (FileStream sourceStream = File.Open(renleniaPath.ToAbsolutePath(), FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                 {
-                    snapshotFilePath = source0.SnapshotFile();
+                    snapshotFilePath = sourceStream.SnapshotFile();
                 }
 
 
