@@ -13,8 +13,7 @@ using Path = Pri.LongPath.Path;
 using FileInfo = Pri.LongPath.FileInfo;
 using LongPathFile = Pri.LongPath.File;
 using SolsaTec.Shared;
-// The status codes a ServerException carries are the HTTP ones.
-using RenleniaStatusCode = System.Net.HttpStatusCode;
+using System.Net;
 
 namespace SolsaTec.ContextMenuHandle.FileHistory
 {
@@ -211,7 +210,7 @@ namespace SolsaTec.ContextMenuHandle.FileHistory
                     var se = (ServerException)e.Error;
                     // Only ServiceUnavailable is retried, up to MAX_DOWNLOAD_RETRY times. Passing
                     // true makes DoWork wait REDOWNLOAD_SLEEP_PERIOD ms before the next attempt.
-                    if (se.StatusCode == RenleniaStatusCode.ServiceUnavailable
+                    if (se.StatusCode == HttpStatusCode.ServiceUnavailable
                         && this.downloadRetryCounter < MAX_DOWNLOAD_RETRY)
                     {
                         this.downloadRetryCounter++;
