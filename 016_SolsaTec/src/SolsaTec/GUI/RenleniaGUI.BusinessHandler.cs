@@ -306,15 +306,15 @@ namespace SolsaTec.GUI
         private void NotifyMigrationStarted()
         {
             SyncRefreshNotifyIcon(NotifyIconStat.StartRenleniaDirMigration, null);
-            // The migration menu item stays disabled until NotifyMigrationCompleted enables it
-            // again, which blocks a second migration request from the menu.
-            dirMigrationMenuItem.Enabled = false;
+            // The exit item stays disabled until NotifyMigrationCompleted enables it again, so
+            // the client cannot be exited from the menu while the folder is moved.
+            exitItem.Enabled = false;
         }
 
         private void NotifyMigrationCompleted()
         {
             SyncRefreshNotifyIcon(NotifyIconStat.CompleteRenleniaDirMigration, null);
-            dirMigrationMenuItem.Enabled = true;
+            exitItem.Enabled = true;
         }
 
         #endregion Renlenia Folder Migration

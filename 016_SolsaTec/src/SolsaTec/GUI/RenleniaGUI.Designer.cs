@@ -17,29 +17,29 @@ namespace SolsaTec.GUI
 			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(RenleniaGUI));
 			notifyIcon = new System.Windows.Forms.NotifyIcon(components);
 			contextMenu = new System.Windows.Forms.ContextMenuStrip(components);
-			exitItem = new System.Windows.Forms.ToolStripMenuItem();
-			thirdSeparator = new System.Windows.Forms.ToolStripSeparator();
-			emailShareMenuItem = new System.Windows.Forms.ToolStripMenuItem();
-			resumeSyncItem = new System.Windows.Forms.ToolStripMenuItem();
+			openWebItem = new System.Windows.Forms.ToolStripMenuItem();
 			firstSeparator = new System.Windows.Forms.ToolStripSeparator();
-			pauseSyncItem = new System.Windows.Forms.ToolStripMenuItem();
-			aboutItem = new System.Windows.Forms.ToolStripMenuItem();
-			historyMenuItem = new System.Windows.Forms.ToolStripMenuItem();
-			accountItem = new System.Windows.Forms.ToolStripMenuItem();
-			helpItem = new System.Windows.Forms.ToolStripMenuItem();
-			shareItem = new System.Windows.Forms.ToolStripMenuItem();
-			recentUpdatesItem = new System.Windows.Forms.ToolStripMenuItem();
-			viewOnlineItem = new System.Windows.Forms.ToolStripMenuItem();
+			configurationItem = new System.Windows.Forms.ToolStripMenuItem();
+			switchAccountItem = new System.Windows.Forms.ToolStripMenuItem();
 			secondSeparator = new System.Windows.Forms.ToolStripSeparator();
-			quitItem = new System.Windows.Forms.ToolStripMenuItem();
+			pauseSyncItem = new System.Windows.Forms.ToolStripMenuItem();
+			inviteFriendItem = new System.Windows.Forms.ToolStripMenuItem();
+			syncFolderMenu = new System.Windows.Forms.ToolStripMenuItem();
+			manageSyncFoldersItem = new System.Windows.Forms.ToolStripMenuItem();
+			newSyncFolderItem = new System.Windows.Forms.ToolStripMenuItem();
+			conflictsItem = new System.Windows.Forms.ToolStripMenuItem();
 			lockedFilesItem = new System.Windows.Forms.ToolStripMenuItem();
-			syncErrorsItem = new System.Windows.Forms.ToolStripMenuItem();
-			dirMigrationMenuItem = new System.Windows.Forms.ToolStripMenuItem();
-			folderMenu = new System.Windows.Forms.ContextMenuStrip(components);
-			openFolderItem = new System.Windows.Forms.ToolStripMenuItem();
-			copyLinkItem = new System.Windows.Forms.ToolStripMenuItem();
+			syncFolderVisualizerItem = new System.Windows.Forms.ToolStripMenuItem();
+			thirdSeparator = new System.Windows.Forms.ToolStripSeparator();
+			helpMenu = new System.Windows.Forms.ToolStripMenuItem();
+			welcomeItem = new System.Windows.Forms.ToolStripMenuItem();
+			packageLogItem = new System.Windows.Forms.ToolStripMenuItem();
+			exitItem = new System.Windows.Forms.ToolStripMenuItem();
+			signInMenu = new System.Windows.Forms.ContextMenuStrip(components);
+			signInItem = new System.Windows.Forms.ToolStripMenuItem();
+			signInExitItem = new System.Windows.Forms.ToolStripMenuItem();
 			contextMenu.SuspendLayout();
-			folderMenu.SuspendLayout();
+			signInMenu.SuspendLayout();
 			base.SuspendLayout();
 			notifyIcon.ContextMenuStrip = contextMenu;
 			resources.ApplyResources(notifyIcon, StringTable.DecodeString(94670));
@@ -48,119 +48,119 @@ namespace SolsaTec.GUI
 			contextMenu.ImageScalingSize = new System.Drawing.Size(28, 28);
 			contextMenu.Items.AddRange(new System.Windows.Forms.ToolStripItem[11]
 			{
-				exitItem,
-				thirdSeparator,
-				emailShareMenuItem,
-				resumeSyncItem,
+				openWebItem,
 				firstSeparator,
-				pauseSyncItem,
-				aboutItem,
-				historyMenuItem,
+				configurationItem,
+				switchAccountItem,
 				secondSeparator,
-				quitItem,
-				dirMigrationMenuItem
+				pauseSyncItem,
+				inviteFriendItem,
+				syncFolderMenu,
+				thirdSeparator,
+				helpMenu,
+				exitItem
 			});
 			contextMenu.Name = StringTable.DecodeString(94691);
 			resources.ApplyResources(contextMenu, StringTable.DecodeString(94734));
 			contextMenu.Opened += new System.EventHandler(FocusContextMenu);
-			resources.ApplyResources(exitItem, StringTable.DecodeString(94787));
-			exitItem.Image = LocalizedResources.web_32;
-			exitItem.Name = StringTable.DecodeString(94787);
-			exitItem.Click += new System.EventHandler(OnHelpRequested);
-			thirdSeparator.Name = StringTable.DecodeString(94840);
-			resources.ApplyResources(thirdSeparator, StringTable.DecodeString(94840));
-			resources.ApplyResources(emailShareMenuItem, StringTable.DecodeString(94879));
-			emailShareMenuItem.Image = LocalizedResources.setting_32;
-			emailShareMenuItem.Name = StringTable.DecodeString(94879);
-			emailShareMenuItem.Text = LocalizedResources.RENLENIA_GUI_SETUP;
-			emailShareMenuItem.Click += new System.EventHandler(OnConfigurationRequested);
-			resources.ApplyResources(resumeSyncItem, StringTable.DecodeString(94924));
-			resumeSyncItem.Image = LocalizedResources.exchange_32;
-			resumeSyncItem.Name = StringTable.DecodeString(94924);
-			resumeSyncItem.Text = LocalizedResources.SWITCH_ACCOUNT;
-			resumeSyncItem.Click += new System.EventHandler(OnSwitchAccountClicked);
-			firstSeparator.BackColor = System.Drawing.Color.Transparent;
-			firstSeparator.Name = StringTable.DecodeString(94985);
-			resources.ApplyResources(firstSeparator, StringTable.DecodeString(94985));
+			resources.ApplyResources(openWebItem, StringTable.DecodeString(94787));
+			openWebItem.Image = LocalizedResources.web_32;
+			openWebItem.Name = StringTable.DecodeString(94787);
+			openWebItem.Click += new System.EventHandler(OnHelpRequested);
+			firstSeparator.Name = StringTable.DecodeString(94840);
+			resources.ApplyResources(firstSeparator, StringTable.DecodeString(94840));
+			resources.ApplyResources(configurationItem, StringTable.DecodeString(94879));
+			configurationItem.Image = LocalizedResources.setting_32;
+			configurationItem.Name = StringTable.DecodeString(94879);
+			configurationItem.Text = LocalizedResources.RENLENIA_GUI_SETUP;
+			configurationItem.Click += new System.EventHandler(OnConfigurationRequested);
+			resources.ApplyResources(switchAccountItem, StringTable.DecodeString(94924));
+			switchAccountItem.Image = LocalizedResources.exchange_32;
+			switchAccountItem.Name = StringTable.DecodeString(94924);
+			switchAccountItem.Text = LocalizedResources.SWITCH_ACCOUNT;
+			switchAccountItem.Click += new System.EventHandler(OnSwitchAccountClicked);
+			secondSeparator.BackColor = System.Drawing.Color.Transparent;
+			secondSeparator.Name = StringTable.DecodeString(94985);
+			resources.ApplyResources(secondSeparator, StringTable.DecodeString(94985));
 			resources.ApplyResources(pauseSyncItem, StringTable.DecodeString(95024));
 			pauseSyncItem.Image = LocalizedResources.paused_32;
 			pauseSyncItem.Name = StringTable.DecodeString(95024);
 			pauseSyncItem.Text = LocalizedResources.PAUSE_SYNC;
 			pauseSyncItem.Click += new System.EventHandler(OnPauseSyncClicked);
-			resources.ApplyResources(aboutItem, StringTable.DecodeString(95077));
-			aboutItem.Image = LocalizedResources.invite_32;
-			aboutItem.Name = StringTable.DecodeString(95077);
-			aboutItem.Text = LocalizedResources.RENLENIA_GUI_INVITE_FRIEND_TO_SYNC;
-			aboutItem.Click += new System.EventHandler(OnSelectInviteFolderClick);
-			historyMenuItem.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[5]
+			resources.ApplyResources(inviteFriendItem, StringTable.DecodeString(95077));
+			inviteFriendItem.Image = LocalizedResources.invite_32;
+			inviteFriendItem.Name = StringTable.DecodeString(95077);
+			inviteFriendItem.Text = LocalizedResources.RENLENIA_GUI_INVITE_FRIEND_TO_SYNC;
+			inviteFriendItem.Click += new System.EventHandler(OnSelectInviteFolderClick);
+			syncFolderMenu.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[5]
 			{
-				accountItem,
-				helpItem,
-				shareItem,
-				recentUpdatesItem,
-				viewOnlineItem
-			});
-			resources.ApplyResources(historyMenuItem, StringTable.DecodeString(95150));
-			historyMenuItem.Image = LocalizedResources.sync_32;
-			historyMenuItem.Name = StringTable.DecodeString(95150);
-			historyMenuItem.Text = LocalizedResources.RENLENIA_GUI_SYNC_FOLDER;
-			accountItem.Image = LocalizedResources.manage_32;
-			resources.ApplyResources(accountItem, StringTable.DecodeString(95209));
-			accountItem.Name = StringTable.DecodeString(95209);
-			accountItem.Text = LocalizedResources.MANAGE;
-			accountItem.Click += new System.EventHandler(OnSyncFolderManagerClick);
-			helpItem.Image = LocalizedResources.newsync_32;
-			resources.ApplyResources(helpItem, StringTable.DecodeString(95276));
-			helpItem.Name = StringTable.DecodeString(95276);
-			helpItem.Click += new System.EventHandler(OnSelectPrivateFolderClick);
-			shareItem.Image = LocalizedResources.conflict_32;
-			resources.ApplyResources(shareItem, StringTable.DecodeString(95353));
-			shareItem.Name = StringTable.DecodeString(95353);
-			shareItem.Click += new System.EventHandler(OnSecondaryMenuClick);
-			recentUpdatesItem.Image = LocalizedResources.lock_32;
-			resources.ApplyResources(recentUpdatesItem, StringTable.DecodeString(95414));
-			recentUpdatesItem.Name = StringTable.DecodeString(95414);
-			recentUpdatesItem.Click += new System.EventHandler(OnTertiaryMenuClick);
-			viewOnlineItem.Image = LocalizedResources.mindmap_32;
-			resources.ApplyResources(viewOnlineItem, StringTable.DecodeString(95469));
-			viewOnlineItem.Name = StringTable.DecodeString(95469);
-			viewOnlineItem.Click += new System.EventHandler(OnSyncFolderVisualizerClicked);
-			secondSeparator.BackColor = System.Drawing.Color.White;
-			secondSeparator.Name = StringTable.DecodeString(95528);
-			resources.ApplyResources(secondSeparator, StringTable.DecodeString(95528));
-			quitItem.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[2]
-			{
+				manageSyncFoldersItem,
+				newSyncFolderItem,
+				conflictsItem,
 				lockedFilesItem,
-				syncErrorsItem
+				syncFolderVisualizerItem
 			});
-			resources.ApplyResources(quitItem, StringTable.DecodeString(95567));
-			quitItem.Image = LocalizedResources.help_32;
-			quitItem.Name = StringTable.DecodeString(95567);
-			lockedFilesItem.Image = LocalizedResources.function_32;
-			resources.ApplyResources(lockedFilesItem, StringTable.DecodeString(95610));
-			lockedFilesItem.Name = StringTable.DecodeString(95610);
-			lockedFilesItem.Click += new System.EventHandler(OnWelcomeRequested);
-			syncErrorsItem.Image = LocalizedResources.log_32;
-			resources.ApplyResources(syncErrorsItem, StringTable.DecodeString(95661));
-			syncErrorsItem.Name = StringTable.DecodeString(95661);
-			syncErrorsItem.Click += new System.EventHandler(packageLogtoolStripMenuItem_Click);
-			dirMigrationMenuItem.Image = LocalizedResources.exit_32;
-			resources.ApplyResources(dirMigrationMenuItem, StringTable.DecodeString(95716));
-			dirMigrationMenuItem.Name = StringTable.DecodeString(95716);
-			dirMigrationMenuItem.Text = LocalizedResources.EXIT;
-			dirMigrationMenuItem.Click += new System.EventHandler(OnExitClicked);
-			folderMenu.ImageScalingSize = new System.Drawing.Size(28, 28);
-			folderMenu.Items.AddRange(new System.Windows.Forms.ToolStripItem[2]
+			resources.ApplyResources(syncFolderMenu, StringTable.DecodeString(95150));
+			syncFolderMenu.Image = LocalizedResources.sync_32;
+			syncFolderMenu.Name = StringTable.DecodeString(95150);
+			syncFolderMenu.Text = LocalizedResources.RENLENIA_GUI_SYNC_FOLDER;
+			manageSyncFoldersItem.Image = LocalizedResources.manage_32;
+			resources.ApplyResources(manageSyncFoldersItem, StringTable.DecodeString(95209));
+			manageSyncFoldersItem.Name = StringTable.DecodeString(95209);
+			manageSyncFoldersItem.Text = LocalizedResources.MANAGE;
+			manageSyncFoldersItem.Click += new System.EventHandler(OnSyncFolderManagerClick);
+			newSyncFolderItem.Image = LocalizedResources.newsync_32;
+			resources.ApplyResources(newSyncFolderItem, StringTable.DecodeString(95276));
+			newSyncFolderItem.Name = StringTable.DecodeString(95276);
+			newSyncFolderItem.Click += new System.EventHandler(OnSelectPrivateFolderClick);
+			conflictsItem.Image = LocalizedResources.conflict_32;
+			resources.ApplyResources(conflictsItem, StringTable.DecodeString(95353));
+			conflictsItem.Name = StringTable.DecodeString(95353);
+			conflictsItem.Click += new System.EventHandler(OnSecondaryMenuClick);
+			lockedFilesItem.Image = LocalizedResources.lock_32;
+			resources.ApplyResources(lockedFilesItem, StringTable.DecodeString(95414));
+			lockedFilesItem.Name = StringTable.DecodeString(95414);
+			lockedFilesItem.Click += new System.EventHandler(OnTertiaryMenuClick);
+			syncFolderVisualizerItem.Image = LocalizedResources.mindmap_32;
+			resources.ApplyResources(syncFolderVisualizerItem, StringTable.DecodeString(95469));
+			syncFolderVisualizerItem.Name = StringTable.DecodeString(95469);
+			syncFolderVisualizerItem.Click += new System.EventHandler(OnSyncFolderVisualizerClicked);
+			thirdSeparator.BackColor = System.Drawing.Color.White;
+			thirdSeparator.Name = StringTable.DecodeString(95528);
+			resources.ApplyResources(thirdSeparator, StringTable.DecodeString(95528));
+			helpMenu.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[2]
 			{
-				openFolderItem,
-				copyLinkItem
+				welcomeItem,
+				packageLogItem
 			});
-			folderMenu.Name = StringTable.DecodeString(95759);
-			resources.ApplyResources(folderMenu, StringTable.DecodeString(95759));
-			openFolderItem.Name = StringTable.DecodeString(95792);
-			resources.ApplyResources(openFolderItem, StringTable.DecodeString(95792));
-			copyLinkItem.Name = StringTable.DecodeString(95823);
-			resources.ApplyResources(copyLinkItem, StringTable.DecodeString(95823));
+			resources.ApplyResources(helpMenu, StringTable.DecodeString(95567));
+			helpMenu.Image = LocalizedResources.help_32;
+			helpMenu.Name = StringTable.DecodeString(95567);
+			welcomeItem.Image = LocalizedResources.function_32;
+			resources.ApplyResources(welcomeItem, StringTable.DecodeString(95610));
+			welcomeItem.Name = StringTable.DecodeString(95610);
+			welcomeItem.Click += new System.EventHandler(OnWelcomeRequested);
+			packageLogItem.Image = LocalizedResources.log_32;
+			resources.ApplyResources(packageLogItem, StringTable.DecodeString(95661));
+			packageLogItem.Name = StringTable.DecodeString(95661);
+			packageLogItem.Click += new System.EventHandler(packageLogtoolStripMenuItem_Click);
+			exitItem.Image = LocalizedResources.exit_32;
+			resources.ApplyResources(exitItem, StringTable.DecodeString(95716));
+			exitItem.Name = StringTable.DecodeString(95716);
+			exitItem.Text = LocalizedResources.EXIT;
+			exitItem.Click += new System.EventHandler(OnExitClicked);
+			signInMenu.ImageScalingSize = new System.Drawing.Size(28, 28);
+			signInMenu.Items.AddRange(new System.Windows.Forms.ToolStripItem[2]
+			{
+				signInItem,
+				signInExitItem
+			});
+			signInMenu.Name = StringTable.DecodeString(95759);
+			resources.ApplyResources(signInMenu, StringTable.DecodeString(95759));
+			signInItem.Name = StringTable.DecodeString(95792);
+			resources.ApplyResources(signInItem, StringTable.DecodeString(95792));
+			signInExitItem.Name = StringTable.DecodeString(95823);
+			resources.ApplyResources(signInExitItem, StringTable.DecodeString(95823));
 			base.AutoScaleMode = System.Windows.Forms.AutoScaleMode.None;
 			resources.ApplyResources(this, StringTable.DecodeString(80455));
 			base.FormBorderStyle = System.Windows.Forms.FormBorderStyle.None;
@@ -171,7 +171,7 @@ namespace SolsaTec.GUI
 			base.FormClosing += new System.Windows.Forms.FormClosingEventHandler(OnFormClosing);
 			base.Load += new System.EventHandler(ProcessStartupFlags);
 			contextMenu.ResumeLayout(false);
-			folderMenu.ResumeLayout(false);
+			signInMenu.ResumeLayout(false);
 			base.ResumeLayout(false);
 		}
 		private void OnAccountFormClosed(object sender, FormClosedEventArgs e)
