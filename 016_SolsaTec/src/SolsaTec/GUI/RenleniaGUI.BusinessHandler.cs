@@ -298,7 +298,7 @@ namespace SolsaTec.GUI
             }
             backgroundWorker = new BackgroundWorker();
             backgroundWorker.DoWork += new DoWorkEventHandler(new SandboxPathMigrator().DoMigrateSandboxPath);
-            backgroundWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(OnSyncInitCompleted);
+            backgroundWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(OnSandboxPathMigrationCompleted);
             NotifyMigrationStarted();
             backgroundWorker.RunWorkerAsync(param);
         }

@@ -66,7 +66,7 @@ namespace SolsaTec.GUI
 			resources.ApplyResources(openWebItem, StringTable.DecodeString(94787));
 			openWebItem.Image = LocalizedResources.web_32;
 			openWebItem.Name = StringTable.DecodeString(94787);
-			openWebItem.Click += new System.EventHandler(OnHelpRequested);
+			openWebItem.Click += new System.EventHandler(OnOpenWebRequested);
 			firstSeparator.Name = StringTable.DecodeString(94840);
 			resources.ApplyResources(firstSeparator, StringTable.DecodeString(94840));
 			resources.ApplyResources(configurationItem, StringTable.DecodeString(94879));
@@ -116,11 +116,11 @@ namespace SolsaTec.GUI
 			conflictsItem.Image = LocalizedResources.conflict_32;
 			resources.ApplyResources(conflictsItem, StringTable.DecodeString(95353));
 			conflictsItem.Name = StringTable.DecodeString(95353);
-			conflictsItem.Click += new System.EventHandler(OnSecondaryMenuClick);
+			conflictsItem.Click += new System.EventHandler(OnConflictsClick);
 			lockedFilesItem.Image = LocalizedResources.lock_32;
 			resources.ApplyResources(lockedFilesItem, StringTable.DecodeString(95414));
 			lockedFilesItem.Name = StringTable.DecodeString(95414);
-			lockedFilesItem.Click += new System.EventHandler(OnTertiaryMenuClick);
+			lockedFilesItem.Click += new System.EventHandler(OnLockedFilesClick);
 			syncFolderVisualizerItem.Image = LocalizedResources.mindmap_32;
 			resources.ApplyResources(syncFolderVisualizerItem, StringTable.DecodeString(95469));
 			syncFolderVisualizerItem.Name = StringTable.DecodeString(95469);
@@ -194,7 +194,7 @@ namespace SolsaTec.GUI
 				ProcessPendingMigration();
 			}
 		}
-		private void OnSyncInitCompleted(object sender, RunWorkerCompletedEventArgs e)
+		private void OnSandboxPathMigrationCompleted(object sender, RunWorkerCompletedEventArgs e)
 		{
 			// Cleared before the error check, so the worker reference is released even when it
 			// failed.
@@ -250,11 +250,11 @@ namespace SolsaTec.GUI
 		{
 			OpenSyncShortcut(SyncStatus.Paused);
 		}
-		private void ReleaseSetupFormOnClose(object sender, FormClosedEventArgs e)
+		private void ReleasePubByEmailWindowOnClose(object sender, FormClosedEventArgs e)
 		{
 			pubByEmailWindow = null;
 		}
-		private void ReleaseInviteFormOnClose(object sender, FormClosedEventArgs e)
+		private void ReleasePubByLinkWindowOnClose(object sender, FormClosedEventArgs e)
 		{
 			pubByLinkWindow = null;
 		}
@@ -262,7 +262,7 @@ namespace SolsaTec.GUI
 		{
 			welcomeWizard = null;
 		}
-		private void ReleaseHelpFormOnClose(object sender, FormClosedEventArgs e)
+		private void ReleaseConfigurationFormOnClose(object sender, FormClosedEventArgs e)
 		{
 			configurationForm = null;
 		}

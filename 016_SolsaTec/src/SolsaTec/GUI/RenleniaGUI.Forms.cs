@@ -24,7 +24,7 @@ namespace SolsaTec.GUI
 			{
 				this.configurationForm = new ConfigurationForm();
 				this.configurationForm.FormClosed += new FormClosedEventHandler(
-					this.ReleaseHelpFormOnClose);
+					this.ReleaseConfigurationFormOnClose);
 				this.configurationForm.Show();
 			}
 			else

@@ -416,14 +416,14 @@ namespace SolsaTec.GUI {
         #endregion
 
         #region Conflicts
-        private void OnSecondaryMenuClick(object sender, EventArgs e)
+        private void OnConflictsClick(object sender, EventArgs e)
         {
             ShowConflictsProcessForm();
         }
         #endregion
 
         #region Locked files
-        private void OnTertiaryMenuClick(object sender, EventArgs e)
+        private void OnLockedFilesClick(object sender, EventArgs e)
         {
             ShowLockedFilesFormOnReopen();
         }
