@@ -230,14 +230,14 @@ namespace SolsaTec.GUI
         /// </summary>
         private void ProcessPendingMigration()
         {
-            if (migrationStatus.HasArgument(WatchDogNotifier.ArgumentKey.Sandbox2))
+            if (startArguments.HasArgument(WatchDogNotifier.ArgumentKey.Sandbox2))
             {
-                StartSandboxPathMigration(migrationStatus.Sandbox3);
+                StartSandboxPathMigration(startArguments.Sandbox3);
                 return;
             }
-            if (migrationStatus.HasArgument(WatchDogNotifier.ArgumentKey.UserRoot))
+            if (startArguments.HasArgument(WatchDogNotifier.ArgumentKey.UserRoot))
             {
-                StartUserRootMigration(migrationStatus.UserRoot);
+                StartUserRootMigration(startArguments.UserRoot);
                 return;
             }
             InitFinished(true);
@@ -334,8 +334,8 @@ namespace SolsaTec.GUI
             {
                 // Re-authentication is required when a path argument is present, or when no
                 // numeric id is present.
-                if (migrationStatus.HasArgument(WatchDogNotifier.ArgumentKey.Path) ||
-                    !migrationStatus.HasArgument(WatchDogNotifier.ArgumentKey.NumericId))
+                if (startArguments.HasArgument(WatchDogNotifier.ArgumentKey.Path) ||
+                    !startArguments.HasArgument(WatchDogNotifier.ArgumentKey.NumericId))
                 {
                     var dialogResult = new SigninDialog(SigninDialog.OpenMode.Reauth).ShowDialog();
                     if (dialogResult != DialogResult.OK)
@@ -346,7 +346,7 @@ namespace SolsaTec.GUI
                 }
             }
 
-            if (migrationStatus.HasArgument(WatchDogNotifier.ArgumentKey.Path))
+            if (startArguments.HasArgument(WatchDogNotifier.ArgumentKey.Path))
             {
                 string userName = SyncSession.GetInstance().ApiEndpoint;
                 ShowTrayBalloonTip(ToolTipIcon.Info,
@@ -358,22 +358,22 @@ namespace SolsaTec.GUI
             notifyIcon.Text = LocalizedResources.NOTIFYICON_TEXT_STARTING;
             // The pipe server and its handlers are created only once. A repeated InitFinished call
             // reuses the existing server, so handlers are never added twice.
-            if (lockHandle == null)
+            if (contextMenuPipeServer == null)
             {
-                lockHandle = new ContextMenuPipeServer(this);
-                lockHandle.Code32Requested += OnShareByEmailRequested;
-                lockHandle.Code33Requested += OnShareByLinkRequested;
-                lockHandle.Code34Requested += OnCreatePrivateSyncFolderRequested;
-                lockHandle.Code35Requested += OnSyncFolderRequested;
-                lockHandle.Code36Requested += OnOpenSyncFolderRequested;
-                lockHandle.Code37Requested += OnFileHistoryRequested;
-                lockHandle.Code38Requested += OnConflictResolveRequested;
-                lockHandle.Code39Requested += OnUploadImmediatelyRequested;
-                lockHandle.Code40Requested += OnAddBookmarkRequested;
-                lockHandle.Code41Requested += OnBookmarkRequested;
+                contextMenuPipeServer = new ContextMenuPipeServer(this);
+                contextMenuPipeServer.Code32Requested += OnShareByEmailRequested;
+                contextMenuPipeServer.Code33Requested += OnShareByLinkRequested;
+                contextMenuPipeServer.Code34Requested += OnCreatePrivateSyncFolderRequested;
+                contextMenuPipeServer.Code35Requested += OnSyncFolderRequested;
+                contextMenuPipeServer.Code36Requested += OnOpenSyncFolderRequested;
+                contextMenuPipeServer.Code37Requested += OnFileHistoryRequested;
+                contextMenuPipeServer.Code38Requested += OnConflictResolveRequested;
+                contextMenuPipeServer.Code39Requested += OnUploadImmediatelyRequested;
+                contextMenuPipeServer.Code40Requested += OnAddBookmarkRequested;
+                contextMenuPipeServer.Code41Requested += OnBookmarkRequested;
                 // Every handler is attached before Start, so no request arrives while its handler
                 // is still missing.
-                lockHandle.Start();
+                contextMenuPipeServer.Start();
             }
             EnableMenuItems();
             bool statExitHookAdded = ThreadPool.QueueUserWorkItem(StatExitHook);

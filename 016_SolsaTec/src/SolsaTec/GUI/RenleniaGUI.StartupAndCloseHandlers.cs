@@ -188,7 +188,7 @@ namespace SolsaTec.GUI
 
         private void HandleLabelArgument()
         {
-            HandleUrl(migrationStatus.Label);
+            HandleUrl(startArguments.Label);
         }
 
         private void HandleAliasArgument()

@@ -59,12 +59,12 @@ namespace SolsaTec.GUI
         private NewSyncFolderNotifyWindow newSyncFolderNotifyWindow;
         private BackgroundWorker backgroundWorker;
         private bool exitWatchDog = false;
-        private ContextMenuPipeServer lockHandle;
+        private ContextMenuPipeServer contextMenuPipeServer;
         private UpgradePipeServer urlSchemeListener;
         private DriverEventPipeServer driverEventPipeServer;
         private SyncThread syncThread;
         private NotifyIconRefreshThread notifyIconRefreshThread;
-        private WatchDogNotifier.ParsedArguments migrationStatus;
+        private WatchDogNotifier.ParsedArguments startArguments;
         private TaskbarNotifierMgr taskbarNotifier;
         private GlobalHotKey globalHotKey;
 
@@ -316,7 +316,7 @@ namespace SolsaTec.GUI
                 logger.Debug("SyncSetStartArgs:" + sb.ToString());
             }
                 
-            migrationStatus = WatchDogNotifier.ParseArguments(startArgs);
+            startArguments = WatchDogNotifier.ParseArguments(startArgs);
         }
 
         #region Event processing
@@ -343,7 +343,7 @@ namespace SolsaTec.GUI
 
             // A Path argument sends the user straight to account selection and skips the login and
             // integrity check below.
-            if (migrationStatus.HasArgument(WatchDogNotifier.ArgumentKey.Path))
+            if (startArguments.HasArgument(WatchDogNotifier.ArgumentKey.Path))
             {
                 ShowUserSelection();
                 return;
@@ -351,10 +351,10 @@ namespace SolsaTec.GUI
 
             // A Label argument is treated as an app link and handled before login is checked. The
             // flow then carries on.
-            if (migrationStatus.HasArgument(WatchDogNotifier.ArgumentKey.Label))
+            if (startArguments.HasArgument(WatchDogNotifier.ArgumentKey.Label))
             {
 
-                HandleUrl(migrationStatus.Label);
+                HandleUrl(startArguments.Label);
             }
 
             if (HasUserLogined())
@@ -364,7 +364,7 @@ namespace SolsaTec.GUI
             }
 
             // 未曾用户登录,且为右键菜单发起同步, 关闭
-            if (migrationStatus.HasArgument(WatchDogNotifier.ArgumentKey.Flag))
+            if (startArguments.HasArgument(WatchDogNotifier.ArgumentKey.Flag))
             {
                 SyncExit(true);
                 return;
@@ -482,7 +482,7 @@ namespace SolsaTec.GUI
 
         private bool TryRefreshTrayArea()
         {
-            if (migrationStatus.HasArgument(WatchDogNotifier.ArgumentKey.NumericId))
+            if (startArguments.HasArgument(WatchDogNotifier.ArgumentKey.NumericId))
             {
                 // Tray cleanup failures are only logged and never stop the restart limit check.
                 try {
@@ -493,9 +493,9 @@ namespace SolsaTec.GUI
                 }
                 // NumericId is the restart count. A value of RestartLimit (3) is still allowed,
                 // and only 4 or more counts as exceeding it.
-                if (migrationStatus.NumericId > RestartLimit)
+                if (startArguments.NumericId > RestartLimit)
                 {
-                    logger.InfoFormat("(ค・∀・ค)~~处理右键菜单失败退出:{0}", migrationStatus.NumericId);
+                    logger.InfoFormat("(ค・∀・ค)~~处理右键菜单失败退出:{0}", startArguments.NumericId);
                     return true;
                 }
             }
