@@ -140,10 +140,9 @@ namespace SolsaTec.GUI
 
         protected override void WndProc(ref System.Windows.Forms.Message m)
         {
-            int msg = m.Msg;
             // This message toggles the main window; every other message goes to the base handler
             // so normal form behaviour is kept.
-            if (msg == 786)
+            if (m.Msg == 786)
             {
                 // This reads as Visible ?? false, so a null mainForm takes the else branch and
                 // ShowMainForm is called.

@@ -117,7 +117,7 @@ namespace SolsaTec.GUI
         public static void ForceTopAndStealFocus(Form form)
         {
             // Fails fast when no form is given, before any window state is touched.
-            var _form = Preconditions.CheckNotNull(form, "no form to show");
+            Preconditions.CheckNotNull(form, "no form to show");
             // A minimized form would stay hidden even when activated, so it is restored to normal
             // first.
             if (form.WindowState == FormWindowState.Minimized) {
@@ -376,8 +376,7 @@ namespace SolsaTec.GUI
 
         private void RequeueMissingUploads()
         {
-            var UploadFil = UploadFiles.Instance;
-            foreach (var item in UploadFil.All)
+            foreach (var item in UploadFiles.Instance.All)
             {
                 // Entries whose source file or folder no longer exists are skipped and stay in the
                 // list. Entries that exist are queued on the UI thread.

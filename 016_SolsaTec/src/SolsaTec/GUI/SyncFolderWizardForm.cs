@@ -572,7 +572,7 @@ namespace SolsaTec.GUI {
                         // A payload of null, "0" or "1" shows the collaborator-limit warning. Any
                         // other payload throws.
                         if (exception.Payload == null || exception.Payload.Equals("0")) {
-                            DialogResult result12 = MessageBox.Show(
+                            MessageBox.Show(
                                 LocalizedResources.EXCEED_COLLABORATORS_LIMITS,
                                 LocalizedResources.CONFIG_ERROR,
                                 MessageBoxButtons.OK,
@@ -592,7 +592,7 @@ namespace SolsaTec.GUI {
                     }
                     else if (exception.ErrorCode
                         .Equals(RequestException.ERROR_CODE_GROUP_SHARING_DENIED)) {
-                        DialogResult result124 = MessageBox.Show(
+                        MessageBox.Show(
                             string.Format(
                                 LocalizedResources.GROUP_SHARING_DENIED,
                                 exception.Payload),
@@ -602,7 +602,7 @@ namespace SolsaTec.GUI {
                     }
                     else if (exception.ErrorCode
                         .Equals(RequestErrorCode.ADMIN_DISABLE_CUSTOM_TO_NON_TEAM_MEMBER)) {
-                        DialogResult result13 = MessageBox.Show(
+                        MessageBox.Show(
                             LocalizedResources.ADMIN_DISABLE_SHAREING_TO_NON_TEAM_NUMBERS);
                     }
                     else {
