@@ -139,8 +139,8 @@ namespace SolsaTec.GUI {
                 AdjustUIForFile();
                 // True means an already-synced local copy was opened, so no temporary download is
                 // needed.
-                var flag = RenleniaGUI.OpenLocalFile(webInfo.SandboxId, webInfo.SandboxMagic, webInfo.Path, false);
-                if (flag) {
+                var openedLocally = RenleniaGUI.OpenLocalFile(webInfo.SandboxId, webInfo.SandboxMagic, webInfo.Path, false);
+                if (openedLocally) {
                     CloseSelf(true);
                     return;
                 }
