@@ -10,7 +10,7 @@ namespace SolsaTec.GUI
         internal const string KEYWORD_CAUGHT_EXCEPTION = "KEYWORD_CAUGHT_EXCEPTION";
     }
 
-    internal static class S
+    internal static class NotificationLogTexts
     {
         internal const string Skip_popup_for_qu_ns_notification_state = "Skip_popup_for_qu_ns_notification_state {0}";
         internal const string Failed_to_save_popup_time_for = "Failed_to_save_popup_time_for ";

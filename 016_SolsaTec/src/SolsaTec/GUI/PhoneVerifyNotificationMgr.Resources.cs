@@ -16,7 +16,7 @@ namespace SolsaTec.GUI
     /// Keys, in the notification table, of PhoneVerifyNotificationMgr's prompt state; each key is
     /// its own name.
     /// </summary>
-    internal static class K
+    internal static class NotificationKeys
     {
         internal const string PROMPT_POPUP_DATE = "PROMPT_POPUP_DATE";
         internal const string PROMPT_POPUP_COUNTDOWN = "PROMPT_POPUP_COUNTDOWN";

@@ -32,8 +32,8 @@ namespace SolsaTec.GUI
         public PhoneVerifyNotificationMgr()
         {
             var list = new List<string>();
-            list.Add(K.PROMPT_POPUP_COUNTDOWN);
-            list.Add(K.PROMPT_POPUP_DATE);
+            list.Add(NotificationKeys.PROMPT_POPUP_COUNTDOWN);
+            list.Add(NotificationKeys.PROMPT_POPUP_DATE);
             KEYS = list;
         }
 
@@ -54,27 +54,27 @@ namespace SolsaTec.GUI
             bool success = ShellHelper.QueryUserNotification(out notificationState);
             if (!success || notificationState != ShellHelper.QueryUserNotificationState.QUNS_ACCEPTS_NOTIFICATIONS)
             {
-                logger.Info(string.Format(S.Skip_popup_for_qu_ns_notification_state, notificationState));
+                logger.Info(string.Format(NotificationLogTexts.Skip_popup_for_qu_ns_notification_state, notificationState));
                 return false;
             }
 
             DateTime lastPopupTime;
             var success_parse_last_popup_time = GetLastPopupTime(
-                out lastPopupTime, K.PROMPT_POPUP_DATE);
+                out lastPopupTime, NotificationKeys.PROMPT_POPUP_DATE);
 
             // First run, or no readable popup date: record now as the baseline and wait at least
             // INTERVALS[0] days.
             if (!success_parse_last_popup_time)
             {
-                SaveLastPopTime(K.PROMPT_POPUP_DATE, DateTime.Now);
-                SaveState(K.PROMPT_POPUP_COUNTDOWN_STARTED, false);
+                SaveLastPopTime(NotificationKeys.PROMPT_POPUP_DATE, DateTime.Now);
+                SaveState(NotificationKeys.PROMPT_POPUP_COUNTDOWN_STARTED, false);
                 return false;
             }
 
             bool isCountdownStarted;
 
             var success_is_countdown_stared =
-                GetCountdownState(K.PROMPT_POPUP_COUNTDOWN_STARTED, out isCountdownStarted);
+                GetCountdownState(NotificationKeys.PROMPT_POPUP_COUNTDOWN_STARTED, out isCountdownStarted);
             if (!success_is_countdown_stared)
             {
                 return false;
@@ -89,7 +89,7 @@ namespace SolsaTec.GUI
 
             DateTime lastCountdownStartTime;
             var success_parse_countdown_start_time =
-                GetLastPopupTime(out lastCountdownStartTime, K.PROMPT_POPUP_COUNTDOWN);
+                GetLastPopupTime(out lastCountdownStartTime, NotificationKeys.PROMPT_POPUP_COUNTDOWN);
             // No prompt shown yet: compare against the baseline date, e.g. a baseline 4 days ago
             // with a gap of 3 means prompt now and store step 1.
             if (!success_parse_countdown_start_time)
@@ -97,17 +97,17 @@ namespace SolsaTec.GUI
                 var days = DateTime.Now.Subtract(lastPopupTime).Days;
                 if (days >= INTERVALS[0])
                 {
-                    SaveState(K.PROMPT_POPUP_STEP, 1);
+                    SaveState(NotificationKeys.PROMPT_POPUP_STEP, 1);
                     return true;
                 }
                 return false;
             }
 
             int stepIndex;
-            var success_step = GetStep(K.PROMPT_POPUP_STEP, out stepIndex);
+            var success_step = GetStep(NotificationKeys.PROMPT_POPUP_STEP, out stepIndex);
             if (!success_step)
             {
-                SaveState(K.PROMPT_POPUP_STEP, 1);
+                SaveState(NotificationKeys.PROMPT_POPUP_STEP, 1);
                 return false;
             }
 
@@ -131,7 +131,7 @@ namespace SolsaTec.GUI
                 }
                 else
                 {
-                    SaveState(K.PROMPT_POPUP_STEP, 1);
+                    SaveState(NotificationKeys.PROMPT_POPUP_STEP, 1);
                     return false;
                 }
             }
@@ -144,7 +144,7 @@ namespace SolsaTec.GUI
             {
                 if (needSetNextStep)
                 {
-                    SaveState(K.PROMPT_POPUP_STEP, stepIndex + 1);
+                    SaveState(NotificationKeys.PROMPT_POPUP_STEP, stepIndex + 1);
                 }
                 return true;
             }
@@ -209,7 +209,7 @@ namespace SolsaTec.GUI
 
             // Only a prompt actually shown restarts the gap; None returns early, so no time is
             // saved and the next call checks again.
-            SaveLastPopTime(K.PROMPT_POPUP_COUNTDOWN, DateTime.Now);
+            SaveLastPopTime(NotificationKeys.PROMPT_POPUP_COUNTDOWN, DateTime.Now);
         }
 
 
@@ -283,7 +283,7 @@ namespace SolsaTec.GUI
             }
             catch (SQLiteException e)
             {
-                logger.Warn(S.Failed_to_save_popup_time_for + key, e);
+                logger.Warn(NotificationLogTexts.Failed_to_save_popup_time_for + key, e);
                 return false;
             }
         }
