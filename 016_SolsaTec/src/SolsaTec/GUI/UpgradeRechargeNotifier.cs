@@ -162,7 +162,7 @@ namespace SolsaTec.GUI
             upgradeRechargeButton.Location = new Point(leftMargin, upgradeRechargeButton.Location.Y);
             upgradeRechargeButton.TextAlign = ContentAlignment.MiddleCenter;
             upgradeRechargeButton.Width = contentWidth;
-            upgradeRechargeButton.BackColor = System.Drawing.Color.FromArgb((int)51, (int)153, (int)255);
+            upgradeRechargeButton.BackColor = System.Drawing.Color.FromArgb(51, 153, 255);
             pbPanel.BackgroundImage = LocalizedResources.upgraded_pic;
         }
 
