@@ -167,9 +167,9 @@ namespace SolsaTec.GUI
         }
 
         /// <summary>
-        /// The close button is also wired to this handler, so it only closes the popup.
+        /// The close button's handler: it only closes the popup.
         /// </summary>
-        private void btnsettings_Click(object sender, EventArgs e)
+        private void btnClose_Click(object sender, EventArgs e)
         {
             this.Close();
         }
@@ -287,7 +287,7 @@ namespace SolsaTec.GUI
             this.btnClose.Size = new System.Drawing.Size(13, 13);
             this.btnClose.TabIndex = 19;
             this.btnClose.UseVisualStyleBackColor = false;
-            this.btnClose.Click += new System.EventHandler(this.btnsettings_Click);
+            this.btnClose.Click += new System.EventHandler(this.btnClose_Click);
             // 
             // btnSettings
             // 
