@@ -235,26 +235,26 @@ namespace SolsaTec.GUI {
                         syncFolderMenu.Show (listView, e.Location);
                     } else {
                         if(info.IsOwner){
-                            showSyncFolderMenu.Enabled = true;
-                            showInBrowserMenu.Enabled = true;
-                            showInBrowserNoSyncMenu.Visible = false;
+                            inviteMenu.Enabled = true;
+                            syncFolderSettingsMenu.Enabled = true;
+                            cancelJoinMenu.Visible = false;
                         } else if (managable) {
-                            showSyncFolderMenu.Enabled = true;
-                            showInBrowserMenu.Enabled = true;
-                            showInBrowserNoSyncMenu.Visible = true;
+                            inviteMenu.Enabled = true;
+                            syncFolderSettingsMenu.Enabled = true;
+                            cancelJoinMenu.Visible = true;
                         } else {
-                            showInBrowserNoSyncMenu.Visible = true;
-                            showInBrowserNoSyncMenu.Enabled = true;
-                            showSyncFolderMenu.Enabled = false;
-                            showInBrowserMenu.Enabled = false;
+                            cancelJoinMenu.Visible = true;
+                            cancelJoinMenu.Enabled = true;
+                            inviteMenu.Enabled = false;
+                            syncFolderSettingsMenu.Enabled = false;
                         }
 
                         if (info.IsPrivate) {
-                            showSyncFolderMenu.Visible = true;
-                            showInBrowserMenu.Visible = false;
+                            inviteMenu.Visible = true;
+                            syncFolderSettingsMenu.Visible = false;
                         } else {
-                            showSyncFolderMenu.Visible = false;
-                            showInBrowserMenu.Visible = true;
+                            inviteMenu.Visible = false;
+                            syncFolderSettingsMenu.Visible = true;
                         }
                         
                         noSyncFolderMenu.Show (listView, e.Location);
@@ -264,7 +264,7 @@ namespace SolsaTec.GUI {
                     // default sync folder never offers the private-folder entries.
                     if(info.IsDefaultSyncFolder){
                         privateFolderToolStripMenuItem.Visible = false;
-                        showSyncFolderMenu.Visible = false;
+                        inviteMenu.Visible = false;
                     }
                 }
             }
@@ -298,7 +298,7 @@ namespace SolsaTec.GUI {
             ShowSyncFolderSettings (syncFolderMenuItem);
         }
 
-        private void changeSyncSettings_Click (object sender, EventArgs e) {
+        private void privateFolderToolStripMenuItem_Click (object sender, EventArgs e) {
             InviteToSyncFolder (syncFolderMenuItem);
         }
 
@@ -340,11 +340,11 @@ namespace SolsaTec.GUI {
         /// <summary>
         /// Reached from cancelSyncToolStripMenuItem and starts the stop-syncing flow.
         /// </summary>
-        private void showInBrowserNoSyncMenu_Click (object sender, EventArgs e) {
+        private void cancelSyncToolStripMenuItem_Click (object sender, EventArgs e) {
             CancelSync (syncFolderMenuItem);
         }
 
-        private void setPrivateFolderToolStripMenuItem_Click (object sender, EventArgs e) {
+        private void syncToDiskMenu_Click (object sender, EventArgs e) {
             ChangeSyncSettings (syncFolderMenuItem);
         }
 
@@ -366,7 +366,7 @@ namespace SolsaTec.GUI {
         }
 
         /// <summary>
-        /// Reached from showInBrowserNoSyncMenu and starts the leave flow.
+        /// Reached from cancelJoinMenu and starts the leave flow.
         /// </summary>
         private void cancelJoinMenu_Click (object sender, EventArgs e) {
             CancelJoin (syncFolderMenuItem);
@@ -735,9 +735,9 @@ namespace SolsaTec.GUI {
             noSyncFolderMenu = new ContextMenuStrip (components);
             syncToDiskMenu = new ToolStripMenuItem ();
             openInBrowserMenu = new ToolStripMenuItem ();
-            showInBrowserMenu = new ToolStripMenuItem ();
-            showSyncFolderMenu = new ToolStripMenuItem ();
-            showInBrowserNoSyncMenu = new ToolStripMenuItem ();
+            syncFolderSettingsMenu = new ToolStripMenuItem ();
+            inviteMenu = new ToolStripMenuItem ();
+            cancelJoinMenu = new ToolStripMenuItem ();
             label_Error = new Label ();
             panel_header.SuspendLayout ();
             groupBox_selectedFolderInfo.SuspendLayout ();
@@ -903,7 +903,7 @@ namespace SolsaTec.GUI {
             // 
             privateFolderToolStripMenuItem.Name = StringTable.DecodeString (106267);
             resources.ApplyResources (privateFolderToolStripMenuItem, StringTable.DecodeString (106267));
-            privateFolderToolStripMenuItem.Click += changeSyncSettings_Click;
+            privateFolderToolStripMenuItem.Click += privateFolderToolStripMenuItem_Click;
             // 
             // toolStripSeparator1
             // 
@@ -935,7 +935,7 @@ namespace SolsaTec.GUI {
             // 
             cancelSyncToolStripMenuItem.Name = StringTable.DecodeString (106489);
             resources.ApplyResources (cancelSyncToolStripMenuItem, StringTable.DecodeString (106489));
-            cancelSyncToolStripMenuItem.Click += showInBrowserNoSyncMenu_Click;
+            cancelSyncToolStripMenuItem.Click += cancelSyncToolStripMenuItem_Click;
             // 
             // joinToolStripMenuItem
             // 
@@ -949,16 +949,16 @@ namespace SolsaTec.GUI {
             noSyncFolderMenu.Items.AddRange (new ToolStripItem[] {
                 syncToDiskMenu,
                 openInBrowserMenu,
-                showInBrowserMenu,
-                showSyncFolderMenu,
-                showInBrowserNoSyncMenu});
+                syncFolderSettingsMenu,
+                inviteMenu,
+                cancelJoinMenu});
             noSyncFolderMenu.Name = StringTable.DecodeString (106630);
             // 
             // syncToDiskMenu
             // 
             syncToDiskMenu.Name = StringTable.DecodeString (106679);
             resources.ApplyResources (syncToDiskMenu, StringTable.DecodeString (106679));
-            syncToDiskMenu.Click += setPrivateFolderToolStripMenuItem_Click;
+            syncToDiskMenu.Click += syncToDiskMenu_Click;
             // 
             // openInBrowserMenu
             // 
@@ -966,23 +966,23 @@ namespace SolsaTec.GUI {
             openInBrowserMenu.Name = StringTable.DecodeString (106732);
             openInBrowserMenu.Click += syncInbrowserToolStripMenuItem_Click;
             // 
-            // showInBrowserMenu
+            // syncFolderSettingsMenu
             // 
-            resources.ApplyResources (showInBrowserMenu, StringTable.DecodeString (106789));
-            showInBrowserMenu.Name = StringTable.DecodeString (106789);
-            showInBrowserMenu.Click += syncFolderSettingsMenu_Click;
+            resources.ApplyResources (syncFolderSettingsMenu, StringTable.DecodeString (106789));
+            syncFolderSettingsMenu.Name = StringTable.DecodeString (106789);
+            syncFolderSettingsMenu.Click += syncFolderSettingsMenu_Click;
             // 
-            // showSyncFolderMenu
+            // inviteMenu
             // 
-            resources.ApplyResources (showSyncFolderMenu, StringTable.DecodeString (106850));
-            showSyncFolderMenu.Name = StringTable.DecodeString (106850);
-            showSyncFolderMenu.Click += inviteMenu_Click;
+            resources.ApplyResources (inviteMenu, StringTable.DecodeString (106850));
+            inviteMenu.Name = StringTable.DecodeString (106850);
+            inviteMenu.Click += inviteMenu_Click;
             // 
-            // showInBrowserNoSyncMenu
+            // cancelJoinMenu
             // 
-            resources.ApplyResources (showInBrowserNoSyncMenu, StringTable.DecodeString (106915));
-            showInBrowserNoSyncMenu.Name = StringTable.DecodeString (106915);
-            showInBrowserNoSyncMenu.Click += cancelJoinMenu_Click;
+            resources.ApplyResources (cancelJoinMenu, StringTable.DecodeString (106915));
+            cancelJoinMenu.Name = StringTable.DecodeString (106915);
+            cancelJoinMenu.Click += cancelJoinMenu_Click;
             // 
             // label_Error
             // 
@@ -1052,18 +1052,18 @@ namespace SolsaTec.GUI {
         private ToolStripMenuItem publicFolderToolStripMenuItem;
         private ToolStripMenuItem syncToDiskMenu;
         private ToolStripMenuItem openInBrowserMenu;
-        private ToolStripMenuItem showInBrowserMenu;
+        private ToolStripMenuItem syncFolderSettingsMenu;
         private Button button_spawn_join_sync_folder;
         private Label label_Error;
         private ToolStripMenuItem privateFolderToolStripMenuItem;
-        private ToolStripMenuItem showSyncFolderMenu;
+        private ToolStripMenuItem inviteMenu;
         private Label public_link_label;
         private ToolStripMenuItem desktopShortcutMenu;
         private ToolStripMenuItem addDesktopShortcutMenu;
         private ToolStripMenuItem removeDesktopIconMenu;
         private Panel panel_logo;
         private ToolStripMenuItem joinToolStripMenuItem;
-        private ToolStripMenuItem showInBrowserNoSyncMenu;
+        private ToolStripMenuItem cancelJoinMenu;
 
         private enum WorkerTask {
             LoadSandboxes = 0,
