@@ -179,7 +179,7 @@ namespace SolsaTec.GUI {
             public DotNetUpgradeTarget Target;
             public string Message;
 
-            internal void Show2() {
+            internal void Show() {
                 UpgradeDotNetDialog dialog = new UpgradeDotNetDialog(Target, Message);
                 dialog.Show();
             }
@@ -269,7 +269,7 @@ namespace SolsaTec.GUI {
             public RenleniaGUI Owner;
             public CompressDataModel Model;
 
-            internal void Start2(object sender, EventArgs e) {
+            internal void OnCompressRequested(object sender, EventArgs e) {
                 // When a compress dialog for the same model is already open, it is activated
                 // instead, and no second name dialog is opened.
                 if (Owner.TryActivateExistingCompressDialog(Model)) {
@@ -315,7 +315,7 @@ namespace SolsaTec.GUI {
             public PlaceholderDownloadForm DownloadForm;
             public string Key;
 
-            internal void Start3(bool isConfirmed) {
+            internal void PostCompletion(bool isConfirmed) {
                 CompressCompletionHandler completion = new CompressCompletionHandler();
                 completion.Parent = this;
                 completion.IsConfirmed = isConfirmed;
