@@ -162,14 +162,14 @@ namespace SolsaTec.GUI
             upgradeRechargeButton.Location = new Point(leftMargin, upgradeRechargeButton.Location.Y);
             upgradeRechargeButton.TextAlign = ContentAlignment.MiddleCenter;
             upgradeRechargeButton.Width = contentWidth;
-            upgradeRechargeButton.BackColor = System.Drawing.Color.FromArgb((int)51, (int)153, (int)255);
+            upgradeRechargeButton.BackColor = System.Drawing.Color.FromArgb(51, 153, 255);
             pbPanel.BackgroundImage = LocalizedResources.upgraded_pic;
         }
 
         /// <summary>
-        /// The close button is also wired to this handler, so it only closes the popup.
+        /// The close button's handler: it only closes the popup.
         /// </summary>
-        private void btnsettings_Click(object sender, EventArgs e)
+        private void btnClose_Click(object sender, EventArgs e)
         {
             this.Close();
         }
@@ -287,7 +287,7 @@ namespace SolsaTec.GUI
             this.btnClose.Size = new System.Drawing.Size(13, 13);
             this.btnClose.TabIndex = 19;
             this.btnClose.UseVisualStyleBackColor = false;
-            this.btnClose.Click += new System.EventHandler(this.btnsettings_Click);
+            this.btnClose.Click += new System.EventHandler(this.btnClose_Click);
             // 
             // btnSettings
             // 
