@@ -6,7 +6,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string InstallingComponentDialog_InstallAndOpen {
             get {
-                return ResourceManager.GetString("InstallingComponentDialog_InstallAndOpen", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("InstallingComponentDialog_InstallAndOpen", resourceCulture);
             }
         }
         
@@ -15,7 +15,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string InstallingComponentDialog_InstallAndOpen_Zotero {
             get {
-                return ResourceManager.GetString("InstallingComponentDialog_InstallAndOpen_Zotero", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("InstallingComponentDialog_InstallAndOpen_Zotero", resourceCulture);
             }
         }
         
@@ -24,7 +24,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string InstallingComponentDialog_Message_Downloading {
             get {
-                return ResourceManager.GetString("InstallingComponentDialog_Message_Downloading", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("InstallingComponentDialog_Message_Downloading", resourceCulture);
             }
         }
         
@@ -33,7 +33,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string InstallingComponentDialog_Message_Downloading_Zotero {
             get {
-                return ResourceManager.GetString("InstallingComponentDialog_Message_Downloading_Zotero", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("InstallingComponentDialog_Message_Downloading_Zotero", resourceCulture);
             }
         }
         
@@ -42,7 +42,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string InstallingComponentDialog_Message_InstallFail {
             get {
-                return ResourceManager.GetString("InstallingComponentDialog_Message_InstallFail", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("InstallingComponentDialog_Message_InstallFail", resourceCulture);
             }
         }
         
@@ -51,7 +51,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string InstallingComponentDialog_Message_Installing {
             get {
-                return ResourceManager.GetString("InstallingComponentDialog_Message_Installing", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("InstallingComponentDialog_Message_Installing", resourceCulture);
             }
         }
         
@@ -60,7 +60,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string InstallingComponentDialog_Message_InstallSuccess_Zotero {
             get {
-                return ResourceManager.GetString("InstallingComponentDialog_Message_InstallSuccess_Zotero", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("InstallingComponentDialog_Message_InstallSuccess_Zotero", resourceCulture);
             }
         }
         
@@ -69,7 +69,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string InstallingComponentDialog_Title_Zotero {
             get {
-                return ResourceManager.GetString("InstallingComponentDialog_Title_Zotero", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("InstallingComponentDialog_Title_Zotero", resourceCulture);
             }
         }
         
@@ -78,7 +78,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string InstallingComponentDialog_Zotero_NotFound_Info {
             get {
-                return ResourceManager.GetString("InstallingComponentDialog_Zotero_NotFound_Info", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("InstallingComponentDialog_Zotero_NotFound_Info", resourceCulture);
             }
         }
         
@@ -87,7 +87,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string InstallingComponentDialog_Zotero_NotFound_Title {
             get {
-                return ResourceManager.GetString("InstallingComponentDialog_Zotero_NotFound_Title", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("InstallingComponentDialog_Zotero_NotFound_Title", resourceCulture);
             }
         }
         
@@ -96,7 +96,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string InviteOnDefaultSandboxDialog_ConfirmButton {
             get {
-                return ResourceManager.GetString("InviteOnDefaultSandboxDialog_ConfirmButton", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("InviteOnDefaultSandboxDialog_ConfirmButton", resourceCulture);
             }
         }
         
@@ -105,7 +105,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string InviteOnDefaultSandboxDialog_ContentSubtitle {
             get {
-                return ResourceManager.GetString("InviteOnDefaultSandboxDialog_ContentSubtitle", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("InviteOnDefaultSandboxDialog_ContentSubtitle", resourceCulture);
             }
         }
         
@@ -114,7 +114,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string InviteOnDefaultSandboxDialog_ContentTitle {
             get {
-                return ResourceManager.GetString("InviteOnDefaultSandboxDialog_ContentTitle", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("InviteOnDefaultSandboxDialog_ContentTitle", resourceCulture);
             }
         }
         
@@ -123,7 +123,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string InviteOnDefaultSandboxDialog_WindowTitle {
             get {
-                return ResourceManager.GetString("InviteOnDefaultSandboxDialog_WindowTitle", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("InviteOnDefaultSandboxDialog_WindowTitle", resourceCulture);
             }
         }
         
@@ -132,7 +132,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string LazyFolderTreeNode_FailedToAuth {
             get {
-                return ResourceManager.GetString("LazyFolderTreeNode_FailedToAuth", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("LazyFolderTreeNode_FailedToAuth", resourceCulture);
             }
         }
         
@@ -141,7 +141,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string LazyFolderTreeNode_FailedToConnectToServer {
             get {
-                return ResourceManager.GetString("LazyFolderTreeNode_FailedToConnectToServer", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("LazyFolderTreeNode_FailedToConnectToServer", resourceCulture);
             }
         }
         
@@ -150,7 +150,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string LazyFolderTreeNode_Loading {
             get {
-                return ResourceManager.GetString("LazyFolderTreeNode_Loading", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("LazyFolderTreeNode_Loading", resourceCulture);
             }
         }
         
@@ -161,7 +161,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string LoadingDialog_Subtitle {
             get {
-                return ResourceManager.GetString("LoadingDialog_Subtitle", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("LoadingDialog_Subtitle", resourceCulture);
             }
         }
         
@@ -170,7 +170,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string LoadingDialog_Title {
             get {
-                return ResourceManager.GetString("LoadingDialog_Title", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("LoadingDialog_Title", resourceCulture);
             }
         }
         
@@ -179,7 +179,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string LockedFilesDialog_BatchForceUnlock {
             get {
-                return ResourceManager.GetString("LockedFilesDialog_BatchForceUnlock", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("LockedFilesDialog_BatchForceUnlock", resourceCulture);
             }
         }
         
@@ -188,7 +188,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string LockedFilesDialog_Completed {
             get {
-                return ResourceManager.GetString("LockedFilesDialog_Completed", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("LockedFilesDialog_Completed", resourceCulture);
             }
         }
         
@@ -197,7 +197,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string LockedFilesDialog_ConfirmBatchUnlock {
             get {
-                return ResourceManager.GetString("LockedFilesDialog_ConfirmBatchUnlock", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("LockedFilesDialog_ConfirmBatchUnlock", resourceCulture);
             }
         }
         
@@ -206,7 +206,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string LockedFilesDialog_Locker {
             get {
-                return ResourceManager.GetString("LockedFilesDialog_Locker", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("LockedFilesDialog_Locker", resourceCulture);
             }
         }
         
@@ -215,7 +215,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string LockedFilesDialog_Scanning {
             get {
-                return ResourceManager.GetString("LockedFilesDialog_Scanning", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("LockedFilesDialog_Scanning", resourceCulture);
             }
         }
         
@@ -224,7 +224,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string LockedFilesDialog_Subtitle_SyncPaused {
             get {
-                return ResourceManager.GetString("LockedFilesDialog_Subtitle_SyncPaused", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("LockedFilesDialog_Subtitle_SyncPaused", resourceCulture);
             }
         }
         
@@ -235,7 +235,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string LockedFilesDialog_Subtitle_SyncTip {
             get {
-                return ResourceManager.GetString("LockedFilesDialog_Subtitle_SyncTip", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("LockedFilesDialog_Subtitle_SyncTip", resourceCulture);
             }
         }
         
@@ -244,7 +244,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string LockedFilesDialog_Title {
             get {
-                return ResourceManager.GetString("LockedFilesDialog_Title", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("LockedFilesDialog_Title", resourceCulture);
             }
         }
         
@@ -253,7 +253,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string LockedFilesDialog_Unlocking {
             get {
-                return ResourceManager.GetString("LockedFilesDialog_Unlocking", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("LockedFilesDialog_Unlocking", resourceCulture);
             }
         }
         
@@ -262,7 +262,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string LoginByWebAssistance_Button_OK {
             get {
-                return ResourceManager.GetString("LoginByWebAssistance_Button_OK", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("LoginByWebAssistance_Button_OK", resourceCulture);
             }
         }
         
@@ -271,7 +271,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string LoginByWebAssistance_Button_SwitchToSignIn {
             get {
-                return ResourceManager.GetString("LoginByWebAssistance_Button_SwitchToSignIn", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("LoginByWebAssistance_Button_SwitchToSignIn", resourceCulture);
             }
         }
         
@@ -280,7 +280,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string LoginByWebAssistance_Button_SwitchToSignUp {
             get {
-                return ResourceManager.GetString("LoginByWebAssistance_Button_SwitchToSignUp", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("LoginByWebAssistance_Button_SwitchToSignUp", resourceCulture);
             }
         }
         
@@ -289,7 +289,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string LoginByWebAssistance_Title {
             get {
-                return ResourceManager.GetString("LoginByWebAssistance_Title", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("LoginByWebAssistance_Title", resourceCulture);
             }
         }
         
@@ -298,7 +298,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string MainWindow_Title {
             get {
-                return ResourceManager.GetString("MainWindow_Title", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("MainWindow_Title", resourceCulture);
             }
         }
         
@@ -307,7 +307,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string MessageBox_CopyToClipboardFailed {
             get {
-                return ResourceManager.GetString("MessageBox_CopyToClipboardFailed", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("MessageBox_CopyToClipboardFailed", resourceCulture);
             }
         }
         
@@ -316,7 +316,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string MessageBox_CopyToClipboardFailedWithProcessName {
             get {
-                return ResourceManager.GetString("MessageBox_CopyToClipboardFailedWithProcessName", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("MessageBox_CopyToClipboardFailedWithProcessName", resourceCulture);
             }
         }
         
@@ -325,7 +325,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string MessageBox_RenleniaTilte {
             get {
-                return ResourceManager.GetString("MessageBox_RenleniaTilte", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("MessageBox_RenleniaTilte", resourceCulture);
             }
         }
         
@@ -334,7 +334,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string MessageBox_TipTitle {
             get {
-                return ResourceManager.GetString("MessageBox_TipTitle", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("MessageBox_TipTitle", resourceCulture);
             }
         }
         
@@ -343,7 +343,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string MessageBoxCaption_HideCloudBridgeEntrance {
             get {
-                return ResourceManager.GetString("MessageBoxCaption_HideCloudBridgeEntrance", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("MessageBoxCaption_HideCloudBridgeEntrance", resourceCulture);
             }
         }
         
@@ -352,7 +352,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string MessageBoxCaption_ShowCloudBridgeEntrance {
             get {
-                return ResourceManager.GetString("MessageBoxCaption_ShowCloudBridgeEntrance", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("MessageBoxCaption_ShowCloudBridgeEntrance", resourceCulture);
             }
         }
         
@@ -361,7 +361,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string MessageBoxText_RestartExplorerToApplySettings {
             get {
-                return ResourceManager.GetString("MessageBoxText_RestartExplorerToApplySettings", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("MessageBoxText_RestartExplorerToApplySettings", resourceCulture);
             }
         }
         
@@ -370,7 +370,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string MessageBoxTitle_CloudBridgeExpressEntrance {
             get {
-                return ResourceManager.GetString("MessageBoxTitle_CloudBridgeExpressEntrance", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("MessageBoxTitle_CloudBridgeExpressEntrance", resourceCulture);
             }
         }
         
@@ -379,7 +379,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string MigrateCacheDialog_ContentSubTitle {
             get {
-                return ResourceManager.GetString("MigrateCacheDialog_ContentSubTitle", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("MigrateCacheDialog_ContentSubTitle", resourceCulture);
             }
         }
         
@@ -388,7 +388,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string MigrateCacheDialog_ContentTitle {
             get {
-                return ResourceManager.GetString("MigrateCacheDialog_ContentTitle", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("MigrateCacheDialog_ContentTitle", resourceCulture);
             }
         }
         
@@ -397,7 +397,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string MigrateCacheDialog_Migrating {
             get {
-                return ResourceManager.GetString("MigrateCacheDialog_Migrating", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("MigrateCacheDialog_Migrating", resourceCulture);
             }
         }
         
@@ -406,7 +406,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string MigrateCacheDialog_MigrationFailed {
             get {
-                return ResourceManager.GetString("MigrateCacheDialog_MigrationFailed", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("MigrateCacheDialog_MigrationFailed", resourceCulture);
             }
         }
         
@@ -415,7 +415,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string MigrateCacheDialog_MigrationSuccess {
             get {
-                return ResourceManager.GetString("MigrateCacheDialog_MigrationSuccess", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("MigrateCacheDialog_MigrationSuccess", resourceCulture);
             }
         }
         
@@ -424,7 +424,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string MigrateCacheDialog_NewCachePathFormat {
             get {
-                return ResourceManager.GetString("MigrateCacheDialog_NewCachePathFormat", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("MigrateCacheDialog_NewCachePathFormat", resourceCulture);
             }
         }
         
@@ -433,7 +433,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string MigrateCacheDialog_StatusLabel {
             get {
-                return ResourceManager.GetString("MigrateCacheDialog_StatusLabel", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("MigrateCacheDialog_StatusLabel", resourceCulture);
             }
         }
         
@@ -442,7 +442,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string MigrateCacheDialog_WindowTitle {
             get {
-                return ResourceManager.GetString("MigrateCacheDialog_WindowTitle", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("MigrateCacheDialog_WindowTitle", resourceCulture);
             }
         }
         
@@ -451,7 +451,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string MigrateToSyncRootDialog_Button_RunInBackground {
             get {
-                return ResourceManager.GetString("MigrateToSyncRootDialog_Button_RunInBackground", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("MigrateToSyncRootDialog_Button_RunInBackground", resourceCulture);
             }
         }
         
@@ -460,7 +460,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string MigrateToSyncRootDialog_Button_StartNow {
             get {
-                return ResourceManager.GetString("MigrateToSyncRootDialog_Button_StartNow", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("MigrateToSyncRootDialog_Button_StartNow", resourceCulture);
             }
         }
         
@@ -471,7 +471,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string MigrateToSyncRootDialog_ContentSubtitle {
             get {
-                return ResourceManager.GetString("MigrateToSyncRootDialog_ContentSubtitle", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("MigrateToSyncRootDialog_ContentSubtitle", resourceCulture);
             }
         }
         
@@ -480,7 +480,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string MigrateToSyncRootDialog_DataGridHeader_State {
             get {
-                return ResourceManager.GetString("MigrateToSyncRootDialog_DataGridHeader_State", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("MigrateToSyncRootDialog_DataGridHeader_State", resourceCulture);
             }
         }
         
@@ -489,7 +489,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string MigrateToSyncRootDialog_DataGridHeader_SyncFolderName {
             get {
-                return ResourceManager.GetString("MigrateToSyncRootDialog_DataGridHeader_SyncFolderName", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("MigrateToSyncRootDialog_DataGridHeader_SyncFolderName", resourceCulture);
             }
         }
         
@@ -498,7 +498,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string MigrateToSyncRootDialog_ImageUri_AlwaysKeepOnThisDevice {
             get {
-                return ResourceManager.GetString("MigrateToSyncRootDialog_ImageUri_AlwaysKeepOnThisDevice", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("MigrateToSyncRootDialog_ImageUri_AlwaysKeepOnThisDevice", resourceCulture);
             }
         }
         
@@ -507,7 +507,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string MigrateToSyncRootDialog_ImageUri_FileOnDemand {
             get {
-                return ResourceManager.GetString("MigrateToSyncRootDialog_ImageUri_FileOnDemand", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("MigrateToSyncRootDialog_ImageUri_FileOnDemand", resourceCulture);
             }
         }
         
@@ -516,7 +516,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string MigrateToSyncRootDialog_ImageUri_FreeUpSpace {
             get {
-                return ResourceManager.GetString("MigrateToSyncRootDialog_ImageUri_FreeUpSpace", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("MigrateToSyncRootDialog_ImageUri_FreeUpSpace", resourceCulture);
             }
         }
         
@@ -525,7 +525,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string MigrateToSyncRootDialog_ImageUri_SyncIcons {
             get {
-                return ResourceManager.GetString("MigrateToSyncRootDialog_ImageUri_SyncIcons", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("MigrateToSyncRootDialog_ImageUri_SyncIcons", resourceCulture);
             }
         }
         
@@ -534,7 +534,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string MigrateToSyncRootDialog_LinkText_SyncStatusesExplain {
             get {
-                return ResourceManager.GetString("MigrateToSyncRootDialog_LinkText_SyncStatusesExplain", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("MigrateToSyncRootDialog_LinkText_SyncStatusesExplain", resourceCulture);
             }
         }
         
@@ -543,7 +543,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string MigrateToSyncRootDialog_Scanning {
             get {
-                return ResourceManager.GetString("MigrateToSyncRootDialog_Scanning", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("MigrateToSyncRootDialog_Scanning", resourceCulture);
             }
         }
         
@@ -552,7 +552,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string MigrateToSyncRootDialog_State_Completed {
             get {
-                return ResourceManager.GetString("MigrateToSyncRootDialog_State_Completed", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("MigrateToSyncRootDialog_State_Completed", resourceCulture);
             }
         }
         
@@ -561,7 +561,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string MigrateToSyncRootDialog_State_Pending {
             get {
-                return ResourceManager.GetString("MigrateToSyncRootDialog_State_Pending", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("MigrateToSyncRootDialog_State_Pending", resourceCulture);
             }
         }
         
@@ -570,7 +570,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string MigrateToSyncRootDialog_State_UpgradeInProgress {
             get {
-                return ResourceManager.GetString("MigrateToSyncRootDialog_State_UpgradeInProgress", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("MigrateToSyncRootDialog_State_UpgradeInProgress", resourceCulture);
             }
         }
         
@@ -579,7 +579,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string MigrateToSyncRootDialog_Subtitle_AlwaysKeepOnThisDevice {
             get {
-                return ResourceManager.GetString("MigrateToSyncRootDialog_Subtitle_AlwaysKeepOnThisDevice", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("MigrateToSyncRootDialog_Subtitle_AlwaysKeepOnThisDevice", resourceCulture);
             }
         }
         
@@ -588,7 +588,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string MigrateToSyncRootDialog_Subtitle_DownloadOnDemand {
             get {
-                return ResourceManager.GetString("MigrateToSyncRootDialog_Subtitle_DownloadOnDemand", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("MigrateToSyncRootDialog_Subtitle_DownloadOnDemand", resourceCulture);
             }
         }
         
@@ -597,7 +597,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string MigrateToSyncRootDialog_Subtitle_FreeUpSpace {
             get {
-                return ResourceManager.GetString("MigrateToSyncRootDialog_Subtitle_FreeUpSpace", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("MigrateToSyncRootDialog_Subtitle_FreeUpSpace", resourceCulture);
             }
         }
         
@@ -606,7 +606,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string MigrateToSyncRootDialog_Subtitle_SyncStatusesExplain {
             get {
-                return ResourceManager.GetString("MigrateToSyncRootDialog_Subtitle_SyncStatusesExplain", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("MigrateToSyncRootDialog_Subtitle_SyncStatusesExplain", resourceCulture);
             }
         }
         
@@ -615,7 +615,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string MigrateToSyncRootDialog_SyncFoldersUpgradeDetails {
             get {
-                return ResourceManager.GetString("MigrateToSyncRootDialog_SyncFoldersUpgradeDetails", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("MigrateToSyncRootDialog_SyncFoldersUpgradeDetails", resourceCulture);
             }
         }
         
@@ -624,7 +624,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string MigrateToSyncRootDialog_Title_AlwaysKeepOnThisDevice {
             get {
-                return ResourceManager.GetString("MigrateToSyncRootDialog_Title_AlwaysKeepOnThisDevice", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("MigrateToSyncRootDialog_Title_AlwaysKeepOnThisDevice", resourceCulture);
             }
         }
         
@@ -633,7 +633,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string MigrateToSyncRootDialog_Title_DownloadOnDemand {
             get {
-                return ResourceManager.GetString("MigrateToSyncRootDialog_Title_DownloadOnDemand", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("MigrateToSyncRootDialog_Title_DownloadOnDemand", resourceCulture);
             }
         }
         
@@ -642,7 +642,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string MigrateToSyncRootDialog_Title_FreeUpSpace {
             get {
-                return ResourceManager.GetString("MigrateToSyncRootDialog_Title_FreeUpSpace", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("MigrateToSyncRootDialog_Title_FreeUpSpace", resourceCulture);
             }
         }
         
@@ -651,7 +651,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string MigrateToSyncRootDialog_Title_SyncStatusesExplain {
             get {
-                return ResourceManager.GetString("MigrateToSyncRootDialog_Title_SyncStatusesExplain", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("MigrateToSyncRootDialog_Title_SyncStatusesExplain", resourceCulture);
             }
         }
         
@@ -660,7 +660,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string MigrateToSyncRootDialog_Tooltip_OpenInExplorer {
             get {
-                return ResourceManager.GetString("MigrateToSyncRootDialog_Tooltip_OpenInExplorer", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("MigrateToSyncRootDialog_Tooltip_OpenInExplorer", resourceCulture);
             }
         }
         
@@ -669,7 +669,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string MigrateToSyncRootDialog_UpgradeCompleted {
             get {
-                return ResourceManager.GetString("MigrateToSyncRootDialog_UpgradeCompleted", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("MigrateToSyncRootDialog_UpgradeCompleted", resourceCulture);
             }
         }
         
@@ -678,7 +678,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string MigrateToSyncRootDialog_UpgradeFailed {
             get {
-                return ResourceManager.GetString("MigrateToSyncRootDialog_UpgradeFailed", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("MigrateToSyncRootDialog_UpgradeFailed", resourceCulture);
             }
         }
         
@@ -687,7 +687,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string MigrateToSyncRootDialog_Upgrading {
             get {
-                return ResourceManager.GetString("MigrateToSyncRootDialog_Upgrading", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("MigrateToSyncRootDialog_Upgrading", resourceCulture);
             }
         }
         
@@ -696,7 +696,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string MigrateToSyncRootDialog_WindowTitle {
             get {
-                return ResourceManager.GetString("MigrateToSyncRootDialog_WindowTitle", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("MigrateToSyncRootDialog_WindowTitle", resourceCulture);
             }
         }
         
@@ -705,7 +705,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string NavigationBar_Account {
             get {
-                return ResourceManager.GetString("NavigationBar_Account", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("NavigationBar_Account", resourceCulture);
             }
         }
         
@@ -714,7 +714,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string NavigationBar_AppRecommend {
             get {
-                return ResourceManager.GetString("NavigationBar_AppRecommend", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("NavigationBar_AppRecommend", resourceCulture);
             }
         }
         
@@ -723,7 +723,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string NavigationBar_Favorite {
             get {
-                return ResourceManager.GetString("NavigationBar_Favorite", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("NavigationBar_Favorite", resourceCulture);
             }
         }
         
@@ -732,7 +732,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string NavigationBar_Recent {
             get {
-                return ResourceManager.GetString("NavigationBar_Recent", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("NavigationBar_Recent", resourceCulture);
             }
         }
         
@@ -741,7 +741,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string NavigationBar_Search {
             get {
-                return ResourceManager.GetString("NavigationBar_Search", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("NavigationBar_Search", resourceCulture);
             }
         }
         
@@ -750,7 +750,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string NavigationBar_Settings {
             get {
-                return ResourceManager.GetString("NavigationBar_Settings", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("NavigationBar_Settings", resourceCulture);
             }
         }
         
@@ -759,7 +759,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string NavigationBar_SyncFolder {
             get {
-                return ResourceManager.GetString("NavigationBar_SyncFolder", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("NavigationBar_SyncFolder", resourceCulture);
             }
         }
         
@@ -768,7 +768,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string NavigationBar_Website {
             get {
-                return ResourceManager.GetString("NavigationBar_Website", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("NavigationBar_Website", resourceCulture);
             }
         }
         
@@ -777,7 +777,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string Network_Account {
             get {
-                return ResourceManager.GetString("Network_Account", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("Network_Account", resourceCulture);
             }
         }
         
@@ -786,7 +786,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string Network_Address {
             get {
-                return ResourceManager.GetString("Network_Address", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("Network_Address", resourceCulture);
             }
         }
         
@@ -795,7 +795,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string Network_CurrentNode {
             get {
-                return ResourceManager.GetString("Network_CurrentNode", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("Network_CurrentNode", resourceCulture);
             }
         }
         
@@ -804,7 +804,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string Network_DefaultNode {
             get {
-                return ResourceManager.GetString("Network_DefaultNode", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("Network_DefaultNode", resourceCulture);
             }
         }
         
@@ -813,7 +813,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string Network_EnableLanSync {
             get {
-                return ResourceManager.GetString("Network_EnableLanSync", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("Network_EnableLanSync", resourceCulture);
             }
         }
         
@@ -822,7 +822,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string Network_EnableProxy {
             get {
-                return ResourceManager.GetString("Network_EnableProxy", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("Network_EnableProxy", resourceCulture);
             }
         }
         
@@ -831,7 +831,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string Network_NetworkSettings {
             get {
-                return ResourceManager.GetString("Network_NetworkSettings", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("Network_NetworkSettings", resourceCulture);
             }
         }
         
@@ -840,7 +840,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string Network_Node {
             get {
-                return ResourceManager.GetString("Network_Node", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("Network_Node", resourceCulture);
             }
         }
         
@@ -849,7 +849,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string NetWork_Password {
             get {
-                return ResourceManager.GetString("NetWork_Password", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("NetWork_Password", resourceCulture);
             }
         }
         
@@ -858,7 +858,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string Network_PingAgain {
             get {
-                return ResourceManager.GetString("Network_PingAgain", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("Network_PingAgain", resourceCulture);
             }
         }
         
@@ -867,7 +867,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string Network_Pinging {
             get {
-                return ResourceManager.GetString("Network_Pinging", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("Network_Pinging", resourceCulture);
             }
         }
         
@@ -876,7 +876,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string Network_Port {
             get {
-                return ResourceManager.GetString("Network_Port", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("Network_Port", resourceCulture);
             }
         }
         
@@ -885,7 +885,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string Network_ProxyAuthentication {
             get {
-                return ResourceManager.GetString("Network_ProxyAuthentication", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("Network_ProxyAuthentication", resourceCulture);
             }
         }
         
@@ -894,7 +894,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string Network_Save {
             get {
-                return ResourceManager.GetString("Network_Save", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("Network_Save", resourceCulture);
             }
         }
         
@@ -903,7 +903,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string Network_Switch {
             get {
-                return ResourceManager.GetString("Network_Switch", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("Network_Switch", resourceCulture);
             }
         }
         
@@ -912,7 +912,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string Network_SwitchNodes {
             get {
-                return ResourceManager.GetString("Network_SwitchNodes", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("Network_SwitchNodes", resourceCulture);
             }
         }
         
@@ -921,7 +921,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string Network_SwitchNodes_MSG {
             get {
-                return ResourceManager.GetString("Network_SwitchNodes_MSG", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("Network_SwitchNodes_MSG", resourceCulture);
             }
         }
         
@@ -930,7 +930,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string Network_SwitchNodes_Success {
             get {
-                return ResourceManager.GetString("Network_SwitchNodes_Success", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("Network_SwitchNodes_Success", resourceCulture);
             }
         }
         
@@ -939,7 +939,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string Network_SwitchToNode {
             get {
-                return ResourceManager.GetString("Network_SwitchToNode", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("Network_SwitchToNode", resourceCulture);
             }
         }
         
@@ -948,7 +948,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string NewUserWizard_AdvancedSettings {
             get {
-                return ResourceManager.GetString("NewUserWizard_AdvancedSettings", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("NewUserWizard_AdvancedSettings", resourceCulture);
             }
         }
         
@@ -957,7 +957,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string NewUserWizard_Card_Backup_Description {
             get {
-                return ResourceManager.GetString("NewUserWizard_Card_Backup_Description", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("NewUserWizard_Card_Backup_Description", resourceCulture);
             }
         }
     }

@@ -18,9 +18,6 @@ namespace SolsaTec.Wpf.Languages {
         
         private static global::System.Globalization.CultureInfo resourceCulture;
         
-        // The culture under the name the other parts of this class read it by.
-        private static global::System.Globalization.CultureInfo c6984d99b070df82dd3b45be567dfec77 => resourceCulture;
-        
         [global::System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Performance", "CA1811:AvoidUncalledPrivateCode")]
         internal UiStringResource() {
         }

@@ -11,7 +11,7 @@ namespace SolsaTec.Wpf.Languages {
                 // The key literal spells the property name exactly. Renaming the property or the
                 // resource entry without the other makes the lookup miss, and the caller gets null
                 // instead of an error.
-                return ResourceManager.GetString("PathMappingSettingDefault_ContainsNonEmptyTargetFolder_ForNewUserWizard", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("PathMappingSettingDefault_ContainsNonEmptyTargetFolder_ForNewUserWizard", resourceCulture);
             }
         }
         
@@ -22,139 +22,139 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string PathMappingSettingDefault_Description {
             get {
-                return ResourceManager.GetString("PathMappingSettingDefault_Description", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("PathMappingSettingDefault_Description", resourceCulture);
             }
         }
         
         public static string PathMappingSettingDefault_Modify {
             get {
-                return ResourceManager.GetString("PathMappingSettingDefault_Modify", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("PathMappingSettingDefault_Modify", resourceCulture);
             }
         }
         
         public static string PathMappingSettingDefault_Subtitle {
             get {
-                return ResourceManager.GetString("PathMappingSettingDefault_Subtitle", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("PathMappingSettingDefault_Subtitle", resourceCulture);
             }
         }
         
         public static string PathMappingSettingDefault_Title {
             get {
-                return ResourceManager.GetString("PathMappingSettingDefault_Title", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("PathMappingSettingDefault_Title", resourceCulture);
             }
         }
         
         public static string PathMappingSettingDefaultDialog_Description {
             get {
-                return ResourceManager.GetString("PathMappingSettingDefaultDialog_Description", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("PathMappingSettingDefaultDialog_Description", resourceCulture);
             }
         }
         
         public static string PathMappingSettingDefaultDialog_DetailSetting {
             get {
-                return ResourceManager.GetString("PathMappingSettingDefaultDialog_DetailSetting", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("PathMappingSettingDefaultDialog_DetailSetting", resourceCulture);
             }
         }
         
         public static string PathMappingSettingDefaultDialog_FolderDuplicateTip {
             get {
-                return ResourceManager.GetString("PathMappingSettingDefaultDialog_FolderDuplicateTip", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("PathMappingSettingDefaultDialog_FolderDuplicateTip", resourceCulture);
             }
         }
         
         public static string PathMappingSettingDefaultDialog_Subtitle {
             get {
-                return ResourceManager.GetString("PathMappingSettingDefaultDialog_Subtitle", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("PathMappingSettingDefaultDialog_Subtitle", resourceCulture);
             }
         }
         
         public static string PathMappingSettingDefaultDialog_Title {
             get {
-                return ResourceManager.GetString("PathMappingSettingDefaultDialog_Title", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("PathMappingSettingDefaultDialog_Title", resourceCulture);
             }
         }
         
         public static string PathMappingSettingDetail_DefaultPath {
             get {
-                return ResourceManager.GetString("PathMappingSettingDetail_DefaultPath", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("PathMappingSettingDetail_DefaultPath", resourceCulture);
             }
         }
         
         public static string PathMappingSettingDetail_Msg {
             get {
-                return ResourceManager.GetString("PathMappingSettingDetail_Msg", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("PathMappingSettingDetail_Msg", resourceCulture);
             }
         }
         
         public static string PathMappingSettingDetail_MsgTitle {
             get {
-                return ResourceManager.GetString("PathMappingSettingDetail_MsgTitle", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("PathMappingSettingDetail_MsgTitle", resourceCulture);
             }
         }
         
         public static string PathMappingSettingDetail_Name {
             get {
-                return ResourceManager.GetString("PathMappingSettingDetail_Name", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("PathMappingSettingDetail_Name", resourceCulture);
             }
         }
         
         public static string PathMappingSettingDetail_RestoreDefaultPath {
             get {
-                return ResourceManager.GetString("PathMappingSettingDetail_RestoreDefaultPath", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("PathMappingSettingDetail_RestoreDefaultPath", resourceCulture);
             }
         }
         
         public static string PathMappingSettingDetail_Subtitle {
             get {
-                return ResourceManager.GetString("PathMappingSettingDetail_Subtitle", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("PathMappingSettingDetail_Subtitle", resourceCulture);
             }
         }
         
         public static string PathMappingSettingDetail_SyncPathSetting {
             get {
-                return ResourceManager.GetString("PathMappingSettingDetail_SyncPathSetting", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("PathMappingSettingDetail_SyncPathSetting", resourceCulture);
             }
         }
         
         public static string PathMappingSettingDetail_TargetPath {
             get {
-                return ResourceManager.GetString("PathMappingSettingDetail_TargetPath", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("PathMappingSettingDetail_TargetPath", resourceCulture);
             }
         }
         
         public static string PathMappingSettingDetail_Title {
             get {
-                return ResourceManager.GetString("PathMappingSettingDetail_Title", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("PathMappingSettingDetail_Title", resourceCulture);
             }
         }
         
         public static string PathMappingSettingDetailDialog_Name {
             get {
-                return ResourceManager.GetString("PathMappingSettingDetailDialog_Name", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("PathMappingSettingDetailDialog_Name", resourceCulture);
             }
         }
         
         public static string PathMappingSettingDetailDialog_Path {
             get {
-                return ResourceManager.GetString("PathMappingSettingDetailDialog_Path", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("PathMappingSettingDetailDialog_Path", resourceCulture);
             }
         }
         
         public static string PathMappingSettingDetailDialog_Subtitle {
             get {
-                return ResourceManager.GetString("PathMappingSettingDetailDialog_Subtitle", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("PathMappingSettingDetailDialog_Subtitle", resourceCulture);
             }
         }
         
         public static string PathMappingSettingDetailDialog_Title {
             get {
-                return ResourceManager.GetString("PathMappingSettingDetailDialog_Title", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("PathMappingSettingDetailDialog_Title", resourceCulture);
             }
         }
         
         public static string PathMappingSettingWizard_Title {
             get {
-                return ResourceManager.GetString("PathMappingSettingWizard_Title", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("PathMappingSettingWizard_Title", resourceCulture);
             }
         }
         
@@ -165,37 +165,37 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string Permission_Manager {
             get {
-                return ResourceManager.GetString("Permission_Manager", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("Permission_Manager", resourceCulture);
             }
         }
         
         public static string Permission_Owner {
             get {
-                return ResourceManager.GetString("Permission_Owner", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("Permission_Owner", resourceCulture);
             }
         }
         
         public static string Permission_PreviewOnly {
             get {
-                return ResourceManager.GetString("Permission_PreviewOnly", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("Permission_PreviewOnly", resourceCulture);
             }
         }
         
         public static string Permission_ReadOnly {
             get {
-                return ResourceManager.GetString("Permission_ReadOnly", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("Permission_ReadOnly", resourceCulture);
             }
         }
         
         public static string Permission_ReadWrite {
             get {
-                return ResourceManager.GetString("Permission_ReadWrite", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("Permission_ReadWrite", resourceCulture);
             }
         }
         
         public static string Permission_WriteOnly {
             get {
-                return ResourceManager.GetString("Permission_WriteOnly", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("Permission_WriteOnly", resourceCulture);
             }
         }
         
@@ -205,19 +205,19 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string PermissionManager_UnsavedEditMessage {
             get {
-                return ResourceManager.GetString("PermissionManager_UnsavedEditMessage", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("PermissionManager_UnsavedEditMessage", resourceCulture);
             }
         }
         
         public static string PermissionManagerDialog_Subtitle {
             get {
-                return ResourceManager.GetString("PermissionManagerDialog_Subtitle", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("PermissionManagerDialog_Subtitle", resourceCulture);
             }
         }
         
         public static string PermissionManagerDialog_Title {
             get {
-                return ResourceManager.GetString("PermissionManagerDialog_Title", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("PermissionManagerDialog_Title", resourceCulture);
             }
         }
         
@@ -228,61 +228,61 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string PermissionManagerPart_AccountAlreadyExsitTip {
             get {
-                return ResourceManager.GetString("PermissionManagerPart_AccountAlreadyExsitTip", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("PermissionManagerPart_AccountAlreadyExsitTip", resourceCulture);
             }
         }
         
         public static string PermissionManagerPart_Contacts {
             get {
-                return ResourceManager.GetString("PermissionManagerPart_Contacts", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("PermissionManagerPart_Contacts", resourceCulture);
             }
         }
         
         public static string PermissionManagerPart_InputAccountOfFriends {
             get {
-                return ResourceManager.GetString("PermissionManagerPart_InputAccountOfFriends", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("PermissionManagerPart_InputAccountOfFriends", resourceCulture);
             }
         }
         
         public static string PermissionManagerPart_Permission {
             get {
-                return ResourceManager.GetString("PermissionManagerPart_Permission", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("PermissionManagerPart_Permission", resourceCulture);
             }
         }
         
         public static string PermissionManagerPart_Person {
             get {
-                return ResourceManager.GetString("PermissionManagerPart_Person", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("PermissionManagerPart_Person", resourceCulture);
             }
         }
         
         public static string PhoneNumberVerification_CannotReceiveValidationCode {
             get {
-                return ResourceManager.GetString("PhoneNumberVerification_CannotReceiveValidationCode", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("PhoneNumberVerification_CannotReceiveValidationCode", resourceCulture);
             }
         }
         
         public static string PhoneNumberVerification_GetValidationCode {
             get {
-                return ResourceManager.GetString("PhoneNumberVerification_GetValidationCode", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("PhoneNumberVerification_GetValidationCode", resourceCulture);
             }
         }
         
         public static string PhoneNumberVerification_RegulatoryRequirementsTip {
             get {
-                return ResourceManager.GetString("PhoneNumberVerification_RegulatoryRequirementsTip", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("PhoneNumberVerification_RegulatoryRequirementsTip", resourceCulture);
             }
         }
         
         public static string PhoneNumberVerification_WatermarkPhoneNumber {
             get {
-                return ResourceManager.GetString("PhoneNumberVerification_WatermarkPhoneNumber", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("PhoneNumberVerification_WatermarkPhoneNumber", resourceCulture);
             }
         }
         
         public static string PhoneNumberVerification_WatermarkValidationCode {
             get {
-                return ResourceManager.GetString("PhoneNumberVerification_WatermarkValidationCode", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("PhoneNumberVerification_WatermarkValidationCode", resourceCulture);
             }
         }
         
@@ -293,73 +293,73 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string PhoneNumberVerificationDialog_CaptchaInvalid {
             get {
-                return ResourceManager.GetString("PhoneNumberVerificationDialog_CaptchaInvalid", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("PhoneNumberVerificationDialog_CaptchaInvalid", resourceCulture);
             }
         }
         
         public static string PhoneNumberVerificationDialog_FailedToConnectServer {
             get {
-                return ResourceManager.GetString("PhoneNumberVerificationDialog_FailedToConnectServer", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("PhoneNumberVerificationDialog_FailedToConnectServer", resourceCulture);
             }
         }
         
         public static string PhoneNumberVerificationDialog_InternationalSmsOnlyForPaidUser {
             get {
-                return ResourceManager.GetString("PhoneNumberVerificationDialog_InternationalSmsOnlyForPaidUser", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("PhoneNumberVerificationDialog_InternationalSmsOnlyForPaidUser", resourceCulture);
             }
         }
         
         public static string PhoneNumberVerificationDialog_PhoneNumberInvalid {
             get {
-                return ResourceManager.GetString("PhoneNumberVerificationDialog_PhoneNumberInvalid", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("PhoneNumberVerificationDialog_PhoneNumberInvalid", resourceCulture);
             }
         }
         
         public static string PhoneNumberVerificationDialog_PleaseEnterPhoneNumber {
             get {
-                return ResourceManager.GetString("PhoneNumberVerificationDialog_PleaseEnterPhoneNumber", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("PhoneNumberVerificationDialog_PleaseEnterPhoneNumber", resourceCulture);
             }
         }
         
         public static string PhoneNumberVerificationDialog_PleaseEnterVerificationCode {
             get {
-                return ResourceManager.GetString("PhoneNumberVerificationDialog_PleaseEnterVerificationCode", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("PhoneNumberVerificationDialog_PleaseEnterVerificationCode", resourceCulture);
             }
         }
         
         public static string PhoneNumberVerificationDialog_Subtitle {
             get {
-                return ResourceManager.GetString("PhoneNumberVerificationDialog_Subtitle", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("PhoneNumberVerificationDialog_Subtitle", resourceCulture);
             }
         }
         
         public static string PhoneNumberVerificationDialog_Title {
             get {
-                return ResourceManager.GetString("PhoneNumberVerificationDialog_Title", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("PhoneNumberVerificationDialog_Title", resourceCulture);
             }
         }
         
         public static string PhoneNumberVerificationDialog_ValidationCodeInvalid {
             get {
-                return ResourceManager.GetString("PhoneNumberVerificationDialog_ValidationCodeInvalid", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("PhoneNumberVerificationDialog_ValidationCodeInvalid", resourceCulture);
             }
         }
         
         public static string PhoneNumberVerificationDialog_Verify {
             get {
-                return ResourceManager.GetString("PhoneNumberVerificationDialog_Verify", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("PhoneNumberVerificationDialog_Verify", resourceCulture);
             }
         }
         
         public static string PhoneNumberVerificationDialog_Verifying {
             get {
-                return ResourceManager.GetString("PhoneNumberVerificationDialog_Verifying", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("PhoneNumberVerificationDialog_Verifying", resourceCulture);
             }
         }
         
         public static string PhoneNumberVerificationDialog_WindowTitle {
             get {
-                return ResourceManager.GetString("PhoneNumberVerificationDialog_WindowTitle", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("PhoneNumberVerificationDialog_WindowTitle", resourceCulture);
             }
         }
         
@@ -370,145 +370,145 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string ProxyConfigDialog_AddressInvalid {
             get {
-                return ResourceManager.GetString("ProxyConfigDialog_AddressInvalid", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("ProxyConfigDialog_AddressInvalid", resourceCulture);
             }
         }
         
         public static string ProxyConfigDialog_PortInvalid {
             get {
-                return ResourceManager.GetString("ProxyConfigDialog_PortInvalid", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("ProxyConfigDialog_PortInvalid", resourceCulture);
             }
         }
         
         public static string ProxyConfigDialog_SchemeNotSupported {
             get {
-                return ResourceManager.GetString("ProxyConfigDialog_SchemeNotSupported", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("ProxyConfigDialog_SchemeNotSupported", resourceCulture);
             }
         }
         
         public static string ProxyConfigDialog_Subtitle {
             get {
-                return ResourceManager.GetString("ProxyConfigDialog_Subtitle", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("ProxyConfigDialog_Subtitle", resourceCulture);
             }
         }
         
         public static string ProxyConfigDialog_Title {
             get {
-                return ResourceManager.GetString("ProxyConfigDialog_Title", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("ProxyConfigDialog_Title", resourceCulture);
             }
         }
         
         public static string QuickSwitch_Notify_Message {
             get {
-                return ResourceManager.GetString("QuickSwitch_Notify_Message", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("QuickSwitch_Notify_Message", resourceCulture);
             }
         }
         
         public static string QuickSwitch_Setting_EnableSubtitle {
             get {
-                return ResourceManager.GetString("QuickSwitch_Setting_EnableSubtitle", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("QuickSwitch_Setting_EnableSubtitle", resourceCulture);
             }
         }
         
         public static string QuickSwitch_Setting_EnableTitle {
             get {
-                return ResourceManager.GetString("QuickSwitch_Setting_EnableTitle", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("QuickSwitch_Setting_EnableTitle", resourceCulture);
             }
         }
         
         public static string RecentTab_FilterByDate {
             get {
-                return ResourceManager.GetString("RecentTab_FilterByDate", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("RecentTab_FilterByDate", resourceCulture);
             }
         }
         
         public static string RecentTab_FilterByFolderName {
             get {
-                return ResourceManager.GetString("RecentTab_FilterByFolderName", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("RecentTab_FilterByFolderName", resourceCulture);
             }
         }
         
         public static string RecentTab_FilterByKeywords {
             get {
-                return ResourceManager.GetString("RecentTab_FilterByKeywords", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("RecentTab_FilterByKeywords", resourceCulture);
             }
         }
         
         public static string RecentTab_InputsWordsToSearch {
             get {
-                return ResourceManager.GetString("RecentTab_InputsWordsToSearch", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("RecentTab_InputsWordsToSearch", resourceCulture);
             }
         }
         
         public static string ReSignIn_HelpLinkText {
             get {
-                return ResourceManager.GetString("ReSignIn_HelpLinkText", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("ReSignIn_HelpLinkText", resourceCulture);
             }
         }
         
         public static string ReSignIn_Subtitle {
             get {
-                return ResourceManager.GetString("ReSignIn_Subtitle", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("ReSignIn_Subtitle", resourceCulture);
             }
         }
         
         public static string ReSignIn_Title {
             get {
-                return ResourceManager.GetString("ReSignIn_Title", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("ReSignIn_Title", resourceCulture);
             }
         }
         
         public static string RestoreFilesWizardDialog_OpenWebButton {
             get {
-                return ResourceManager.GetString("RestoreFilesWizardDialog_OpenWebButton", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("RestoreFilesWizardDialog_OpenWebButton", resourceCulture);
             }
         }
         
         public static string RestoreFilesWizardDialog_SubTitle {
             get {
-                return ResourceManager.GetString("RestoreFilesWizardDialog_SubTitle", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("RestoreFilesWizardDialog_SubTitle", resourceCulture);
             }
         }
         
         public static string RestoreFilesWizardDialog_Title {
             get {
-                return ResourceManager.GetString("RestoreFilesWizardDialog_Title", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("RestoreFilesWizardDialog_Title", resourceCulture);
             }
         }
         
         public static string ReSyncDialog_Subtitle {
             get {
-                return ResourceManager.GetString("ReSyncDialog_Subtitle", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("ReSyncDialog_Subtitle", resourceCulture);
             }
         }
         
         public static string ReSyncDialog_Title {
             get {
-                return ResourceManager.GetString("ReSyncDialog_Title", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("ReSyncDialog_Title", resourceCulture);
             }
         }
         
         public static string SearchTab_ClearEntry {
             get {
-                return ResourceManager.GetString("SearchTab_ClearEntry", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("SearchTab_ClearEntry", resourceCulture);
             }
         }
         
         public static string SearchTab_File {
             get {
-                return ResourceManager.GetString("SearchTab_File", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("SearchTab_File", resourceCulture);
             }
         }
         
         public static string SearchTab_Folder {
             get {
-                return ResourceManager.GetString("SearchTab_Folder", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("SearchTab_Folder", resourceCulture);
             }
         }
         
         public static string SearchTab_IgnoredQuotes {
             get {
-                return ResourceManager.GetString("SearchTab_IgnoredQuotes", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("SearchTab_IgnoredQuotes", resourceCulture);
             }
         }
         
@@ -519,73 +519,73 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string SearchTab_InputsWordsToSearch {
             get {
-                return ResourceManager.GetString("SearchTab_InputsWordsToSearch", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("SearchTab_InputsWordsToSearch", resourceCulture);
             }
         }
         
         public static string SearchTab_NoSearchHistory {
             get {
-                return ResourceManager.GetString("SearchTab_NoSearchHistory", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("SearchTab_NoSearchHistory", resourceCulture);
             }
         }
         
         public static string SearchTab_PressEnterToShowMoreResults {
             get {
-                return ResourceManager.GetString("SearchTab_PressEnterToShowMoreResults", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("SearchTab_PressEnterToShowMoreResults", resourceCulture);
             }
         }
         
         public static string SearchTab_RecentSearchEntry {
             get {
-                return ResourceManager.GetString("SearchTab_RecentSearchEntry", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("SearchTab_RecentSearchEntry", resourceCulture);
             }
         }
         
         public static string SearchTab_RecommendUpgrade {
             get {
-                return ResourceManager.GetString("SearchTab_RecommendUpgrade", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("SearchTab_RecommendUpgrade", resourceCulture);
             }
         }
         
         public static string SearchTab_SomeResultsHiddenDueToPermissions {
             get {
-                return ResourceManager.GetString("SearchTab_SomeResultsHiddenDueToPermissions", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("SearchTab_SomeResultsHiddenDueToPermissions", resourceCulture);
             }
         }
         
         public static string Settings_General_Auto_Pause_Sync {
             get {
-                return ResourceManager.GetString("Settings_General_Auto_Pause_Sync", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("Settings_General_Auto_Pause_Sync", resourceCulture);
             }
         }
         
         public static string Settings_General_Auto_Pause_Sync_SubTitle {
             get {
-                return ResourceManager.GetString("Settings_General_Auto_Pause_Sync_SubTitle", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("Settings_General_Auto_Pause_Sync_SubTitle", resourceCulture);
             }
         }
         
         public static string Settings_General_Auto_Save_Interval {
             get {
-                return ResourceManager.GetString("Settings_General_Auto_Save_Interval", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("Settings_General_Auto_Save_Interval", resourceCulture);
             }
         }
         
         public static string Settings_General_Auto_Save_When_Editing {
             get {
-                return ResourceManager.GetString("Settings_General_Auto_Save_When_Editing", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("Settings_General_Auto_Save_When_Editing", resourceCulture);
             }
         }
         
         public static string Settings_General_Auto_Save_When_Editing_SubTitle {
             get {
-                return ResourceManager.GetString("Settings_General_Auto_Save_When_Editing_SubTitle", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("Settings_General_Auto_Save_When_Editing_SubTitle", resourceCulture);
             }
         }
         
         public static string Settings_General_Interval_Minutes {
             get {
-                return ResourceManager.GetString("Settings_General_Interval_Minutes", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("Settings_General_Interval_Minutes", resourceCulture);
             }
         }
         
@@ -595,43 +595,43 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string SharedObjectItem_DisplayNameFormat {
             get {
-                return ResourceManager.GetString("SharedObjectItem_DisplayNameFormat", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("SharedObjectItem_DisplayNameFormat", resourceCulture);
             }
         }
         
         public static string ShareLinkDragDropDialog_DragDropDescription {
             get {
-                return ResourceManager.GetString("ShareLinkDragDropDialog_DragDropDescription", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("ShareLinkDragDropDialog_DragDropDescription", resourceCulture);
             }
         }
         
         public static string ShareLinkDragDropDialog_SubTitle {
             get {
-                return ResourceManager.GetString("ShareLinkDragDropDialog_SubTitle", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("ShareLinkDragDropDialog_SubTitle", resourceCulture);
             }
         }
         
         public static string ShareLinkDragDropDialog_Title {
             get {
-                return ResourceManager.GetString("ShareLinkDragDropDialog_Title", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("ShareLinkDragDropDialog_Title", resourceCulture);
             }
         }
         
         public static string ShareLinkDragDropDialog_TutorialDescription {
             get {
-                return ResourceManager.GetString("ShareLinkDragDropDialog_TutorialDescription", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("ShareLinkDragDropDialog_TutorialDescription", resourceCulture);
             }
         }
         
         public static string ShareLinkPermissionManagerDialog_AccessPassword {
             get {
-                return ResourceManager.GetString("ShareLinkPermissionManagerDialog_AccessPassword", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("ShareLinkPermissionManagerDialog_AccessPassword", resourceCulture);
             }
         }
         
         public static string ShareLinkPermissionManagerDialog_AddUserOrSelectFromContacts {
             get {
-                return ResourceManager.GetString("ShareLinkPermissionManagerDialog_AddUserOrSelectFromContacts", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("ShareLinkPermissionManagerDialog_AddUserOrSelectFromContacts", resourceCulture);
             }
         }
         
@@ -641,37 +641,37 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string ShareLinkPermissionManagerDialog_Comma {
             get {
-                return ResourceManager.GetString("ShareLinkPermissionManagerDialog_Comma", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("ShareLinkPermissionManagerDialog_Comma", resourceCulture);
             }
         }
         
         public static string ShareLinkPermissionManagerDialog_Contacts {
             get {
-                return ResourceManager.GetString("ShareLinkPermissionManagerDialog_Contacts", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("ShareLinkPermissionManagerDialog_Contacts", resourceCulture);
             }
         }
         
         public static string ShareLinkPermissionManagerDialog_Customize {
             get {
-                return ResourceManager.GetString("ShareLinkPermissionManagerDialog_Customize", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("ShareLinkPermissionManagerDialog_Customize", resourceCulture);
             }
         }
         
         public static string ShareLinkPermissionManagerDialog_DisableDownload {
             get {
-                return ResourceManager.GetString("ShareLinkPermissionManagerDialog_DisableDownload", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("ShareLinkPermissionManagerDialog_DisableDownload", resourceCulture);
             }
         }
         
         public static string ShareLinkPermissionManagerDialog_DisableToShareToNonTeamMembers {
             get {
-                return ResourceManager.GetString("ShareLinkPermissionManagerDialog_DisableToShareToNonTeamMembers", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("ShareLinkPermissionManagerDialog_DisableToShareToNonTeamMembers", resourceCulture);
             }
         }
         
         public static string ShareLinkPermissionManagerDialog_EnableUpload {
             get {
-                return ResourceManager.GetString("ShareLinkPermissionManagerDialog_EnableUpload", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("ShareLinkPermissionManagerDialog_EnableUpload", resourceCulture);
             }
         }
         
@@ -682,7 +682,7 @@ namespace SolsaTec.Wpf.Languages {
         /// </summary>
         public static string ShareLinkPermissionManagerDialog_ExpiredTime {
             get {
-                return ResourceManager.GetString("ShareLinkPermissionManagerDialog_ExpiredTime", c6984d99b070df82dd3b45be567dfec77);
+                return ResourceManager.GetString("ShareLinkPermissionManagerDialog_ExpiredTime", resourceCulture);
             }
         }
     }
