@@ -7,7 +7,7 @@ namespace App.Resources {
     
     
     // Members the GUI reads from the table that none of the other parts declares; the keys are the
-    // member names, as in LocalizedResources.3.Designer.cs, and stand in GUI/Resources/LocalizedResources.resx.
+    // member names, as in LocalizedResources.RechargeButtonToSyncFolderIcon.Designer.cs, and stand in GUI/Resources/LocalizedResources.resx.
     internal partial class LocalizedResources {
         
         /// <summary>
