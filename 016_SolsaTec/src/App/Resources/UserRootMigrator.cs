@@ -68,7 +68,7 @@ namespace App.Resources
 		public void Migrate()
 		{
 			MirrorUserData();
-			Log.Info((object)("updating SignedInUsers default root path to " + newRootPath));
+			Log.Info("updating SignedInUsers default root path to " + newRootPath);
 			SolsaTec.Common.SignedInUsers.Instance.SetUserRootPath(newRootPath);
 			UpdateSandboxPaths();
 			SandboxRegistry.ReloadIfCreated();
@@ -76,34 +76,34 @@ namespace App.Resources
 
 		private void MirrorUserData()
 		{
-			Log.Info((object)("Mirroring data from " + oldRootPath + " to " + newRootPath));
+			Log.Info("Mirroring data from " + oldRootPath + " to " + newRootPath);
 			List<SolsaTec.Common.SignedInUsers.UserDataPath> allUserPaths = SolsaTec.Common.SignedInUsers.Instance.GetAllUserPaths();
 			List<string> list = new List<string>();
 			foreach (SolsaTec.Common.SignedInUsers.UserDataPath item in allUserPaths)
 			{
 				list.AddRange(item.AllPathsUnderUserRoot);
 			}
-			foreach (string item2 in list)
+			foreach (string folder in list)
 			{
-				if (Directory.Exists(item2))
+				if (Directory.Exists(folder))
 				{
 					// Each folder keeps its own name under the new root, so two account paths with
 					// the same last segment would target the same destination.
-					string fileName = Path.GetFileName(item2);
+					string fileName = Path.GetFileName(folder);
 					string dest = Path.Combine(newRootPath, fileName);
 					// If the copy fallback also fails, this throws after rolling back earlier
 					// moves, so the root path is never saved and the database records are never
 					// rewritten.
-					MoveDirectory(item2, dest);
+					MoveDirectory(folder, dest);
 					// Only source paths that were moved or copied reach this list; an exception
 					// above stops the loop before the failed path is added.
-					movedFolders.Add(item2);
+					movedFolders.Add(folder);
 				}
 			}
-			Log.Info((object)("Data mirroring was finished. Backup data under " + oldRootPath + " to " + newRootPath + " was no longer needed and will be deleted."));
+			Log.Info("Data mirroring was finished. Backup data under " + oldRootPath + " to " + newRootPath + " was no longer needed and will be deleted.");
 			// Deletion runs on a pool thread and Migrate does not wait for it, so old folders may
 			// still exist after the new root is saved.
-			bool flag = ThreadPool.QueueUserWorkItem(DeleteBackupFolders);
+			ThreadPool.QueueUserWorkItem(DeleteBackupFolders);
 		}
 
 		/// <summary>
@@ -116,7 +116,7 @@ namespace App.Resources
 			{
 				string oldMirrorDir = Path.Combine(oldRootPath, Path.GetFileName(allUserPath.MirrorDir));
 				string dbPath = Path.Combine(allUserPath.DbDir, StringTable.DecodeString(58913));
-				Log.Info((object)(StringTable.DecodeString(62532) + allUserPath.AccountName + StringTable.DecodeString(62611) + dbPath));
+				Log.Info(StringTable.DecodeString(62532) + allUserPath.AccountName + StringTable.DecodeString(62611) + dbPath);
 				try
 				{
 					// An account with no database file is skipped without a log entry.
@@ -182,7 +182,7 @@ namespace App.Resources
 							NSSandbox newSandbox = new NSSandbox(sandbox.ID, sandbox.Magic, newLocalPath);
 							NSSandboxDAO.TableNamePair oldTables = NSSandboxDAO.GetTableName(sandbox);
 							NSSandboxDAO.TableNamePair newTables = NSSandboxDAO.GetTableName(newSandbox);
-							Log.Info((object)string.Format(StringTable.DecodeString(63039), sandbox));
+							Log.Info(string.Format(StringTable.DecodeString(63039), sandbox));
 							using (SQLiteTransaction transaction = connection.BeginTransaction())
 							{
 								bool succeeded = false;
@@ -199,7 +199,7 @@ namespace App.Resources
 										updateCommand.Parameters.AddWithValue(StringTable.DecodeString(63270), newSandbox.ToJson());
 										updateCommand.ExecuteNonQuery();
 										succeeded = true;
-										Log.Info((object)(StringTable.DecodeString(63283) + sandbox.LocalAbsPath + " to " + newLocalPath));
+										Log.Info(StringTable.DecodeString(63283) + sandbox.LocalAbsPath + " to " + newLocalPath);
 									}
 								}
 								finally
@@ -221,7 +221,7 @@ namespace App.Resources
 				}
 				catch (Exception ex)
 				{
-					Log.Error((object)(StringTable.DecodeString(63386) + allUserPath.AccountName), ex);
+					Log.Error(StringTable.DecodeString(63386) + allUserPath.AccountName, ex);
 				}
 			}
 		}
@@ -243,15 +243,15 @@ namespace App.Resources
 			}
 			catch (Exception ex)
 			{
-				Log.Warn((object)("failed to move folder directly from " + src + " to " + dest + StringTable.DecodeString(63501)), ex);
+				Log.Warn("failed to move folder directly from " + src + " to " + dest + StringTable.DecodeString(63501), ex);
 				try
 				{
 					IOUtils.DeleteDirectoryQuietly(new DirectoryInfo(dest));
 					IOUtils.RecursiveDirectoryCopy(src, dest);
 				}
-				catch (Exception ex2)
+				catch (Exception copyEx)
 				{
-					Log.Error((object)("failed to move folder by copying from " + src + " to " + dest + ". Move folder failed."), ex2);
+					Log.Error("failed to move folder by copying from " + src + " to " + dest + ". Move folder failed.", copyEx);
 					// Rollback covers only earlier directory moves; the partial copy at dest for
 					// this folder is left as it is.
 					RollbackMoves();
@@ -265,15 +265,15 @@ namespace App.Resources
 		{
 			// Moves are undone in the order they were made. A failure on one is logged and the
 			// loop goes on, so rollback can leave the folders only partly restored.
-			foreach (DirectoryMove item2 in completedMoves)
+			foreach (DirectoryMove move in completedMoves)
 			{
 				try
 				{
-					Directory.Move(item2.Destination, item2.Source);
+					Directory.Move(move.Destination, move.Source);
 				}
 				catch (Exception ex)
 				{
-					Log.Warn((object)("failed to move folder directly from " + item2.Destination + " to " + item2.Source), ex);
+					Log.Warn("failed to move folder directly from " + move.Destination + " to " + move.Source, ex);
 				}
 			}
 		}
@@ -282,7 +282,7 @@ namespace App.Resources
 		{
 			foreach (string item in movedFolders)
 			{
-				Log.Info((object)("Deleting backup folder: " + item));
+				Log.Info("Deleting backup folder: " + item);
 				IOUtils.DeleteDirectoryQuietly(new DirectoryInfo(item));
 			}
 		}
