@@ -255,7 +255,7 @@ namespace App.Resources
 					// Rollback covers only earlier directory moves; the partial copy at dest for
 					// this folder is left as it is.
 					RollbackMoves();
-					// Rethrows the first exception, not the copy failure.
+					// Rethrows the copy failure (the exception of the innermost catch), not the first one.
 					throw;
 				}
 			}
