@@ -105,12 +105,9 @@ namespace App.Resources
         public virtual void Execute(UpstreamCommand command, FileStream hashCalculatedStream, string localFilePath, FileFingerprint fileFingerprint)
         {
             RenleniaPath nsPath = command.RenleniaPath;
-            ILog log = UpstreamFileCommand.log;
             if (log.IsDebugEnabled)
             {
-                ILog iLog = log;
-                RenleniaPath arg = nsPath;
-                iLog.Debug(string.Concat("DoCommand :", (arg != null) ? arg.ToString() : null));
+                log.Debug(string.Concat("DoCommand :", (nsPath != null) ? nsPath.ToString() : null));
             }
             SandboxDirectoryEnsurer.EnsureParentDirectories(nsPath);
             ContentHasher localNSExAttributeBuilder = ContentHasher.Create(hashCalculatedStream);
@@ -118,7 +115,7 @@ namespace App.Resources
             FileDigest fileMetadata = localNSExAttributeBuilder.Digest;
             if (UpstreamFileCommand.log.IsDebugEnabled)
             {
-                UpstreamFileCommand.log.Debug((object)("DoOperation: localFileMD[" + fileMetadata.HashBase64 + "]"));
+                UpstreamFileCommand.log.Debug("DoOperation: localFileMD[" + fileMetadata.HashBase64 + "]");
             }
             // Empty files skip the dedup search, so every zero-byte file is created on the server
             // rather than matched by hash.
@@ -136,9 +133,7 @@ namespace App.Resources
             }
             if (log.IsDebugEnabled)
             {
-                ILog iLog = log;
-                RenleniaPath arg = nsPath;
-                iLog.Debug(string.Concat(arg, ": CreateFile result, fileMetadata.compressible: ", createFileParam.IsValid ? "Y" : "N", ", blockListNameBase64: set"));
+                log.Debug(string.Concat(nsPath, ": CreateFile result, fileMetadata.compressible: ", createFileParam.IsValid ? "Y" : "N", ", blockListNameBase64: set"));
             }
             UpdateMetaDataResult updateMetaDataResult = CreateFileOnServer(fileMetadata, nsPath, createFileParam, fileFingerprint);
             string sandboxRelativePath = nsPath.ToAbsolutePath();
@@ -158,7 +153,7 @@ namespace App.Resources
             }
             if (UpstreamFileCommand.log.IsDebugEnabled)
             {
-                UpstreamFileCommand.log.Debug((object)"DoOperation: local exAttribute != null");
+                UpstreamFileCommand.log.Debug("DoOperation: local exAttribute != null");
             }
             FileDigest localNSExAttribute = createFileParam.Kind;
             builder.LocalExAttr(new LocalNSExAttribute(localNSExAttribute.Size, localNSExAttribute.HashBase64));
