@@ -110,9 +110,9 @@ namespace App.Resources
                 log.Debug(string.Concat("DoCommand :", (nsPath != null) ? nsPath.ToString() : null));
             }
             SandboxDirectoryEnsurer.EnsureParentDirectories(nsPath);
-            ContentHasher localNSExAttributeBuilder = ContentHasher.Create(hashCalculatedStream);
-            localNSExAttributeBuilder.ProcessStream();
-            FileDigest fileMetadata = localNSExAttributeBuilder.Digest;
+            ContentHasher hasher = ContentHasher.Create(hashCalculatedStream);
+            hasher.ProcessStream();
+            FileDigest fileMetadata = hasher.Digest;
             if (UpstreamFileCommand.log.IsDebugEnabled)
             {
                 UpstreamFileCommand.log.Debug("DoOperation: localFileMD[" + fileMetadata.HashBase64 + "]");
@@ -124,29 +124,29 @@ namespace App.Resources
                 SyncSession.GetInstance().SyncStatus.RecordUpload(nsPath, fileFingerprint.Size, 0L);
                 return;
             }
-            FileEntry createFileParam = ResolveFileEntry(nsPath, hashCalculatedStream, localFilePath, localNSExAttributeBuilder);
+            FileEntry fileEntry = ResolveFileEntry(nsPath, hashCalculatedStream, localFilePath, hasher);
             // A non-null Location means a file of that name already exists remotely; creating
             // would collide, so the command fails instead.
-            if (createFileParam.Location != null)
+            if (fileEntry.Location != null)
             {
                 throw new ApplicationException("DoOperation: There is already same named files on server.");
             }
             if (log.IsDebugEnabled)
             {
-                log.Debug(string.Concat(nsPath, ": CreateFile result, fileMetadata.compressible: ", createFileParam.IsValid ? "Y" : "N", ", blockListNameBase64: set"));
+                log.Debug(string.Concat(nsPath, ": CreateFile result, fileMetadata.compressible: ", fileEntry.IsValid ? "Y" : "N", ", blockListNameBase64: set"));
             }
-            UpdateMetaDataResult updateMetaDataResult = CreateFileOnServer(fileMetadata, nsPath, createFileParam, fileFingerprint);
+            UpdateMetaDataResult updateMetaDataResult = CreateFileOnServer(fileMetadata, nsPath, fileEntry, fileFingerprint);
             string sandboxRelativePath = nsPath.ToAbsolutePath();
             bool isInMirroredFolder = MirrorHelper.IsPathInMirror(sandboxRelativePath);
-            bool cacheNotPlaceholder = EvroTorPlaceholder.IsPlaceholder(sandboxRelativePath);
+            bool isPlaceholder = EvroTorPlaceholder.IsPlaceholder(sandboxRelativePath);
             bool isDataPinned = ItemPinHelper.IsDataPinned(nsPath);
             // Cache space is used only inside a mirrored folder, when the item is not a
             // placeholder and its data is not already pinned.
-            bool pin = isInMirroredFolder && !cacheNotPlaceholder && !isDataPinned;
+            bool pin = isInMirroredFolder && !isPlaceholder && !isDataPinned;
             RenleniaObject.Builder builder = RenleniaObject.Builder.FileBuilder(updateMetaDataResult.path, fileFingerprint, updateMetaDataResult.version, fileMetadata.HashBase64).UseCacheSpace(pin);
             // Without a Kind digest the signature file is built from the stream; with one, the
             // local attribute is recorded and the object committed without a signature file.
-            if (createFileParam.Kind == null)
+            if (fileEntry.Kind == null)
             {
                 SubmitFileWithSignature(builder, null, -1L, hashCalculatedStream);
                 return;
@@ -155,7 +155,7 @@ namespace App.Resources
             {
                 UpstreamFileCommand.log.Debug("DoOperation: local exAttribute != null");
             }
-            FileDigest localNSExAttribute = createFileParam.Kind;
+            FileDigest localNSExAttribute = fileEntry.Kind;
             builder.LocalExAttr(new LocalNSExAttribute(localNSExAttribute.Size, localNSExAttribute.HashBase64));
             AccountApi.NSObjectsCommit(builder.Build());
         }
@@ -247,8 +247,8 @@ namespace App.Resources
 
                         string sandboxRelativePath = updateMetaDataResult.path.ToAbsolutePath();
                         bool isInMirroredFolder = MirrorHelper.IsPathInMirror(sandboxRelativePath);
-                        bool cacheNotPlaceholder = EvroTorPlaceholder.IsPlaceholder(sandboxRelativePath);
-                        bool pin = isInMirroredFolder && !cacheNotPlaceholder && !isDataPinned;
+                        bool isPlaceholder = EvroTorPlaceholder.IsPlaceholder(sandboxRelativePath);
+                        bool pin = isInMirroredFolder && !isPlaceholder && !isDataPinned;
 
                         RenleniaObject.Builder builder = RenleniaObject.Builder.
                             FileBuilder(updateMetaDataResult.path, fileFingerprint, updateMetaDataResult.version, remoteNsObject.SHA256HashBase64).
@@ -307,8 +307,8 @@ namespace App.Resources
 
                         string sandboxRelativePath = updateMetaDataResult.path.ToAbsolutePath();
                         bool isInMirroredFolder = MirrorHelper.IsPathInMirror(sandboxRelativePath);
-                        bool cacheNotPlaceholder = EvroTorPlaceholder.IsPlaceholder(sandboxRelativePath);
-                        bool pin = isInMirroredFolder && !cacheNotPlaceholder && !isDataPinned;
+                        bool isPlaceholder = EvroTorPlaceholder.IsPlaceholder(sandboxRelativePath);
+                        bool pin = isInMirroredFolder && !isPlaceholder && !isDataPinned;
 
                         RenleniaObject.Builder builder = RenleniaObject.Builder.
                             FileBuilder(updateMetaDataResult.path, fileFingerprint, updateMetaDataResult.version, remoteNsObject.SHA256HashBase64).
