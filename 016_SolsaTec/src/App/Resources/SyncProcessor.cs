@@ -97,7 +97,7 @@ namespace App.Resources
                 {
                     if (StringTable.DecodeString(46880).Equals(ex.ErrorCode))
                     {
-                        LOG.Info((object)StringTable.DecodeString(132733), (Exception)ex);
+                        LOG.Info(StringTable.DecodeString(132733), ex);
                         useEvents = false;
                         PropertyDAO.Delete(RenleniaDb.Instance, tableName, StringTable.DecodeString(132595));
                     }
@@ -124,26 +124,14 @@ namespace App.Resources
         {
             List<DownstreamObjectCommand> result = new List<DownstreamObjectCommand>();
             command.TargetPath = command.RenleniaPath;
-            result.AddRange((IEnumerable<DownstreamObjectCommand>)ListRecursive(command, command.RenleniaPath));
+            result.AddRange(ListRecursive(command, command.RenleniaPath));
             return result;
         }
         private List<DownstreamObjectCommand> ListRecursive(SetPathCapsCommand command, RenleniaPath path)
         {
             if (LOG.IsDebugEnabled)
             {
-                ILog log = LOG;
-                object prefix = StringTable.DecodeString(132852);
-                RenleniaPath current = path;
-                string text;
-                if (path == null)
-                {
-                    text = null;
-                }
-                else
-                {
-                    text = current.ToString();
-                }
-                log.Debug(prefix + text);
+                LOG.Debug(StringTable.DecodeString(132852) + path);
             }
             List<DownstreamObjectCommand> result = new List<DownstreamObjectCommand>();
             NSSandboxContext context = SandboxRegistry.Instance.GetContext(command.RenleniaPath.Sandbox);
@@ -162,7 +150,7 @@ namespace App.Resources
                 if (child.ObjectType == ObjectType.DIRECTORY)
                 {
                     command.TargetPath = child.RenleniaPath;
-                    result.AddRange((IEnumerable<DownstreamObjectCommand>)ListRecursive(command, child.RenleniaPath));
+                    result.AddRange(ListRecursive(command, child.RenleniaPath));
                 }
             }
             return result;
@@ -185,7 +173,7 @@ namespace App.Resources
                 {
                     if (LOG.IsInfoEnabled)
                     {
-                        LOG.Info((object)StringTable.DecodeString(132895), (Exception)ex);
+                        LOG.Info(StringTable.DecodeString(132895), ex);
                     }
                     // The timer carries over between attempts so each wait takes the next delay
                     // from GetNextTimer.
