@@ -17,8 +17,8 @@ namespace App.Resources
     {
         private static readonly ILog LOG = LogManager.GetLogger(typeof(SyncProcessor));
         /// <summary>
-        /// Kept in step with the literal 20000L in SyncRootScope; changing one without the other
-        /// splits the threshold.
+        /// The largest gap between the saved and the latest event id that SyncRootScope catches up
+        /// through events; a larger gap falls back to a full listing.
         /// </summary>
         private const int MaxEventGap = 20000;
         private WatchCoordinator watchCoordinator;
@@ -74,7 +74,7 @@ namespace App.Resources
                     latestEventId = AccountApi.GetLatestEventId(sandbox);
                     // For example, saved 5000 and latest 30000 gives a gap of 25000, over the
                     // limit, so the events are skipped in favour of a full listing.
-                    if (latestEventId - savedEventId > 20000L)
+                    if (latestEventId - savedEventId > MaxEventGap)
                     {
                         LOG.Info((object)string.Concat(new object[]
                         {
