@@ -22,7 +22,7 @@ namespace App.Resources
         {
             NSSandbox sandbox = command.RenleniaPath.Sandbox;
             NSSandboxContext context = SandboxRegistry.Instance.GetContext(sandbox);
-            LOG.Info((object)string.Format(StringTable.DecodeString(133016), (object)sandbox));
+            LOG.Info(string.Format(StringTable.DecodeString(133016), sandbox));
             if (SolsaTec.Helpers.MirrorHelper.IsMirrorSandbox(sandbox))
             {
                 SandboxManager.RemoveSandboxContext(context, watchCoordinator);
