@@ -93,25 +93,24 @@ namespace App.Resources
             {
                 if (TimeExpire(time, node.Value))
                 {
-                    var flag = false;
+                    var conflicts = false;
                     // Every earlier node is checked, including ones not yet expired, so a waiting
                     // command still holds back later commands on a related path and queue order is
                     // kept per path.
                     for (var n = queue.First; n != node; n = n.Next)
                         if (CheckConflict(n.Value.Command, node.Value.Command))
                         {
-                            flag = true;
+                            conflicts = true;
                             break;
                         }
-                    if (!flag)
+                    if (!conflicts)
                     {
                         // Only the first ready, non-conflicting node is removed; the others keep
                         // their positions.
                         queue.Remove(node);
                         // Each removal is paired with a GetDownloadCount call, matching the
                         // TrackDownloadPath call made when the command was added.
-                        var temp =
-                            SyncSession.GetInstance().GetDownloadCount(
+                        SyncSession.GetInstance().GetDownloadCount(
                                 node.Value.Command.RenleniaPath);
                         return node.Value.Command;
                     }
