@@ -98,8 +98,8 @@ namespace App.Resources
 			// Take trims it after filtering.
 			while (list.Count < maxCount)
 			{
-				List<EventDAO.Event> list2 = fetchEvents();
-				int count = list2.Count;
+				List<EventDAO.Event> page = fetchEvents();
+				int count = page.Count;
 				if (count == 0)
 				{
 					break;
@@ -107,7 +107,7 @@ namespace App.Resources
 				// Advanced before processing so the fetch delegates, which read this field, ask
 				// for the following page next time.
 				this.offset += (long)count;
-				this.ProcessEvents(list2, list);
+				this.ProcessEvents(page, list);
 			}
 			this.FlushPending(list);
 			return list.Where(delegate(DownstreamEvent downstreamEvent)
@@ -176,22 +176,22 @@ namespace App.Resources
 		{
 			events.Sort(delegate(DownstreamEvent first, DownstreamEvent second)
 			{
-				long num = 0L;
+				long comparison = 0L;
 				if (first.SrcPath.Sandbox.ID == second.SrcPath.Sandbox.ID)
 				{
 					// Event ids are only compared within one sandbox; across sandboxes the
 					// timestamp decides, then the path. Only the sign of the long comparison is
 					// returned.
-					num = first.EventId.CompareTo(second.EventId);
-					if (num != 0L)
+					comparison = first.EventId.CompareTo(second.EventId);
+					if (comparison != 0L)
 					{
-						return (int)num;
+						return (int)comparison;
 					}
 				}
-				num = first.Timestamp.CompareTo(second.Timestamp);
-				if (num != 0L)
+				comparison = first.Timestamp.CompareTo(second.Timestamp);
+				if (comparison != 0L)
 				{
-					return (int)num;
+					return (int)comparison;
 				}
 				return first.SrcPath.CompareTo(second.SrcPath);
 			});
