@@ -136,12 +136,12 @@ namespace App.Resources
                     {
                         ContentHasher hasher = ContentHasher.Create(stream);
                         hasher.ProcessStream();
-                        FileDigest result2 = hasher.Digest;
+                        FileDigest digest = hasher.Digest;
 
                         if (fileLength == downstreamEvent.Size)
                         {
                             if (fileTime.Equals(fInfo.LastWriteTime)
-                                || downstreamEvent.SHA256HashBase64.Equals(result2.HashBase64))
+                                || downstreamEvent.SHA256HashBase64.Equals(digest.HashBase64))
                             {
                                 if (log.IsDebugEnabled)
                                 {
@@ -149,12 +149,12 @@ namespace App.Resources
                                 }
                                 result.IsInitialSync = true;
                                 result.LastEventId = fileLength;
-                                result.ObjectPath = result2.HashBase64;
+                                result.ObjectPath = digest.HashBase64;
                                 // we may got a wrong exattr, which belongs to another file with same size.
                                 stream.Seek(0, SeekOrigin.Begin);
                                 if (fileLength > 65536L)
                                 {
-                                    if (downstreamEvent.SHA256HashBase64.Equals(result2.HashBase64))
+                                    if (downstreamEvent.SHA256HashBase64.Equals(digest.HashBase64))
                                     {
                                         result.Queue = Crc32Calculator.GetFileAnchorInfoFromStream(stream, downstreamEvent.RenleniaPath);
                                     }
@@ -169,7 +169,7 @@ namespace App.Resources
                                 if (fileLength == exAttr.OrigSize)
                                 {
                                     if (fileTime.Equals(fInfo.LastWriteTime) ||
-                                        exAttr.OrigSHA256HashBase64.Equals(result2.HashBase64))
+                                        exAttr.OrigSHA256HashBase64.Equals(digest.HashBase64))
                                     {
                                         if (log.IsDebugEnabled)
                                         {
@@ -177,7 +177,7 @@ namespace App.Resources
                                         }
                                         result.IsInitialSync = true;
                                         result.LastEventId = fileLength;
-                                        result.ObjectPath = result2.HashBase64;
+                                        result.ObjectPath = digest.HashBase64;
                                         log.Debug("Identical file with wrong exattr, SigFile ignored.");
                                         result.LocalAttribute = new LocalNSExAttribute(downstreamEvent.Size, downstreamEvent.SHA256HashBase64);
                                         return result;
