@@ -204,13 +204,9 @@ namespace App.Resources
 				if (chunks.Count > 0)
 				{
 					System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder(256);
-					using (List<ChunkDigest>.Enumerator enumerator = chunks.GetEnumerator())
+					foreach (ChunkDigest chunk in chunks)
 					{
-						while (enumerator.MoveNext())
-						{
-							ChunkDigest current = enumerator.Current;
-							stringBuilder.Append(current.RecordUrlSafeBase64).Append(StringTable.DecodeString(109507));
-						}
+						stringBuilder.Append(chunk.RecordUrlSafeBase64).Append(StringTable.DecodeString(109507));
 					}
 					result = stringBuilder.ToString();
 				}
@@ -258,8 +254,7 @@ namespace App.Resources
 				// read, so the final transform covers only this block's bytes and never spills
 				// into the next one.
 				sha256.TransformFinalBlock(buffer, 0, bytesRead);
-				ChunkDigest item = new ChunkDigest(sha256.Hash, blockSize);
-				chunks.Add(item);
+				chunks.Add(new ChunkDigest(sha256.Hash, blockSize));
 				sha256.Initialize();
 				bytesInBlock = 0;
 			}
@@ -269,8 +264,7 @@ namespace App.Resources
 				// empty final block just closes the hash. Example: a 10 MB file with 4 MB blocks
 				// gives chunks of 4, 4 and 2 MB.
 				sha256.TransformFinalBlock(buffer, 0, 0);
-				ChunkDigest item2 = new ChunkDigest(sha256.Hash, bytesInBlock);
-				chunks.Add(item2);
+				chunks.Add(new ChunkDigest(sha256.Hash, bytesInBlock));
 			}
 			finished = true;
 			FinishDigest();
@@ -363,8 +357,7 @@ namespace App.Resources
 			sha256.TransformFinalBlock(buffer, offset, count);
 			byte[] hash = sha256.Hash;
 			sha256.Initialize();
-			ChunkDigest item = new ChunkDigest(hash, size);
-			chunks.Add(item);
+			chunks.Add(new ChunkDigest(hash, size));
 			// Runs after every cut, whether flag-driven or forced, so flagWriter starts the next
 			// chunk afresh.
 			flagWriter.Flush();
