@@ -41,48 +41,44 @@ namespace App.Resources
 			this.offset = 0L;
 			this.coordinators = new Dictionary<EventCoordinator.ResourceKey, EventCoordinator>();
 			this.sandboxes = new Dictionary<long, NSSandbox>(sandboxList.Count);
-			using (List<NSSandbox>.Enumerator enumerator = sandboxList.GetEnumerator())
+			foreach (NSSandbox sandbox in sandboxList)
 			{
-				while (enumerator.MoveNext())
-				{
-					NSSandbox sandbox = enumerator.Current;
-					this.sandboxes.Add(sandbox.ID, sandbox);
-				}
+				this.sandboxes.Add(sandbox.ID, sandbox);
 			}
 		}
 
 		private void ProcessEvents(List<EventDAO.Event> events, List<DownstreamEvent> result)
 		{
-			foreach (EventDAO.Event current in events)
+			foreach (EventDAO.Event evt in events)
 			{
-				ServerAppCommand.EntityBean command = current.Command;
-				EventCoordinator coordinator = this.GetCoordinator(current.SandboxId, command.editorAccount, command.srcMachineName);
+				ServerAppCommand.EntityBean command = evt.Command;
+				EventCoordinator coordinator = this.GetCoordinator(evt.SandboxId, command.editorAccount, command.srcMachineName);
 				if (coordinator == null)
 				{
 					// Events from sandboxes not in the constructor list are skipped but still
 					// counted in the offset, so they are never fetched again.
 					continue;
 				}
-				coordinator.InsertEventSorted(current);
+				coordinator.InsertEventSorted(evt);
 			}
-			foreach (EventCoordinator current2 in this.coordinators.Values)
+			foreach (EventCoordinator coordinator in this.coordinators.Values)
 			{
 				// Each coordinator is drained after every page, so merging never spans two pages
 				// and the per-page results are appended in coordinator order, not time order.
-				current2.ProcessPendingEvents();
-				result.AddRange(current2.GetDownstreamEvents());
-				current2.Reset();
+				coordinator.ProcessPendingEvents();
+				result.AddRange(coordinator.GetDownstreamEvents());
+				coordinator.Reset();
 			}
 		}
 
 		private void FlushPending(List<DownstreamEvent> result)
 		{
-			foreach (EventCoordinator current in this.coordinators.Values)
+			foreach (EventCoordinator coordinator in this.coordinators.Values)
 			{
-				if (current.HasDownstreamEvents())
+				if (coordinator.HasDownstreamEvents())
 				{
-					result.AddRange(current.GetDownstreamEvents());
-					current.Reset();
+					result.AddRange(coordinator.GetDownstreamEvents());
+					coordinator.Reset();
 				}
 			}
 			// Sorting must run before lock filtering, because the filter keeps only the first lock
