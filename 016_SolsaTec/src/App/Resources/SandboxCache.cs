@@ -89,24 +89,24 @@ namespace App.Resources
 
         private void SaveSandboxes(List<SandboxInfo> list)
         {
-            string text = JsonUtils.SerializeObject(list);
-            string @string = PropertyDAO.GetString(RenleniaDb.Instance, "SANDBOX", "SANDBOXS", null);
+            string json = JsonUtils.SerializeObject(list);
+            string storedJson = PropertyDAO.GetString(RenleniaDb.Instance, "SANDBOX", "SANDBOXS", null);
             // Skips the write when the serialized JSON is identical to the stored value.
-            if (!text.Equals(@string))
+            if (!json.Equals(storedJson))
             {
-                PropertyDAO.Save(RenleniaDb.Instance, "SANDBOX", "SANDBOXS", text);
+                PropertyDAO.Save(RenleniaDb.Instance, "SANDBOX", "SANDBOXS", json);
             }
         }
 
         private List<SandboxInfo> ReadStoredSandboxes()
         {
-            string @string = PropertyDAO.GetString(RenleniaDb.Instance, "SANDBOX", "SANDBOXS", null);
+            string json = PropertyDAO.GetString(RenleniaDb.Instance, "SANDBOX", "SANDBOXS", null);
             // Both a missing key and an empty stored string count as "nothing cached".
-            if (string.IsNullOrEmpty(@string))
+            if (string.IsNullOrEmpty(json))
             {
                 return null;
             }
-            return JsonUtils.DeserializeObject<List<SandboxInfo>>(@string);
+            return JsonUtils.DeserializeObject<List<SandboxInfo>>(json);
         }
 
         private List<SandboxInfo> LoadSandboxes()

@@ -213,12 +213,12 @@ namespace App.Resources
         {
             lock (this)
             {
-                string @string = PropertyDAO.GetString(RenleniaDb.Instance, StringTable.DecodeString(41862), StringTable.DecodeString(175473), null);
-                if (@string == null)
+                string json = PropertyDAO.GetString(RenleniaDb.Instance, StringTable.DecodeString(41862), StringTable.DecodeString(175473), null);
+                if (json == null)
                 {
                     return new TrafficHistory();
                 }
-                return JsonUtils.DeserializeObject<TrafficHistory>(@string);
+                return JsonUtils.DeserializeObject<TrafficHistory>(json);
             }
         }
 
