@@ -178,19 +178,19 @@ namespace SolsaTec.Wpf.ViewModels.Dialogs.Transferring
             var identifier = new SandboxIdentifier(info.SandboxId, info.SandboxMagic);
             // The HashSet drops duplicate paths, and the sort then orders them with the default
             // string comparer.
-            var list = new HashSet<string>();
-            foreach (var path2 in RenleniaSandbox.SandboxPathList(identifier, path))
+            var uniquePaths = new HashSet<string>();
+            foreach (var sandboxPath in RenleniaSandbox.SandboxPathList(identifier, path))
             {
-                list.Add(path2);
+                uniquePaths.Add(sandboxPath);
             }
-            var list2 = new List<string>(list.Count);
-            foreach (string item in list)
+            var sortedPaths = new List<string>(uniquePaths.Count);
+            foreach (string item in uniquePaths)
             {
-                list2.Add(item);
+                sortedPaths.Add(item);
             }
-            list2.Sort();
+            sortedPaths.Sort();
 
-            var folderItems = list2.Select(p => new FolderItem(info, p));
+            var folderItems = sortedPaths.Select(p => new FolderItem(info, p));
             return folderItems;
         }
 
