@@ -77,8 +77,8 @@ namespace App.Resources
 					// clients get the plain locked code 19, which they already understand.
 					if (version >= 2)
 					{
-						string text = lockInfo.IsLockedByThisMachine() ? LocalizedResources.MYSELF : StringUtils.GetFriendlyAccoutName(lockInfo.UserName, lockInfo.NickName);
-						return NamedPipeFrame.NewFrameWithBody(request.MagicNumber, 21, Encoding.Unicode.GetBytes(text));
+						string ownerName = lockInfo.IsLockedByThisMachine() ? LocalizedResources.MYSELF : StringUtils.GetFriendlyAccoutName(lockInfo.UserName, lockInfo.NickName);
+						return NamedPipeFrame.NewFrameWithBody(request.MagicNumber, 21, Encoding.Unicode.GetBytes(ownerName));
 					}
 					return NamedPipeFrame.NewEmptyFrame(request.MagicNumber, 19);
 				}
