@@ -20,7 +20,7 @@ namespace App.Resources
 {
 	internal class OverlayPipeServer : AbstractNamedPipeServer
 	{
-		public OverlayPipeServer() : base("\\\\.\\pipe\\ShellExtIconOverlayPipe", 5)
+		public OverlayPipeServer() : base(PipeName, 5)
 		{
 		}
 
@@ -37,13 +37,13 @@ namespace App.Resources
 			NamedPipeFrame result;
 			switch (request.Code)
 			{
-			case 1:
+			case RequestQueryStatus:
 				result = this.QueryStatus(request, 1);
 				break;
-			case 2:
-				result = NamedPipeFrame.NewFrameWithBody(request.MagicNumber, 160, this.BuildSandboxList());
+			case RequestListSandboxes:
+				result = NamedPipeFrame.NewFrameWithBody(request.MagicNumber, ResponseSandboxList, this.BuildSandboxList());
 				break;
-			case 3:
+			case RequestQueryStatusWithOwner:
 				result = this.QueryStatus(request, 2);
 				break;
 			default:
@@ -68,7 +68,7 @@ namespace App.Resources
 				ICommand currentCommand = SyncSession.GetInstance().CurrentCommand;
 				if (currentCommand != null && currentCommand.RenleniaPath.Equals(path))
 				{
-					return NamedPipeFrame.NewEmptyFrame(request.MagicNumber, 17);
+					return NamedPipeFrame.NewEmptyFrame(request.MagicNumber, ResponseSyncing);
 				}
 				LockInfo lockInfo = sandbox.GetLockInfo(path);
 				if (lockInfo != null)
@@ -78,31 +78,31 @@ namespace App.Resources
 					if (version >= 2)
 					{
 						string ownerName = lockInfo.IsLockedByThisMachine() ? LocalizedResources.MYSELF : StringUtils.GetFriendlyAccoutName(lockInfo.UserName, lockInfo.NickName);
-						return NamedPipeFrame.NewFrameWithBody(request.MagicNumber, 21, Encoding.Unicode.GetBytes(ownerName));
+						return NamedPipeFrame.NewFrameWithBody(request.MagicNumber, ResponseLockedBy, Encoding.Unicode.GetBytes(ownerName));
 					}
-					return NamedPipeFrame.NewEmptyFrame(request.MagicNumber, 19);
+					return NamedPipeFrame.NewEmptyFrame(request.MagicNumber, ResponseLocked);
 				}
 				// A folder shows as locked when any file below it is locked, even if the folder
 				// itself isn't.
 				if (sandbox.HasSubLockedFiles(path))
 				{
-					return NamedPipeFrame.NewEmptyFrame(request.MagicNumber, 19);
+					return NamedPipeFrame.NewEmptyFrame(request.MagicNumber, ResponseLocked);
 				}
 				if (RenleniaPathHelper.IsIgnoredFSObject(sandbox, path))
 				{
-					return NamedPipeFrame.NewEmptyFrame(request.MagicNumber, 20);
+					return NamedPipeFrame.NewEmptyFrame(request.MagicNumber, ResponseIgnored);
 				}
 				if (SyncSession.GetInstance().IsPathInDownloadSet(path))
 				{
-					return NamedPipeFrame.NewEmptyFrame(request.MagicNumber, 19);
+					return NamedPipeFrame.NewEmptyFrame(request.MagicNumber, ResponseLocked);
 				}
 				if (SyncSession.GetInstance().IsPathInUploadSet(path))
 				{
-					return NamedPipeFrame.NewEmptyFrame(request.MagicNumber, 17);
+					return NamedPipeFrame.NewEmptyFrame(request.MagicNumber, ResponseSyncing);
 				}
 				if (EvroTorShortcut.IsShortcut(localPath))
 				{
-					return NamedPipeFrame.NewEmptyFrame(request.MagicNumber, 17);
+					return NamedPipeFrame.NewEmptyFrame(request.MagicNumber, ResponseSyncing);
 				}
 				if (!SandboxACL.HasReadWriteCap(sandbox.GetPathCaps(path)))
 				{
@@ -110,9 +110,9 @@ namespace App.Resources
 					// instead.
 					if (version < 2)
 					{
-						return NamedPipeFrame.NewEmptyFrame(request.MagicNumber, 20);
+						return NamedPipeFrame.NewEmptyFrame(request.MagicNumber, ResponseIgnored);
 					}
-					return NamedPipeFrame.NewEmptyFrame(request.MagicNumber, 22);
+					return NamedPipeFrame.NewEmptyFrame(request.MagicNumber, ResponseReadOnly);
 				}
 				if (MirrorHelper.IsPathInMirror(localPath))
 				{
@@ -122,17 +122,17 @@ namespace App.Resources
 					{
 						if (!ItemPinHelper.IsDataPinned(path))
 						{
-							return NamedPipeFrame.NewEmptyFrame(request.MagicNumber, 23);
+							return NamedPipeFrame.NewEmptyFrame(request.MagicNumber, ResponseOnlineOnly);
 						}
 					}
 					else if (EvroTorPlaceholder.IsPlaceholder(localPath))
 					{
-						return NamedPipeFrame.NewEmptyFrame(request.MagicNumber, 23);
+						return NamedPipeFrame.NewEmptyFrame(request.MagicNumber, ResponseOnlineOnly);
 					}
 				}
-				return NamedPipeFrame.NewEmptyFrame(request.MagicNumber, 18);
+				return NamedPipeFrame.NewEmptyFrame(request.MagicNumber, ResponseSynced);
 			}
-			return NamedPipeFrame.NewFrameWithBody(request.MagicNumber, 16, this.BuildSandboxList());
+			return NamedPipeFrame.NewFrameWithBody(request.MagicNumber, ResponseNotInSandbox, this.BuildSandboxList());
 		}
 
 		/// <summary>
