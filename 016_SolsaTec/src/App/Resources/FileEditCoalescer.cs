@@ -28,7 +28,7 @@ namespace App.Resources
 			// The time gap is measured from the first command held, not the latest, so the whole
 			// run must fit in 600 seconds. This assumes commands arrive newest first: with 1000
 			// held, 500 joins but 300 does not.
-			if (curCmd.OpType == OperationType.Edit && curCmd.ObjectType == ObjectType.FILE && (this.downstreamEvent.Timestamp - curCmd.Timestamp <= 600L && this.downstreamEvent.SrcPath.Equals(curCmd.RenleniaPath)))
+			if (curCmd.OpType == OperationType.Edit && curCmd.ObjectType == ObjectType.FILE && (this.downstreamEvent.Timestamp - curCmd.Timestamp <= MaxEditInterval && this.downstreamEvent.SrcPath.Equals(curCmd.RenleniaPath)))
 			{
 				this.downstreamEvent.Count++;
 				return true;

@@ -120,7 +120,7 @@ namespace App.Resources
 
 		public static ContentHasher Create(FileStream stream)
 		{
-			return new FixedBlockHasher(stream, 4194304);
+			return new FixedBlockHasher(stream, DefaultBlockSize);
 		}
 
 		protected void FinishDigest()

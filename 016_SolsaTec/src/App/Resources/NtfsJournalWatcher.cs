@@ -272,7 +272,7 @@ namespace App.Resources
             // The constructor only tries to start the journal service and logs a failure instead
             // of throwing, so an instance can exist while the service is down; the failure shows
             // up later when a watcher client is created.
-            var c = new System.ServiceProcess.ServiceController("RenleniaUSN");
+            var c = new System.ServiceProcess.ServiceController(ServiceName);
             try
             {
                 if (c.Status == System.ServiceProcess.ServiceControllerStatus.Stopped)

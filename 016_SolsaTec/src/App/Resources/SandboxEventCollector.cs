@@ -127,7 +127,7 @@ namespace App.Resources
 		public List<DownstreamEvent> GetSandboxEvents(int maxCount, NSSandbox sandbox)
 		{
 			Preconditions.CheckNotNull<NSSandbox>(sandbox, StringTable.DecodeString(79690), new object[0]);
-			return this.CollectEvents(maxCount, () => EventDAO.GetEventsBySandboxId(this.userId, this.offset, 500, sandbox));
+			return this.CollectEvents(maxCount, () => EventDAO.GetEventsBySandboxId(this.userId, this.offset, PageSize, sandbox));
 		}
 
 		public List<DownstreamEvent> GetEvents(int maxCount)
@@ -138,7 +138,7 @@ namespace App.Resources
 		public List<DownstreamEvent> GetPathEvents(int maxCount, RenleniaPath path)
 		{
 			Preconditions.CheckNotNull<RenleniaPath>(path, StringTable.DecodeString(79731), new object[0]);
-			return this.CollectEvents(maxCount, () => EventDAO.GetEventsByNsPath(this.userId, this.offset, 500, path));
+			return this.CollectEvents(maxCount, () => EventDAO.GetEventsByNsPath(this.userId, this.offset, PageSize, path));
 		}
 
 		private EventCoordinator GetCoordinator(long sandboxId, string editorAccount, string machineName)
@@ -224,7 +224,7 @@ namespace App.Resources
 
 		private List<EventDAO.Event> FetchEvents()
 		{
-			return EventDAO.GetEvents(this.userId, this.offset, 500);
+			return EventDAO.GetEvents(this.userId, this.offset, PageSize);
 		}
 	}
 }
