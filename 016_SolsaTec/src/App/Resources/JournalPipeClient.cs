@@ -356,7 +356,7 @@ namespace App.Resources
                     {
                         return JournalStatus.Read(payloadSize, reader);
                     }
-                case(4112):
+                case(UsnRecord.RecordType):
                     {
                         // Frames of this type are parsed as a UsnRecord.
                         return UsnRecord.Read(payloadSize, reader);

@@ -9,7 +9,7 @@ namespace App.Resources
     /// </summary>
     internal class UsnRecord
     {
-        public const int RecordFlags = 0x1010;
+        public const int RecordType = 0x1010;
 
         private readonly long currentUsn;
 
