@@ -203,18 +203,18 @@ namespace App.Resources
                 try
                 {                    
                     var client = Path.Combine(DirectoryUtils.RENLENIA_INSTALL_DIR, "SolsaTec.exe");
-                    var str1 = Resources.Renlenia;
-                    var str2 = DirectoryUtils.RENLENIA_INSTALL_DIR;
-                    var str3 = Path.Combine(str2, "SolsaTec.exe");
-                    var str4 = Resources.cmdargv_AddRenleniaPrivateNetwork_name + str1 + Resources.cmdargv_AddRenleniaPrivateNetwork_dir + str3 + Resources.cmdargv_AddRenleniaPrivateNetwork_cmd;
+                    var ruleName = Resources.Renlenia;
+                    var installDir = DirectoryUtils.RENLENIA_INSTALL_DIR;
+                    var exePath = Path.Combine(installDir, "SolsaTec.exe");
+                    var fallbackCommandLine = Resources.cmdargv_AddRenleniaPrivateNetwork_name + ruleName + Resources.cmdargv_AddRenleniaPrivateNetwork_dir + exePath + Resources.cmdargv_AddRenleniaPrivateNetwork_cmd;
                     // The firewall script is started only when no rule for this name and
                     // executable exists, so it does not prompt on every start.
-                    if (!WinFirewallUtils.IsFirewallExceptionRuleExists(str1, str3))
+                    if (!WinFirewallUtils.IsFirewallExceptionRuleExists(ruleName, exePath))
                     {
                         // The executable path is quoted because the install directory may contain
                         // spaces.
-                        var args = new string[] { "addapp", Resources.cmdargv_AddRenleniaPrivateNetwork_FirewallScript, client, Resources.cmdargv_AddRenleniaPrivateNetwork_rule, str1 ?? "", "\"" + str3 + "\"" };
-                        var res = ProcessUtils.StartProcessFromMaintenanceServiceWithUacFallback(client, args, str4, null);
+                        var args = new string[] { "addapp", Resources.cmdargv_AddRenleniaPrivateNetwork_FirewallScript, client, Resources.cmdargv_AddRenleniaPrivateNetwork_rule, ruleName ?? "", "\"" + exePath + "\"" };
+                        ProcessUtils.StartProcessFromMaintenanceServiceWithUacFallback(client, args, fallbackCommandLine, null);
                     }
                 }
                 catch (Exception ex)
