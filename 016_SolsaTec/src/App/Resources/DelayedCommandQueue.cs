@@ -31,8 +31,8 @@ namespace App.Resources
         {
             // Expiry is set to now, so DequeueReady can return this command on its next call.
             var c = new TimedCommand<T>(command, DateTime.Now);
-            var node = queue.AddLast(c);
-            var temp = SyncSession.GetInstance().TrackDownloadPath(command.RenleniaPath);
+            queue.AddLast(c);
+            SyncSession.GetInstance().TrackDownloadPath(command.RenleniaPath);
         }
 
         /// <summary>
@@ -131,8 +131,7 @@ namespace App.Resources
             // dequeue, before the list is emptied.
             foreach (var c in queue)
             {
-                var temp =
-                    SyncSession.GetInstance().GetDownloadCount(c.Command
+                SyncSession.GetInstance().GetDownloadCount(c.Command
                         .RenleniaPath);
             }
             queue.Clear();

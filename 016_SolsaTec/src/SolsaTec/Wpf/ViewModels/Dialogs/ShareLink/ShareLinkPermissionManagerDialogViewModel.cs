@@ -98,12 +98,12 @@ namespace SolsaTec.Wpf.ViewModels.Dialogs.ShareLink
              });
             UpgradeCommand = new RelayCommand(() =>
              {
-                 var res = WebUrlHelper.OpenPricingPage();
+                 WebUrlHelper.OpenPricingPage();
                  TeaHelper.SendInviteLinkViewButtonAsync();
              });
             ShareInboxBannerCommand = new RelayCommand(() =>
             {
-                var res = WebUrlHelper.OpenINBOX();
+                WebUrlHelper.OpenINBOX();
                 TeaHelper.SendShareLinkInboxBtnEventAsync();
             });
             // Observes exactly the three properties CanConfirm reads.
