@@ -12,7 +12,7 @@ namespace SolsaTec.Wpf.Models
         /// <summary>
         /// Latency shows this placeholder text until a measured value is set.
         /// </summary>
-        string loading = "检测中";
+        string latency = "检测中";
         NSEndpoint endPoint;
         internal EndpointNodeItem(string name, NSEndpoint ep)
         {
@@ -36,8 +36,8 @@ namespace SolsaTec.Wpf.Models
 
         public string Latency
         {
-            get => loading;
-            set => SetProperty(ref loading, value, nameof(Latency));
+            get => latency;
+            set => SetProperty(ref latency, value, nameof(Latency));
         }
 
 
