@@ -31,8 +31,8 @@ namespace App.Resources
         {
             // Expiry is set to now, so DequeueReady can return this command on its next call.
             var c = new TimedCommand<T>(command, DateTime.Now);
-            var node = queue.AddLast(c);
-            var temp = SyncSession.GetInstance().TrackDownloadPath(command.RenleniaPath);
+            queue.AddLast(c);
+            SyncSession.GetInstance().TrackDownloadPath(command.RenleniaPath);
         }
 
         /// <summary>
@@ -93,25 +93,24 @@ namespace App.Resources
             {
                 if (TimeExpire(time, node.Value))
                 {
-                    var flag = false;
+                    var conflicts = false;
                     // Every earlier node is checked, including ones not yet expired, so a waiting
                     // command still holds back later commands on a related path and queue order is
                     // kept per path.
                     for (var n = queue.First; n != node; n = n.Next)
                         if (CheckConflict(n.Value.Command, node.Value.Command))
                         {
-                            flag = true;
+                            conflicts = true;
                             break;
                         }
-                    if (!flag)
+                    if (!conflicts)
                     {
                         // Only the first ready, non-conflicting node is removed; the others keep
                         // their positions.
                         queue.Remove(node);
                         // Each removal is paired with a GetDownloadCount call, matching the
                         // TrackDownloadPath call made when the command was added.
-                        var temp =
-                            SyncSession.GetInstance().GetDownloadCount(
+                        SyncSession.GetInstance().GetDownloadCount(
                                 node.Value.Command.RenleniaPath);
                         return node.Value.Command;
                     }
@@ -132,8 +131,7 @@ namespace App.Resources
             // dequeue, before the list is emptied.
             foreach (var c in queue)
             {
-                var temp =
-                    SyncSession.GetInstance().GetDownloadCount(c.Command
+                SyncSession.GetInstance().GetDownloadCount(c.Command
                         .RenleniaPath);
             }
             queue.Clear();

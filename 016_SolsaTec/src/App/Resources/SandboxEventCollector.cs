@@ -41,48 +41,44 @@ namespace App.Resources
 			this.offset = 0L;
 			this.coordinators = new Dictionary<EventCoordinator.ResourceKey, EventCoordinator>();
 			this.sandboxes = new Dictionary<long, NSSandbox>(sandboxList.Count);
-			using (List<NSSandbox>.Enumerator enumerator = sandboxList.GetEnumerator())
+			foreach (NSSandbox sandbox in sandboxList)
 			{
-				while (enumerator.MoveNext())
-				{
-					NSSandbox sandbox = enumerator.Current;
-					this.sandboxes.Add(sandbox.ID, sandbox);
-				}
+				this.sandboxes.Add(sandbox.ID, sandbox);
 			}
 		}
 
 		private void ProcessEvents(List<EventDAO.Event> events, List<DownstreamEvent> result)
 		{
-			foreach (EventDAO.Event current in events)
+			foreach (EventDAO.Event evt in events)
 			{
-				ServerAppCommand.EntityBean command = current.Command;
-				EventCoordinator coordinator = this.GetCoordinator(current.SandboxId, command.editorAccount, command.srcMachineName);
+				ServerAppCommand.EntityBean command = evt.Command;
+				EventCoordinator coordinator = this.GetCoordinator(evt.SandboxId, command.editorAccount, command.srcMachineName);
 				if (coordinator == null)
 				{
 					// Events from sandboxes not in the constructor list are skipped but still
 					// counted in the offset, so they are never fetched again.
 					continue;
 				}
-				coordinator.InsertEventSorted(current);
+				coordinator.InsertEventSorted(evt);
 			}
-			foreach (EventCoordinator current2 in this.coordinators.Values)
+			foreach (EventCoordinator coordinator in this.coordinators.Values)
 			{
 				// Each coordinator is drained after every page, so merging never spans two pages
 				// and the per-page results are appended in coordinator order, not time order.
-				current2.ProcessPendingEvents();
-				result.AddRange(current2.GetDownstreamEvents());
-				current2.Reset();
+				coordinator.ProcessPendingEvents();
+				result.AddRange(coordinator.GetDownstreamEvents());
+				coordinator.Reset();
 			}
 		}
 
 		private void FlushPending(List<DownstreamEvent> result)
 		{
-			foreach (EventCoordinator current in this.coordinators.Values)
+			foreach (EventCoordinator coordinator in this.coordinators.Values)
 			{
-				if (current.HasDownstreamEvents())
+				if (coordinator.HasDownstreamEvents())
 				{
-					result.AddRange(current.GetDownstreamEvents());
-					current.Reset();
+					result.AddRange(coordinator.GetDownstreamEvents());
+					coordinator.Reset();
 				}
 			}
 			// Sorting must run before lock filtering, because the filter keeps only the first lock
@@ -98,8 +94,8 @@ namespace App.Resources
 			// Take trims it after filtering.
 			while (list.Count < maxCount)
 			{
-				List<EventDAO.Event> list2 = fetchEvents();
-				int count = list2.Count;
+				List<EventDAO.Event> page = fetchEvents();
+				int count = page.Count;
 				if (count == 0)
 				{
 					break;
@@ -107,7 +103,7 @@ namespace App.Resources
 				// Advanced before processing so the fetch delegates, which read this field, ask
 				// for the following page next time.
 				this.offset += (long)count;
-				this.ProcessEvents(list2, list);
+				this.ProcessEvents(page, list);
 			}
 			this.FlushPending(list);
 			return list.Where(delegate(DownstreamEvent downstreamEvent)
@@ -131,7 +127,7 @@ namespace App.Resources
 		public List<DownstreamEvent> GetSandboxEvents(int maxCount, NSSandbox sandbox)
 		{
 			Preconditions.CheckNotNull<NSSandbox>(sandbox, StringTable.DecodeString(79690), new object[0]);
-			return this.CollectEvents(maxCount, () => EventDAO.GetEventsBySandboxId(this.userId, this.offset, 500, sandbox));
+			return this.CollectEvents(maxCount, () => EventDAO.GetEventsBySandboxId(this.userId, this.offset, PageSize, sandbox));
 		}
 
 		public List<DownstreamEvent> GetEvents(int maxCount)
@@ -142,7 +138,7 @@ namespace App.Resources
 		public List<DownstreamEvent> GetPathEvents(int maxCount, RenleniaPath path)
 		{
 			Preconditions.CheckNotNull<RenleniaPath>(path, StringTable.DecodeString(79731), new object[0]);
-			return this.CollectEvents(maxCount, () => EventDAO.GetEventsByNsPath(this.userId, this.offset, 500, path));
+			return this.CollectEvents(maxCount, () => EventDAO.GetEventsByNsPath(this.userId, this.offset, PageSize, path));
 		}
 
 		private EventCoordinator GetCoordinator(long sandboxId, string editorAccount, string machineName)
@@ -176,22 +172,22 @@ namespace App.Resources
 		{
 			events.Sort(delegate(DownstreamEvent first, DownstreamEvent second)
 			{
-				long num = 0L;
+				long comparison = 0L;
 				if (first.SrcPath.Sandbox.ID == second.SrcPath.Sandbox.ID)
 				{
 					// Event ids are only compared within one sandbox; across sandboxes the
 					// timestamp decides, then the path. Only the sign of the long comparison is
 					// returned.
-					num = first.EventId.CompareTo(second.EventId);
-					if (num != 0L)
+					comparison = first.EventId.CompareTo(second.EventId);
+					if (comparison != 0L)
 					{
-						return (int)num;
+						return (int)comparison;
 					}
 				}
-				num = first.Timestamp.CompareTo(second.Timestamp);
-				if (num != 0L)
+				comparison = first.Timestamp.CompareTo(second.Timestamp);
+				if (comparison != 0L)
 				{
-					return (int)num;
+					return (int)comparison;
 				}
 				return first.SrcPath.CompareTo(second.SrcPath);
 			});
@@ -228,7 +224,7 @@ namespace App.Resources
 
 		private List<EventDAO.Event> FetchEvents()
 		{
-			return EventDAO.GetEvents(this.userId, this.offset, 500);
+			return EventDAO.GetEvents(this.userId, this.offset, PageSize);
 		}
 	}
 }

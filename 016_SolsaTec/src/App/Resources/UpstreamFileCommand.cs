@@ -105,20 +105,17 @@ namespace App.Resources
         public virtual void Execute(UpstreamCommand command, FileStream hashCalculatedStream, string localFilePath, FileFingerprint fileFingerprint)
         {
             RenleniaPath nsPath = command.RenleniaPath;
-            ILog log = UpstreamFileCommand.log;
             if (log.IsDebugEnabled)
             {
-                ILog iLog = log;
-                RenleniaPath arg = nsPath;
-                iLog.Debug(string.Concat("DoCommand :", (arg != null) ? arg.ToString() : null));
+                log.Debug(string.Concat("DoCommand :", (nsPath != null) ? nsPath.ToString() : null));
             }
             SandboxDirectoryEnsurer.EnsureParentDirectories(nsPath);
-            ContentHasher localNSExAttributeBuilder = ContentHasher.Create(hashCalculatedStream);
-            localNSExAttributeBuilder.ProcessStream();
-            FileDigest fileMetadata = localNSExAttributeBuilder.Digest;
+            ContentHasher hasher = ContentHasher.Create(hashCalculatedStream);
+            hasher.ProcessStream();
+            FileDigest fileMetadata = hasher.Digest;
             if (UpstreamFileCommand.log.IsDebugEnabled)
             {
-                UpstreamFileCommand.log.Debug((object)("DoOperation: localFileMD[" + fileMetadata.HashBase64 + "]"));
+                UpstreamFileCommand.log.Debug("DoOperation: localFileMD[" + fileMetadata.HashBase64 + "]");
             }
             // Empty files skip the dedup search, so every zero-byte file is created on the server
             // rather than matched by hash.
@@ -127,40 +124,38 @@ namespace App.Resources
                 SyncSession.GetInstance().SyncStatus.RecordUpload(nsPath, fileFingerprint.Size, 0L);
                 return;
             }
-            FileEntry createFileParam = ResolveFileEntry(nsPath, hashCalculatedStream, localFilePath, localNSExAttributeBuilder);
+            FileEntry fileEntry = ResolveFileEntry(nsPath, hashCalculatedStream, localFilePath, hasher);
             // A non-null Location means a file of that name already exists remotely; creating
             // would collide, so the command fails instead.
-            if (createFileParam.Location != null)
+            if (fileEntry.Location != null)
             {
                 throw new ApplicationException("DoOperation: There is already same named files on server.");
             }
             if (log.IsDebugEnabled)
             {
-                ILog iLog = log;
-                RenleniaPath arg = nsPath;
-                iLog.Debug(string.Concat(arg, ": CreateFile result, fileMetadata.compressible: ", createFileParam.IsValid ? "Y" : "N", ", blockListNameBase64: set"));
+                log.Debug(string.Concat(nsPath, ": CreateFile result, fileMetadata.compressible: ", fileEntry.IsValid ? "Y" : "N", ", blockListNameBase64: set"));
             }
-            UpdateMetaDataResult updateMetaDataResult = CreateFileOnServer(fileMetadata, nsPath, createFileParam, fileFingerprint);
+            UpdateMetaDataResult updateMetaDataResult = CreateFileOnServer(fileMetadata, nsPath, fileEntry, fileFingerprint);
             string sandboxRelativePath = nsPath.ToAbsolutePath();
             bool isInMirroredFolder = MirrorHelper.IsPathInMirror(sandboxRelativePath);
-            bool cacheNotPlaceholder = EvroTorPlaceholder.IsPlaceholder(sandboxRelativePath);
+            bool isPlaceholder = EvroTorPlaceholder.IsPlaceholder(sandboxRelativePath);
             bool isDataPinned = ItemPinHelper.IsDataPinned(nsPath);
             // Cache space is used only inside a mirrored folder, when the item is not a
             // placeholder and its data is not already pinned.
-            bool pin = isInMirroredFolder && !cacheNotPlaceholder && !isDataPinned;
+            bool pin = isInMirroredFolder && !isPlaceholder && !isDataPinned;
             RenleniaObject.Builder builder = RenleniaObject.Builder.FileBuilder(updateMetaDataResult.path, fileFingerprint, updateMetaDataResult.version, fileMetadata.HashBase64).UseCacheSpace(pin);
             // Without a Kind digest the signature file is built from the stream; with one, the
             // local attribute is recorded and the object committed without a signature file.
-            if (createFileParam.Kind == null)
+            if (fileEntry.Kind == null)
             {
                 SubmitFileWithSignature(builder, null, -1L, hashCalculatedStream);
                 return;
             }
             if (UpstreamFileCommand.log.IsDebugEnabled)
             {
-                UpstreamFileCommand.log.Debug((object)"DoOperation: local exAttribute != null");
+                UpstreamFileCommand.log.Debug("DoOperation: local exAttribute != null");
             }
-            FileDigest localNSExAttribute = createFileParam.Kind;
+            FileDigest localNSExAttribute = fileEntry.Kind;
             builder.LocalExAttr(new LocalNSExAttribute(localNSExAttribute.Size, localNSExAttribute.HashBase64));
             AccountApi.NSObjectsCommit(builder.Build());
         }
@@ -252,8 +247,8 @@ namespace App.Resources
 
                         string sandboxRelativePath = updateMetaDataResult.path.ToAbsolutePath();
                         bool isInMirroredFolder = MirrorHelper.IsPathInMirror(sandboxRelativePath);
-                        bool cacheNotPlaceholder = EvroTorPlaceholder.IsPlaceholder(sandboxRelativePath);
-                        bool pin = isInMirroredFolder && !cacheNotPlaceholder && !isDataPinned;
+                        bool isPlaceholder = EvroTorPlaceholder.IsPlaceholder(sandboxRelativePath);
+                        bool pin = isInMirroredFolder && !isPlaceholder && !isDataPinned;
 
                         RenleniaObject.Builder builder = RenleniaObject.Builder.
                             FileBuilder(updateMetaDataResult.path, fileFingerprint, updateMetaDataResult.version, remoteNsObject.SHA256HashBase64).
@@ -312,8 +307,8 @@ namespace App.Resources
 
                         string sandboxRelativePath = updateMetaDataResult.path.ToAbsolutePath();
                         bool isInMirroredFolder = MirrorHelper.IsPathInMirror(sandboxRelativePath);
-                        bool cacheNotPlaceholder = EvroTorPlaceholder.IsPlaceholder(sandboxRelativePath);
-                        bool pin = isInMirroredFolder && !cacheNotPlaceholder && !isDataPinned;
+                        bool isPlaceholder = EvroTorPlaceholder.IsPlaceholder(sandboxRelativePath);
+                        bool pin = isInMirroredFolder && !isPlaceholder && !isDataPinned;
 
                         RenleniaObject.Builder builder = RenleniaObject.Builder.
                             FileBuilder(updateMetaDataResult.path, fileFingerprint, updateMetaDataResult.version, remoteNsObject.SHA256HashBase64).
