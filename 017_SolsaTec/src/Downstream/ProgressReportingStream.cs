@@ -2,7 +2,7 @@ namespace App.Resources
 {
     /// <summary>
     /// 016's name for <see cref="Downstream.ProgressStream"/> (017_SolsaTec/src/ProgressStream.cs):
-    /// reports each read's byte count to the callback; UpstreamRenleniaDB's ProgressReportingFilter
+    /// reports each read's byte count to the callback; ProgressReportingFilter (App/Resources/SandboxDirectoryEnsurer.cs)
     /// wraps the upload stream with it.
     /// </summary>
     internal class ProgressReportingStream : Downstream.ProgressStream
