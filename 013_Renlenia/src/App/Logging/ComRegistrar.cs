@@ -53,15 +53,15 @@ namespace App.Logging
         }
     }
 
-    enum ItemKind
+    enum TemplateType
     {
-        Kind0,
-        Kind1,
-        Kind2,
-        Kind3,
-        Kind4,
-        Kind5,
-        Kind6,
-        Kind7
+        Txt,
+        Docx,
+        Xlsx,
+        Pptx,
+        Ngm,
+        Nol,
+        Md,
+        Nbmx
     }
 }

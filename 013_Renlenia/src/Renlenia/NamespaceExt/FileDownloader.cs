@@ -51,14 +51,14 @@ namespace Renlenia.NamespaceExt
             progress.Line2 = string.Format(UiStrings.DIALOG_LINE_DESTINATION,
                 Path.GetDirectoryName(MirrorHelper.ToRelativePath(fullPath)));
 
-            Start2();
+            DownloadToTempFile();
         }
 
         /// <summary>
         /// The finally block closes the dialog and deletes the temp file on every exit path,
         /// including cancel and a failed read.
         /// </summary>
-        private void Start2()
+        private void DownloadToTempFile()
         {
             try
             {

@@ -149,8 +149,8 @@ namespace Renlenia.NamespaceExt
             {
                 if (EvroTorPlaceholder.IsPlaceholder(FullPath))
                 {
-                    var t = EvroTorPlaceholder.Read(FullPath);
-                    if (t?.CmdBean != null)
+                    var placeholder = EvroTorPlaceholder.Read(FullPath);
+                    if (placeholder?.CmdBean != null)
                     {
                         if (ImageHelper.IsImageFile(FullPath))
                         {
@@ -160,9 +160,9 @@ namespace Renlenia.NamespaceExt
                                 // The server fetch needs the table id, original size and version
                                 // from the placeholder. When its stream yields no bytes, the code
                                 // falls through to the cached alternate data stream below.
-                                var tblId = t.CmdBean.tblId;
-                                var originalFileSize = t.OriginalFileSize;
-                                var version = t.CmdBean.version;
+                                var tblId = placeholder.CmdBean.tblId;
+                                var originalFileSize = placeholder.OriginalFileSize;
+                                var version = placeholder.CmdBean.version;
                                 using (var thumbnailStream = NsExtPipeClient.Instance.GetThumbnailStream(FullPath, tblId, NsDefines.THUMBNAIL_MAX_WIDTH, originalFileSize, version))
                                 {
                                     using (var ms = new System.IO.MemoryStream())

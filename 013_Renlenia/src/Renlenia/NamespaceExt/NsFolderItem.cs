@@ -745,10 +745,10 @@ namespace Renlenia.NamespaceExt
       // effect from the first item.
       var firstPath = paths[0];
       if (MirrorHelper.IsPathInMirror(firstPath)) {
-        var files = Path.GetDirectoryName(firstPath);
+        var parentDir = Path.GetDirectoryName(firstPath);
         // The comparison is ordinal and case sensitive, so the same folder spelled with other
         // casing counts as a different one and flips the effect.
-        return !this.FullPath.Equals(files, StringComparison.Ordinal);
+        return !this.FullPath.Equals(parentDir, StringComparison.Ordinal);
       }
       return false;
     }
@@ -1028,7 +1028,7 @@ namespace Renlenia.NamespaceExt
       parent = null;
       names  = null;
       if (children == null) {
-        return TryGetParent(this, out parent);
+        return TryGetLocalPath(this, out parent);
       }
 
       if (!children.Any())
@@ -1037,7 +1037,7 @@ namespace Renlenia.NamespaceExt
       var childrenNames = new List<string>();
       foreach (var child in children) {
         string path;
-        if (TryGetParent(child, out path)) {
+        if (TryGetLocalPath(child, out path)) {
           var fileParent = Path.GetDirectoryName(path);
           if (string.IsNullOrEmpty(fileParent))
             return false;
@@ -1063,9 +1063,9 @@ namespace Renlenia.NamespaceExt
     /// Folders count as local when the sandbox above them is synced to disk; files count as local
     /// when they are not placeholders. Any other item type returns false.
     /// </summary>
-    static bool TryGetParent(NSEItem item, out string parent)
+    static bool TryGetLocalPath(NSEItem item, out string path)
     {
-      parent = GetPathOrNull(item);
+      path = GetPathOrNull(item);
       if (item is NsFolderItem) {
         var sandboxItem = TrtGetSandboxItem(item);
         if (sandboxItem != null) {
@@ -1073,7 +1073,7 @@ namespace Renlenia.NamespaceExt
         }
       }
       else if (item is NsFileItem) {
-        return !EvroTorPlaceholder.IsPlaceholder(parent);
+        return !EvroTorPlaceholder.IsPlaceholder(path);
       }
 
       return false;
@@ -1189,10 +1189,10 @@ namespace Renlenia.NamespaceExt
 
         var file = e.Children[0] as NsFileItem;
         if (file != null) {
-          var file2 = file.FullPath;
-          bool isPathInMirror = MirrorHelper.IsPathInMirror(file2);
-          bool isFileSyncing  = EvroTorPlaceholder.IsPlaceholder(file2);
-          bool isShortCut     =  EvroTorShortcut.IsShortcut(file2);
+          var filePath = file.FullPath;
+          bool isPathInMirror = MirrorHelper.IsPathInMirror(filePath);
+          bool isFileSyncing  = EvroTorPlaceholder.IsPlaceholder(filePath);
+          bool isShortCut     =  EvroTorShortcut.IsShortcut(filePath);
 
           var openFile = e.Menu.AddItem(UiStrings.MENU_ITEM_OPEN, UiStrings.MENU_ITEM_OPEN_VERB, UiStrings.MENU_ITEM_OPEN_HELP);
           openFile.DefaultItem = true;
@@ -1287,7 +1287,7 @@ namespace Renlenia.NamespaceExt
       folder.Select(ItemSelectionCommand.EnsureVisibleAndSelect);
     }
 
-    private void ActionCreateFileFromTemplate(ItemKind tp)
+    private void ActionCreateFileFromTemplate(TemplateType tp)
     {
       if (!HasWriteCap(true)) {
         return;
@@ -1297,35 +1297,35 @@ namespace Renlenia.NamespaceExt
         string filename;
         byte[] content;
         switch (tp) {
-          case ItemKind.Kind0:
+          case TemplateType.Txt:
             filename = UiStrings.NEW_TXT_NAME;
             content  = null;
             break;
-          case ItemKind.Kind1:
+          case TemplateType.Docx:
             filename = UiStrings.NEW_DOCX_NAME;
             content  = UiStrings.Word;
             break;
-          case ItemKind.Kind2:
+          case TemplateType.Xlsx:
             filename = UiStrings.NEW_XLSX_NAME;
             content  = UiStrings.Excel;
             break;
-          case ItemKind.Kind3:
+          case TemplateType.Pptx:
             filename = UiStrings.NEW_PPTX_NAME;
             content  = UiStrings.Powerpoint;
             break;
-          case ItemKind.Kind4:
+          case TemplateType.Ngm:
             filename = UiStrings.NEW_NGM_NAME;
             content  = File.ReadAllBytes(_ngmTemplatePath);
             break;
-          case ItemKind.Kind5:
+          case TemplateType.Nol:
             filename = UiStrings.NEW_NOL_NAME;
             content  = File.ReadAllBytes(_nolTemplatePath);
             break;
-          case ItemKind.Kind7:
+          case TemplateType.Nbmx:
             filename = UiStrings.NEW_NBMX_NAME;
             content  = File.ReadAllBytes(_nbmxTemplatePath);
             break;
-          case ItemKind.Kind6:
+          case TemplateType.Md:
             filename = UiStrings.NEW_MD_NAME;
             content  = null;
             break;
@@ -1371,28 +1371,28 @@ namespace Renlenia.NamespaceExt
           ActionCreateFolder();
           return;
         case UiStrings.MENU_ITEM_DOC_VERB:
-          ActionCreateFileFromTemplate(ItemKind.Kind1);
+          ActionCreateFileFromTemplate(TemplateType.Docx);
           return;
         case UiStrings.MENU_ITEM_PPT_VERB:
-          ActionCreateFileFromTemplate(ItemKind.Kind3);
+          ActionCreateFileFromTemplate(TemplateType.Pptx);
           return;
         case UiStrings.MENU_ITEM_XLS_VERB:
-          ActionCreateFileFromTemplate(ItemKind.Kind2);
+          ActionCreateFileFromTemplate(TemplateType.Xlsx);
           return;
         case UiStrings.MENU_ITEM_NGM_VERB:
-          ActionCreateFileFromTemplate(ItemKind.Kind4);
+          ActionCreateFileFromTemplate(TemplateType.Ngm);
           return;
         case UiStrings.MENU_ITEM_NOL_VERB:
-          ActionCreateFileFromTemplate(ItemKind.Kind5);
+          ActionCreateFileFromTemplate(TemplateType.Nol);
           return;
         case UiStrings.MENU_ITEM_NBMX_VERB:
-          ActionCreateFileFromTemplate(ItemKind.Kind7);
+          ActionCreateFileFromTemplate(TemplateType.Nbmx);
           return;
         case UiStrings.MENU_ITEM_MD_VERB:
-          ActionCreateFileFromTemplate(ItemKind.Kind6);
+          ActionCreateFileFromTemplate(TemplateType.Md);
           return;
         case UiStrings.MENU_ITEM_TXT_VERB:
-          ActionCreateFileFromTemplate(ItemKind.Kind0);
+          ActionCreateFileFromTemplate(TemplateType.Txt);
           return;
         case UiStrings.MENU_ITEM_VIEW_FOLDER_RECENT_UPDATES_VERB:
           NsExtPipeClient.Instance.ViewFolderRecentUpdates(FullPath);

@@ -205,7 +205,7 @@ namespace Renlenia.NamespaceExt
             // instead of the last path segment, and its path stays empty, which the menu code
             // treats as not synced.
             var localPath = sandboxInfo.Sandbox?.LocalAbsPath ?? string.Empty;
-            var syncState = sandboxInfo.SyncState == SandboxSyncState.SyncedToDisk;
+            var isSyncedToDisk = sandboxInfo.SyncState == SandboxSyncState.SyncedToDisk;
             var name = string.IsNullOrEmpty(localPath)
               ? sandboxInfo.Name
               : Path.GetFileName(localPath);
@@ -216,7 +216,7 @@ namespace Renlenia.NamespaceExt
               sandboxInfo.IsDefaultSyncFolder,
               sandboxInfo.IsPrivate,
               sandboxInfo.IsOwner,
-              syncState,
+              isSyncedToDisk,
               localPath);
             items.Add(item);
           }
@@ -315,14 +315,14 @@ namespace Renlenia.NamespaceExt
           // name shown in the view resolves to the same folder.
           if (name.Equals(displayName, StringComparison.InvariantCultureIgnoreCase))
           {
-            var syncState = sandboxInfo.SyncState == SandboxSyncState.SyncedToDisk;
+            var isSyncedToDisk = sandboxInfo.SyncState == SandboxSyncState.SyncedToDisk;
             return new NsSandboxItem(
               sandboxInfo.SandboxId,
               name,
               sandboxInfo.IsDefaultSyncFolder,
               sandboxInfo.IsPrivate,
               sandboxInfo.IsOwner,
-              syncState,
+              isSyncedToDisk,
               localPath);
           }
         }
