@@ -938,7 +938,7 @@ namespace Renlenia.StorageProvider
             PropertyKey propkey = SystemProperties.LastSyncError;
             // The error is stored as the E_FAIL code, typed UINT32. An empty PropVariant clears
             // the error instead.
-            PropVariant propVariant = setError ? new PropVariant((Int32)E_FAIL) { VarType = PropertyType.VT_UI4 } : new PropVariant();
+            PropVariant propVariant = setError ? new PropVariant(E_FAIL) { VarType = PropertyType.VT_UI4 } : new PropVariant();
             return SetCloudFilePlaceholderPropVariant(fullPath, propkey, propVariant);
         }
 
@@ -950,7 +950,7 @@ namespace Renlenia.StorageProvider
             // https://learn.microsoft.com/en-us/windows/win32/fileio/cloud-files-sync-root-metadata?redirectedfrom=MSDN#writing-sync-status-details-to-file-and-directory-metadata
             PropertyKey propkey = SystemProperties.LastSyncWarning;
             // The same encoding as SetSyncError, but on the warning property.
-            PropVariant propVariant = setWarning ? new PropVariant((Int32)E_FAIL) { VarType = PropertyType.VT_UI4 } : new PropVariant();
+            PropVariant propVariant = setWarning ? new PropVariant(E_FAIL) { VarType = PropertyType.VT_UI4 } : new PropVariant();
             return SetCloudFilePlaceholderPropVariant(fullPath, propkey, propVariant);
         }
 

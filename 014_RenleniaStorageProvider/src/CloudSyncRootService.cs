@@ -86,20 +86,19 @@ public partial class CloudSyncRootService : CloudFileServiceBase
             // for every root registered here.
             storageProviderSyncRootInfo.Context =
                 CryptographicBuffer.ConvertStringToBinary(SYNC_ROOT_CONTEXT, BinaryStringEncoding.Utf8);
-            var syncRootInfo = storageProviderSyncRootInfo;
             if (isMirror)
-                syncRootInfo.RecycleBinUri = new Uri(AppConstants.RECYCLE_BIN_URL);
+                storageProviderSyncRootInfo.RecycleBinUri = new Uri(AppConstants.RECYCLE_BIN_URL);
             else
-                syncRootInfo.ShowSiblingsAsGroup = true;
+                storageProviderSyncRootInfo.ShowSiblingsAsGroup = true;
 
             // Property ids 1 and 2 must stay unique within one root's definitions. Item properties
             // refer to these definitions by id.
-            AddPropertyDefinitionsToSyncRoot(syncRootInfo.StorageProviderItemPropertyDefinitions,
+            AddPropertyDefinitionsToSyncRoot(storageProviderSyncRootInfo.StorageProviderItemPropertyDefinitions,
                 ($"{KnownStatusUI.ShareLink}"), 1);
-            AddPropertyDefinitionsToSyncRoot(syncRootInfo.StorageProviderItemPropertyDefinitions,
+            AddPropertyDefinitionsToSyncRoot(storageProviderSyncRootInfo.StorageProviderItemPropertyDefinitions,
                 ($"{KnownStatusUI.Device}"), 2);
 
-            _logger.Info($"regsiter sync root, Id: {syncRootInfo.Id}");
+            _logger.Info($"regsiter sync root, Id: {storageProviderSyncRootInfo.Id}");
 
             //retry 2 times
             Policy.Handle<Exception>().WaitAndRetry(2, _ => TimeSpan.FromSeconds(3d), (exception, _) =>
@@ -138,18 +137,18 @@ public partial class CloudSyncRootService : CloudFileServiceBase
                 .Execute(() =>
                 {
                     _logger.Info($"StorageProviderSyncRootManager.Register {rootInfo}");
-                    StorageProviderSyncRootManager.Register(syncRootInfo);
+                    StorageProviderSyncRootManager.Register(storageProviderSyncRootInfo);
                 });
 
             // This runs only after Register succeeds, because the generated tool works on the
             // registry entries that the registration creates.
-            GenerateAndStartUnpinExe(syncRootInfo.Id, isMirror);
+            GenerateAndStartUnpinExe(storageProviderSyncRootInfo.Id, isMirror);
 
             if (!isMirror)
             {
                 // Only non-mirror roots have their per-user namespace entries removed right after
                 // registering. The mirror root keeps them.
-                ResetPinStates(syncRootInfo.Id);
+                ResetPinStates(storageProviderSyncRootInfo.Id);
             }
         }
         catch (Exception exception)
@@ -701,8 +700,7 @@ public partial class CloudSyncRootService : CloudFileServiceBase
         using var stream = assembly.GetManifestResourceStream(resourceName);
         using var reader = new StreamReader(stream);
 
-        var vbscriptContent = reader.ReadToEnd();
-        return vbscriptContent;
+        return reader.ReadToEnd();
     }
 
     /// <summary>
@@ -936,7 +934,6 @@ public partial class CloudSyncRootService : CloudFileServiceBase
         var factoryAppKnownStatusUI = new StorageProviderItemPropertyDefinition();
         factoryAppKnownStatusUI.DisplayNameResource = displayText;
         factoryAppKnownStatusUI.Id = propertyId;
-        var sharedStatuspropertyDefinition = factoryAppKnownStatusUI;
-        Properties.Add(sharedStatuspropertyDefinition);
+        Properties.Add(factoryAppKnownStatusUI);
     }
 }
