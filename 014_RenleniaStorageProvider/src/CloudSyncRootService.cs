@@ -351,7 +351,7 @@ public partial class CloudSyncRootService : CloudFileServiceBase
     /// </summary>
     private static bool RunWithSyncRootRegistry(Action<RegistryKey, string> action, string methodName)
     {
-        var includeMirrorSyncRoot = true;
+        var allSucceeded = true;
         using (RegistryKey rootKey = Registry.LocalMachine.OpenSubKey(SYNC_ROOT_MANAGER))
         {
             if (rootKey == null)
@@ -376,12 +376,12 @@ public partial class CloudSyncRootService : CloudFileServiceBase
                     catch (Exception e)
                     {
                         _logger.Warn($"{methodName} to {itemName} failed.", e);
-                        includeMirrorSyncRoot = false;
+                        allSucceeded = false;
                     }
                 }
             }
         }
-        return includeMirrorSyncRoot;
+        return allSucceeded;
     }
 
     /// <summary>
@@ -621,21 +621,21 @@ public partial class CloudSyncRootService : CloudFileServiceBase
         IntPtr tempPtr = IntPtr.Zero;
         try
         {
-            var syncRootRegKey = ReadNamespaceClsidFromRegistry(syncRootInfo.GetSyncRootId());
-            if (string.IsNullOrWhiteSpace(syncRootRegKey))
+            var namespaceClsid = ReadNamespaceClsidFromRegistry(syncRootInfo.GetSyncRootId());
+            if (string.IsNullOrWhiteSpace(namespaceClsid))
                 return;
             // On 64-bit Windows both registry views are written so that 64-bit and 32-bit Explorer
             // instances see the same pin state.
             if (Environment.Is64BitOperatingSystem)
             {
                 //Windows explorer 64bit
-                WriteBoolToClassRegKey(syncRootRegKey, toPin, RegistryView.Registry64);
+                WriteBoolToClassRegKey(namespaceClsid, toPin, RegistryView.Registry64);
                 //Windows explorer 32bit
-                WriteBoolToClassRegKey(syncRootRegKey, toPin, RegistryView.Registry32);
+                WriteBoolToClassRegKey(namespaceClsid, toPin, RegistryView.Registry32);
             }
             else
             {
-                WriteBoolToClassRegKey(syncRootRegKey, toPin, RegistryView.Default);
+                WriteBoolToClassRegKey(namespaceClsid, toPin, RegistryView.Default);
             }
             // Explorer is first told that associations changed and then told to refresh the
             // desktop folder, so the navigation pane picks up the new IsPinned value.
@@ -779,11 +779,11 @@ public partial class CloudSyncRootService : CloudFileServiceBase
         _logger.Info($"通过维护服务移除注册表项: {accountSyncRootId}");
         try
         {
-            var explorerDelegateFolder =
+            var toolPath =
                 Path.Combine(DirectoryUtils.RENLENIA_INSTALL_DIR, WACTH_RENLENIA_IN_EXPLORER_TOOL);
             var dirKey = "-c \"" + accountSyncRootId + "\"";
-            string[] args = new[] { "-target:exe", "-optimize", explorerDelegateFolder, "clsid", "\"" + accountSyncRootId + "\"" };
-            bool isSucceeded = ProcessUtils.StartProcessFromMaintenanceServiceWithUacFallback(explorerDelegateFolder,
+            string[] args = new[] { "-target:exe", "-optimize", toolPath, "clsid", "\"" + accountSyncRootId + "\"" };
+            bool isSucceeded = ProcessUtils.StartProcessFromMaintenanceServiceWithUacFallback(toolPath,
                 args,
                 dirKey);
         }

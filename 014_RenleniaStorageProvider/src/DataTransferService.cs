@@ -328,11 +328,11 @@ namespace Renlenia.StorageProvider
                         progressValue);
                 }
 
-                var isSynced = showEffect ?
+                var transferStatus = showEffect ?
                     LogicalAdapter.SYNC_TRANSFER_STATUS.STS_TRANSFERRING :
                     LogicalAdapter.SYNC_TRANSFER_STATUS.STS_NONE;
 
-                var statusValue = new PropVariant((object)(int)isSynced);
+                var statusValue = new PropVariant((object)(int)transferStatus);
 
                 SetFileSystemProperties(filePath, progressValue, statusValue);
             }
