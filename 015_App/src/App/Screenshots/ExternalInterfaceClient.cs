@@ -16,8 +16,7 @@ namespace App.Screenshots {
         private const string PipeName = "\\\\.\\pipe\\NSExternalInterfacePipe";
         
         /// <summary>
-        /// Command bytes for the pipe protocol. The methods pass the literal values rather than
-        /// these names, so both must be kept in step.
+        /// Command bytes for the pipe protocol.
         /// </summary>
         private const byte StartCaptureCommand = 39;
         
@@ -50,7 +49,7 @@ namespace App.Screenshots {
         /// </summary>
         public void StartCapture() {
             try  {
-                this.SendRequestNoResponse(39, null);
+                this.SendRequestNoResponse(StartCaptureCommand, null);
             }
             catch (global::System.Exception e) {
                 Log.Warn(EmbeddedStringReader.ReadString(1748), e);
@@ -59,7 +58,7 @@ namespace App.Screenshots {
         
         public void EndCapture() {
             try  {
-                this.SendRequestNoResponse(40, null);
+                this.SendRequestNoResponse(EndCaptureCommand, null);
             }
             catch (global::System.Exception e) {
                 Log.Warn(EmbeddedStringReader.ReadString(1815), e);
@@ -75,8 +74,8 @@ namespace App.Screenshots {
             try  {
                 // Both checks send an empty frame and wait for a response. Only a reply code of
                 // 225 counts as success.
-                global::SyvoNor.NamedPipe.NamedPipeFrame frame = global::SyvoNor.NamedPipe.NamedPipeFrame.NewEmptyFrame(238, 41);
-                return this.SendRequest(frame, true).Code == 225;
+                global::SyvoNor.NamedPipe.NamedPipeFrame frame = global::SyvoNor.NamedPipe.NamedPipeFrame.NewEmptyFrame(global::SyvoNor.NamedPipe.NamedPipeFrame.REQUEST, CheckAvailableCommand);
+                return this.SendRequest(frame, true).Code == global::SyvoNor.NamedPipe.NamedPipeFrame.RESPONSE_SUCCESS;
             }
             catch (global::System.Exception e) {
                 Log.Warn(EmbeddedStringReader.ReadString(1884), e);
@@ -86,7 +85,7 @@ namespace App.Screenshots {
         
         public void CancelCapture() {
             try  {
-                this.SendRequestNoResponse(42, null);
+                this.SendRequestNoResponse(CancelCaptureCommand, null);
             }
             catch (global::System.Exception e) {
                 Log.Warn(EmbeddedStringReader.ReadString(1977), e);
@@ -98,8 +97,8 @@ namespace App.Screenshots {
         /// </summary>
         public bool QueryState() {
             try  {
-                global::SyvoNor.NamedPipe.NamedPipeFrame frame = global::SyvoNor.NamedPipe.NamedPipeFrame.NewEmptyFrame(238, 43);
-                return this.SendRequest(frame, true).Code == 225;
+                global::SyvoNor.NamedPipe.NamedPipeFrame frame = global::SyvoNor.NamedPipe.NamedPipeFrame.NewEmptyFrame(global::SyvoNor.NamedPipe.NamedPipeFrame.REQUEST, QueryStateCommand);
+                return this.SendRequest(frame, true).Code == global::SyvoNor.NamedPipe.NamedPipeFrame.RESPONSE_SUCCESS;
             }
             catch (global::System.Exception e) {
                 Log.Warn(EmbeddedStringReader.ReadString(2058), e);
