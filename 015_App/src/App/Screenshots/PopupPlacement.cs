@@ -37,9 +37,8 @@ namespace App.Screenshots {
                 // bubble.
                 filtered = global::System.Linq.Enumerable.ToList(global::System.Linq.Enumerable.Where(occupiedRegions, region => region.Width > 0 && region.Height > 0));
             }
-            global::System.Collections.Generic.List<System.Drawing.Rectangle> rectList = filtered;
-            if ((rectList == null)) {
-                rectList = new global::System.Collections.Generic.List<System.Drawing.Rectangle>();
+            if ((filtered == null)) {
+                filtered = new global::System.Collections.Generic.List<System.Drawing.Rectangle>();
             }
             int left = (windowBounds.Left + LeftPadding);
             // Example: with Bottom 800, a bubble height of 40 and padding of 50, the first
@@ -53,7 +52,7 @@ namespace App.Screenshots {
             for (;;) {
                 top = System.Math.Max(top, minTop);
                 System.Drawing.Rectangle candidate = new System.Drawing.Rectangle(left, top, bubbleSize.Width, bubbleSize.Height);
-                global::System.Collections.Generic.List<System.Drawing.Rectangle> hits = global::System.Linq.Enumerable.ToList(global::System.Linq.Enumerable.Where(rectList, candidate.IntersectsWith));
+                global::System.Collections.Generic.List<System.Drawing.Rectangle> hits = global::System.Linq.Enumerable.ToList(global::System.Linq.Enumerable.Where(filtered, candidate.IntersectsWith));
                 if ((hits.Count == 0)) {
                     return PlacementResult.Visible(left, top);
                 }

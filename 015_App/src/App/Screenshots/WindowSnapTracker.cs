@@ -77,8 +77,7 @@ namespace App.Screenshots {
                         && (this.cachedWindow == windowHandle)))) {
                 global::System.Collections.Generic.List<System.Drawing.Rectangle> result = new global::System.Collections.Generic.List<System.Drawing.Rectangle>(this.cachedOffsets.Count);
                 foreach (SnapOffset offset in this.cachedOffsets) {
-                    System.Drawing.Rectangle rectangle = offset.ToRectangle(bounds);
-                    result.Add(rectangle);
+                    result.Add(offset.ToRectangle(bounds));
                 }
                 regions = result;
                 return true;
@@ -119,8 +118,7 @@ namespace App.Screenshots {
                 return System.Array.Empty<global::App.Screenshots.WindowSnapTracker.SnapOffset>();
             }
             global::System.Collections.Generic.List<SnapOffset> offsets = new global::System.Collections.Generic.List<SnapOffset>(regions.Count);
-            foreach (System.Drawing.Rectangle item in regions) {
-                System.Drawing.Rectangle region = item;
+            foreach (System.Drawing.Rectangle region in regions) {
                 // Empty regions are skipped here, matching the filter in PlacementResult's search.
                 if ((region.Width <= 0)) {
                     continue;
@@ -128,8 +126,7 @@ namespace App.Screenshots {
                 if ((region.Height <= 0)) {
                     continue;
                 }
-                SnapOffset offset = SnapOffset.FromRectangle(bounds, region);
-                offsets.Add(offset);
+                offsets.Add(SnapOffset.FromRectangle(bounds, region));
             }
             return offsets;
         }

@@ -135,7 +135,6 @@ namespace Renlenia.WindowsHook.Views
                 }
 
                 // 释放前台Hook的GCHandle
-                _ = hookSafeHandle;
                 if (hookSafeHandle.IsAllocated)
                 {
                     hookSafeHandle.Free();
@@ -147,7 +146,6 @@ namespace Renlenia.WindowsHook.Views
                 }
 
                 // 释放位置变化Hook的GCHandle
-                _ = locationChangeHookSafeHandle;
                 if (locationChangeHookSafeHandle.IsAllocated)
                 {
                     locationChangeHookSafeHandle.Free();
@@ -159,7 +157,6 @@ namespace Renlenia.WindowsHook.Views
                 }
 
                 // 释放最小化Hook的GCHandle
-                _ = minimizeHookSafeHandle;
                 if (minimizeHookSafeHandle.IsAllocated)
                 {
                     minimizeHookSafeHandle.Free();
