@@ -528,14 +528,14 @@ namespace Renlenia.WindowsHook.Views
                 var toolbarControl = fileDialogElement.FindFirst(TreeScope.Descendants, new PropertyCondition(AutomationElement.ClassNameProperty, Constants.CLASS_TOOLBAR_1001));
                 if (toolbarControl != null)
                 {
-                    var editControl2 = toolbarControl.FindFirst(TreeScope.Children, new PropertyCondition(AutomationElement.ClassNameProperty, Constants.CLASS_EDIT));
-                    if (editControl2 != null)
+                    var toolbarEditControl = toolbarControl.FindFirst(TreeScope.Children, new PropertyCondition(AutomationElement.ClassNameProperty, Constants.CLASS_EDIT));
+                    if (toolbarEditControl != null)
                     {
-                        ((ValuePattern)editControl2.GetCurrentPattern(ValuePattern.Pattern)).SetValue(RenleniaMainSyncRoot);
+                        ((ValuePattern)toolbarEditControl.GetCurrentPattern(ValuePattern.Pattern)).SetValue(RenleniaMainSyncRoot);
                         // The dialog has to be the foreground window and the edit has to hold
                         // focus before SendKeys, otherwise Enter goes to the overlay.
                         _ = SetForegroundWindow(new IntPtr(fileDialogElement.Current.NativeWindowHandle));
-                        editControl2.SetFocus();
+                        toolbarEditControl.SetFocus();
                         // 模拟发送Enter键
                         // Simulate pressing the Enter key
                         SendKeys.SendWait("{ENTER}");
