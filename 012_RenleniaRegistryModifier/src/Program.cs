@@ -90,7 +90,7 @@ namespace Renlenia.RegistryModifier
 				// Only the placeholder becomes a capture group; the rest of the segment is used as
 				// regex text unescaped, so "app-{{MaxVersion}}" matches "app-2.10.3".
 				var versionRegex = "^" + oriVersionDir.Replace(PlaceholderMaxVersion, @"(\d+\.\d+\.\d+)") + "$";
-				var maxVersion = AppVersionComparer(parentDir, new Regex(versionRegex, RegexOptions.Compiled));
+				var maxVersion = FindMaxVersion(parentDir, new Regex(versionRegex, RegexOptions.Compiled));
 				if (maxVersion == null)
 				{
 					// When no matching folder exists the placeholder stays in the path, and the
@@ -103,7 +103,7 @@ namespace Renlenia.RegistryModifier
 			return ret;
 		}
 
-		private static string AppVersionComparer(string parentDir, Regex regex)
+		private static string FindMaxVersion(string parentDir, Regex regex)
 		{
 			if (!Directory.Exists(parentDir))
 			{
