@@ -235,8 +235,7 @@ namespace SyvoNor.Interop.PropertySystem
                     // the same as a DateTime.
                     if (value is FILETIME)
                     {
-                        var v = (FILETIME)value;
-                        _filetime = v;
+                        _filetime = (FILETIME)value;
                         break;
                     }
 
