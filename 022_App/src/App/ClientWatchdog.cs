@@ -145,7 +145,7 @@ internal class ClientWatchdog
         lock (this)
         {
             string value = this.lastArgument;
-            this.lastArgument = (string)null;
+            this.lastArgument = null;
             return value;
         }
     }
@@ -155,7 +155,7 @@ internal class ClientWatchdog
         lock (this)
         {
             string value = this.primaryArgument;
-            this.primaryArgument = (string)null;
+            this.primaryArgument = null;
             return value;
         }
     }
@@ -165,7 +165,7 @@ internal class ClientWatchdog
         lock (this)
         {
             string value = this.secondaryArgument;
-            this.secondaryArgument = (string)null;
+            this.secondaryArgument = null;
             return value;
         }
     }
@@ -175,7 +175,7 @@ internal class ClientWatchdog
         lock (this)
         {
             string value = this.tertiaryArgument;
-            this.tertiaryArgument = (string)null;
+            this.tertiaryArgument = null;
             return value;
         }
     }
@@ -185,7 +185,7 @@ internal class ClientWatchdog
         lock (this)
         {
             string value = this.quaternaryArgument;
-            this.quaternaryArgument = (string)null;
+            this.quaternaryArgument = null;
             return value;
         }
     }
@@ -195,7 +195,7 @@ internal class ClientWatchdog
         lock (this)
         {
             string value = this.quinaryArgument;
-            this.quinaryArgument = (string)null;
+            this.quinaryArgument = null;
             return value;
         }
     }
@@ -274,7 +274,7 @@ internal class ClientWatchdog
             }
         };
         this.BuildArguments(process.StartInfo);
-        ClientWatchdog.Log.Info((object) (StringTable.GetString(1648) + path1 + StringTable.GetString(1711)));
+        ClientWatchdog.Log.Info(StringTable.GetString(1648) + path1 + StringTable.GetString(1711));
         try
         {
             process.Start();
@@ -282,7 +282,7 @@ internal class ClientWatchdog
         }
         catch (Exception ex)
         {
-            ClientWatchdog.Log.Error((object) ("Could not start client: " + path1), ex);
+            ClientWatchdog.Log.Error("Could not start client: " + path1, ex);
         }
     }
 
@@ -293,9 +293,9 @@ internal class ClientWatchdog
         string parent = global::Pri.LongPath.Path.GetDirectoryName(path);
         // Directories whose names don't match the version pattern give null and are dropped. Max
         // of an empty sequence is null, which selects the fallback.
-        Version version = global::Pri.LongPath.Directory.EnumerateDirectories(parent, StringTable.GetString(1718), SearchOption.TopDirectoryOnly).Select<string, Version>(new Func<string, Version>(this.ParseVersionDirectory)).Where<Version>((Func<Version, bool>) (candidate => candidate != (Version) null)).Max<Version>();
+        Version version = global::Pri.LongPath.Directory.EnumerateDirectories(parent, StringTable.GetString(1718), SearchOption.TopDirectoryOnly).Select<string, Version>(new Func<string, Version>(this.ParseVersionDirectory)).Where<Version>(candidate => candidate != null).Max<Version>();
         // With no versioned directory, the client is started from this executable's own directory.
-        return !(version == (Version) null) ? global::Pri.LongPath.Path.Combine(parent, StringTable.GetString(1729) + version.ToString(3)) : path;
+        return !(version == null) ? global::Pri.LongPath.Path.Combine(parent, StringTable.GetString(1729) + version.ToString(3)) : path;
     }
 
     /// <summary>
@@ -305,7 +305,7 @@ internal class ClientWatchdog
     {
         string fileName = global::Pri.LongPath.Path.GetFileName(directory);
         Match match = this.versionDirectoryPattern.Match(fileName);
-        return !match.Success ? (Version) null : Version.Parse(match.Groups[1].Value);
+        return !match.Success ? null : Version.Parse(match.Groups[1].Value);
     }
 
     /// <summary>
