@@ -315,47 +315,47 @@ internal class ClientWatchdog
     private void BuildArguments(ProcessStartInfo startInfo)
     {
         global::System.Text.StringBuilder stringBuilder = new global::System.Text.StringBuilder();
-        global::System.Text.StringBuilder stringBuilder1 = stringBuilder.Append(StringTable.GetString(1738)).Append(this.restartLimiter.AttemptCount);
+        stringBuilder.Append(StringTable.GetString(1738)).Append(this.restartLimiter.AttemptCount);
         if (this.useToken)
         {
             // The token's claim is set 10 seconds after the current time, so it expires shortly
             // after launch.
             string str = new JWT.Builder.JwtBuilder().WithAlgorithm((IJwtAlgorithm) new HMACSHA256Algorithm()).WithSecret(ClientWatchdog.TokenSecret).AddClaim(StringTable.GetString(1759), (object) DateTimeOffset.UtcNow.AddSeconds(10.0).ToUnixTimeSeconds()).Encode();
-            global::System.Text.StringBuilder stringBuilder2 = stringBuilder.Append(StringTable.GetString(1766)).Append(str);
+            stringBuilder.Append(StringTable.GetString(1766)).Append(str);
         }
         string str1 = this.TakePrimaryArgument();
         if (!string.IsNullOrEmpty(str1))
         {
-            global::System.Text.StringBuilder stringBuilder2 = stringBuilder.Append(StringTable.GetString(1795)).Append(str1);
+            stringBuilder.Append(StringTable.GetString(1795)).Append(str1);
         }
         string str2 = this.TakeSecondaryArgument();
         if (!string.IsNullOrEmpty(str2))
         {
-            global::System.Text.StringBuilder stringBuilder2 = stringBuilder.Append(StringTable.GetString(1818)).Append(str2);
+            stringBuilder.Append(StringTable.GetString(1818)).Append(str2);
         }
         string str3 = this.TakeTertiaryArgument();
         if (!string.IsNullOrEmpty(str3))
         {
-            global::System.Text.StringBuilder stringBuilder2 = stringBuilder.Append(StringTable.GetString(1847)).Append(str3);
+            stringBuilder.Append(StringTable.GetString(1847)).Append(str3);
         }
         string str4 = this.TakeQuaternaryArgument();
         if (!string.IsNullOrEmpty(str4))
         {
-            global::System.Text.StringBuilder stringBuilder2 = stringBuilder.Append(StringTable.GetString(1884)).Append(str4);
+            stringBuilder.Append(StringTable.GetString(1884)).Append(str4);
         }
         string str5 = this.TakeQuinaryArgument();
         if (!string.IsNullOrEmpty(str5))
         {
-            global::System.Text.StringBuilder stringBuilder2 = stringBuilder.Append(StringTable.GetString(1921)).Append(str5);
+            stringBuilder.Append(StringTable.GetString(1921)).Append(str5);
         }
         if (this.TakeDetachFlag())
         {
-            global::System.Text.StringBuilder stringBuilder2 = stringBuilder.Append(StringTable.GetString(1978));
+            stringBuilder.Append(StringTable.GetString(1978));
         }
         string str6 = this.TakeLastArgument();
         if (!string.IsNullOrEmpty(str6))
         {
-            global::System.Text.StringBuilder stringBuilder2 = stringBuilder.Append(StringTable.GetString(2025)).Append(str6);
+            stringBuilder.Append(StringTable.GetString(2025)).Append(str6);
         }
         startInfo.Arguments = stringBuilder.ToString();
     }
