@@ -393,7 +393,7 @@ internal class ClientWatchdog
             {
                 // An attempt within 10 minutes of the previous one counts as consecutive. A longer
                 // gap restarts the count at 1.
-                DateTime dateTime1 = this.lastAttempt.AddMinutes(10.0);
+                DateTime dateTime1 = this.lastAttempt.AddMinutes(WindowMinutes);
                 DateTime now = DateTime.Now;
                 if (now <= dateTime1)
                     ++this.attemptCount;
@@ -402,7 +402,7 @@ internal class ClientWatchdog
                 this.lastAttempt = now;
                 // Allows attempts 1 through 9. With restarts one minute apart, the 10th returns
                 // false.
-                return this.attemptCount < 10;
+                return this.attemptCount < MaxAttempts;
             }
         }
 
