@@ -266,15 +266,15 @@ internal class ClientWatchdog
     /// </summary>
     private void LaunchClient()
     {
-        string path1 = global::Pri.LongPath.Path.Combine(GetClientDirectory(), StringTable.GetString(1611));
+        string clientPath = global::Pri.LongPath.Path.Combine(GetClientDirectory(), StringTable.GetString(1611));
         Process process = new Process()
         {
             StartInfo = {
-                FileName = path1
+                FileName = clientPath
             }
         };
         this.BuildArguments(process.StartInfo);
-        ClientWatchdog.Log.Info(StringTable.GetString(1648) + path1 + StringTable.GetString(1711));
+        ClientWatchdog.Log.Info(StringTable.GetString(1648) + clientPath + StringTable.GetString(1711));
         try
         {
             process.Start();
@@ -282,7 +282,7 @@ internal class ClientWatchdog
         }
         catch (Exception ex)
         {
-            ClientWatchdog.Log.Error("Could not start client: " + path1, ex);
+            ClientWatchdog.Log.Error("Could not start client: " + clientPath, ex);
         }
     }
 
@@ -320,42 +320,42 @@ internal class ClientWatchdog
         {
             // The token's claim is set 10 seconds after the current time, so it expires shortly
             // after launch.
-            string str = new JWT.Builder.JwtBuilder().WithAlgorithm((IJwtAlgorithm) new HMACSHA256Algorithm()).WithSecret(ClientWatchdog.TokenSecret).AddClaim(StringTable.GetString(1759), (object) DateTimeOffset.UtcNow.AddSeconds(10.0).ToUnixTimeSeconds()).Encode();
-            stringBuilder.Append(StringTable.GetString(1766)).Append(str);
+            string token = new JWT.Builder.JwtBuilder().WithAlgorithm((IJwtAlgorithm) new HMACSHA256Algorithm()).WithSecret(ClientWatchdog.TokenSecret).AddClaim(StringTable.GetString(1759), (object) DateTimeOffset.UtcNow.AddSeconds(10.0).ToUnixTimeSeconds()).Encode();
+            stringBuilder.Append(StringTable.GetString(1766)).Append(token);
         }
-        string str1 = this.TakePrimaryArgument();
-        if (!string.IsNullOrEmpty(str1))
+        string primary = this.TakePrimaryArgument();
+        if (!string.IsNullOrEmpty(primary))
         {
-            stringBuilder.Append(StringTable.GetString(1795)).Append(str1);
+            stringBuilder.Append(StringTable.GetString(1795)).Append(primary);
         }
-        string str2 = this.TakeSecondaryArgument();
-        if (!string.IsNullOrEmpty(str2))
+        string secondary = this.TakeSecondaryArgument();
+        if (!string.IsNullOrEmpty(secondary))
         {
-            stringBuilder.Append(StringTable.GetString(1818)).Append(str2);
+            stringBuilder.Append(StringTable.GetString(1818)).Append(secondary);
         }
-        string str3 = this.TakeTertiaryArgument();
-        if (!string.IsNullOrEmpty(str3))
+        string tertiary = this.TakeTertiaryArgument();
+        if (!string.IsNullOrEmpty(tertiary))
         {
-            stringBuilder.Append(StringTable.GetString(1847)).Append(str3);
+            stringBuilder.Append(StringTable.GetString(1847)).Append(tertiary);
         }
-        string str4 = this.TakeQuaternaryArgument();
-        if (!string.IsNullOrEmpty(str4))
+        string quaternary = this.TakeQuaternaryArgument();
+        if (!string.IsNullOrEmpty(quaternary))
         {
-            stringBuilder.Append(StringTable.GetString(1884)).Append(str4);
+            stringBuilder.Append(StringTable.GetString(1884)).Append(quaternary);
         }
-        string str5 = this.TakeQuinaryArgument();
-        if (!string.IsNullOrEmpty(str5))
+        string quinary = this.TakeQuinaryArgument();
+        if (!string.IsNullOrEmpty(quinary))
         {
-            stringBuilder.Append(StringTable.GetString(1921)).Append(str5);
+            stringBuilder.Append(StringTable.GetString(1921)).Append(quinary);
         }
         if (this.TakeDetachFlag())
         {
             stringBuilder.Append(StringTable.GetString(1978));
         }
-        string str6 = this.TakeLastArgument();
-        if (!string.IsNullOrEmpty(str6))
+        string last = this.TakeLastArgument();
+        if (!string.IsNullOrEmpty(last))
         {
-            stringBuilder.Append(StringTable.GetString(2025)).Append(str6);
+            stringBuilder.Append(StringTable.GetString(2025)).Append(last);
         }
         startInfo.Arguments = stringBuilder.ToString();
     }
@@ -393,9 +393,9 @@ internal class ClientWatchdog
             {
                 // An attempt within 10 minutes of the previous one counts as consecutive. A longer
                 // gap restarts the count at 1.
-                DateTime dateTime1 = this.lastAttempt.AddMinutes(WindowMinutes);
+                DateTime windowEnd = this.lastAttempt.AddMinutes(WindowMinutes);
                 DateTime now = DateTime.Now;
-                if (now <= dateTime1)
+                if (now <= windowEnd)
                     ++this.attemptCount;
                 else
                     this.attemptCount = 1;

@@ -138,7 +138,7 @@ namespace App
             // assembly in C:\A\Watch\ points to C:\A\Renlenia.exe.
             string exePath = Path.Combine(
                 Path.GetDirectoryName(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location)), ClientExeName);
-            bool j = ProcessUtils.StartProcessAndHandleException(new ProcessStartInfo(exePath), false);
+            bool started = ProcessUtils.StartProcessAndHandleException(new ProcessStartInfo(exePath), false);
             Log.Info("看门狗启动坚果云。,坚果云已启动。");
             // The process exits after the launch attempt whether or not the start succeeded.
             Environment.Exit(0);
