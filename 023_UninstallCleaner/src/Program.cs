@@ -170,18 +170,18 @@ namespace UninstallCleaner
                         {
                             if (registryKey != null)
                             {
-                                foreach (var shellNameSpace in registryKey.GetSubKeyNames())
+                                foreach (var appUserModelId in registryKey.GetSubKeyNames())
                                 {
-                                    if (shellNameSpace.EndsWith("SolsaTec.exe"))
+                                    if (appUserModelId.EndsWith("SolsaTec.exe"))
                                     {
-                                        using (var appRegistryKey = registryKey.OpenSubKey(shellNameSpace))
+                                        using (var appRegistryKey = registryKey.OpenSubKey(appUserModelId))
                                         {
-                                            var customerActivator = appRegistryKey.GetValue("CustomActivator")?.ToString();
+                                            var customActivator = appRegistryKey.GetValue("CustomActivator")?.ToString();
 
-                                            if (!string.IsNullOrEmpty(customerActivator))
+                                            if (!string.IsNullOrEmpty(customActivator))
                                             {
-                                                Registry.Users.DeleteSubKeyTree(string.Format("{0}\\SOFTWARE\\Classes\\CLSID\\{1}", subKeyName, customerActivator), false);
-                                                Registry.Users.DeleteSubKeyTree(string.Format("{0}\\SOFTWARE\\Classes\\AppID\\{1}", subKeyName, customerActivator), false);
+                                                Registry.Users.DeleteSubKeyTree(string.Format("{0}\\SOFTWARE\\Classes\\CLSID\\{1}", subKeyName, customActivator), false);
+                                                Registry.Users.DeleteSubKeyTree(string.Format("{0}\\SOFTWARE\\Classes\\AppID\\{1}", subKeyName, customActivator), false);
                                             }
 
                                             var iconUri = appRegistryKey.GetValue("IconUri", string.Empty).ToString();
@@ -190,7 +190,7 @@ namespace UninstallCleaner
                                                 IOUtils.DeleteDirectoryQuietly(new DirectoryInfo(Path.GetDirectoryName(iconUri)));
                                             }
 
-                                            registryKey.DeleteSubKeyTree(shellNameSpace, false);
+                                            registryKey.DeleteSubKeyTree(appUserModelId, false);
                                         }
                                     }
                                 }
