@@ -462,8 +462,8 @@ namespace Renlenia.NamespaceExt
         this.Name     = e.NewName;
         return true;
       }
-      catch (Exception e1) {
-        _logger.Warn("failed to rename file. path = " + FullPath, e1);
+      catch (Exception ex) {
+        _logger.Warn("failed to rename file. path = " + FullPath, ex);
         return false;
       }
       finally {
@@ -828,8 +828,8 @@ namespace Renlenia.NamespaceExt
                 FileSystem.CopyDirectory(path, outputPath, UIOption.AllDialogs, UICancelOption.ThrowException);
               }
             }
-            catch (OperationCanceledException e1) {
-              _logger.Info("user canceled dragdrop ", e1);
+            catch (OperationCanceledException ex) {
+              _logger.Info("user canceled dragdrop ", ex);
               return;
             }
             catch (PathTooLongException) {
@@ -842,8 +842,8 @@ namespace Renlenia.NamespaceExt
                 IOUtils.RecursiveDirectoryCopy(path, outputPath);
               }
             }
-            catch (Exception e1) {
-              _logger.Warn("failed to copy path. from " + path + " to " + outputPath, e1);
+            catch (Exception ex) {
+              _logger.Warn("failed to copy path. from " + path + " to " + outputPath, ex);
               return;
             }
             finally {
@@ -877,8 +877,8 @@ namespace Renlenia.NamespaceExt
                 FileSystem.CopyFile(path, outputPath, UIOption.AllDialogs, UICancelOption.ThrowException);
               }
             }
-            catch (OperationCanceledException e1) {
-              _logger.Info("user canceled dragdrop ", e1);
+            catch (OperationCanceledException ex) {
+              _logger.Info("user canceled dragdrop ", ex);
               return;
             }
             catch (PathTooLongException) {
@@ -893,8 +893,8 @@ namespace Renlenia.NamespaceExt
                 File.Copy(path, outputPath, true);
               }
             }
-            catch (Exception e1) {
-              _logger.Warn("failed to copy path. from " + path + " to " + outputPath, e1);
+            catch (Exception ex) {
+              _logger.Warn("failed to copy path. from " + path + " to " + outputPath, ex);
               return;
             }
             finally {
@@ -960,8 +960,8 @@ namespace Renlenia.NamespaceExt
               catch (PathTooLongException) {
                 File.Copy(tempFile, path, true);
               }
-              catch (Exception e1) {
-                _logger.Warn("failed to copy path. from " + tempFile + " to " + path, e1);
+              catch (Exception ex) {
+                _logger.Warn("failed to copy path. from " + tempFile + " to " + path, ex);
                 continue;
               }
               finally {
