@@ -86,20 +86,19 @@ public partial class CloudSyncRootService : CloudFileServiceBase
             // for every root registered here.
             storageProviderSyncRootInfo.Context =
                 CryptographicBuffer.ConvertStringToBinary(SYNC_ROOT_CONTEXT, BinaryStringEncoding.Utf8);
-            var syncRootInfo = storageProviderSyncRootInfo;
             if (isMirror)
-                syncRootInfo.RecycleBinUri = new Uri(AppConstants.RECYCLE_BIN_URL);
+                storageProviderSyncRootInfo.RecycleBinUri = new Uri(AppConstants.RECYCLE_BIN_URL);
             else
-                syncRootInfo.ShowSiblingsAsGroup = true;
+                storageProviderSyncRootInfo.ShowSiblingsAsGroup = true;
 
             // Property ids 1 and 2 must stay unique within one root's definitions. Item properties
             // refer to these definitions by id.
-            AddPropertyDefinitionsToSyncRoot(syncRootInfo.StorageProviderItemPropertyDefinitions,
+            AddPropertyDefinitionsToSyncRoot(storageProviderSyncRootInfo.StorageProviderItemPropertyDefinitions,
                 ($"{KnownStatusUI.ShareLink}"), 1);
-            AddPropertyDefinitionsToSyncRoot(syncRootInfo.StorageProviderItemPropertyDefinitions,
+            AddPropertyDefinitionsToSyncRoot(storageProviderSyncRootInfo.StorageProviderItemPropertyDefinitions,
                 ($"{KnownStatusUI.Device}"), 2);
 
-            _logger.Info($"regsiter sync root, Id: {syncRootInfo.Id}");
+            _logger.Info($"regsiter sync root, Id: {storageProviderSyncRootInfo.Id}");
 
             //retry 2 times
             Policy.Handle<Exception>().WaitAndRetry(2, _ => TimeSpan.FromSeconds(3d), (exception, _) =>
@@ -138,18 +137,18 @@ public partial class CloudSyncRootService : CloudFileServiceBase
                 .Execute(() =>
                 {
                     _logger.Info($"StorageProviderSyncRootManager.Register {rootInfo}");
-                    StorageProviderSyncRootManager.Register(syncRootInfo);
+                    StorageProviderSyncRootManager.Register(storageProviderSyncRootInfo);
                 });
 
             // This runs only after Register succeeds, because the generated tool works on the
             // registry entries that the registration creates.
-            GenerateAndStartUnpinExe(syncRootInfo.Id, isMirror);
+            GenerateAndStartUnpinExe(storageProviderSyncRootInfo.Id, isMirror);
 
             if (!isMirror)
             {
                 // Only non-mirror roots have their per-user namespace entries removed right after
                 // registering. The mirror root keeps them.
-                ResetPinStates(syncRootInfo.Id);
+                ResetPinStates(storageProviderSyncRootInfo.Id);
             }
         }
         catch (Exception exception)
@@ -352,7 +351,7 @@ public partial class CloudSyncRootService : CloudFileServiceBase
     /// </summary>
     private static bool RunWithSyncRootRegistry(Action<RegistryKey, string> action, string methodName)
     {
-        var includeMirrorSyncRoot = true;
+        var allSucceeded = true;
         using (RegistryKey rootKey = Registry.LocalMachine.OpenSubKey(SYNC_ROOT_MANAGER))
         {
             if (rootKey == null)
@@ -377,12 +376,12 @@ public partial class CloudSyncRootService : CloudFileServiceBase
                     catch (Exception e)
                     {
                         _logger.Warn($"{methodName} to {itemName} failed.", e);
-                        includeMirrorSyncRoot = false;
+                        allSucceeded = false;
                     }
                 }
             }
         }
-        return includeMirrorSyncRoot;
+        return allSucceeded;
     }
 
     /// <summary>
@@ -622,21 +621,21 @@ public partial class CloudSyncRootService : CloudFileServiceBase
         IntPtr tempPtr = IntPtr.Zero;
         try
         {
-            var syncRootRegKey = ReadNamespaceClsidFromRegistry(syncRootInfo.GetSyncRootId());
-            if (string.IsNullOrWhiteSpace(syncRootRegKey))
+            var namespaceClsid = ReadNamespaceClsidFromRegistry(syncRootInfo.GetSyncRootId());
+            if (string.IsNullOrWhiteSpace(namespaceClsid))
                 return;
             // On 64-bit Windows both registry views are written so that 64-bit and 32-bit Explorer
             // instances see the same pin state.
             if (Environment.Is64BitOperatingSystem)
             {
                 //Windows explorer 64bit
-                WriteBoolToClassRegKey(syncRootRegKey, toPin, RegistryView.Registry64);
+                WriteBoolToClassRegKey(namespaceClsid, toPin, RegistryView.Registry64);
                 //Windows explorer 32bit
-                WriteBoolToClassRegKey(syncRootRegKey, toPin, RegistryView.Registry32);
+                WriteBoolToClassRegKey(namespaceClsid, toPin, RegistryView.Registry32);
             }
             else
             {
-                WriteBoolToClassRegKey(syncRootRegKey, toPin, RegistryView.Default);
+                WriteBoolToClassRegKey(namespaceClsid, toPin, RegistryView.Default);
             }
             // Explorer is first told that associations changed and then told to refresh the
             // desktop folder, so the navigation pane picks up the new IsPinned value.
@@ -701,8 +700,7 @@ public partial class CloudSyncRootService : CloudFileServiceBase
         using var stream = assembly.GetManifestResourceStream(resourceName);
         using var reader = new StreamReader(stream);
 
-        var vbscriptContent = reader.ReadToEnd();
-        return vbscriptContent;
+        return reader.ReadToEnd();
     }
 
     /// <summary>
@@ -781,11 +779,11 @@ public partial class CloudSyncRootService : CloudFileServiceBase
         _logger.Info($"通过维护服务移除注册表项: {accountSyncRootId}");
         try
         {
-            var explorerDelegateFolder =
+            var toolPath =
                 Path.Combine(DirectoryUtils.RENLENIA_INSTALL_DIR, WACTH_RENLENIA_IN_EXPLORER_TOOL);
             var dirKey = "-c \"" + accountSyncRootId + "\"";
-            string[] args = new[] { "-target:exe", "-optimize", explorerDelegateFolder, "clsid", "\"" + accountSyncRootId + "\"" };
-            bool isSucceeded = ProcessUtils.StartProcessFromMaintenanceServiceWithUacFallback(explorerDelegateFolder,
+            string[] args = new[] { "-target:exe", "-optimize", toolPath, "clsid", "\"" + accountSyncRootId + "\"" };
+            bool isSucceeded = ProcessUtils.StartProcessFromMaintenanceServiceWithUacFallback(toolPath,
                 args,
                 dirKey);
         }
@@ -936,7 +934,6 @@ public partial class CloudSyncRootService : CloudFileServiceBase
         var factoryAppKnownStatusUI = new StorageProviderItemPropertyDefinition();
         factoryAppKnownStatusUI.DisplayNameResource = displayText;
         factoryAppKnownStatusUI.Id = propertyId;
-        var sharedStatuspropertyDefinition = factoryAppKnownStatusUI;
-        Properties.Add(sharedStatuspropertyDefinition);
+        Properties.Add(factoryAppKnownStatusUI);
     }
 }

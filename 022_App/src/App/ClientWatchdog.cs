@@ -145,7 +145,7 @@ internal class ClientWatchdog
         lock (this)
         {
             string value = this.lastArgument;
-            this.lastArgument = (string)null;
+            this.lastArgument = null;
             return value;
         }
     }
@@ -155,7 +155,7 @@ internal class ClientWatchdog
         lock (this)
         {
             string value = this.primaryArgument;
-            this.primaryArgument = (string)null;
+            this.primaryArgument = null;
             return value;
         }
     }
@@ -165,7 +165,7 @@ internal class ClientWatchdog
         lock (this)
         {
             string value = this.secondaryArgument;
-            this.secondaryArgument = (string)null;
+            this.secondaryArgument = null;
             return value;
         }
     }
@@ -175,7 +175,7 @@ internal class ClientWatchdog
         lock (this)
         {
             string value = this.tertiaryArgument;
-            this.tertiaryArgument = (string)null;
+            this.tertiaryArgument = null;
             return value;
         }
     }
@@ -185,7 +185,7 @@ internal class ClientWatchdog
         lock (this)
         {
             string value = this.quaternaryArgument;
-            this.quaternaryArgument = (string)null;
+            this.quaternaryArgument = null;
             return value;
         }
     }
@@ -195,7 +195,7 @@ internal class ClientWatchdog
         lock (this)
         {
             string value = this.quinaryArgument;
-            this.quinaryArgument = (string)null;
+            this.quinaryArgument = null;
             return value;
         }
     }
@@ -266,15 +266,15 @@ internal class ClientWatchdog
     /// </summary>
     private void LaunchClient()
     {
-        string path1 = global::Pri.LongPath.Path.Combine(GetClientDirectory(), StringTable.GetString(1611));
+        string clientPath = global::Pri.LongPath.Path.Combine(GetClientDirectory(), StringTable.GetString(1611));
         Process process = new Process()
         {
             StartInfo = {
-                FileName = path1
+                FileName = clientPath
             }
         };
         this.BuildArguments(process.StartInfo);
-        ClientWatchdog.Log.Info((object) (StringTable.GetString(1648) + path1 + StringTable.GetString(1711)));
+        ClientWatchdog.Log.Info(StringTable.GetString(1648) + clientPath + StringTable.GetString(1711));
         try
         {
             process.Start();
@@ -282,7 +282,7 @@ internal class ClientWatchdog
         }
         catch (Exception ex)
         {
-            ClientWatchdog.Log.Error((object) ("Could not start client: " + path1), ex);
+            ClientWatchdog.Log.Error("Could not start client: " + clientPath, ex);
         }
     }
 
@@ -293,9 +293,9 @@ internal class ClientWatchdog
         string parent = global::Pri.LongPath.Path.GetDirectoryName(path);
         // Directories whose names don't match the version pattern give null and are dropped. Max
         // of an empty sequence is null, which selects the fallback.
-        Version version = global::Pri.LongPath.Directory.EnumerateDirectories(parent, StringTable.GetString(1718), SearchOption.TopDirectoryOnly).Select<string, Version>(new Func<string, Version>(this.ParseVersionDirectory)).Where<Version>((Func<Version, bool>) (candidate => candidate != (Version) null)).Max<Version>();
+        Version version = global::Pri.LongPath.Directory.EnumerateDirectories(parent, StringTable.GetString(1718), SearchOption.TopDirectoryOnly).Select<string, Version>(new Func<string, Version>(this.ParseVersionDirectory)).Where<Version>(candidate => candidate != null).Max<Version>();
         // With no versioned directory, the client is started from this executable's own directory.
-        return !(version == (Version) null) ? global::Pri.LongPath.Path.Combine(parent, StringTable.GetString(1729) + version.ToString(3)) : path;
+        return !(version == null) ? global::Pri.LongPath.Path.Combine(parent, StringTable.GetString(1729) + version.ToString(3)) : path;
     }
 
     /// <summary>
@@ -305,7 +305,7 @@ internal class ClientWatchdog
     {
         string fileName = global::Pri.LongPath.Path.GetFileName(directory);
         Match match = this.versionDirectoryPattern.Match(fileName);
-        return !match.Success ? (Version) null : Version.Parse(match.Groups[1].Value);
+        return !match.Success ? null : Version.Parse(match.Groups[1].Value);
     }
 
     /// <summary>
@@ -315,47 +315,47 @@ internal class ClientWatchdog
     private void BuildArguments(ProcessStartInfo startInfo)
     {
         global::System.Text.StringBuilder stringBuilder = new global::System.Text.StringBuilder();
-        global::System.Text.StringBuilder stringBuilder1 = stringBuilder.Append(StringTable.GetString(1738)).Append(this.restartLimiter.AttemptCount);
+        stringBuilder.Append(StringTable.GetString(1738)).Append(this.restartLimiter.AttemptCount);
         if (this.useToken)
         {
             // The token's claim is set 10 seconds after the current time, so it expires shortly
             // after launch.
-            string str = new JWT.Builder.JwtBuilder().WithAlgorithm((IJwtAlgorithm) new HMACSHA256Algorithm()).WithSecret(ClientWatchdog.TokenSecret).AddClaim(StringTable.GetString(1759), (object) DateTimeOffset.UtcNow.AddSeconds(10.0).ToUnixTimeSeconds()).Encode();
-            global::System.Text.StringBuilder stringBuilder2 = stringBuilder.Append(StringTable.GetString(1766)).Append(str);
+            string token = new JWT.Builder.JwtBuilder().WithAlgorithm((IJwtAlgorithm) new HMACSHA256Algorithm()).WithSecret(ClientWatchdog.TokenSecret).AddClaim(StringTable.GetString(1759), (object) DateTimeOffset.UtcNow.AddSeconds(10.0).ToUnixTimeSeconds()).Encode();
+            stringBuilder.Append(StringTable.GetString(1766)).Append(token);
         }
-        string str1 = this.TakePrimaryArgument();
-        if (!string.IsNullOrEmpty(str1))
+        string primary = this.TakePrimaryArgument();
+        if (!string.IsNullOrEmpty(primary))
         {
-            global::System.Text.StringBuilder stringBuilder2 = stringBuilder.Append(StringTable.GetString(1795)).Append(str1);
+            stringBuilder.Append(StringTable.GetString(1795)).Append(primary);
         }
-        string str2 = this.TakeSecondaryArgument();
-        if (!string.IsNullOrEmpty(str2))
+        string secondary = this.TakeSecondaryArgument();
+        if (!string.IsNullOrEmpty(secondary))
         {
-            global::System.Text.StringBuilder stringBuilder2 = stringBuilder.Append(StringTable.GetString(1818)).Append(str2);
+            stringBuilder.Append(StringTable.GetString(1818)).Append(secondary);
         }
-        string str3 = this.TakeTertiaryArgument();
-        if (!string.IsNullOrEmpty(str3))
+        string tertiary = this.TakeTertiaryArgument();
+        if (!string.IsNullOrEmpty(tertiary))
         {
-            global::System.Text.StringBuilder stringBuilder2 = stringBuilder.Append(StringTable.GetString(1847)).Append(str3);
+            stringBuilder.Append(StringTable.GetString(1847)).Append(tertiary);
         }
-        string str4 = this.TakeQuaternaryArgument();
-        if (!string.IsNullOrEmpty(str4))
+        string quaternary = this.TakeQuaternaryArgument();
+        if (!string.IsNullOrEmpty(quaternary))
         {
-            global::System.Text.StringBuilder stringBuilder2 = stringBuilder.Append(StringTable.GetString(1884)).Append(str4);
+            stringBuilder.Append(StringTable.GetString(1884)).Append(quaternary);
         }
-        string str5 = this.TakeQuinaryArgument();
-        if (!string.IsNullOrEmpty(str5))
+        string quinary = this.TakeQuinaryArgument();
+        if (!string.IsNullOrEmpty(quinary))
         {
-            global::System.Text.StringBuilder stringBuilder2 = stringBuilder.Append(StringTable.GetString(1921)).Append(str5);
+            stringBuilder.Append(StringTable.GetString(1921)).Append(quinary);
         }
         if (this.TakeDetachFlag())
         {
-            global::System.Text.StringBuilder stringBuilder2 = stringBuilder.Append(StringTable.GetString(1978));
+            stringBuilder.Append(StringTable.GetString(1978));
         }
-        string str6 = this.TakeLastArgument();
-        if (!string.IsNullOrEmpty(str6))
+        string last = this.TakeLastArgument();
+        if (!string.IsNullOrEmpty(last))
         {
-            global::System.Text.StringBuilder stringBuilder2 = stringBuilder.Append(StringTable.GetString(2025)).Append(str6);
+            stringBuilder.Append(StringTable.GetString(2025)).Append(last);
         }
         startInfo.Arguments = stringBuilder.ToString();
     }
@@ -393,16 +393,16 @@ internal class ClientWatchdog
             {
                 // An attempt within 10 minutes of the previous one counts as consecutive. A longer
                 // gap restarts the count at 1.
-                DateTime dateTime1 = this.lastAttempt.AddMinutes(10.0);
+                DateTime windowEnd = this.lastAttempt.AddMinutes(WindowMinutes);
                 DateTime now = DateTime.Now;
-                if (now <= dateTime1)
+                if (now <= windowEnd)
                     ++this.attemptCount;
                 else
                     this.attemptCount = 1;
                 this.lastAttempt = now;
                 // Allows attempts 1 through 9. With restarts one minute apart, the 10th returns
                 // false.
-                return this.attemptCount < 10;
+                return this.attemptCount < MaxAttempts;
             }
         }
 
