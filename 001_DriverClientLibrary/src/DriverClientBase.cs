@@ -222,11 +222,11 @@ namespace DriverClientLibrary
                         out this.port);
                     if (hr != 0 || this.port == null || this.port.IsInvalid)
                     {
-                        var ex = string.Format("Failed to connect to port: {0}. FilterConnectCommunicationPort call returned {1}.", this.portName, hr);
+                        var errorMessage = string.Format("Failed to connect to port: {0}. FilterConnectCommunicationPort call returned {1}.", this.portName, hr);
                         var innerEx = Marshal.GetExceptionForHR((int)hr);
-                        Logger.Warn(ex, innerEx);
+                        Logger.Warn(errorMessage, innerEx);
 
-                        throw new InvalidOperationException(ex, innerEx);
+                        throw new InvalidOperationException(errorMessage, innerEx);
                     }
 
                     // The completion port is bound to the driver port, and the thread count sets
@@ -234,10 +234,10 @@ namespace DriverClientLibrary
                     this.completion = NativeMethods.CreateIoCompletionPort(this.port, IntPtr.Zero, IntPtr.Zero, (uint)this.noOfThreads);
                     if (this.completion == null || this.completion.IsInvalid)
                     {
-                        var ex = $"CreateIoCompletionPort call returned an invalid port.  LastWin32Error: {Marshal.GetHRForLastWin32Error()}";
-                        Logger.Warn(ex);
+                        var errorMessage = $"CreateIoCompletionPort call returned an invalid port.  LastWin32Error: {Marshal.GetHRForLastWin32Error()}";
+                        Logger.Warn(errorMessage);
 
-                        throw new InvalidOperationException(ex);
+                        throw new InvalidOperationException(errorMessage);
                     }
 
                     // The watchers start before the state becomes Connected, so each one is
@@ -513,12 +513,12 @@ namespace DriverClientLibrary
             for (int i = 0; i < this.noOfThreads; i++)
             {
                 // Wait for the notification task to start.
-                using (ManualResetEvent task = new ManualResetEvent(false))
+                using (ManualResetEvent taskStarted = new ManualResetEvent(false))
                 {
                     // This event is set when the task ends, whether it faulted or not;
                     // StopNotificationWatcher waits on all of these events.
-                    var flag = new ManualResetEvent(false);
-                    this.runningTasks.Add(flag);
+                    var taskStopped = new ManualResetEvent(false);
+                    this.runningTasks.Add(taskStopped);
 
                     // Create the monitor.
                     var monitor = new NotificationsMonitor(
@@ -532,7 +532,7 @@ namespace DriverClientLibrary
                     Task.Factory.StartNew(() =>
                     {
                         // Inform the calling thread that this task has started.
-                        task.Set();
+                        taskStarted.Set();
 
                         // Wait for notifications.
                         monitor.DoWork();
@@ -548,7 +548,7 @@ namespace DriverClientLibrary
                             }
 
                             // Inform the calling thread that this task has stopped.
-                            flag.Set();
+                            taskStopped.Set();
 
                             // The unlocked read skips taking the lock when the client is already
                             // Closed or Faulted; the state is checked again under the lock.
@@ -560,7 +560,7 @@ namespace DriverClientLibrary
                                 previousState != ConnectionState.Faulted)
                             {
                                 // This can run while Disconnect holds the lock and waits on the
-                                // flags, but the flag has already been set above, so that wait is
+                                // stopped events, but taskStopped has already been set above, so that wait is
                                 // not blocked by this continuation.
                                 lock (this.stateLock)
                                 {
@@ -576,7 +576,7 @@ namespace DriverClientLibrary
 
                     // The event is disposed as soon as the using block ends, so this wait must
                     // finish before the task's Set call can race with disposal.
-                    task.WaitOne();
+                    taskStarted.WaitOne();
                 }
             }
         }
