@@ -467,8 +467,7 @@ namespace DriverClientLibrary
                         return null;
                     }
 
-                    var output = Marshal.PtrToStructure(responsePtr, responseType);
-                    return output;
+                    return Marshal.PtrToStructure(responsePtr, responseType);
                 }
                 catch (Exception ex)
                 {
