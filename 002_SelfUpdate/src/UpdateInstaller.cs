@@ -207,11 +207,11 @@ namespace SelfUpdate
 
             foreach (var task in tasks)
             {
-                var source = Path.Combine(extractedDir, task.TargetName);
-                var target = Path.Combine(task.SourceDirectory, task.SourceName);
+                var source = Path.Combine(extractedDir, task.SourceName);
+                var target = Path.Combine(task.TargetDirectory, task.TargetName);
                 if (!Directory.Exists(source) && !File.Exists(source))
                 {
-                    logger.Debug(task.TargetName + " not found, skip");
+                    logger.Debug(task.SourceName + " not found, skip");
                     continue;
                 }
 
@@ -372,16 +372,16 @@ namespace SelfUpdate
 
         private struct CopyTask
         {
-            public readonly string TargetName;
-            public readonly string SourceDirectory;
             public readonly string SourceName;
+            public readonly string TargetDirectory;
+            public readonly string TargetName;
             public readonly FileCopyOperation CopyOperation;
 
-            public CopyTask(string targetName, string sourceDirectory, string sourceName, FileCopyOperation copyOperation)
+            public CopyTask(string sourceName, string targetDirectory, string targetName, FileCopyOperation copyOperation)
             {
-                TargetName = targetName;
-                SourceDirectory = sourceDirectory;
                 SourceName = sourceName;
+                TargetDirectory = targetDirectory;
+                TargetName = targetName;
                 CopyOperation = copyOperation;
             }
         }
