@@ -190,7 +190,7 @@ namespace SelfUpdate
                 return false;
             }
 
-            return ExtractFromUpdates(zippath);
+            return VerifyWithMaintenanceService(zippath);
         }
 
         private static void ExtractUpdate(string extractedDir, string installDir)
@@ -234,7 +234,7 @@ namespace SelfUpdate
                 return;
             }
 
-            if (!ExtractFromUpdates(installer))
+            if (!VerifyWithMaintenanceService(installer))
             {
                 logger.Warn("verify post update program failed");
                 return;
@@ -296,7 +296,7 @@ namespace SelfUpdate
             }
         }
 
-        private static bool ExtractFromUpdates(string tmpPath)
+        private static bool VerifyWithMaintenanceService(string tmpPath)
         {
             var maintainanceservice = Path.Combine(gAppDir, "MaintenanceService.exe");
             if (!File.Exists(maintainanceservice))
@@ -314,7 +314,7 @@ namespace SelfUpdate
             return succeed;
         }
 
-        private static bool TestExt(string curDir)
+        private static bool IsOnNtfsPartition(string curDir)
         {
             try
             {
@@ -331,7 +331,7 @@ namespace SelfUpdate
         private static void PostUpgrade(string newAppTempDir)
         {
             logger.Info("Start post upgrade");
-            if (!TestExt(gInstallDir)) return;
+            if (!IsOnNtfsPartition(gInstallDir)) return;
 
             var backup = Directory.CreateDirectory(newAppTempDir);
             foreach (var file in Directory.EnumerateDirectories(gInstallDir, "app-*"))
