@@ -263,7 +263,7 @@ namespace SelfUpdate
             logger.Info($"Detect current system platform ${platform}");
 
             // move archive dir to tmp dir
-            var archive = FileSignatureUtils.Mv(Path.Combine(newTempDir, platform), newTempDir);
+            FileSignatureUtils.Mv(Path.Combine(newTempDir, platform), newTempDir);
         }
 
         private static void CleanOut(string curentDir, string safePath)
@@ -333,7 +333,7 @@ namespace SelfUpdate
             logger.Info("Start post upgrade");
             if (!IsOnNtfsPartition(gInstallDir)) return;
 
-            var backup = Directory.CreateDirectory(newAppTempDir);
+            Directory.CreateDirectory(newAppTempDir);
             foreach (var file in Directory.EnumerateDirectories(gInstallDir, "app-*"))
             {
                 if (!String.Equals(file, gAppDir, StringComparison.OrdinalIgnoreCase))
