@@ -111,16 +111,16 @@ namespace ShellExtensionInstaller
 
         private static void RestoreClsid()
         {
-            RenameIdenticalRegistryKey(Registry.ClassesRoot, CLSID);
-            RenameIdenticalRegistryKey(Registry.ClassesRoot, WOW6432NODE_CLSID);
-            RenameIdenticalRegistryKey(Registry.LocalMachine, DESKTOP_NAMESPACE_KEY);
-            RenameIdenticalRegistryKey(Registry.LocalMachine, HIDE_DESKTOP_ICONS_NEW_START_PANEL_KEY);
-            RenameIdenticalRegistryKey(Registry.LocalMachine, MY_COMPUTER_NAMESPACE_KEY);
+            RemoveMyComputerClsidKey(Registry.ClassesRoot, CLSID);
+            RemoveMyComputerClsidKey(Registry.ClassesRoot, WOW6432NODE_CLSID);
+            RemoveMyComputerClsidKey(Registry.LocalMachine, DESKTOP_NAMESPACE_KEY);
+            RemoveMyComputerClsidKey(Registry.LocalMachine, HIDE_DESKTOP_ICONS_NEW_START_PANEL_KEY);
+            RemoveMyComputerClsidKey(Registry.LocalMachine, MY_COMPUTER_NAMESPACE_KEY);
             RemoveRegistryKey(Registry.LocalMachine, MY_COMPUTER_NAMESPACE_KEY, MY_COMPUTER_ROOT_CLSID);
-            RenameIdenticalRegistryKey(Registry.LocalMachine, MY_COMPUTER_ROOT_CLSID);
+            RemoveMyComputerClsidKey(Registry.LocalMachine, MY_COMPUTER_ROOT_CLSID);
         }
 
-        private static void RenameIdenticalRegistryKey(RegistryKey registry, string path)
+        private static void RemoveMyComputerClsidKey(RegistryKey registry, string path)
         {
             RemoveRegistryKey(registry, path, MY_COMPUTER_ROOT_CLSID);
         }
@@ -149,13 +149,13 @@ namespace ShellExtensionInstaller
             }
         }
 
-        private static void InstallCloudFileChecker(string cloudFileCheckDll, bool isUnintall)
+        private static void InstallCloudFileChecker(string clsid, bool isUnintall)
         {
             try
             {
-                SetCloudFileChecker(@"CLSID\" + cloudFileCheckDll, isUnintall);
+                SetCloudFileChecker(@"CLSID\" + clsid, isUnintall);
                 if (BasicUtils.Is64BitOperatingSystem)
-                    SetCloudFileChecker(@"WOW6432Node\CLSID\" + cloudFileCheckDll, isUnintall);
+                    SetCloudFileChecker(@"WOW6432Node\CLSID\" + clsid, isUnintall);
 
                 _logger.Info("Executed InstallCloudFileChecker");
             }
@@ -183,14 +183,14 @@ namespace ShellExtensionInstaller
             }
         }
 
-        private static void SetClsidToRenleniaMyComputer(string cloudFileCheckDll)
+        private static void SetClsidToRenleniaMyComputer(string clsid)
         {
             try
             {
                 using (var registryKey = Registry.LocalMachine.CreateSubKey(MY_COMPUTER_NAMESPACE_KEY))
                 {
                     if (registryKey != null)
-                        registryKey.SetValue(cloudFileCheckDll, 1, RegistryValueKind.DWord);
+                        registryKey.SetValue(clsid, 1, RegistryValueKind.DWord);
                 }
             }
             catch (UnauthorizedAccessException e)
@@ -259,22 +259,22 @@ namespace ShellExtensionInstaller
          */
         private static void MoveClsidOnRegistryHive(RegistryKey baseKey, string oldKey, string newKey)
         {
-            using (var target = baseKey.OpenSubKey(oldKey))
-            using (var source = baseKey.CreateSubKey(newKey))
+            using (var source = baseKey.OpenSubKey(oldKey))
+            using (var target = baseKey.CreateSubKey(newKey))
             {
-                if (target == null)
+                if (source == null)
                 {
                     _logger.Warn(string.Format("Cannot open source regpath: {0} on {1}", oldKey, baseKey.View));
                     return;
                 }
-                else if (source == null)
+                else if (target == null)
                 {
                     _logger.Warn(string.Format("Cannot create target regpath: {0} on {1}", newKey, baseKey.View));
                     return;
                 }
                 else
                 {
-                    RegistryKeyExtensions.CopyValuesTo(target, source);
+                    RegistryKeyExtensions.CopyValuesTo(source, target);
                 }
             }
 
