@@ -202,8 +202,7 @@ namespace ShellExtensionInstaller
         public static bool IsNamespaceExtensionRegistered()
         {
             var targetRegPath = $@"Software\Classes\CLSID\{MY_COMPUTER_ROOT_CLSID}";
-            var result = RegistryUtils.IsRegistryKeyExists(RegistryHive.LocalMachine, targetRegPath);
-            return result;
+            return RegistryUtils.IsRegistryKeyExists(RegistryHive.LocalMachine, targetRegPath);
         }
 
         private static void StartEnsuringClsidOnHKLM()
