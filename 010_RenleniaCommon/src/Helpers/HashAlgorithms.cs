@@ -34,8 +34,7 @@ namespace Renlenia.Common.Helpers
         // The empty final block completes the digest after all data went through TransformBlock.
         md5.TransformFinalBlock(buffer, 0, 0);
 
-        var result = md5.Hash;
-        return result;
+        return md5.Hash;
       }
       finally
       {

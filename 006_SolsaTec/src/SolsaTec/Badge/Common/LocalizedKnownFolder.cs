@@ -133,8 +133,7 @@ namespace SolsaTec.Badge.Common
                 shell = new Shell32.Shell();
                 // NameSpace returns null for a path the shell cannot bind, and the resulting
                 // NullReferenceException is caught below and yields an empty name.
-                var folderTitle = shell.NameSpace(fullPath).Title;
-                return folderTitle;
+                return shell.NameSpace(fullPath).Title;
             }
             catch (Exception e)
             {

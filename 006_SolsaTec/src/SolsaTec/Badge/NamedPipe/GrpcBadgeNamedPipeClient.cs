@@ -298,8 +298,7 @@ namespace SolsaTec.Badge.NamedPipe
 
         private GrpcBadgeServerTokenResponse GetBadgeServerToken()
         {
-            var r = _client.GetBadgeServerToken(emptyInstance);
-            return r;
+            return _client.GetBadgeServerToken(emptyInstance);
         }
 
         private const string PipeName = "BadgeGrpcNamedPipe.BadgeToRenleniaV3";

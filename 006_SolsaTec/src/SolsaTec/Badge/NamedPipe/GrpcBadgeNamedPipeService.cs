@@ -40,8 +40,7 @@ namespace SolsaTec.Badge.NamedPipe
                 flag = false;
             }
 
-            var task = Task.FromResult(new GrpcBadgeReply { Result = flag });
-            return task;
+            return Task.FromResult(new GrpcBadgeReply { Result = flag });
         }
 
         public override Task<Empty> AddLockedFile(GrpcLockInfo request, ServerCallContext context)
@@ -80,8 +79,7 @@ namespace SolsaTec.Badge.NamedPipe
                 locked = badgeState.Features.IsEditor || badgeState.Features.HasOldViewer;
             }
 
-            var task = Task.FromResult(new GrpcBadgeReply() { Result = locked });
-            return task;
+            return Task.FromResult(new GrpcBadgeReply() { Result = locked });
         }
 
         public override Task<Empty> UpdateBadgeServerToken(GrpcBadgeServerTokenResponse tokenResponse, ServerCallContext context)

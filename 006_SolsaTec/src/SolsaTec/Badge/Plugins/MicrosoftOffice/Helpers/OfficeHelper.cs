@@ -29,8 +29,7 @@ namespace SolsaTec.Badge.Plugins.MicrosoftOffice.Helpers
 
         public static IEnumerable<IntPtr> EnumerateTopWindows(string className)
         {
-            var returnWindows = WindowInterop.EnumerateTopWindows(hwnd => WindowInterop.GetWindowClassName(hwnd) == className);
-            return returnWindows;
+            return WindowInterop.EnumerateTopWindows(hwnd => WindowInterop.GetWindowClassName(hwnd) == className);
         }
 
         /// <summary>
