@@ -35,12 +35,12 @@ namespace SolsaTec.Helpers
             // Entries are upper-case with a leading dot because IsImageFile upper-cases the
             // extension before looking it up.
             _imageExtensions = new HashSet<string>();
-            var r = _imageExtensions.Add(".JPG");
-            var r2 = _imageExtensions.Add(".PNG");
-            var r3 = _imageExtensions.Add(".GIF");
-            var r4 = _imageExtensions.Add(".JPEG");
-            var r5 = _imageExtensions.Add(".BMP");
-            var r6 = _imageExtensions.Add(".WEBP");
+            _imageExtensions.Add(".JPG");
+            _imageExtensions.Add(".PNG");
+            _imageExtensions.Add(".GIF");
+            _imageExtensions.Add(".JPEG");
+            _imageExtensions.Add(".BMP");
+            _imageExtensions.Add(".WEBP");
         }
         /// <summary>
         /// 检测一个文件的实际图片文件类型。
@@ -104,8 +104,7 @@ namespace SolsaTec.Helpers
 
             var bs = new int[8];
             var count = 0;
-            var b = magicBytes;
-            foreach(var item in b)
+            foreach(var item in magicBytes)
             {
                 bs[count++] = item & 0xFF;
             }
@@ -255,7 +254,7 @@ namespace SolsaTec.Helpers
                 {
                     using (var iFileStm = File.OpenRead(originalFile))
                     {
-                        var result = MagicImageProcessor.ProcessImage(iFileStm, iMemStm, settings);
+                        MagicImageProcessor.ProcessImage(iFileStm, iMemStm, settings);
                         iMemStm.Position = 0;
 
                         return Image.FromStream(iMemStm);
@@ -328,7 +327,7 @@ namespace SolsaTec.Helpers
 
                 if (hr == ShellNativeMethods.S_OK)
                 {
-                    ShellNativeMethods.SIZE size = new ShellNativeMethods.SIZE() { cx = (int)width, cy = (int)height };
+                    ShellNativeMethods.SIZE size = new ShellNativeMethods.SIZE() { cx = width, cy = height };
                     // INCACHEONLY means the shell never generates a thumbnail, so an uncached file
                     // returns null. BIGGERSIZEOK allows a result larger than the requested size.
                     ShellNativeMethods.SIIGBF flags = ShellNativeMethods.SIIGBF.BIGGERSIZEOK
@@ -342,7 +341,7 @@ namespace SolsaTec.Helpers
                         //An image
                         Bitmap image = System.Drawing.Image.FromHbitmap(phbmp);
                         // FromHbitmap makes a copy, so the GDI handle can be freed right away.
-                        var r = ShellNativeMethods.DeleteObject(phbmp);
+                        ShellNativeMethods.DeleteObject(phbmp);
                         return image;
                     }
                 }
