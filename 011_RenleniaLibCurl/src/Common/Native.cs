@@ -9,7 +9,7 @@ namespace Renlenia.LibCurl.Common
 
     internal static class Native
     {
-        internal static class LibCurl2
+        internal static class LibCurl
         {
             internal const uint VersionCodeA = 0x10000000;//268435456 
 
@@ -37,7 +37,7 @@ namespace Renlenia.LibCurl.Common
             /// runtime lets that call through while this initializer is still running, so the
             /// version lookup there works before curl_global_init has run.
             /// </summary>
-            static LibCurl2()
+            static LibCurl()
             {
                 CurlGlobal.EnsureInitialized();
             }
@@ -1264,11 +1264,11 @@ namespace Renlenia.LibCurl.Common
             /// <summary>
             /// Order matters: OpenSSL is set up before curl_global_init, so curl finds an
             /// initialized library. A throw here surfaces as TypeInitializationException, and every
-            /// later use of CurlGlobal, and so of LibCurl2, throws the same exception.
+            /// later use of CurlGlobal, and so of LibCurl, throws the same exception.
             /// </summary>
             static CurlGlobal()
             {
-                var curlVer = Native.LibCurl2.GetSslVersionName();
+                var curlVer = Native.LibCurl.GetSslVersionName();
                 // A null or empty SSL name also takes the OpenSSL path. Only a backend that names
                 // itself and does not mention OpenSSL skips it.
                 if (string.IsNullOrEmpty(curlVer) || curlVer.IndexOf("OpenSSL", StringComparison.OrdinalIgnoreCase) != -1)
@@ -1297,7 +1297,7 @@ namespace Renlenia.LibCurl.Common
                     if (!initialized)
                     {
                         // 1 | 2 = 3, the SSL and Win32 flags.
-                        initResult = curl_global_init(LibCurl2.ReadyFlagOne | LibCurl2.ReadyFlagTwo);
+                        initResult = curl_global_init(LibCurl.ReadyFlagOne | LibCurl.ReadyFlagTwo);
                         initialized = true;
                     }
                 }

@@ -6,7 +6,7 @@ using System.Runtime.InteropServices;
 using System.Text;
 using Renlenia.LibCurl.Common;
 using Renlenia.LibCurl.Http.CurlHandler;
-using static Renlenia.LibCurl.Common.Native.LibCurl2;
+using static Renlenia.LibCurl.Common.Native.LibCurl;
 
 namespace Renlenia.LibCurl.Http
 {

@@ -26,7 +26,7 @@ namespace Renlenia.LibCurl.Http.CurlHandler
         {
             // Easy and multi codes are numbered separately, so isMulti must match the failing
             // call.
-            IntPtr error = isMulti ? Native.LibCurl2.GetMultiErrorString(code) : Native.LibCurl2.GetErrorString(code);
+            IntPtr error = isMulti ? Native.LibCurl.GetMultiErrorString(code) : Native.LibCurl.GetErrorString(code);
             return Marshal.PtrToStringAnsi(error);
         }
     }
