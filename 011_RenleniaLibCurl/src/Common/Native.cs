@@ -292,10 +292,10 @@ namespace Renlenia.LibCurl.Common
                 // pinnedHandle lives. The caller must keep pinnedHandle undisposed for as long as
                 // curl can call back. Otherwise the delegate may be collected and curl calls into
                 // a freed thunk.
-                var h = GCHandle.Alloc(new CallbackState() { SeekFunc = callback, SeekUserData = userData,  });
+                var gcHandle = GCHandle.Alloc(new CallbackState() { SeekFunc = callback, SeekUserData = userData,  });
 
-                var i = GCHandle.ToIntPtr(h);
-                var j = curl_easy_setopt(
+                var handlePointer = GCHandle.ToIntPtr(gcHandle);
+                curl_easy_setopt(
                     handle,
                     CurlOption.ReadDataFlag,
                     userData
@@ -307,7 +307,7 @@ namespace Renlenia.LibCurl.Common
                     callback
                 );
 
-                pinnedHandle = new PinnedHandle(i);
+                pinnedHandle = new PinnedHandle(handlePointer);
             }
 
             /// <summary>
@@ -325,15 +325,15 @@ namespace Renlenia.LibCurl.Common
             {
                 // CallbackState is a struct, so each case boxes its own copy. A kind outside the
                 // three cases allocates nothing and leaves pinnedHandle as it was.
-                var h = default(CallbackState);
+                var state = default(CallbackState);
 
                 switch (kind)
                 {
                     case CallbackKind.Write:
-                        h.WriteFunc = callback;
-                        h.WriteUserData = userData;
-                        var j = GCHandle.ToIntPtr(GCHandle.Alloc(h));
-                        var k = curl_easy_setopt(
+                        state.WriteFunc = callback;
+                        state.WriteUserData = userData;
+                        var writePointer = GCHandle.ToIntPtr(GCHandle.Alloc(state));
+                        curl_easy_setopt(
                             handle,
                             CurlOption.WriteDataFlag,
                             userData
@@ -345,16 +345,16 @@ namespace Renlenia.LibCurl.Common
                             callback
                         );
 
-                        pinnedHandle = new PinnedHandle(j);
+                        pinnedHandle = new PinnedHandle(writePointer);
 
                         break;
 
                     case CallbackKind.Read:
-                        h.ReadFunc = callback;
-                        h.ReadUserData = userData;
-                        var l = GCHandle.ToIntPtr(GCHandle.Alloc(h));
+                        state.ReadFunc = callback;
+                        state.ReadUserData = userData;
+                        var readPointer = GCHandle.ToIntPtr(GCHandle.Alloc(state));
 
-                        var o = curl_easy_setopt(
+                        curl_easy_setopt(
                             handle,
                             CurlOption.HeaderDataFlag,
                             userData
@@ -366,15 +366,15 @@ namespace Renlenia.LibCurl.Common
                             callback
                         );
 
-                        pinnedHandle = new PinnedHandle(l);
+                        pinnedHandle = new PinnedHandle(readPointer);
                         break;
 
                     case CallbackKind.Header:
-                        h.HeaderFunc = callback;
-                        h.HeaderUserData = userData;
-                        var n = GCHandle.ToIntPtr(GCHandle.Alloc(h));
+                        state.HeaderFunc = callback;
+                        state.HeaderUserData = userData;
+                        var headerPointer = GCHandle.ToIntPtr(GCHandle.Alloc(state));
 
-                        var p = curl_easy_setopt(
+                        curl_easy_setopt(
                             handle,
                             CurlOption.SslCtxDataFlag,
                             userData
@@ -386,7 +386,7 @@ namespace Renlenia.LibCurl.Common
                             callback
                         );
 
-                        pinnedHandle = new PinnedHandle(n);
+                        pinnedHandle = new PinnedHandle(headerPointer);
                         break;
                 }
             }
@@ -403,10 +403,10 @@ namespace Renlenia.LibCurl.Common
                 IntPtr userData, 
                 ref PinnedHandle pinnedHandle)
             {
-                var h = GCHandle.Alloc(new CallbackState() { SslCtxFunc = callback, SslCtxUserData = userData, });
-                var i = GCHandle.ToIntPtr(h);
+                var gcHandle = GCHandle.Alloc(new CallbackState() { SslCtxFunc = callback, SslCtxUserData = userData, });
+                var handlePointer = GCHandle.ToIntPtr(gcHandle);
 
-                var j = curl_easy_setopt(
+                var result = curl_easy_setopt(
                     handle,
                     CurlOption.DebugDataFlag,
                     userData
@@ -414,9 +414,9 @@ namespace Renlenia.LibCurl.Common
 
                 // On this early return pinnedHandle is not assigned; it is set only when the data
                 // option succeeds.
-                if (j != CURLcode.CURLE_OK)
+                if (result != CURLcode.CURLE_OK)
                 {
-                    return j;
+                    return result;
                 }
 
                 curl_easy_setopt(
@@ -425,7 +425,7 @@ namespace Renlenia.LibCurl.Common
                     callback
                 );
 
-                pinnedHandle = new PinnedHandle(i);
+                pinnedHandle = new PinnedHandle(handlePointer);
 
                 return CURLcode.CURLE_OK;
             }
@@ -442,18 +442,18 @@ namespace Renlenia.LibCurl.Common
                 IntPtr userData, 
                 ref PinnedHandle pinnedHandle)
             {
-                var h = GCHandle.Alloc(new CallbackState() { DebugFunc = callback, DebugUserData = userData, });
-                var i = GCHandle.ToIntPtr(h);
+                var gcHandle = GCHandle.Alloc(new CallbackState() { DebugFunc = callback, DebugUserData = userData, });
+                var handlePointer = GCHandle.ToIntPtr(gcHandle);
 
-                var j = curl_easy_setopt(
+                var result = curl_easy_setopt(
                     handle,
                     CurlOption.SeekDataFlag,
                     userData
                 );
 
-                if (j != CURLcode.CURLE_OK)
+                if (result != CURLcode.CURLE_OK)
                 {
-                    return j;
+                    return result;
                 }
 
                 curl_easy_setopt(
@@ -462,7 +462,7 @@ namespace Renlenia.LibCurl.Common
                     callback
                 );
 
-                pinnedHandle = new PinnedHandle(i);
+                pinnedHandle = new PinnedHandle(handlePointer);
 
                 return CURLcode.CURLE_OK;
             }
@@ -635,8 +635,8 @@ namespace Renlenia.LibCurl.Common
             {
                 // The running-handle count is discarded; finished transfers are found through
                 // ReadMultiInfo.
-                var h = 0;
-                return curl_multi_perform(multiHandle, ref h);
+                var runningHandles = 0;
+                return curl_multi_perform(multiHandle, ref runningHandles);
             }
 
             /// <summary>
@@ -651,21 +651,21 @@ namespace Renlenia.LibCurl.Common
                 // The message memory belongs to curl and stays valid only until the next info
                 // read, handle removal or cleanup, so it is copied into a struct at once. The
                 // remaining queue count is dropped; callers loop until this returns false.
-                var h = 0;
-                var i = curl_multi_info_read(multiHandle, out h);
-                if (i == IntPtr.Zero)
+                var messagesInQueue = 0;
+                var messagePointer = curl_multi_info_read(multiHandle, out messagesInQueue);
+                if (messagePointer == IntPtr.Zero)
                 {
                     message = MessageKind.None;
                     easyHandle = IntPtr.Zero;
                     result = CURLcode.CURLE_OK;
                     return false;
                 }
-                var j = Marshal.PtrToStructure<MessageInfo>(i);
-                message = j.Msg;
-                easyHandle = j.Handle;
+                var messageInfo = Marshal.PtrToStructure<MessageInfo>(messagePointer);
+                message = messageInfo.Msg;
+                easyHandle = messageInfo.Handle;
                 // Result shares offset 0 with Pointer. It holds the transfer result only for Done
                 // messages.
-                result = j.Data.Result;
+                result = messageInfo.Data.Result;
                 return true;
             }
 
