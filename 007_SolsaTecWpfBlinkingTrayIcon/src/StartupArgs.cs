@@ -12,7 +12,7 @@ namespace SolsaTec.Wpf.BlinkingTrayIcon {
                 .Add("GiftServer", c => GiftTaskServer = c);
             // Unrecognised arguments are ignored. An option that is not given leaves its property
             // null.
-            var extra = options.Parse(args);
+            options.Parse(args);
         }
     }
 }

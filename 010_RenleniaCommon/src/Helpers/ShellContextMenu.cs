@@ -81,7 +81,7 @@ namespace Renlenia.Common.Helpers
       ShellNativeMethods.SHGetDesktopFolder(out desktopFolder);
       return new DisposeRequired<ShellNativeMethods.IShellFolder>(desktopFolder, () =>
       {
-        var leftRef = Marshal.ReleaseComObject(desktopFolder);
+        Marshal.ReleaseComObject(desktopFolder);
       });
     }
 
@@ -89,10 +89,10 @@ namespace Renlenia.Common.Helpers
     {
       ShellNativeMethods.IShellFolder dirFolder;
       var guidIShellFolder = new Guid(ShellNativeMethods.IID_ISHELLFOLDER);
-      var result = parent.BindToObject(pidl, null, ref guidIShellFolder, out dirFolder);
+      parent.BindToObject(pidl, null, ref guidIShellFolder, out dirFolder);
       return new DisposeRequired<ShellNativeMethods.IShellFolder>(dirFolder, () =>
       {
-        var leftRef = Marshal.ReleaseComObject(dirFolder);
+        Marshal.ReleaseComObject(dirFolder);
       });
     }
   }

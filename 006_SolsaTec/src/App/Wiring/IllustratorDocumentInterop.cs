@@ -30,7 +30,7 @@ namespace App.Wiring
         {
             // Type.Missing leaves the optional COM arguments at Illustrator's defaults; the
             // returned Document is not kept.
-            Document document = ((_Application)base.Application).Open(base.FilePath, Type.Missing, Type.Missing);
+            ((_Application)base.Application).Open(base.FilePath, Type.Missing, Type.Missing);
         }
 
         public override void Save()

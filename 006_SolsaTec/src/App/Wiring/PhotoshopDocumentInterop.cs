@@ -31,8 +31,7 @@ namespace App.Wiring
 
         public override void OpenByApplication()
         {
-            Document d =
-                ((_Application) Application).Open(FilePath, Type.Missing, Type.Missing);
+            ((_Application) Application).Open(FilePath, Type.Missing, Type.Missing);
         }
 
         public override void Save()

@@ -35,7 +35,7 @@ namespace App.Wiring
         {
             var len = NativeMethods.GetWindowTextLength(hWnd);
             var windowTitle = new StringBuilder(len + 1);
-            var result = NativeMethods.GetWindowText(hWnd, windowTitle, len + 1);
+            NativeMethods.GetWindowText(hWnd, windowTitle, len + 1);
             // A title no longer than the prefix holds no path, so an empty string is returned.
             if (windowTitle.Length <= WindowTilePrefix.Length) return string.Empty;
             var s = windowTitle.ToString();

@@ -75,19 +75,19 @@ public static class WindowExtensions
     // Show the window if the window visibility is other than normal
     if (IsIconic(@this))
     {
-      bool boo = ShowWindowAsync(@this, SW_RESTORE);
+      ShowWindowAsync(@this, SW_RESTORE);
     }
 
     if (!IsWindowVisible(@this))
     {
       // WM_SHOWWINDOW with SW_PARENTOPENING is sent before showing the window.
       SendMessage(@this, WM_SHOWWINDOW, (IntPtr)0, (IntPtr)SW_PARENTOPENING);
-      bool boo = ShowWindowAsync(@this, SW_SHOW);
+      ShowWindowAsync(@this, SW_SHOW);
     }
 
     // Activate the window in case it is not the active window
-    bool ret = SetForegroundWindow(@this);
-    bool flashed = FlashWindow(@this, true);
+    SetForegroundWindow(@this);
+    FlashWindow(@this, true);
   }
 
   public static void ShowAndActivate(this Window window)

@@ -192,7 +192,7 @@ public sealed class BadgeNetworkClient : IDisposable
         }
 
         _mre.WaitOne();
-        var machineId = Preconditions.CheckNotNull(MachineId);
+        Preconditions.CheckNotNull(MachineId);
         var data = new SubscribeData() {
             SandboxId = badgeFile.SandboxId.ToString(),
             Path = badgeFile.RenleniaPath,
@@ -219,7 +219,7 @@ public sealed class BadgeNetworkClient : IDisposable
             return false;
         }
         _mre.WaitOne();
-        var machineId = Preconditions.CheckNotNull(MachineId);
+        Preconditions.CheckNotNull(MachineId);
         // Files with SandboxId 0 are dropped. If none remain, no request is sent and false is
         // returned.
         var filteredBadgeFiles = badgeFiles.Where(it => it.SandboxId != 0);
@@ -268,7 +268,7 @@ public sealed class BadgeNetworkClient : IDisposable
         }
 
         _mre.WaitOne();
-        var machineId = Preconditions.CheckNotNull(MachineId);
+        Preconditions.CheckNotNull(MachineId);
         var data = new UnsubscribeData {
             SandboxId = badgeFile.SandboxId.ToString(),
             Path = badgeFile.RenleniaPath,
@@ -290,7 +290,7 @@ public sealed class BadgeNetworkClient : IDisposable
         var data = Preconditions.CheckNotNull(notifyData);
         
         _mre.WaitOne();
-        var machineId = Preconditions.CheckNotNull(MachineId);
+        Preconditions.CheckNotNull(MachineId);
         
         data.Sender = MachineId;
         data.BadgeToken = await GetBadgeToken();
@@ -311,7 +311,7 @@ public sealed class BadgeNetworkClient : IDisposable
         }
 
         _mre.WaitOne();
-        var machineId = Preconditions.CheckNotNull(MachineId);
+        Preconditions.CheckNotNull(MachineId);
 
         try {
             var urlParams = new Dictionary<string, string> {
@@ -418,7 +418,7 @@ public sealed class BadgeNetworkClient : IDisposable
 
     private HttpWebRequest CreateBaseHttpWebRequest(string path, Dictionary<string, string>? queryParameters = null)
     {
-        var host = Preconditions.CheckNotNull(_domainName);
+        Preconditions.CheckNotNull(_domainName);
         var url = (_useSSL ? Uri.UriSchemeHttps : Uri.UriSchemeHttp) + Uri.SchemeDelimiter + _domainName;
         if (!string.IsNullOrEmpty(path)) {
             url += path;

@@ -42,7 +42,7 @@ namespace SolsaTec.Badge.Common.Win32Interops
 
                 // FinalReleaseComObject sets the runtime wrapper's reference count to zero, so
                 // every other holder of this wrapper loses it as well.
-                var refCount = Marshal.FinalReleaseComObject(obj);
+                Marshal.FinalReleaseComObject(obj);
             }
             catch(Exception e)
             {

@@ -65,7 +65,7 @@ namespace SolsaTec.Badge.Plugins.Eo2suite
                     logger.Debug($"Eo2suiteDocumentInterop：保存文档 {FilePath}");
                 }
 
-                var result = await Eo2suiteCommandPipeClient.Instance.SaveFile(FilePath);
+                await Eo2suiteCommandPipeClient.Instance.SaveFile(FilePath);
             }
             catch (Exception ex)
             {
@@ -85,7 +85,7 @@ namespace SolsaTec.Badge.Plugins.Eo2suite
                     logger.Debug($"Eo2suiteDocumentInterop：关闭文档 {FilePath}");
                 }
 
-                var result = await Eo2suiteCommandPipeClient.Instance.CloseFile(FilePath);
+                await Eo2suiteCommandPipeClient.Instance.CloseFile(FilePath);
             }
             catch (Exception ex)
             {
@@ -105,7 +105,7 @@ namespace SolsaTec.Badge.Plugins.Eo2suite
                     logger.Debug($"Eo2suiteDocumentInterop：通过Eo2suite打开文档 {FilePath}");
                 }
 
-                var result = await Eo2suiteCommandPipeClient.Instance.OpenFile(FilePath);
+                await Eo2suiteCommandPipeClient.Instance.OpenFile(FilePath);
             }
             catch (Exception ex)
             {

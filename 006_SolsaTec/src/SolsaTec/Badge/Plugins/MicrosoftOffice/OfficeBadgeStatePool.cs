@@ -61,7 +61,7 @@ namespace SolsaTec.Badge.Plugins.MicrosoftOffice
                 );
                 // Remove marks the old state invalid, so holders of that instance can tell it is
                 // stale.
-                var flag = Remove(hwnd);
+                Remove(hwnd);
                 _eventAggregator.GetEvent<DocumentOpenedEvent>().Publish(
                     new DocumentOpenedEventArgs(hwnd, filePath)
                 );

@@ -194,7 +194,7 @@ namespace SolsaTec.Badge.Plugins.Photoshop
                 return;
             }
 
-            var success = NativeMethods.GetWindowRect(hwnd, out var rect);
+            NativeMethods.GetWindowRect(hwnd, out var rect);
             // Example: a window rect of (100, 50, 900, 650) gives a Rect at (100, 50) with size
             // 800×600.
             var bounds = new Rect(rect.Left, rect.Top,
@@ -331,7 +331,7 @@ namespace SolsaTec.Badge.Plugins.Photoshop
 
                         try
                         {
-                            var threadId = NativeMethods.GetWindowThreadProcessId(
+                            NativeMethods.GetWindowThreadProcessId(
                                 NativeMethods.GetAncestor(hwnd,
                                     NativeMethods.AncestorFlags.RootOwner),
                                 out var pid);

@@ -252,7 +252,7 @@ namespace SolsaTec.Badge.Plugins.WpsOffice
             // reports it stopped.
             if (WpsHelper.IsWpsRootWindow(hwnd))
             {
-                var result = _rootWindows.Add(hwnd);
+                _rootWindows.Add(hwnd);
                 return true;
             }
 

@@ -14,7 +14,7 @@ public static class MonitorHelper
     public static IEnumerable<MonitorInfo> GetMonitorInfos(double scale = 1)
     {
         var monitors = new List<MonitorNativeMethods.MONITORINFOEX>();
-        var result = MonitorNativeMethods.EnumDisplayMonitors(IntPtr.Zero, IntPtr.Zero,
+        MonitorNativeMethods.EnumDisplayMonitors(IntPtr.Zero, IntPtr.Zero,
             (IntPtr hMonitor, IntPtr hdcMonitor, ref MonitorNativeMethods.RECT lprcMonitor, IntPtr dwData) =>
             {
                 var mi = new MonitorNativeMethods.MONITORINFOEX();

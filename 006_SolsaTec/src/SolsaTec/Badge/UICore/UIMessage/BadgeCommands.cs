@@ -153,7 +153,7 @@ namespace SolsaTec.Badge.UICore.UIMessage {
 
                 var url = parameter as string;
                 if (url != null) {
-                    var success = WebUrlHelper.OpenWebSiteUrl(url, false);
+                    WebUrlHelper.OpenWebSiteUrl(url, false);
                 }
             },
             null);

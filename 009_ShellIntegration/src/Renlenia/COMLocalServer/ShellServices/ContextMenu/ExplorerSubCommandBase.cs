@@ -201,7 +201,7 @@ namespace Renlenia.COMLocalServer.ShellServices.ContextMenu
             for (uint i = 0; i < count; ++i)
             {
                 var psi = psiItemArray.GetItemAt(i);
-                int hr = psi.GetDisplayName(SIGDN.SIGDN_FILESYSPATH, out string path);
+                psi.GetDisplayName(SIGDN.SIGDN_FILESYSPATH, out string path);
 
                 if (path.EndsWith(LNK_EXT, StringComparison.OrdinalIgnoreCase))
                 {

@@ -37,7 +37,7 @@ namespace Renlenia.COMLocalServer.ShellServices.ProviderStatusUI
             }
 
             StatusUISource source = new StatusUISource(syncRootId);
-            var result = SourceCollection.TryAdd(syncRootId, source);
+            SourceCollection.TryAdd(syncRootId, source);
 
             return source;
         }

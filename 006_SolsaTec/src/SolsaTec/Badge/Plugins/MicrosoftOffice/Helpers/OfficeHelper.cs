@@ -95,7 +95,7 @@ namespace SolsaTec.Badge.Plugins.MicrosoftOffice.Helpers
         {
             var hWnd = GetWindowHandleByClassNames(topWindowHandle, documentWindowClasses, returnLastFound);
             if (hWnd == IntPtr.Zero) return null;
-            var i = NativeMethods.GetWindowThreadProcessId(hWnd, out var id);
+            NativeMethods.GetWindowThreadProcessId(hWnd, out var id);
             return new DocumentWindow(appType, hWnd, id);
         }
 
