@@ -23,8 +23,7 @@ namespace SolsaTec.Wpf.BlinkingTrayIcon
         
         public static void SendNoticeOpenActivityHomePage()
         {
-            var e = TeaEventBuilder.Create(eventId, DateTimeUtils.GetCurrentUnixTimeStamp()).Build();
-            TeaAgent.SendEvent(e);
+            TeaAgent.SendEvent(TeaEventBuilder.Create(eventId, DateTimeUtils.GetCurrentUnixTimeStamp()).Build());
         }
     }
 }

@@ -38,11 +38,10 @@ namespace App.Wiring
             NativeMethods.GetWindowText(hWnd, windowTitle, len + 1);
             // A title no longer than the prefix holds no path, so an empty string is returned.
             if (windowTitle.Length <= WindowTilePrefix.Length) return string.Empty;
-            var s = windowTitle.ToString();
             // The title ends with the project path, optionally followed by '*'; the path is
             // lowercased so later prefix replacement compares consistently. For "Adobe Premiere
             // Pro 2022 - C:\a.prproj*" this gives "c:\a.prproj".
-            var path = s.Substring(WindowTilePrefix.Length).TrimEnd('*').ToLower();
+            var path = windowTitle.ToString().Substring(WindowTilePrefix.Length).TrimEnd('*').ToLower();
             if (logger.IsDebugEnabled) { logger.Debug($"{nameof(PremiereProBadgePlugin)}::{nameof(GetFileFullPath)} path:{path}"); }
             if (File.Exists(path)) return path;
             var localPath = path.ToLower();
