@@ -33,29 +33,29 @@ namespace SolsaTec.Badge.UICore.UIMessage
         {
             add
             {
-                EventHandler handler2;
+                EventHandler expected;
                 EventHandler canExecuteChanged = _canExecuteChanged;
                 // Lock-free subscribe: retry until no other thread replaced the handler list
                 // between the read and the swap, so no concurrent add or remove is lost.
                 do
                 {
-                    handler2 = canExecuteChanged;
-                    EventHandler value2 = (EventHandler)Delegate.Combine(handler2, value);
-                    canExecuteChanged = Interlocked.CompareExchange<EventHandler>(ref _canExecuteChanged, value2, handler2);
+                    expected = canExecuteChanged;
+                    EventHandler updated = (EventHandler)Delegate.Combine(expected, value);
+                    canExecuteChanged = Interlocked.CompareExchange<EventHandler>(ref _canExecuteChanged, updated, expected);
                 }
-                while (canExecuteChanged != handler2);
+                while (canExecuteChanged != expected);
             }
             remove
             {
-                EventHandler handler2;
+                EventHandler expected;
                 EventHandler canExecuteChanged = _canExecuteChanged;
                 do
                 {
-                    handler2 = canExecuteChanged;
-                    EventHandler value2 = (EventHandler)Delegate.Remove(handler2, value);
-                    canExecuteChanged = Interlocked.CompareExchange<EventHandler>(ref _canExecuteChanged, value2, handler2);
+                    expected = canExecuteChanged;
+                    EventHandler updated = (EventHandler)Delegate.Remove(expected, value);
+                    canExecuteChanged = Interlocked.CompareExchange<EventHandler>(ref _canExecuteChanged, updated, expected);
                 }
-                while (canExecuteChanged != handler2);
+                while (canExecuteChanged != expected);
             }
         }
 
