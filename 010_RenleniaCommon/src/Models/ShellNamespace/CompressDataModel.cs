@@ -78,11 +78,10 @@ namespace Renlenia.Common.Models.ShellNamespace {
         /// default.
         /// </summary>
         private static int GetOrderIndependentHashCode<T>(IEnumerable<T> source) {
-            var hash = (source ?? Enumerable.Empty<T>())
+            return (source ?? Enumerable.Empty<T>())
                 .Select(element => EqualityComparer<T>.Default.GetHashCode(element))
                 .Where((h) => h != 0)
                 .Aggregate(17, (current, h) => current * h);
-            return hash;
         }
     }
 }

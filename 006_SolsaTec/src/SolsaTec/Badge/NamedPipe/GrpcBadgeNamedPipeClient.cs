@@ -141,12 +141,10 @@ namespace SolsaTec.Badge.NamedPipe
                     return null;
                 }
 
-                var renleniaFile =
-                    _client.GetRenleniaFile(new GrpcFile
+                return _client.GetRenleniaFile(new GrpcFile
                     {
                         AbsolutePath = filePath, // file absolute path
                     });
-                return renleniaFile;
             }, nameof(GetRenleniaFile));
         }
 
@@ -166,12 +164,10 @@ namespace SolsaTec.Badge.NamedPipe
                     return null;
                 }
 
-                var lockInfo =
-                    _client.GetLockInfo(new GrpcFile()
+                return _client.GetLockInfo(new GrpcFile()
                     {
                         AbsolutePath = filePath,
                     });
-                return lockInfo;
             }, nameof(GetLockInfo));
         }
 

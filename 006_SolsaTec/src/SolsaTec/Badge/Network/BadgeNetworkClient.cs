@@ -441,9 +441,7 @@ public sealed class BadgeNetworkClient : IDisposable
             }
         }
 
-        var httpWebRequest = (HttpWebRequest) WebRequest.Create(url);
-
-        return httpWebRequest;
+        return (HttpWebRequest) WebRequest.Create(url);
 
     }
 

@@ -97,7 +97,7 @@ namespace SolsaTec.Wpf.Infrastructure
     /// </summary>
     public static FileRegisterationInfo FromCommandArgs(string[] args)
     {
-      FileRegisterationInfo info = new FileRegisterationInfo
+      return new FileRegisterationInfo
       {
         IsUnregister = bool.Parse(args[0]),
         RegisterInHKCU = bool.Parse(args[1]),
@@ -109,7 +109,6 @@ namespace SolsaTec.Wpf.Infrastructure
         ShellNewFileName = args[7],
         FileExtensions = args.Skip(8).ToList()
       };
-      return info;
     }
   }
 }

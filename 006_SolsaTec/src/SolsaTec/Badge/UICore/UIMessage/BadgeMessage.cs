@@ -29,8 +29,7 @@ namespace SolsaTec.Badge.UICore.UIMessage {
                 throw new FileNotFoundException("用于配置角标消息的资源文件丢失");
               }
 
-              var element =
-                  XElement.Load(xmlStream.Stream)
+              return XElement.Load(xmlStream.Stream)
                           .Elements("BadgeMessage")
                           .Select(
                               x => {
@@ -43,7 +42,6 @@ namespace SolsaTec.Badge.UICore.UIMessage {
                                   throw;
                                 }
                               }).ToList().AsReadOnly();
-              return element;
             });
 
     public BadgeMessage() {

@@ -91,7 +91,7 @@ namespace SolsaTec.Badge.Plugins.WpsOffice.Products
 
     private Task CheckAttachProcess(IntPtr hWnd)
     {
-      var task = Task.Run((() =>
+      return Task.Run((() =>
       {
         try
         {
@@ -127,7 +127,6 @@ namespace SolsaTec.Badge.Plugins.WpsOffice.Products
           log?.Warn("Check attach process failed.", e);
         }
       }));
-      return task;
     }
 
     private void BeginClose()
