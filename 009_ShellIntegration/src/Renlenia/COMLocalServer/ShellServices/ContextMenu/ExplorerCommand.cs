@@ -34,21 +34,21 @@ namespace Renlenia.COMLocalServer.ShellServices.ContextMenu
         /// </summary>
         private const int FILE_ATTRIBUTE_PINNED = 0x80000;
 
-        #region icon mapping
+        #region command codes sent by the sub-menu items
 
-        private const byte ACCESS_ICON     = 33;
-        private const byte SYNC_ICON       = 34;
-        private const byte INVITE_ICON     = 35;
-        private const byte VERSION_ICON    = 36;
-        private const byte SETTING_ICON    = 37;
-        private const byte CONFLICT_ICON   = 38;
-        private const byte UPLOAD_ICON     = 39;
-        private const byte DISCUSSION_ICON = 40;
-        private const byte NOTIFY_ICON     = 41;
-        private const byte WAITING_ICON    = 42;
-        private const byte ONLINE_ICON     = 43;
-        private const byte OFFLINE_ICON    = 48;
-        private const byte LOCK_ICON       = 50;
+        private const byte SHARE_LINK_COMMAND            = 33;
+        private const byte SYNC_THIS_FOLDER_COMMAND      = 34;
+        private const byte INVITE_COMMAND                = 35;
+        private const byte SANDBOX_BASIC_INFO_COMMAND    = 36;
+        private const byte FILE_HISTORY_COMMAND          = 37;
+        private const byte HANDLE_CONFLICTS_COMMAND      = 38;
+        private const byte UPLOAD_NOW_COMMAND            = 39;
+        private const byte CREATE_BOOKMARK_COMMAND       = 40;
+        private const byte FOLDER_RECENT_UPDATES_COMMAND = 41;
+        private const byte VIEW_SYNC_ERROR_COMMAND       = 42;
+        private const byte ALWAYS_KEEP_ON_DEVICE_COMMAND = 43;
+        private const byte FREE_UP_SPACE_COMMAND         = 48;
+        private const byte DISCUSS_COMMAND               = 50;
 
         #endregion
 
@@ -70,7 +70,7 @@ namespace Renlenia.COMLocalServer.ShellServices.ContextMenu
                                    106u,
                                    EXPCMDFLAGS.ECF_DEFAULT,
                                    EXPCMDSTATE.ECS_ENABLED,
-                                   ACCESS_ICON);
+                                   SHARE_LINK_COMMAND);
 
         /// <summary>
         /// Instance fields, unlike the static items, because their State changes on every
@@ -83,7 +83,7 @@ namespace Renlenia.COMLocalServer.ShellServices.ContextMenu
                 171u,
                 EXPCMDFLAGS.ECF_DEFAULT,
                 EXPCMDSTATE.ECS_CHECKBOX,
-                ONLINE_ICON);
+                ALWAYS_KEEP_ON_DEVICE_COMMAND);
 
         private readonly SubCommandItem freeUpSpaceItem = new SubCommandItem(
                 new Guid(ShellResources.OnlyOnline_GUID),
@@ -92,7 +92,7 @@ namespace Renlenia.COMLocalServer.ShellServices.ContextMenu
                 170u,
                 EXPCMDFLAGS.ECF_DEFAULT,
                 EXPCMDSTATE.ECS_ENABLED,
-                OFFLINE_ICON);
+                FREE_UP_SPACE_COMMAND);
 
         private readonly SubCommandItem separatorItem = new SubCommandItem(
                 new Guid(StringTable.GetString(7074)),
@@ -110,7 +110,7 @@ namespace Renlenia.COMLocalServer.ShellServices.ContextMenu
                                    147u,
                                    EXPCMDFLAGS.ECF_DEFAULT,
                                    EXPCMDSTATE.ECS_ENABLED,
-                                   DISCUSSION_ICON);
+                                   CREATE_BOOKMARK_COMMAND);
 
         private static readonly SubCommandItem fileRecentUpdateItem =
                 new SubCommandItem(new Guid(ShellResources.FileVersionMenu_GUID),
@@ -119,7 +119,7 @@ namespace Renlenia.COMLocalServer.ShellServices.ContextMenu
                                    102u,
                                    EXPCMDFLAGS.ECF_DEFAULT,
                                    EXPCMDSTATE.ECS_ENABLED,
-                                   SETTING_ICON);
+                                   FILE_HISTORY_COMMAND);
 
         private static readonly SubCommandItem handleConflictItem = new SubCommandItem(
                 new Guid(ShellResources.HandleConflctMenu_GUID),
@@ -128,7 +128,7 @@ namespace Renlenia.COMLocalServer.ShellServices.ContextMenu
                 135u,
                 EXPCMDFLAGS.ECF_DEFAULT,
                 EXPCMDSTATE.ECS_ENABLED,
-                CONFLICT_ICON);
+                HANDLE_CONFLICTS_COMMAND);
 
         private static readonly SubCommandItem folderRecentUpdateItem =
                 new SubCommandItem(new Guid(ShellResources.FolderVersionMenu_GUID),
@@ -137,7 +137,7 @@ namespace Renlenia.COMLocalServer.ShellServices.ContextMenu
                                    101u,
                                    EXPCMDFLAGS.ECF_DEFAULT,
                                    EXPCMDSTATE.ECS_ENABLED,
-                                   NOTIFY_ICON);
+                                   FOLDER_RECENT_UPDATES_COMMAND);
 
         private static readonly SubCommandItem folderSettingsItem =
                 new SubCommandItem(new Guid(ShellResources.FolderConfigMenu_GUID),
@@ -146,7 +146,7 @@ namespace Renlenia.COMLocalServer.ShellServices.ContextMenu
                                    103u,
                                    EXPCMDFLAGS.ECF_DEFAULT,
                                    EXPCMDSTATE.ECS_ENABLED,
-                                   INVITE_ICON);
+                                   INVITE_COMMAND);
 
         private static readonly SubCommandItem folderSettingsItemForRootShare =
                 new SubCommandItem(new Guid(ShellResources.FolderConfigMenuForRootShare_GUID),
@@ -155,7 +155,7 @@ namespace Renlenia.COMLocalServer.ShellServices.ContextMenu
                                    105u,
                                    EXPCMDFLAGS.ECF_DEFAULT,
                                    EXPCMDSTATE.ECS_ENABLED,
-                                   VERSION_ICON);
+                                   SANDBOX_BASIC_INFO_COMMAND);
 
         private static readonly SubCommandItem lockbyItem = new SubCommandItem(new Guid(ShellResources.BookmarkItemTitle_GUID),
                                                                                ShellResources.BookmarkItemTitle,
@@ -179,7 +179,7 @@ namespace Renlenia.COMLocalServer.ShellServices.ContextMenu
                                                                          173u,
                                                                          EXPCMDFLAGS.ECF_DEFAULT,
                                                                          EXPCMDSTATE.ECS_ENABLED,
-                                                                         LOCK_ICON);
+                                                                         DISCUSS_COMMAND);
 
         private static readonly SubCommandItem readonlyItem = new SubCommandItem(new Guid(ShellResources.ReadonlyMenu_GUID),
                                                                                  ShellResources.Readonly,
@@ -195,7 +195,7 @@ namespace Renlenia.COMLocalServer.ShellServices.ContextMenu
                                                                                  101u,
                                                                                  EXPCMDFLAGS.ECF_DEFAULT,
                                                                                  EXPCMDSTATE.ECS_ENABLED,
-                                                                                 UPLOAD_ICON);
+                                                                                 UPLOAD_NOW_COMMAND);
 
         private readonly SubCommandItem rootShareInviteItem =
                 new SubCommandItem(new Guid(ShellResources.RootShareInviteMenu_GUID),
@@ -204,7 +204,7 @@ namespace Renlenia.COMLocalServer.ShellServices.ContextMenu
                                    103u,
                                    EXPCMDFLAGS.ECF_DEFAULT,
                                    EXPCMDSTATE.ECS_ENABLED,
-                                   INVITE_ICON);
+                                   INVITE_COMMAND);
 
         private static readonly SubCommandItem syncDisabledItem = new SubCommandItem(new Guid(ShellResources.SyncDisableMenu_GUID),
                                                                                      ShellResources.ItemIgnored,
@@ -229,7 +229,7 @@ namespace Renlenia.COMLocalServer.ShellServices.ContextMenu
                                    null,
                                    EXPCMDFLAGS.ECF_DEFAULT,
                                    EXPCMDSTATE.ECS_ENABLED,
-                                   WAITING_ICON);
+                                   VIEW_SYNC_ERROR_COMMAND);
 
         private readonly SubCommandItem syncThisFolderItem =
                 new SubCommandItem(new Guid(ShellResources.SyncThisFolderMenu_GUID),
@@ -238,7 +238,7 @@ namespace Renlenia.COMLocalServer.ShellServices.ContextMenu
                                    101u,
                                    EXPCMDFLAGS.ECF_DEFAULT,
                                    EXPCMDSTATE.ECS_ENABLED,
-                                   SYNC_ICON);
+                                   SYNC_THIS_FOLDER_COMMAND);
 
         #endregion
 

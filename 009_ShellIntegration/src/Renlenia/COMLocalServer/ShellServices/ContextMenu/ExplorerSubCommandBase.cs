@@ -37,10 +37,10 @@ namespace Renlenia.COMLocalServer.ShellServices.ContextMenu
         /// Single-item command codes; each has a multi-item counterpart sent when more than one
         /// item is selected.
         /// </summary>
-        private const byte CMD_SHARE = 43;
-        private const byte CMD_SHARE_MULTI = 44;
-        private const byte CMD_FIND_FILES = 48;
-        private const byte CMD_FIND_FILES_MULTI = 49;
+        private const byte CMD_ALWAYS_KEEP_ON_DEVICE = 43;
+        private const byte CMD_ALWAYS_KEEP_ON_DEVICE_MULTI = 44;
+        private const byte CMD_FREE_UP_SPACE = 48;
+        private const byte CMD_FREE_UP_SPACE_MULTI = 49;
         private const string CMD_DELIMITER = "\r\n";
         private const string LNK_EXT = ".lnk";
         /// <summary>
@@ -128,14 +128,14 @@ namespace Renlenia.COMLocalServer.ShellServices.ContextMenu
 
             string[] items = ConvertShellItemArray(psiItemArray);
 
-            // Multiple items are joined with CRLF into one message; only share and find-files
-            // support this, and other codes send nothing yet still return S_OK.
+            // Multiple items are joined with CRLF into one message; only always-keep-on-device and
+            // free-up-space support this, and other codes send nothing yet still return S_OK.
             if (items.Length > 1)
             {
                 var files = new List<string>();
-                if (CmdItem.CommandCode.Value == CMD_SHARE)
+                if (CmdItem.CommandCode.Value == CMD_ALWAYS_KEEP_ON_DEVICE)
                 {
-                    // When the share item is checked every file is sent; otherwise files carrying
+                    // When the item is checked every file is sent; otherwise files carrying
                     // the pinned attribute are left out.
                     if (CmdItem.State == (EXPCMDSTATE.ECS_CHECKBOX | EXPCMDSTATE.ECS_CHECKED))
                     {
@@ -146,13 +146,13 @@ namespace Renlenia.COMLocalServer.ShellServices.ContextMenu
                         files.AddRange(items.Where(itm => ((int)Pri.LongPath.File.GetAttributes(itm) & FILE_ATTRIBUTE_PINNED) == 0));
                     }
 
-                    ExplorerCommandPipeClient.Instance.SendCommand(CMD_SHARE_MULTI, string.Join(CMD_DELIMITER, files));
+                    ExplorerCommandPipeClient.Instance.SendCommand(CMD_ALWAYS_KEEP_ON_DEVICE_MULTI, string.Join(CMD_DELIMITER, files));
                 }
-                else if (CmdItem.CommandCode.Value == CMD_FIND_FILES)
+                else if (CmdItem.CommandCode.Value == CMD_FREE_UP_SPACE)
                 {
                     files.AddRange(items);
 
-                    ExplorerCommandPipeClient.Instance.SendCommand(CMD_FIND_FILES_MULTI, string.Join(CMD_DELIMITER, files));
+                    ExplorerCommandPipeClient.Instance.SendCommand(CMD_FREE_UP_SPACE_MULTI, string.Join(CMD_DELIMITER, files));
                 }
                 return User32.S_OK;
             }
