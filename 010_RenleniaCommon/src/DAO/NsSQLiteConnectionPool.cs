@@ -22,7 +22,7 @@ namespace Renlenia.Common.DAO
         /// Every connection this pool has opened, whether rented or idle; only Clear and the trim
         /// timer dispose them.
         /// </summary>
-        private readonly List<SQLiteConnection> inUse =
+        private readonly List<SQLiteConnection> allConnections =
             new List<SQLiteConnection>();
 
         private readonly Stack<SQLiteConnection> available =
@@ -60,11 +60,11 @@ namespace Renlenia.Common.DAO
                     {
                         SQLOperator.RegisterUnicodeNoCaseCollation(conn);
                     }
-                    this.inUse.Add(conn);
+                    this.allConnections.Add(conn);
                 }
                 // Peak of rented connections (total minus idle) since the last trim; e.g. 5 opened
                 // with 2 idle gives 3, so a trim keeps 3 idle connections.
-                minRetain = Math.Max(minRetain, inUse.Count - available.Count);
+                minRetain = Math.Max(minRetain, allConnections.Count - available.Count);
                 Preconditions.CheckState(minRetain >= 0);
                 return conn;
             }
@@ -74,7 +74,7 @@ namespace Renlenia.Common.DAO
         {
             lock (this.lockObj)
             {
-                if (this.inUse.Contains(conn))
+                if (this.allConnections.Contains(conn))
                 {
                     this.available.Push(conn);
                 }
@@ -86,8 +86,8 @@ namespace Renlenia.Common.DAO
             lock (this.lockObj)
             {
                 this.available.Clear();
-                inUse.ForEach(conn => conn.Dispose());
-                inUse.Clear();
+                allConnections.ForEach(conn => conn.Dispose());
+                allConnections.Clear();
                 minRetain = 0;
             }
         }
@@ -108,11 +108,11 @@ namespace Renlenia.Common.DAO
                     }
                     this.available.Clear();
                     // Keeps exactly minRetain idle connections and disposes the rest, removing
-                    // each from inUse so Clear never disposes it twice.
+                    // each from allConnections so Clear never disposes it twice.
                     while (tempStack.Count > minRetain)
                     {
                         var conn = tempStack.Pop();
-                        Preconditions.CheckState(this.inUse.Remove(conn));
+                        Preconditions.CheckState(this.allConnections.Remove(conn));
                         conn.Dispose();
                     }
                     while (tempStack.Count > 0)
