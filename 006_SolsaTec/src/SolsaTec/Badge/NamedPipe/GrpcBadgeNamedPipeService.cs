@@ -28,19 +28,19 @@ namespace SolsaTec.Badge.NamedPipe
         /// </summary>
         public override Task<GrpcBadgeReply> InitializeBadge(GrpcUser request, ServerCallContext context)
         {
-            bool flag;
+            bool started;
             try
             {
                 BadgeManager.Instance.StartRenleniaBadge(request);
-                flag = true;
+                started = true;
             }
             catch (Exception e)
             {
                 log.Warn("Failed to initialize badge", e);
-                flag = false;
+                started = false;
             }
 
-            return Task.FromResult(new GrpcBadgeReply { Result = flag });
+            return Task.FromResult(new GrpcBadgeReply { Result = started });
         }
 
         public override Task<Empty> AddLockedFile(GrpcLockInfo request, ServerCallContext context)
