@@ -175,9 +175,8 @@ namespace ShellIntegration
                 NamedPipeFrame queryUIFrame =
                     NamedPipeFrame.NewEmptyFrame(MagicNumber, SHOW_STATUS_UI_GET_PROVIDER_UI);
                 var descriptor = TrySendRequest(queryUIFrame, true);
-                var errorResponse = descriptor.Code == CODE_ERROR;
                 // An error reply gives no panel rather than a default action.
-                if (errorResponse)
+                if (descriptor.Code == CODE_ERROR)
                 {
                     return null;
                 }
