@@ -190,7 +190,7 @@ namespace SelfUpdate
                 return false;
             }
 
-            return ExtractFromUpdates(zippath);
+            return VerifyWithMaintenanceService(zippath);
         }
 
         private static void ExtractUpdate(string extractedDir, string installDir)
@@ -207,11 +207,11 @@ namespace SelfUpdate
 
             foreach (var task in tasks)
             {
-                var source = Path.Combine(extractedDir, task.TargetName);
-                var target = Path.Combine(task.SourceDirectory, task.SourceName);
+                var source = Path.Combine(extractedDir, task.SourceName);
+                var target = Path.Combine(task.TargetDirectory, task.TargetName);
                 if (!Directory.Exists(source) && !File.Exists(source))
                 {
-                    logger.Debug(task.TargetName + " not found, skip");
+                    logger.Debug(task.SourceName + " not found, skip");
                     continue;
                 }
 
@@ -234,7 +234,7 @@ namespace SelfUpdate
                 return;
             }
 
-            if (!ExtractFromUpdates(installer))
+            if (!VerifyWithMaintenanceService(installer))
             {
                 logger.Warn("verify post update program failed");
                 return;
@@ -263,7 +263,7 @@ namespace SelfUpdate
             logger.Info($"Detect current system platform ${platform}");
 
             // move archive dir to tmp dir
-            var archive = FileSignatureUtils.Mv(Path.Combine(newTempDir, platform), newTempDir);
+            FileSignatureUtils.Mv(Path.Combine(newTempDir, platform), newTempDir);
         }
 
         private static void CleanOut(string curentDir, string safePath)
@@ -296,7 +296,7 @@ namespace SelfUpdate
             }
         }
 
-        private static bool ExtractFromUpdates(string tmpPath)
+        private static bool VerifyWithMaintenanceService(string tmpPath)
         {
             var maintainanceservice = Path.Combine(gAppDir, "MaintenanceService.exe");
             if (!File.Exists(maintainanceservice))
@@ -314,7 +314,7 @@ namespace SelfUpdate
             return succeed;
         }
 
-        private static bool TestExt(string curDir)
+        private static bool IsOnNtfsPartition(string curDir)
         {
             try
             {
@@ -331,9 +331,9 @@ namespace SelfUpdate
         private static void PostUpgrade(string newAppTempDir)
         {
             logger.Info("Start post upgrade");
-            if (!TestExt(gInstallDir)) return;
+            if (!IsOnNtfsPartition(gInstallDir)) return;
 
-            var backup = Directory.CreateDirectory(newAppTempDir);
+            Directory.CreateDirectory(newAppTempDir);
             foreach (var file in Directory.EnumerateDirectories(gInstallDir, "app-*"))
             {
                 if (!String.Equals(file, gAppDir, StringComparison.OrdinalIgnoreCase))
@@ -372,16 +372,16 @@ namespace SelfUpdate
 
         private struct CopyTask
         {
-            public readonly string TargetName;
-            public readonly string SourceDirectory;
             public readonly string SourceName;
+            public readonly string TargetDirectory;
+            public readonly string TargetName;
             public readonly FileCopyOperation CopyOperation;
 
-            public CopyTask(string targetName, string sourceDirectory, string sourceName, FileCopyOperation copyOperation)
+            public CopyTask(string sourceName, string targetDirectory, string targetName, FileCopyOperation copyOperation)
             {
-                TargetName = targetName;
-                SourceDirectory = sourceDirectory;
                 SourceName = sourceName;
+                TargetDirectory = targetDirectory;
+                TargetName = targetName;
                 CopyOperation = copyOperation;
             }
         }

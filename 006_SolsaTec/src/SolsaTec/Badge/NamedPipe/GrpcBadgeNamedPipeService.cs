@@ -28,20 +28,19 @@ namespace SolsaTec.Badge.NamedPipe
         /// </summary>
         public override Task<GrpcBadgeReply> InitializeBadge(GrpcUser request, ServerCallContext context)
         {
-            bool flag;
+            bool started;
             try
             {
                 BadgeManager.Instance.StartRenleniaBadge(request);
-                flag = true;
+                started = true;
             }
             catch (Exception e)
             {
                 log.Warn("Failed to initialize badge", e);
-                flag = false;
+                started = false;
             }
 
-            var task = Task.FromResult(new GrpcBadgeReply { Result = flag });
-            return task;
+            return Task.FromResult(new GrpcBadgeReply { Result = started });
         }
 
         public override Task<Empty> AddLockedFile(GrpcLockInfo request, ServerCallContext context)
@@ -80,8 +79,7 @@ namespace SolsaTec.Badge.NamedPipe
                 locked = badgeState.Features.IsEditor || badgeState.Features.HasOldViewer;
             }
 
-            var task = Task.FromResult(new GrpcBadgeReply() { Result = locked });
-            return task;
+            return Task.FromResult(new GrpcBadgeReply() { Result = locked });
         }
 
         public override Task<Empty> UpdateBadgeServerToken(GrpcBadgeServerTokenResponse tokenResponse, ServerCallContext context)

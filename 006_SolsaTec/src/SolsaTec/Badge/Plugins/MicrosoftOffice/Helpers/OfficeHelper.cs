@@ -29,8 +29,7 @@ namespace SolsaTec.Badge.Plugins.MicrosoftOffice.Helpers
 
         public static IEnumerable<IntPtr> EnumerateTopWindows(string className)
         {
-            var returnWindows = WindowInterop.EnumerateTopWindows(hwnd => WindowInterop.GetWindowClassName(hwnd) == className);
-            return returnWindows;
+            return WindowInterop.EnumerateTopWindows(hwnd => WindowInterop.GetWindowClassName(hwnd) == className);
         }
 
         /// <summary>
@@ -96,7 +95,7 @@ namespace SolsaTec.Badge.Plugins.MicrosoftOffice.Helpers
         {
             var hWnd = GetWindowHandleByClassNames(topWindowHandle, documentWindowClasses, returnLastFound);
             if (hWnd == IntPtr.Zero) return null;
-            var i = NativeMethods.GetWindowThreadProcessId(hWnd, out var id);
+            NativeMethods.GetWindowThreadProcessId(hWnd, out var id);
             return new DocumentWindow(appType, hWnd, id);
         }
 
