@@ -297,13 +297,13 @@ namespace Renlenia.LibCurl.Common
                 var handlePointer = GCHandle.ToIntPtr(gcHandle);
                 curl_easy_setopt(
                     handle,
-                    CurlOption.ReadDataFlag,
+                    CurlOption.SeekData,
                     userData
                 );
 
                 curl_easy_setopt(
                     handle,
-                    CurlOption.ReadFunctionFlag,
+                    CurlOption.SeekFunction,
                     callback
                 );
 
@@ -335,13 +335,13 @@ namespace Renlenia.LibCurl.Common
                         var writePointer = GCHandle.ToIntPtr(GCHandle.Alloc(state));
                         curl_easy_setopt(
                             handle,
-                            CurlOption.WriteDataFlag,
+                            CurlOption.WriteData,
                             userData
                         );
 
                         curl_easy_setopt(
                             handle,
-                            CurlOption.WriteFunctionFlag,
+                            CurlOption.WriteFunction,
                             callback
                         );
 
@@ -356,13 +356,13 @@ namespace Renlenia.LibCurl.Common
 
                         curl_easy_setopt(
                             handle,
-                            CurlOption.HeaderDataFlag,
+                            CurlOption.ReadData,
                             userData
                         );
 
                         curl_easy_setopt(
                             handle,
-                            CurlOption.HeaderFunctionFlag,
+                            CurlOption.ReadFunction,
                             callback
                         );
 
@@ -376,13 +376,13 @@ namespace Renlenia.LibCurl.Common
 
                         curl_easy_setopt(
                             handle,
-                            CurlOption.SslCtxDataFlag,
+                            CurlOption.HeaderData,
                             userData
                         );
 
                         curl_easy_setopt(
                             handle,
-                            CurlOption.SslCtxFunctionFlag,
+                            CurlOption.HeaderFunction,
                             callback
                         );
 
@@ -408,7 +408,7 @@ namespace Renlenia.LibCurl.Common
 
                 var result = curl_easy_setopt(
                     handle,
-                    CurlOption.DebugDataFlag,
+                    CurlOption.SslCtxData,
                     userData
                 );
 
@@ -421,7 +421,7 @@ namespace Renlenia.LibCurl.Common
 
                 curl_easy_setopt(
                     handle,
-                    CurlOption.DebugFunctionFlag,
+                    CurlOption.SslCtxFunction,
                     callback
                 );
 
@@ -447,7 +447,7 @@ namespace Renlenia.LibCurl.Common
 
                 var result = curl_easy_setopt(
                     handle,
-                    CurlOption.SeekDataFlag,
+                    CurlOption.DebugData,
                     userData
                 );
 
@@ -458,7 +458,7 @@ namespace Renlenia.LibCurl.Common
 
                 curl_easy_setopt(
                     handle,
-                    CurlOption.SeekFunctionFlag,
+                    CurlOption.DebugFunction,
                     callback
                 );
 
@@ -1016,65 +1016,60 @@ namespace Renlenia.LibCurl.Common
                 Upload = 46,
                 Post = 47,
                 FollowLocation = 52,
-                CertType = 59,
-                BufferSize = 60,
+                ProxyPort = 59,
+                PostFieldSize = 60,
                 SslVerifyPeer = 64,
-                SslVerifyHost = 68,
-                CookieJar = 81,
-                HttpHeaderFlag = 84,
-                HttpVersionFlag = 92,
-                TcpNoDelay = 99,
-                EncodingFlag = 101,
-                ProxyFlag = 107,
-                HttpAuthFlag = 121,
-                ProxyAuthFlag = 213,
-                ConnectFlag = 156,
-                ResolveFlag = 171,
-                TimeFlag = 216,
+                MaxRedirs = 68,
+                SslVerifyHost = 81,
+                HttpVersion = 84,
+                DnsCacheTimeout = 92,
+                NoSignal = 99,
+                ProxyType = 101,
+                HttpAuth = 107,
+                TcpNoDelay = 121,
+                TcpKeepAlive = 213,
+                ConnectTimeoutMs = 156,
+                AddressScope = 171,
+                SslOptions = 216,
 
                 Url = 10002,
                 Proxy = 10004,
                 ProxyUserPwd = 10006,
-                ErrorBufferFlag = 10022,
-                WriteFlag = 10023,
-                UserAgentFlag = 10036,
-                ReferrerFlag = 10102,
-                CookieFlag = 10103,
-                HeaderFlag = 10165,
-                SslCertFlag = 10173,
-                SslKeyFlag = 10174,
-                SslCaFlag = 10318,
-                SslCaPathFlag = 10319,
-                RangeFlag = 10097,
-                PostFieldsFlag = 10247,
-                HttpHeaderListFlag = 10065,
-                ResolveListFlag = 10246,
-                ConnectToFlag = 10203,
-
-                ProtocolsFlag = 30115,
-                RedirProtocolsFlag = 30120,
-                ReadFunctionFlag = 20167,
-
-                ReadDataFlag = 10168,
-                WriteDataFlag = 10001,
-                WriteFunctionFlag = 20011,
-                HeaderFunctionFlag = 20012,
-                HeaderDataFlag = 10009,
-                SslCtxFunctionFlag = 20079,
-                SslCtxDataFlag = 10029,
-                DebugFunctionFlag = 20108,
-                DebugDataFlag = 10109,
-                SeekFunctionFlag = 20094,
-                SeekDataFlag = 10095,
-
-                // Options the Http request classes set, under libcurl's own numbers.
-                NoSignal = 99,
-                HttpGet = 80,
-                PostFieldSize = 60,
-                CopyPostFields = 10165,
-                HttpHeaderList = 10023,
-                UserAgent = 10018,
+                Cookie = 10022,
+                HttpHeader = 10023,
                 CustomRequest = 10036,
+                AcceptEncoding = 10102,
+                Private = 10103,
+                CopyPostFields = 10165,
+                Username = 10173,
+                Password = 10174,
+                ProtocolsStr = 10318,
+                RedirProtocolsStr = 10319,
+                CaPath = 10097,
+                ProxyCaPath = 10247,
+                CaInfo = 10065,
+                ProxyCaInfo = 10246,
+                Resolve = 10203,
+
+                InFileSizeLarge = 30115,
+                PostFieldSizeLarge = 30120,
+                SeekFunction = 20167,
+
+                SeekData = 10168,
+                WriteData = 10001,
+                WriteFunction = 20011,
+                ReadFunction = 20012,
+                ReadData = 10009,
+                HeaderFunction = 20079,
+                HeaderData = 10029,
+                SslCtxFunction = 20108,
+                SslCtxData = 10109,
+                DebugFunction = 20094,
+                DebugData = 10095,
+
+                // Options the Http request classes set that no member above holds.
+                HttpGet = 80,
+                UserAgent = 10018,
             }
 
             public struct VersionInfo

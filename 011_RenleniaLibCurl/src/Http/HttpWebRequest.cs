@@ -134,7 +134,7 @@ namespace Renlenia.LibCurl.Http
                     }
                     if (!headerList.IsInvalid)
                     {
-                        Check(SetPointerOption(handle, CurlOption.HttpHeaderList, headerList));
+                        Check(SetPointerOption(handle, CurlOption.HttpHeader, headerList));
                     }
 
                     var rc = Perform(handle);
