@@ -122,7 +122,7 @@ namespace Renlenia.LibCurl.Common
             [DllImport("libcurl", EntryPoint = "curl_easy_getinfo", CallingConvention = CallingConvention.Cdecl)]
             private static extern CURLcode curl_easy_getinfo(
                 IntPtr handle,
-                CurlPushMask info,
+                CurlInfo info,
                 out IntPtr value);
 
             [DllImport("libcurl", EntryPoint ="curl_easy_perform",CallingConvention =CallingConvention.Cdecl)]
@@ -238,7 +238,7 @@ namespace Renlenia.LibCurl.Common
             /// </remarks> 
             public static CURLcode GetInfo(
                 IntPtr handle,
-                CurlPushMask info,
+                CurlInfo info,
                 out IntPtr value)
             {
                 return curl_easy_getinfo(handle, info, out value);
@@ -246,7 +246,7 @@ namespace Renlenia.LibCurl.Common
 
             public static CURLcode GetInfo(
                 CurlEasyHandle handle,
-                CurlPushMask info,
+                CurlInfo info,
                 out IntPtr value)
             {
                 return curl_easy_getinfo(handle.DangerousGetHandle(), info, out value);
@@ -254,7 +254,7 @@ namespace Renlenia.LibCurl.Common
 
             public static CURLcode GetInfoLong(
                 CurlEasyHandle handle,
-                CurlPushMask info,
+                CurlInfo info,
                 out long value)
             {
                 var ptr = default(IntPtr);
@@ -964,7 +964,7 @@ namespace Renlenia.LibCurl.Common
                 Ntlm = 8
             }
 
-            internal enum CurlInfoKind
+            internal enum CurlLockData
             {
                 Share = 0x00001,
                 Cookie = 0x00002,
@@ -1136,7 +1136,7 @@ namespace Renlenia.LibCurl.Common
                 Error = 0x4,
             }
 
-            internal enum CurlPushMask
+            internal enum CurlInfo
             {
                 EffectiveUrl = 1048577,
                 Private = 1048597,
@@ -1173,7 +1173,7 @@ namespace Renlenia.LibCurl.Common
                 AddedAlready = 7
             }
 
-            internal enum CurlSocketAction
+            internal enum CurlSslVersion
             {
                 Default = 0,
                 TlsV1 = 1,

@@ -144,7 +144,7 @@ namespace Renlenia.LibCurl.Http
                         throw new WebException(curlError.Message, curlError, ToStatus(rc), null);
                     }
                     long statusCode;
-                    Check(GetInfoLong(handle, CurlPushMask.ResponseCode, out statusCode));
+                    Check(GetInfoLong(handle, CurlInfo.ResponseCode, out statusCode));
                     GC.KeepAlive(onBody);
                     GC.KeepAlive(onHeader);
 
