@@ -23,9 +23,9 @@ namespace Renlenia.LibCurl.Common
             internal const uint ChunkSize = 102400;
 
             // curl_global_init() flags
-            internal const int ReadyFlagOne = 1 << 0;// CURL_GLOBAL_SSL (1)
-            internal const int ReadyFlagTwo = 1 << 1;// CURL_GLOBAL_WIN32 (2)
-            internal const int ReadyFlagFour = 1 << 2;
+            internal const int GlobalSsl = 1 << 0;// CURL_GLOBAL_SSL (1)
+            internal const int GlobalWin32 = 1 << 1;// CURL_GLOBAL_WIN32 (2)
+            internal const int GlobalAckEintr = 1 << 2;
 
             // SSL backend names
             internal const string OpenSslPrefix = "OpenSSL/";
@@ -1292,7 +1292,7 @@ namespace Renlenia.LibCurl.Common
                     if (!initialized)
                     {
                         // 1 | 2 = 3, the SSL and Win32 flags.
-                        initResult = curl_global_init(LibCurl.ReadyFlagOne | LibCurl.ReadyFlagTwo);
+                        initResult = curl_global_init(LibCurl.GlobalSsl | LibCurl.GlobalWin32);
                         initialized = true;
                     }
                 }
