@@ -11,11 +11,11 @@ namespace Renlenia.LibCurl.Common
     {
         internal static class LibCurl
         {
-            internal const uint VersionCodeA = 0x10000000;//268435456 
+            internal const uint ReadFuncAbort = 0x10000000;//268435456 
 
-            internal const uint VersionCodeB = VersionCodeA + 1;//268435457 
+            internal const uint ReadFuncPause = ReadFuncAbort + 1;//268435457 
 
-            internal const uint VersionCodeC = VersionCodeA + 1;//268435457 
+            internal const uint WriteFuncPause = ReadFuncAbort + 1;//268435457 
 
             /// <summary>
             /// 102400 bytes is 100 * 1024, that is 100 KiB.
