@@ -1325,7 +1325,7 @@ namespace Renlenia.LibCurl.Common
         {
             internal const uint DefaultOne = 1;
             internal const uint ZeroValue = 0;
-            internal const uint StillActive = 258;
+            internal const uint WaitTimeout = 258;
             internal const uint InfiniteWait = 0xFFFFFFFF;
 
             /// <summary>
