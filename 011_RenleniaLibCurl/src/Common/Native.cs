@@ -1083,11 +1083,11 @@ namespace Renlenia.LibCurl.Common
                 /// The field order must match curl's version struct up to the last field read here;
                 /// moving a field changes the offsets PtrToStructure reads.
                 /// </summary>
-                public IntPtr SslVersionNumber;
+                public IntPtr Host;
                 public int Features;
                 public IntPtr SslVersion;
-                public long ProtocolsCount;
-                public IntPtr Protocols;
+                public long SslVersionNumber;
+                public IntPtr LibzVersion;
             }
 
             public struct MessageInfo
