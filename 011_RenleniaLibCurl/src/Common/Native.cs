@@ -1067,9 +1067,8 @@ namespace Renlenia.LibCurl.Common
                 DebugFunction = 20094,
                 DebugData = 10095,
 
-                // Options the Http request classes set that no member above holds.
+                // The option the Http request classes set that no member above holds.
                 HttpGet = 80,
-                UserAgent = 10018,
             }
 
             public struct VersionInfo
