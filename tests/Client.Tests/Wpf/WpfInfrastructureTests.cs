@@ -6,6 +6,7 @@ using Newtonsoft.Json;
 using Prism.Mvvm;
 using SolsaTec.Upgrade;
 using SolsaTec.Wpf.Infrastructure;
+using SolsaTec.Wpf.Infrastructure.PropertyObservers;
 using SolsaTec.Wpf.Infrastructure.ViewModels;
 using Xunit;
 
@@ -76,6 +77,18 @@ namespace Client.Tests.Wpf
             // Count on the first child; the swap (the path's own handler runs before this one); Count on
             // the new child. The old child is let go.
             Assert.Equal(new[] { "Summary", "Summary", "Child", "Summary" }, raised);
+        }
+
+        private string _title;
+
+        [Fact]
+        public void PriorityPropertyTakesTheFirstProviderThatHasAValue()
+        {
+            var title = new PriorityProperty<string>().ForProperty(() => _title)
+                .SetProvider(() => null).SetProvider(() => "cached").SetProvider(() => "server");
+
+            Assert.Equal("cached", title.GetValue("none"));
+            Assert.Equal("cached", _title);
         }
 
         [Fact]

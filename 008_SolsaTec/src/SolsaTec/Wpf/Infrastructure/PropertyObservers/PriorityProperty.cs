@@ -40,12 +40,19 @@ namespace SolsaTec.Wpf.Infrastructure.PropertyObservers
         }
 
         /// <summary>
-        /// Each provider's result is written through the setter, with providers run in parallel, so
-        /// their order is not fixed; the return value is always fallbackValue.
+        /// Providers are asked in insertion order, the first having the highest priority; the first
+        /// value other than default(T) is written through the setter and returned. When none gives
+        /// one, fallbackValue is returned and the property is left as it is.
         /// </summary>
         public T GetValue(T fallbackValue = default)
         {
-            Parallel.ForEach(_providers, provider => _setter(provider()));
+            foreach (var provider in _providers)
+            {
+                var value = provider();
+                if (EqualityComparer<T>.Default.Equals(value, default)) continue;
+                _setter(value);
+                return value;
+            }
             return fallbackValue;
         }
 
