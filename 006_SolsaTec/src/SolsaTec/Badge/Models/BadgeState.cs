@@ -312,6 +312,32 @@ namespace SolsaTec.Badge.Models
                 {
                     Task.Run(() =>
                     {
+                        if (Application.Current.Dispatcher == null) return;
+
+                        // The view model is read on the UI thread, before the viewer lock is
+                        // taken, since the UI thread takes that lock too; the toast is shown only
+                        // when that window displays this same valid document and the document
+                        // window is not the active one.
+                        var enabled = Application.Current.Dispatcher.Invoke(() =>
+                        {
+                            var badgeWindowViewModel = BadgeManager.Instance.BadgeWindowViewModel;
+
+                            if (badgeWindowViewModel != null)
+                            {
+                                if (badgeWindowViewModel.CurrentBadgeState?.DocumentPath == DocumentPath)
+                                {
+                                    if ((badgeWindowViewModel.CurrentBadgeState?.IsValid ?? false))
+                                    {
+                                        return !badgeWindowViewModel.IsActiveDocWindow;
+                                    }
+                                }
+                            }
+
+                            return false;
+                        });
+
+                        if (!enabled) return;
+
                         // Holding the viewer lock stops the snapshot from being swapped while the
                         // message and its action are read.
                         lock (viewerLock)
@@ -321,31 +347,6 @@ namespace SolsaTec.Badge.Models
                             var badgeCommand = BadgeMessage.Button1Command;
 
                             if (badgeCommand == null) return;
-
-                            if (Application.Current.Dispatcher == null) return;
-
-                            // The view model is read on the UI thread; the toast is shown only
-                            // when that window displays this same valid document and the document
-                            // window is not the active one.
-                            var enabled = Application.Current.Dispatcher.Invoke(() =>
-                            {
-                                var badgeWindowViewModel = BadgeManager.Instance.BadgeWindowViewModel;
-
-                                if (badgeWindowViewModel != null)
-                                {
-                                    if (badgeWindowViewModel.CurrentBadgeState?.DocumentPath == DocumentPath)
-                                    {
-                                        if ((badgeWindowViewModel.CurrentBadgeState?.IsValid ?? false))
-                                        {
-                                            return !badgeWindowViewModel.IsActiveDocWindow;
-                                        }
-                                    }
-                                }
-
-                                return false;
-                            });
-
-                            if (!enabled) return;
 
                             var title = Path.GetFileName(DocumentPath);
                             var obj = BadgeMessage.Button1CommandParameter ?? string.Empty;
