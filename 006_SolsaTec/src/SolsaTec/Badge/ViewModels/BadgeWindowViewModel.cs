@@ -178,9 +178,6 @@ namespace SolsaTec.Badge.ViewModels
                 if (CurrentBadgeState is {BadgeMessage: not null} &&
                     !CurrentBadgeState.IsSilenced && CurrentBadgeState.IsValid)
                 {
-                    // The popup opens only if the message is marked visible; otherwise only the
-                    // icon changes.
-                    IsPopupOpen = CurrentBadgeState.IsVisibleMessage;
                     // A handled message falls through to the normal state below instead of showing
                     // its bubble again.
                     if (!CurrentBadgeState.IsMessageHandled)
@@ -193,6 +190,9 @@ namespace SolsaTec.Badge.ViewModels
                             ErrorMessage = CurrentBadgeState.ErrorMessage ?? string.Empty
                         };
                         PopupContent = popupContent;
+                        // The popup opens, once its content is set, only if the message is marked
+                        // visible; otherwise only the icon changes.
+                        IsPopupOpen = CurrentBadgeState.IsVisibleMessage;
                         // The resource key is built from the message icon, so each icon value
                         // needs a matching "Badge_" resource.
                         BadgeBackground = (System.Windows.Media.ImageBrush)
