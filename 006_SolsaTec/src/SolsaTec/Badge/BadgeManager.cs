@@ -204,8 +204,9 @@ namespace SolsaTec.Badge
         
         /// <summary>
         /// This is async void, so an exception from Initialize or from plugin loading cannot be
-        /// observed by the caller. The connected flag is set before any awaits, so a stop signal
-        /// that arrives in the meantime can dispose a network client that is still initializing.
+        /// observed by the caller; it is logged here instead of escaping to the thread pool. The
+        /// connected flag is set before any awaits, so a stop signal that arrives in the meantime
+        /// can dispose a network client that is still initializing.
         /// </summary>
         public async void StartRenleniaBadge(GrpcUser userInfo)
         {
@@ -214,12 +215,19 @@ namespace SolsaTec.Badge
             _isBadgeConnected = true;
             CurrentUser = new BadgeMember(userInfo.UserName, userInfo.NickName, userInfo.MachineName);
             OnLineEditEnabled = userInfo.OnlineEdit;
-            BadgeNetworkClient = new BadgeNetworkClient();
-            await BadgeNetworkClient.Initialize();
-
-            if (PluginController != null)
+            try
             {
-                await PluginController.TryLoadSupportedAppAsync();
+                BadgeNetworkClient = new BadgeNetworkClient();
+                await BadgeNetworkClient.Initialize();
+
+                if (PluginController != null)
+                {
+                    await PluginController.TryLoadSupportedAppAsync();
+                }
+            }
+            catch (Exception e)
+            {
+                _log.Warn("Failed to start badge service", e);
             }
         }
 
