@@ -194,9 +194,13 @@ namespace Renlenia.RegistryModifier
                             continue;
                     }
 
-                    // Data is always passed as a string, so SetValue must convert it to the given
-                    // type; a type that maps to Unknown or None depends on that conversion.
-                    hive.SetValue(value.Name, value.Data, value.Type);
+                    // Data is kept as text: binary data is read as hex digits ("0a1b") and a
+                    // multi-string's strings as separated by \0, as reg.exe takes them; SetValue
+                    // converts the text of the other types, and Unknown or None depends on that.
+                    var data = value.Type == RegistryValueKind.Binary
+                        ? Enumerable.Range(0, value.Data.Length / 2).Select(i => Convert.ToByte(value.Data.Substring(i * 2, 2), 16)).ToArray()
+                        : value.Type == RegistryValueKind.MultiString ? value.Data.Split(new[] { @"\0" }, StringSplitOptions.None) : (object)value.Data;
+                    hive.SetValue(value.Name, data, value.Type);
                 }
             }
         }

@@ -54,6 +54,24 @@ namespace Programs.Tests
         }
 
         [Fact]
+        public void BinaryAndMultiStringValuesAreWrittenAsTheirKinds()
+        {
+            var key = @"Software\RegModTest\" + Guid.NewGuid().ToString("N");
+            var xml = WriteXml($@"<RegKey Name=""HKCU""><RegKey Name=""{key}"">
+  <Value Name=""Bin"" Type=""REG_BINARY"" Default=""0a1bff"" />
+  <Value Name=""Multi"" Type=""REG_MULTI_SZ"" Default=""a\0b"" />
+  <Value Name=""After"" Type=""REG_SZ"" Default=""x"" />
+</RegKey></RegKey>");
+            Renlenia.RegistryModifier.Program.Main(new[] { $"--path={xml}" });
+            using (var k = Registry.CurrentUser.OpenSubKey(key))
+            {
+                Assert.Equal(new byte[] { 0x0a, 0x1b, 0xff }, k.GetValue("Bin"));
+                Assert.Equal(new[] { "a", "b" }, k.GetValue("Multi"));
+                Assert.Equal("x", k.GetValue("After"));
+            }
+        }
+
+        [Fact]
         public void MalformedArgumentAbortsBeforeAnyChange()
         {
             var key = @"Software\RegModTest\" + Guid.NewGuid().ToString("N");
