@@ -233,5 +233,24 @@ namespace Client.Tests.Gui
             Assert.Equal("theirs", File.ReadAllText(original));
             Assert.False(File.Exists(copy));
         }
+
+        [Fact]
+        public void PausingSyncFromTheTrayHoldsTheSyncThread()
+        {
+            Assert.NotNull(Client.Tests.Engine.SignedInClient.Current); // the signed-in session
+            var session = UserSession.GetCurrent();
+            try
+            {
+                RenleniaContext.Instance.PauseSync(false);
+
+                // The sync thread's loop fetches no command while this is set.
+                Assert.True(session.IsPaused);
+            }
+            finally
+            {
+                session.IsPaused = false;
+                App.Resources.SyncSession.GetInstance().TelemetryEnabled = false;
+            }
+        }
     }
 }

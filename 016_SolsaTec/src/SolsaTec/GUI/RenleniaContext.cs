@@ -1,11 +1,12 @@
 using System.Windows.Forms;
 using App.Resources;
+using SolsaTec.Context;
 
 namespace SolsaTec.GUI
 {
     /// <summary>
-    /// Pauses and resumes syncing for the whole client. The paused flag is the session's
-    /// TelemetryEnabled, which the sync thread and the tray refresh read.
+    /// Pauses and resumes syncing for the whole client. The sync thread reads the runtime context's
+    /// IsPaused; the tray refresh and the pause menu items read the session's TelemetryEnabled.
     /// </summary>
     public sealed class RenleniaContext
     {
@@ -20,6 +21,7 @@ namespace SolsaTec.GUI
         public void PauseSync(bool showBalloon)
         {
             SyncSession.GetInstance().TelemetryEnabled = true;
+            RuntimeContext.GetContext().IsPaused = true;
             log.Info("Sync paused");
             if (showBalloon)
             {
@@ -32,6 +34,7 @@ namespace SolsaTec.GUI
         public void ResumeSync()
         {
             SyncSession.GetInstance().TelemetryEnabled = false;
+            RuntimeContext.GetContext().IsPaused = false;
             log.Info("Sync resumed");
             RenleniaGUI.Instance.WakeupSyncThread();
         }

@@ -422,8 +422,10 @@ namespace SolsaTec.GUI {
             public bool ShowBalloon;
 
             internal void TogglePause(object sender, EventArgs e) {
-                // TelemetryEnabled is set to IsPaused, so it is true only while syncing is paused.
+                // TelemetryEnabled is set to IsPaused, so it is true only while syncing is paused;
+                // the sync thread reads the runtime context's IsPaused.
                 SyncSession.GetInstance().TelemetryEnabled = IsPaused;
+                SolsaTec.Context.RuntimeContext.GetContext().IsPaused = IsPaused;
                 if (IsPaused) {
                     // lastShownAt is set only when pausing. Resuming leaves the previous timestamp
                     // untouched.
