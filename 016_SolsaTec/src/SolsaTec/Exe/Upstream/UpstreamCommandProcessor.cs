@@ -382,6 +382,10 @@ namespace SolsaTec.Exe.Upstream
             try
             {
                 RenleniaRequestHelper.UpdateFileLock(path, true);
+                // Recorded here too, so that Unlock finds it and releases the server lock.
+                sCtx.Lock(path, new LockInfo(userName, RuntimeContext.GetContext().NickName,
+                    DateTimeUtils.UtcTicksToUnixEpochSeconds(DateTime.UtcNow.Ticks), machineName,
+                    sCtx.GetMostRecentOpOrderStamp(path)));
             }
             catch (RequestException e)
             {
