@@ -425,6 +425,9 @@ namespace SolsaTec.Helpers {
                 pathScheduled.Add(testPath, null);
             }
 
+            // The list was built from the path upward. Reversing it once, before any retry, puts
+            // outer folders first, so parents are queued before their children.
+            testPathStack.Reverse();
             ConnectionRetryTimer timer = null;
             // The loop retries until the remote batch call succeeds. Each RemoteException sleeps
             // for the retry timer's next interval, and the timer is created once and kept so
@@ -433,9 +436,6 @@ namespace SolsaTec.Helpers {
             while (true) {
                 try {
                     if (testPathStack.Count > 0) {
-                        // The list was built from the path upward. Reversing it puts outer folders
-                        // first, so parents are queued before their children.
-                        testPathStack.Reverse();
                         foreach (DownstreamObjectCommand obj in RenleniaRequestHelper
                             .BatchGetObjectMetaData(sandboxCtx.Name, testPathStack)) {
                             sandboxCtx.DownstreamQ.Enqueue(obj);

@@ -300,6 +300,8 @@ namespace SolsaTec.Exe.Downstream
                 tmpNode = tmpNode.GetParent();
             }
 
+            // Reversed once, before any retry, so ancestors are fetched before their children.
+            preparseQueue.Reverse();
             ConnectionRetryTimer retryTimer = null;
             for (; ; )
             {
@@ -307,8 +309,6 @@ namespace SolsaTec.Exe.Downstream
                 {
                     if (preparseQueue.Count > 0)
                     {
-                        // Reversed so ancestors are fetched before their children.
-                        preparseQueue.Reverse();
                         foreach (var command in ApiEndpoints.GetBatchMetaData(ctx.Name, preparseQueue))
                         {
                             var task = new DownstreamPreambleTask(ctx, command);
