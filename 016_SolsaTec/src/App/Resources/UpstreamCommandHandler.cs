@@ -133,9 +133,9 @@ namespace App.Resources
                         version = o.Version + 1,
                         operation = RenleniaRequest.OPERATION_DELETE
                     };
-                    // AddFirst reverses the order, so old directories are deleted deepest-first
-                    // once every write has been listed.
-                    movedPairs.AddFirst(m);
+                    // The delete of the old directory is listed only once its new path is taken
+                    // (below), so a refused directory stays where it is with its children.
+                    var deletion = m;
 
                     if (o.NsPath.Equals(selfNsPath))
                     {
@@ -169,6 +169,9 @@ namespace App.Resources
                     m.objectType = "dir";
                     m.operation = RenleniaRequest.OPERATION_ADD;
                     ret.Add(m);
+                    // AddFirst reverses the order, so old directories are deleted deepest-first
+                    // once every write has been listed.
+                    movedPairs.AddFirst(deletion);
 
                     // Only a directory that was actually written is marked visited, so children of
                     // a refused directory are skipped.
