@@ -119,8 +119,9 @@ namespace App.Resources
                     try
                     {
                         // The two-argument File.Copy throws IOException when the destination
-                        // exists, so existing files are never overwritten; that case is logged
-                        // below like a locked file.
+                        // exists, so existing files are never overwritten. A file that cannot be
+                        // copied (in use, no access) ends the migration, so the stored path is not
+                        // switched to a folder that lacks it.
                         File.Copy(sourcePath, destinationPath);
                         // The copy would otherwise carry the copy time, so the source's write time
                         // is restored to keep the copied file looking unchanged.
@@ -129,10 +130,12 @@ namespace App.Resources
                     catch (System.IO.IOException ex)
                     {
                         log.Info("文件" + sourcePath + " 无法复制至 " + destinationPath + "，文件可能正在被使用。", ex);
+                        throw;
                     }
                     catch (UnauthorizedAccessException ex)
                     {
                         log.Info("文件" + sourcePath + " 无法复制至 " + destinationPath + "，没有写权限。", ex);
+                        throw;
                     }
                 }
                 else
@@ -145,13 +148,15 @@ namespace App.Resources
             }
             catch (System.IO.IOException ex)
             {
-                // A failure here aborts only this subtree; siblings and the rest of the migration
-                // continue, so the copy may be partial while the path still switches.
+                // A failure here ends the whole migration: it reaches DoMigrateSandboxPath, which
+                // leaves the sandbox on its old path rather than switch to a partial copy.
                 log.InfoFormat("无法拷贝文件夹 {0} 到 {1}", sourcePath, destinationPath, ex);
+                throw;
             }
             catch (UnauthorizedAccessException ex)
             {
                 log.InfoFormat("无法拷贝文件夹 {0} 到 {1}", sourcePath, destinationPath, ex);
+                throw;
             }
         }
     }
