@@ -75,6 +75,18 @@ namespace Client.Tests.Engine
             Assert.Equal(content, File.ReadAllBytes(Path.Combine(client.Root, "from-web.txt")));
         }
 
+        [Fact]
+        public void TimeLeftOfADownloadCountsTheBytesDownloadedSinceItWasSet()
+        {
+            var path = RenleniaPath.FromRenleniaPath(client.Context.Name, "/large.bin");
+            var monitor = new App.Resources.TransferMonitor();
+            monitor.Command = new DownstreamObjectCommand.Builder(path, ObjectType.FILE, 1, false, "peer", null).Size(1000).Build();
+            App.Resources.SyncSession.GetInstance().AddDownloadedBytes(600);
+
+            // 400 bytes left at 100 bytes a second.
+            Assert.Equal(4, monitor.EstimateTimeLeft(100));
+        }
+
         /// <summary>
         /// Runs on a thread named as ItemLocker requires of the sync thread (it reads the name as
         /// hidden string 77120; SyncThread names its thread THREAD_NAME: see README).

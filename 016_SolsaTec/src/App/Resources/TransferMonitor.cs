@@ -132,13 +132,13 @@ namespace App.Resources
                 if (command is DownstreamObjectCommand)
                 {
                     var diff =
-                        SyncSession.GetInstance().UploadedBytes - initUploadSize;
+                        SyncSession.GetInstance().DownloadedBytes - initDownloadSize;
                     bytes = totalSize - diff;
                 }
                 else if (command is UpstreamCommand)
                 {
                     var diff =
-                        SyncSession.GetInstance().DownloadedBytes - initDownloadSize;
+                        SyncSession.GetInstance().UploadedBytes - initUploadSize;
                     bytes = localFileSize - diff;
                 }
                 else
