@@ -135,7 +135,7 @@ namespace App.Resources
                 {
                     return;
                 }
-                notificationStopwatch.Reset();
+                notificationStopwatch.Restart();
                 clickedHandler = new EventHandler(OnNotificationClicked);
                 // Several files are reported by count; a single file by its name shortened to 40
                 // characters.
