@@ -87,6 +87,21 @@ namespace Client.Tests.Engine
             Assert.Equal(4, monitor.EstimateTimeLeft(100));
         }
 
+        [Fact]
+        public void ASyncFolderMovedIntoItselfIsCopiedOnceNotIntoItsOwnCopy()
+        {
+            var old = Path.Combine(Client.Tests.Core.TestHome.Root, "Moving");
+            Directory.CreateDirectory(old);
+            File.WriteAllText(Path.Combine(old, "notes.txt"), "kept");
+            var target = Path.Combine(old, "Moved");
+            var move = new App.Resources.WatchDogNotifier.SandboxPathMigrationParam(new NSSandbox(99, 99, old), target);
+
+            new App.Resources.SandboxPathMigrator().DoMigrateSandboxPath(null, new System.ComponentModel.DoWorkEventArgs(move));
+
+            Assert.True(File.Exists(Path.Combine(target, "notes.txt")));
+            Assert.False(Directory.Exists(Path.Combine(target, "Moved")));
+        }
+
         /// <summary>
         /// Runs on a thread named as ItemLocker requires of the sync thread (it reads the name as
         /// hidden string 77120; SyncThread names its thread THREAD_NAME: see README).

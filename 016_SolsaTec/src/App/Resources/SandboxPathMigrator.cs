@@ -10,6 +10,7 @@ namespace App.Resources
     class SandboxPathMigrator
     {
         private static readonly ILog log = log4net.LogManager.GetLogger(typeof(SolsaTec.GUI.SyncFolderMngForm));
+        private string migrationTarget;
         /// <summary>
         /// BackgroundWorker DoWork handler; e.Argument must be a SandboxPathMigrationParam, and
         /// every failure is logged rather than rethrown.
@@ -41,6 +42,7 @@ namespace App.Resources
                     Directory.CreateDirectory(newRootDir);
                 }
 
+                migrationTarget = Path.GetFullPath(newRootDir).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
                 CopyDir(origRootDir, newRootDir);
                 // Runs only after CopyDir returns, so the stored path changes only once the
                 // content has been copied; an exception before this leaves the sandbox on its old
@@ -85,6 +87,11 @@ namespace App.Resources
                         var sourceAttr = File.GetAttributes(directory);
                         //跳过所有reparse point
                         if (SyvoNor.Utils.NTFSUtils.IsReparsePoint(sourceAttr))
+                        {
+                            continue;
+                        }
+                        // A new root inside the old one is not copied into itself.
+                        if (string.Equals(Path.GetFullPath(directory).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar), migrationTarget, StringComparison.OrdinalIgnoreCase))
                         {
                             continue;
                         }
