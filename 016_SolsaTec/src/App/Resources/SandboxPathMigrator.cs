@@ -10,6 +10,7 @@ namespace App.Resources
     class SandboxPathMigrator
     {
         private static readonly ILog log = log4net.LogManager.GetLogger(typeof(SolsaTec.GUI.SyncFolderMngForm));
+        private string migrationTarget;
         /// <summary>
         /// BackgroundWorker DoWork handler; e.Argument must be a SandboxPathMigrationParam, and
         /// every failure is logged rather than rethrown.
@@ -41,6 +42,7 @@ namespace App.Resources
                     Directory.CreateDirectory(newRootDir);
                 }
 
+                migrationTarget = Path.GetFullPath(newRootDir).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
                 CopyDir(origRootDir, newRootDir);
                 // Runs only after CopyDir returns, so the stored path changes only once the
                 // content has been copied; an exception before this leaves the sandbox on its old
@@ -88,6 +90,11 @@ namespace App.Resources
                         {
                             continue;
                         }
+                        // A new root inside the old one is not copied into itself.
+                        if (string.Equals(Path.GetFullPath(directory).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar), migrationTarget, StringComparison.OrdinalIgnoreCase))
+                        {
+                            continue;
+                        }
 
                         string directoryName = Path.GetFileName(directory);
                         CopyDir(directory, Path.Combine(destinationPath, directoryName));
@@ -119,8 +126,9 @@ namespace App.Resources
                     try
                     {
                         // The two-argument File.Copy throws IOException when the destination
-                        // exists, so existing files are never overwritten; that case is logged
-                        // below like a locked file.
+                        // exists, so existing files are never overwritten. A file that cannot be
+                        // copied (in use, no access) ends the migration, so the stored path is not
+                        // switched to a folder that lacks it.
                         File.Copy(sourcePath, destinationPath);
                         // The copy would otherwise carry the copy time, so the source's write time
                         // is restored to keep the copied file looking unchanged.
@@ -129,10 +137,12 @@ namespace App.Resources
                     catch (System.IO.IOException ex)
                     {
                         log.Info("文件" + sourcePath + " 无法复制至 " + destinationPath + "，文件可能正在被使用。", ex);
+                        throw;
                     }
                     catch (UnauthorizedAccessException ex)
                     {
                         log.Info("文件" + sourcePath + " 无法复制至 " + destinationPath + "，没有写权限。", ex);
+                        throw;
                     }
                 }
                 else
@@ -145,13 +155,15 @@ namespace App.Resources
             }
             catch (System.IO.IOException ex)
             {
-                // A failure here aborts only this subtree; siblings and the rest of the migration
-                // continue, so the copy may be partial while the path still switches.
+                // A failure here ends the whole migration: it reaches DoMigrateSandboxPath, which
+                // leaves the sandbox on its old path rather than switch to a partial copy.
                 log.InfoFormat("无法拷贝文件夹 {0} 到 {1}", sourcePath, destinationPath, ex);
+                throw;
             }
             catch (UnauthorizedAccessException ex)
             {
                 log.InfoFormat("无法拷贝文件夹 {0} 到 {1}", sourcePath, destinationPath, ex);
+                throw;
             }
         }
     }
