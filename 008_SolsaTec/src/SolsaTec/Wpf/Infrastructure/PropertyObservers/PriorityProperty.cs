@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq.Expressions;
-using System.Threading.Tasks;
 using SolsaTec.Wpf.Infrastructure.ViewModels;
 
 namespace SolsaTec.Wpf.Infrastructure.PropertyObservers
