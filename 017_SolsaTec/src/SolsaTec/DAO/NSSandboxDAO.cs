@@ -396,7 +396,8 @@ namespace SolsaTec.DAO
                     cmd.CommandText = $@"DELETE FROM {objectTableName} WHERE
                                              file_relative_path_on_device == @relPathOnDevice
                                             AND file_name_on_device == @nameOnDevice
-                                            AND file_id <> @fileId;";
+                                            AND file_id <> @fileId
+                                            AND EXISTS (SELECT 1 FROM {objectTableName} WHERE file_id = @fileId);";
                     cmd.Parameters.AddWithValue("@relPathOnDevice", relPathOnDevice);
                     cmd.Parameters.AddWithValue("@nameOnDevice", nameOnDevice);
                     cmd.Parameters.AddWithValue("@fileId", fileId);
