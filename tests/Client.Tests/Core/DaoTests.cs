@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using SolsaTec.Common;
 using SolsaTec.DAO;
@@ -88,6 +89,36 @@ namespace Client.Tests.Core
             Assert.Single(stored);
             Assert.Equal("bob@example.invalid", stored["/docs/plan.xlsx"].UserName);
             Assert.Equal(6, LockedFileDAO.GetFile(path).OpOrderStamp);
+        }
+
+        [Fact]
+        public void AThirdAccountIsRefusedAndTheActiveOneStaysActive()
+        {
+            // At most two accounts are stored: new ones are added until one is refused.
+            var added = new List<string>();
+            try
+            {
+                Exception refused = null;
+                for (var i = 0; refused == null && i < 3; i++)
+                {
+                    var before = SignedInUsers.Instance.ActiveUser;
+                    var account = "account" + i + "@example.invalid";
+                    refused = Record.Exception(() => SignedInUsers.Instance.SwitchActiveAccount(account));
+                    if (refused == null)
+                    {
+                        added.Add(account);
+                    }
+                    else
+                    {
+                        Assert.Equal(before, SignedInUsers.Instance.ActiveUser);
+                    }
+                }
+                Assert.IsType<InvalidOperationException>(refused);
+            }
+            finally
+            {
+                added.ForEach(SignedInUsers.Instance.RemoveUserFromConfig);
+            }
         }
     }
 }

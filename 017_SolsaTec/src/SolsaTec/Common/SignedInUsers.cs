@@ -224,7 +224,6 @@ namespace SolsaTec.Common
     {
       lock (syncRoot)
       {
-        activeUser = activeAccount;
         Preconditions.CheckState(
             UserNameToPathSuffixMap.Count <= 2); // Avoid too many suffix
         if (!UserNameToPathSuffixMap.ContainsKey(activeAccount))
@@ -255,6 +254,7 @@ namespace SolsaTec.Common
           }
           UserNameToPathSuffixMap[activeAccount] = suffix;
         }
+        activeUser = activeAccount;
         SaveToFile();
       }
     }
