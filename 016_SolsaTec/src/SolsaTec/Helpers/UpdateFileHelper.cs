@@ -344,8 +344,8 @@ namespace SolsaTec.Helpers
                 log.Debug("try to upload delta object...");
             }
             // The MD5 is taken over the uncompressed data and sent even when the body is
-            // compressed. Hashing moves the stream, and CompressData reads from the current
-            // position.
+            // compressed. Hashing puts the stream back where it was, and CompressData reads from
+            // there.
             string fsMd5 = StringUtils.BytesToURLSafeBase64String(HashAlgorithms.GetMd5Digest(fs));
 
             switch (method)
@@ -420,8 +420,8 @@ namespace SolsaTec.Helpers
             {
                 log.Debug("Upload full object...");
             }
-            // Hashing reads the stream, so the compression that follows starts wherever the hash
-            // left it.
+            // Hashing puts the stream back where it was, so the compression that follows starts
+            // there.
             string fsMd5 = StringUtils.BytesToURLSafeBase64String(HashAlgorithms.GetMd5Digest(fs));
 
             CompressionMethod method = CompressedFileList.IsFileCompressed(nsPath) ?

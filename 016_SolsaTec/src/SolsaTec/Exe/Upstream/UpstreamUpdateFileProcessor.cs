@@ -473,8 +473,8 @@ namespace SolsaTec.Exe.Upstream {
             //caculate md5
             string md5hash = StringUtils.BytesToURLSafeBase64String(HashAlgorithms.GetMd5Digest(fs));
 
-            // The MD5 is taken over the uncompressed data, and hashing moves fs, so each branch
-            // that reads fs afterwards seeks back first.
+            // The MD5 is taken over the uncompressed data; hashing puts fs back where it was, so
+            // each branch reads fs from there.
             switch (method) {
                 case CompressionMethod.NONE:
                     //doesn't spend time to set the "is compressible" attribute 
