@@ -207,11 +207,13 @@ namespace App.Resources
 
         public bool HasDownstreamEvents()
         {
-            // The handler's output is added to the results here, but the handler is kept, so
-            // calling this again without Reset adds the same events a second time.
+            // The handler's output is added to the results here and the handler is dropped, so
+            // its events are handed out once; calling this again, or after Reset, adds nothing
+            // for it.
             if (mEventHandler != null)
             {
                 mMergeResult.AddRange(mEventHandler.Export());
+                mEventHandler = null;
             }
 
             return mMergeResult.Count > 0;
