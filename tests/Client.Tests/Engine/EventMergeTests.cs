@@ -43,5 +43,30 @@ namespace Client.Tests.Engine
             Assert.Single(listed);
             Assert.Equal(7001, listed[0].EventId);
         }
+
+        [Fact]
+        public void AFolderDeleteWithNothingAfterItIsListed()
+        {
+            // A folder delete is held back in case a move of its contents follows; the last one
+            // is listed all the same.
+            var sandbox = client.Context.Name;
+            var bean = new ServerAppCommand.EntityBean
+            {
+                id = 7002,
+                path = Encoding.UTF8.GetBytes("/removed-folder"),
+                objectType = "directory",
+                opType = "DELETE",
+                deleted = true,
+                editorAccount = SignedInClient.User,
+                srcMachineName = "other-machine",
+                timestamp = 1700000000
+            };
+            EventDAO.AddEvents(new List<ServerAppCommand> { new ServerAppCommand(sandbox, bean) });
+
+            var collector = new EventCollector(EventDAO.GetLastId(), new List<NSSandbox> { sandbox });
+            var listed = collector.GetPathEvents(10, RenleniaPath.FromRenleniaPath(sandbox, "/removed-folder")).ToList();
+
+            Assert.Single(listed);
+        }
     }
 }

@@ -209,7 +209,21 @@ namespace App.Resources
         {
             // The handler's output is added to the results here and the handler is dropped, so
             // its events are handed out once; calling this again, or after Reset, adds nothing
-            // for it.
+            // for it. Directory deletes still held for a move are handed to handlers first, as
+            // CacheCmd does when a later command arrives, so a last folder delete is listed too.
+            foreach (var tCmdCached in mCaching)
+            {
+                if (mEventHandler == null || !mEventHandler.HandleEvent(tCmdCached))
+                {
+                    if (mEventHandler != null)
+                    {
+                        mMergeResult.AddRange(mEventHandler.Export());
+                    }
+                    mEventHandler = CreateEventHandler(tCmdCached.OpType);
+                    mEventHandler.HandleEvent(tCmdCached);
+                }
+            }
+            mCaching.Clear();
             if (mEventHandler != null)
             {
                 mMergeResult.AddRange(mEventHandler.Export());
