@@ -49,7 +49,8 @@ namespace Programs.Tests
             try
             {
                 DoJob("Install All", dir);
-                Assert.Contains("/exefilename:Renlenia.ShellNamespace.dll", File.ReadAllText(Path.Combine(dir, "tool.log")));
+                var toolLog = File.ReadAllText(Path.Combine(dir, "tool.log"));
+                Assert.Contains("/exefilename:RegisterExtensionDotNet40_x86.exe /dllfilename:Renlenia.ShellNamespace.dll", toolLog);
                 Assert.Equal(1, Pinned());
                 using (var key = Registry.LocalMachine.OpenSubKey(MyComputerNameSpace))
                 {

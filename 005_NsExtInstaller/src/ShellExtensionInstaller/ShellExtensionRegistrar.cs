@@ -73,7 +73,7 @@ namespace ShellExtensionInstaller
                     WorkingDirectory = installationDevDir,
                     FileName = REGISTER_EXTENSION_DOT_NET_40_EXE,
                     Arguments =
-                        "/exefilename:" + Renlenia.Common.NamespaceExtension.DllName + " /dllfilename:" + regasm +
+                        "/exefilename:" + regasm + " /dllfilename:" + Renlenia.Common.NamespaceExtension.DllName +
                         " /dllfilename2:" + EZ_NAMESPACE_EXTENSION_DLL +
                         " /signkeyfile:" + NAMESPACE_EXTENSION_DLL + ".pfx",
                     WindowStyle = ProcessWindowStyle.Hidden,
