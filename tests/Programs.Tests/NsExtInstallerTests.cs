@@ -46,6 +46,12 @@ namespace Programs.Tests
             var dir = InstallDirWithToolStandIn();
             var path = Environment.GetEnvironmentVariable("PATH");
             Environment.SetEnvironmentVariable("PATH", dir + ":" + path);
+            // Clear what earlier runs left (the entry was once written as a value), so the checks see this run.
+            using (var key = Registry.LocalMachine.CreateSubKey(MyComputerNameSpace))
+            {
+                key.DeleteValue(Clsid, false);
+                key.DeleteSubKeyTree(Clsid, false);
+            }
             try
             {
                 DoJob("Install All", dir);
@@ -54,11 +60,16 @@ namespace Programs.Tests
                 Assert.Equal(1, Pinned());
                 using (var key = Registry.LocalMachine.OpenSubKey(MyComputerNameSpace))
                 {
-                    Assert.Equal(1, key.GetValue(Clsid));
+                    Assert.Contains(Clsid, key.GetSubKeyNames(), StringComparer.OrdinalIgnoreCase);
+                    Assert.Null(key.GetValue(Clsid));
                 }
 
                 DoJob("Uninstall", dir);
                 Assert.Null(Pinned());
+                using (var key = Registry.LocalMachine.OpenSubKey(MyComputerNameSpace))
+                {
+                    Assert.DoesNotContain(Clsid, key.GetSubKeyNames(), StringComparer.OrdinalIgnoreCase);
+                }
             }
             finally
             {

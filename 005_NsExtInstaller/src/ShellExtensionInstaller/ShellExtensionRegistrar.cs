@@ -190,7 +190,7 @@ namespace ShellExtensionInstaller
                 using (var registryKey = Registry.LocalMachine.CreateSubKey(MY_COMPUTER_NAMESPACE_KEY))
                 {
                     if (registryKey != null)
-                        registryKey.SetValue(clsid, 1, RegistryValueKind.DWord);
+                        registryKey.CreateSubKey(clsid)?.Dispose();
                 }
             }
             catch (UnauthorizedAccessException e)
