@@ -77,6 +77,38 @@ namespace Programs.Tests
             }
         }
 
+        // With no machine registration of the CLSID, RestoreExplorerDefaultCLSID moves
+        // HKLM Software\Classes\CLSID\Hklm to ...\CLSID\Hkcu (the path format drops the CLSID).
+        [Fact]
+        public void RestoreExplorerDefaultClsidMovesTheKeyWithItsSubkeys()
+        {
+            const string classes = @"Software\Classes\CLSID\";
+            Registry.LocalMachine.DeleteSubKeyTree(classes + Clsid, false);
+            Registry.LocalMachine.DeleteSubKeyTree(classes + "Hkcu", false);
+            try
+            {
+                using (var source = Registry.LocalMachine.CreateSubKey(classes + @"Hklm\InprocServer32"))
+                {
+                    source.SetValue("ThreadingModel", "Apartment");
+                }
+
+                DoJob("RestoreExplorerDefaultCLSID");
+
+                Assert.Null(Registry.LocalMachine.OpenSubKey(classes + "Hklm"));
+                using (var moved = Registry.LocalMachine.OpenSubKey(classes + @"Hkcu\InprocServer32"))
+                {
+                    Assert.NotNull(moved);
+                    Assert.Equal("Apartment", moved.GetValue("ThreadingModel"));
+                }
+            }
+            finally
+            {
+                Registry.LocalMachine.DeleteSubKeyTree(classes + "Hklm", false);
+                Registry.LocalMachine.DeleteSubKeyTree(classes + "Hkcu", false);
+                Registry.LocalMachine.DeleteSubKeyTree(@"CLSID\Renlenia.ShellNamespace.dll", false);
+            }
+        }
+
         [Fact]
         public void WithoutTheRegistrationToolNothingIsRegistered()
         {

@@ -273,7 +273,8 @@ namespace ShellExtensionInstaller
                 }
                 else
                 {
-                    RegistryKeyExtensions.CopyValuesTo(source, target);
+                    RegistryKeyExtensions.CopyToRecursively(source,
+                        name => baseKey.CreateSubKey(newKey + name.Substring(source.Name.Length)), e => throw e);
                 }
             }
 
