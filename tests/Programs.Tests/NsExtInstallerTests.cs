@@ -46,22 +46,66 @@ namespace Programs.Tests
             var dir = InstallDirWithToolStandIn();
             var path = Environment.GetEnvironmentVariable("PATH");
             Environment.SetEnvironmentVariable("PATH", dir + ":" + path);
+            // Clear what earlier runs left (the entry was once written as a value), so the checks see this run.
+            using (var key = Registry.LocalMachine.CreateSubKey(MyComputerNameSpace))
+            {
+                key.DeleteValue(Clsid, false);
+                key.DeleteSubKeyTree(Clsid, false);
+            }
             try
             {
                 DoJob("Install All", dir);
-                Assert.Contains("/exefilename:Renlenia.ShellNamespace.dll", File.ReadAllText(Path.Combine(dir, "tool.log")));
+                var toolLog = File.ReadAllText(Path.Combine(dir, "tool.log"));
+                Assert.Contains("/exefilename:RegisterExtensionDotNet40_x86.exe /dllfilename:Renlenia.ShellNamespace.dll", toolLog);
                 Assert.Equal(1, Pinned());
                 using (var key = Registry.LocalMachine.OpenSubKey(MyComputerNameSpace))
                 {
-                    Assert.Equal(1, key.GetValue(Clsid));
+                    Assert.Contains(Clsid, key.GetSubKeyNames(), StringComparer.OrdinalIgnoreCase);
+                    Assert.Null(key.GetValue(Clsid));
                 }
 
                 DoJob("Uninstall", dir);
                 Assert.Null(Pinned());
+                using (var key = Registry.LocalMachine.OpenSubKey(MyComputerNameSpace))
+                {
+                    Assert.DoesNotContain(Clsid, key.GetSubKeyNames(), StringComparer.OrdinalIgnoreCase);
+                }
             }
             finally
             {
                 Environment.SetEnvironmentVariable("PATH", path);
+            }
+        }
+
+        // With no machine registration of the CLSID, RestoreExplorerDefaultCLSID moves
+        // HKLM Software\Classes\CLSID\Hklm to ...\CLSID\Hkcu (the path format drops the CLSID).
+        [Fact]
+        public void RestoreExplorerDefaultClsidMovesTheKeyWithItsSubkeys()
+        {
+            const string classes = @"Software\Classes\CLSID\";
+            Registry.LocalMachine.DeleteSubKeyTree(classes + Clsid, false);
+            Registry.LocalMachine.DeleteSubKeyTree(classes + "Hkcu", false);
+            try
+            {
+                using (var source = Registry.LocalMachine.CreateSubKey(classes + @"Hklm\InprocServer32"))
+                {
+                    source.SetValue("ThreadingModel", "Apartment");
+                }
+
+                DoJob("RestoreExplorerDefaultCLSID");
+
+                Assert.Null(Registry.LocalMachine.OpenSubKey(classes + "Hklm"));
+                using (var moved = Registry.LocalMachine.OpenSubKey(classes + @"Hkcu\InprocServer32"))
+                {
+                    Assert.NotNull(moved);
+                    Assert.Equal("Apartment", moved.GetValue("ThreadingModel"));
+                }
+            }
+            finally
+            {
+                Registry.LocalMachine.DeleteSubKeyTree(classes + "Hklm", false);
+                Registry.LocalMachine.DeleteSubKeyTree(classes + "Hkcu", false);
+                Registry.LocalMachine.DeleteSubKeyTree(@"CLSID\Renlenia.ShellNamespace.dll", false);
             }
         }
 

@@ -73,7 +73,7 @@ namespace ShellExtensionInstaller
                     WorkingDirectory = installationDevDir,
                     FileName = REGISTER_EXTENSION_DOT_NET_40_EXE,
                     Arguments =
-                        "/exefilename:" + Renlenia.Common.NamespaceExtension.DllName + " /dllfilename:" + regasm +
+                        "/exefilename:" + regasm + " /dllfilename:" + Renlenia.Common.NamespaceExtension.DllName +
                         " /dllfilename2:" + EZ_NAMESPACE_EXTENSION_DLL +
                         " /signkeyfile:" + NAMESPACE_EXTENSION_DLL + ".pfx",
                     WindowStyle = ProcessWindowStyle.Hidden,
@@ -190,7 +190,7 @@ namespace ShellExtensionInstaller
                 using (var registryKey = Registry.LocalMachine.CreateSubKey(MY_COMPUTER_NAMESPACE_KEY))
                 {
                     if (registryKey != null)
-                        registryKey.SetValue(clsid, 1, RegistryValueKind.DWord);
+                        registryKey.CreateSubKey(clsid)?.Dispose();
                 }
             }
             catch (UnauthorizedAccessException e)
@@ -273,7 +273,8 @@ namespace ShellExtensionInstaller
                 }
                 else
                 {
-                    RegistryKeyExtensions.CopyValuesTo(source, target);
+                    RegistryKeyExtensions.CopyToRecursively(source,
+                        name => baseKey.CreateSubKey(newKey + name.Substring(source.Name.Length)), e => throw e);
                 }
             }
 
