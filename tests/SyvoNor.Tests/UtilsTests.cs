@@ -16,7 +16,8 @@ namespace SyvoNor.Tests
         public void Aes128RoundTripAndWrongKey()
         {
             byte[] key = Encoding.ASCII.GetBytes("0123456789abcdef");
-            byte[] iv = CipherUtils.GenerateAES128IV();
+            // A fixed IV, for which the wrong key below gives bad padding (with a random one it can pass by chance).
+            byte[] iv = Encoding.ASCII.GetBytes("fixed IV for AES");
             byte[] plain = Encoding.UTF8.GetBytes("LAN sync header");
 
             byte[] cipher = CipherUtils.AES128Encrypt(plain, key, iv);
