@@ -19,17 +19,17 @@ namespace Client.Tests.Engine
     {
         private readonly SignedInClient client = SignedInClient.Current;
 
-        [Fact]
-        public void AnEventStoredOnceIsListedOnce()
+        /// <summary>Stores one event from another machine and lists the events of its path.</summary>
+        private List<SolsaTec.Event.DownstreamEvent> StoreAndList(long id, string path, string objectType, string opType)
         {
             var sandbox = client.Context.Name;
             var bean = new ServerAppCommand.EntityBean
             {
-                id = 7001,
-                path = Encoding.UTF8.GetBytes("/listed-once.txt"),
-                objectType = "file",
-                size = 12,
-                opType = "EDIT",
+                id = id,
+                path = Encoding.UTF8.GetBytes(path),
+                objectType = objectType,
+                opType = opType,
+                deleted = opType == "DELETE",
                 editorAccount = SignedInClient.User,
                 srcMachineName = "other-machine",
                 timestamp = 1700000000
@@ -37,7 +37,13 @@ namespace Client.Tests.Engine
             EventDAO.AddEvents(new List<ServerAppCommand> { new ServerAppCommand(sandbox, bean) });
 
             var collector = new EventCollector(EventDAO.GetLastId(), new List<NSSandbox> { sandbox });
-            var listed = collector.GetPathEvents(10, RenleniaPath.FromRenleniaPath(sandbox, "/listed-once.txt")).ToList();
+            return collector.GetPathEvents(10, RenleniaPath.FromRenleniaPath(sandbox, path)).ToList();
+        }
+
+        [Fact]
+        public void AnEventStoredOnceIsListedOnce()
+        {
+            var listed = StoreAndList(7001, "/listed-once.txt", "file", "EDIT");
 
             // The batch's merge hands out the edit; the flush after the last batch adds nothing more.
             Assert.Single(listed);
@@ -49,24 +55,7 @@ namespace Client.Tests.Engine
         {
             // A folder delete is held back in case a move of its contents follows; the last one
             // is listed all the same.
-            var sandbox = client.Context.Name;
-            var bean = new ServerAppCommand.EntityBean
-            {
-                id = 7002,
-                path = Encoding.UTF8.GetBytes("/removed-folder"),
-                objectType = "directory",
-                opType = "DELETE",
-                deleted = true,
-                editorAccount = SignedInClient.User,
-                srcMachineName = "other-machine",
-                timestamp = 1700000000
-            };
-            EventDAO.AddEvents(new List<ServerAppCommand> { new ServerAppCommand(sandbox, bean) });
-
-            var collector = new EventCollector(EventDAO.GetLastId(), new List<NSSandbox> { sandbox });
-            var listed = collector.GetPathEvents(10, RenleniaPath.FromRenleniaPath(sandbox, "/removed-folder")).ToList();
-
-            Assert.Single(listed);
+            Assert.Single(StoreAndList(7002, "/removed-folder", "directory", "DELETE"));
         }
     }
 }
