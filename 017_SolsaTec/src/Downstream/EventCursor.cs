@@ -53,9 +53,6 @@ namespace Downstream
 
         private readonly App.Resources.EventCoordinator coordinator;
 
-        /// <summary>Whether the current handler's events were added to the results since the last reset.</summary>
-        private bool flushed;
-
         public EventCursor(CursorKey key, NSSandbox sandbox)
         {
             Key = key;
@@ -72,15 +69,7 @@ namespace Downstream
         public void Process() => coordinator.ProcessPendingEvents();
 
         /// <summary>Whether merged events wait to be exported (also flushes the current handler).</summary>
-        public bool HasPending()
-        {
-            if (flushed)
-            {
-                return coordinator.GetDownstreamEvents().Count > 0;
-            }
-            flushed = true;
-            return coordinator.HasDownstreamEvents();
-        }
+        public bool HasPending() => coordinator.HasDownstreamEvents();
 
         /// <summary>The merged events; call <see cref="HasPending"/> or <see cref="Process"/> first.</summary>
         public List<DownstreamEvent> Export()
@@ -92,7 +81,6 @@ namespace Downstream
         public void Reset()
         {
             coordinator.Reset();
-            flushed = false;
         }
     }
 }
